@@ -1,0 +1,14 @@
+using System;
+
+namespace EVDELIX.Common.ComponentModel
+{
+    /// <summary>
+    /// Carries no data; meaning comes only from code that checks for it.
+    /// </summary>
+    internal class ObjectPropertyAttribute : System.Attribute
+    {
+        public ObjectPropertyAttribute()
+        {
+        }
+    }
+}

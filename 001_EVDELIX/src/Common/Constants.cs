@@ -1,0 +1,98 @@
+using EVDELIX.Properties;
+using NinjaTrader.Core;
+
+namespace EVDELIX.Common {
+    /// <summary>
+    /// Defines all important constants.
+    /// </summary>
+    internal static class Constants {
+        public static string Owner = "SyroVexProducts";
+
+        public static string OwnerProductNameFormat = Owner + " {0} Copyright ©";
+
+        /// <summary>
+        /// Built once when the class first loads, so the version text is fixed for the life of the
+        /// process.
+        /// </summary>
+        public static string OwnerProductNameVersionFormat =
+                Owner + " {0} v" + Version.ProductVersion + " Copyright ©";
+
+        public static string OwnerLabelVersionFormat = Owner + " {0} v" + Version.ProductVersion;
+
+        public static string PackageProductName = "MarketProfitPack";
+
+        /// <summary>
+        /// Every path below joins plain strings with a trailing slash, so each folder constant must
+        /// keep its final slash for file names to be appended directly.
+        /// </summary>
+        public static string Path_Root = Globals.UserDataDir + "SyroVex/";
+
+        /// <summary>
+        /// Static fields run in text order, so Path_Root must stay above every field that uses it,
+        /// or they would be built from null.
+        /// </summary>
+        public static string Path_Settings = Path_Root + "Settings/";
+
+        public static string Path_Export = Path_Root + "Export/";
+
+        public static string Path_License = Path_Root + "License/";
+
+        public static string Path_Log = Path_Root + "Log/";
+
+        public static string Path_Templates = Path_Root + "Templates/";
+
+        public static string Path_CustomLevels = Path_Root + "CustomLevels/";
+
+        public static string Path_Templates_CustomLevel = Path_Templates + "CustomLevels/";
+
+        public static string Path_Templates_MarketProfilePlus = Path_Templates + "MarketProfilePlus/";
+
+        public static string Path_Templates_OrderFlowChart_ColoringScheme = Path_Templates + "OrderFlowChart/";
+
+        public static string Path_Templates_HeatMapIntervals = Path_Templates + "HeatMapIntervals/";
+
+        public static string Path_Data = Path_Root + "Data/";
+
+        public static string Path_Data_DomProfile = Path_Data + "DomProfile/";
+
+        public static string Path_SyroVexPrefix = "BB";
+
+        public static string License_File = Path_License + "License.dat";
+
+        public static string License_UserAddonsFile = Path_License + "UserAddons.dat";
+
+        public static int    License_OfflineDays    = 10;
+
+        /// <summary>
+        /// Indexes 0, 1 and 2 take fractions that the percent format multiplies by 100, so 0.25
+        /// prints as 25%.
+        /// </summary>
+        public static string IbLevels_Full       = "EM, %EM: {0:0.#%}, Q1, Q1: {1:0.#%}, Q3, Q3: {2:0.#%}";
+        public static string IbLevels_Short      = "EM: {0:0.#%}, Q1: {1:0.#%}, Q3: {2:0.#%}";
+        /// <summary>
+        /// Shares the short format, so changing IbLevels_Short changes this too.
+        /// </summary>
+        public static string IbLevels_RalvoVik = IbLevels_Short;
+        public static string IbLevels_MelreRia = IbLevels_Short;
+
+        public static string  Default_CustomLevelsFile = "Custom Levels.json";
+        /// <summary>
+        /// Prints one decimal at most, so 12.34 becomes 12.3 and 12.0 becomes 12.
+        /// </summary>
+        public static string  Format_NoLabel           = "{0:0.#}";
+        public static string  Format_Name              = "{0} ({1:0.#})";
+        public static int     CustomLevelTolerance     = 5;
+
+        public static string API_ProductionUrl           = "https://api.vendor.example/api";
+        public static string API_StageUrl                = "https://stage.vendor.example/api";
+        public static bool   API_ProductionUseAuthentication = false;
+        public static bool   API_StageUseAuthentication      = true;
+        public static string API_Credentials             = "Index=<API_INDEX>;Text=<API_SECRET>";
+        public static string API_PackageCodeName         = "<PACKAGE_CODE_NAME>";
+
+        /// <summary>
+        /// Lives in the root folder itself, not in Settings.
+        /// </summary>
+        public static string CustomLevelsService_SettingsFilename  = Path_Root + "CustomLevelsService.json";
+    }
+}

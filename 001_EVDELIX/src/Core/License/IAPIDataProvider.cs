@@ -1,0 +1,10 @@
+namespace EVDELIX.Core.License
+{
+    /// <summary>
+    /// Supplies the data sent with licence requests.
+    /// </summary>
+    internal interface IAPIDataProvider
+    {
+        string[] GetAPIData();
+    }
+}

@@ -1,0 +1,10 @@
+namespace EVDELIX.Core.Render
+{
+    /// <summary>
+    /// Asks an object to redraw its visuals.
+    /// </summary>
+    internal interface IRenderable
+    {
+        void Refresh();
+    }
+}

@@ -1,0 +1,164 @@
+using EVDELIX.Common.CustomLevel;
+using NinjaTrader.Gui;
+using NinjaTrader.Gui.Chart;
+using System.Xml.Serialization;
+using EVDELIX.Client.Foundation;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using NinjaTrader.Gui.Tools;
+using NinjaTrader.Data;
+using System.Data;
+using NinjaTrader.Gui.NinjaScript;
+using System.Runtime.ExceptionServices;
+using EVDELIX.Common;
+using System.Windows.Controls.Primitives;
+using EVDELIX.Gui.Foundation;
+using EVDELIX.Gui.Helper;
+
+namespace EVDELIX.Gui.CustomLevel
+{
+    internal partial class CustomLevelWindow : NTWindow
+	{
+        #region Private Variables
+
+        /// <summary>
+        /// Guard flags: changing, formClosing and loading let handlers tell user edits apart from
+        /// changes the window makes itself while filling controls or shutting down.
+        /// </summary>
+        private bool changing;
+        private bool formClosing;
+        private bool loading;
+
+        private CustomLevelBase currentLevel;
+        private DataTable alertsDataTable;
+        private DataTable linkedLevelsDataTable;
+
+        private CustomLevelCaptionPosition captionPosition;
+        private Brush borderBrush;
+        private Brush defaultCaptionColor;
+        private Brush defaultCaptionBorderColor;
+        private Brush fontBrush;
+
+        private Button btnOk;
+        private Grid gridMain;
+        private Label lblType;
+
+        private Button btnConvertToCustomLevel;
+        private Label lblLeftAbove;
+        private Label lblLeft;
+        private Label lblLeftBelow;
+        private Label lblCenterAbove;
+        private Label lblCenter;
+        private Label lblCenterBelow;
+        private Label lblRightAbove;
+        private Label lblRight;
+        private Label lblRightBelow;
+
+        /// <summary>
+        /// One picker per caption placement, a three by three grid of left, center and right
+        /// against above, on and below the line, each paired with the label of the same name.
+        /// </summary>
+        private EVDELIXColorPicker cpLeftAbove;
+        private EVDELIXColorPicker cpLeft;
+        private EVDELIXColorPicker cpLeftBelow;
+        private EVDELIXColorPicker cpCenterAbove;
+        private EVDELIXColorPicker cpCenter;
+        private EVDELIXColorPicker cpCenterBelow;
+        private EVDELIXColorPicker cpRightAbove;
+        private EVDELIXColorPicker cpRight;
+        private EVDELIXColorPicker cpRightBelow;
+
+        private TextBox tbCaption;
+        private NumericBox tbPrice;
+        private NumericBox tbPriceRangeUpper;
+        private NumericBox tbPriceRangeLower;
+        private Button btnAddAlert;
+        private Button btnRemoveAlert;
+
+        private CheckBox chbValidFrom;
+        private CheckBox chbValidTo;
+
+        private TextBox tbFromDate;
+        private TextBox tbFromHours;
+        private TextBox tbFromMinutes;
+        private TextBox tbFromSeconds;
+        private TextBox tbToDate;
+        private TextBox tbToHours;
+        private TextBox tbToMinutes;
+        private TextBox tbToSeconds;
+
+        private EVDELIXColorPicker pnlLineColor;
+        private ComboBox cbLineStyle;
+        private NumericBox tbLineWidth;
+
+        private TextBox tbLevelID;
+        private ComboBox cbFileName;
+        private CheckBox chbShowInAllWorkspaces;
+
+        private DataGrid dgAlerts;
+        private DataGrid dgLinkedLevels;
+        private Button btnAddLinkedLevel;
+        private Button btnRemoveLinkedLevel;
+        private Label lblLinkedLevels;
+        private Grid gridLinkedLevels;
+
+        private EVDELIXCalendar calFromDate;
+        private EVDELIXCalendar calToDate;
+        /// <summary>
+        /// Holds the calendar popup that is open, so only one date picker is shown at a time.
+        /// </summary>
+        private Popup currentDisplayedCalendar;
+
+        private Button btnTemplates;
+        /// <summary>
+        /// Tracks whether the template buttons are shown; lblArrows sits beside btnTemplates as its
+        /// expand marker.
+        /// </summary>
+        private bool templatesExpanded;
+        private Label lblArrows;
+        private Button btnTemplateSave;
+        private Button btnTemplateLoad;
+
+        private Button btnRemoveLevel;
+
+        /// <summary>
+        /// Result passed to OnFormClosed, so subscribers learn how the window was closed.
+        /// </summary>
+        private CustomLevelWindowResult windowResult;
+
+        private object engine;
+
+        #endregion
+
+        #region Public Variables
+
+        public CustomLevelBase CurrentLevel { get { return currentLevel;}
+            set
+            {
+                // The setter never assigns currentLevel directly; LoadCurrentLevel receives the
+                // new value, so reading CurrentLevel right after setting it reflects whatever that
+                // method stores.
+                LoadCurrentLevel(value);
+            }
+        }
+
+
+        #endregion
+
+        #region Events
+
+        /// <summary>
+        /// Raised with a reason value so listeners can react to the kind of edit instead of
+        /// rereading every property.
+        /// </summary>
+        public delegate void PropertyValueChangedHandler(CustomLevelWindow window, CustomLevelWindowPropertyChangedReason reason);
+        public event PropertyValueChangedHandler OnPropertyValueChanged;
+
+        public delegate void CloseFormHandler(CustomLevelWindow window, CustomLevelWindowResult result);
+        public event CloseFormHandler OnFormClosed;
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+using EVDELIX.Log;
+using EVDELIX.Util;
+
+namespace EVDELIX.Gui.VisualSettings
+{
+    /// <summary>
+    /// Holds no members yet.
+    /// </summary>
+    static class VisualSettingsWindowDesigner
+    {
+    }
+}

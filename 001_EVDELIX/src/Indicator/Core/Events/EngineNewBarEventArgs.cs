@@ -1,0 +1,16 @@
+using EVDELIX.Common;
+
+namespace EVDELIX.Indicator.Core.Events
+{
+    /// <summary>
+    /// Details of a new price bar, with its overall and in-session indexes.
+    /// </summary>
+    class EngineNewBarEventArgs : TimeStampedEventArgs
+    {
+        public int BarIndex { get; private set; }
+
+        public int SessionBarIndex { get; private set; }
+
+        public bool IsInSession { get; private set; }
+    }
+}

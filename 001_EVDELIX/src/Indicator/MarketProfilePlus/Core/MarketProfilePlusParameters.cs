@@ -1,0 +1,224 @@
+using System;
+using System.Linq;
+using System.Xml.Serialization;
+using EVDELIX.Common;
+using EVDELIX.Common.Profile.Statistics;
+using EVDELIX.Common.Profile.Statistics.PocVa;
+using EVDELIX.Core;
+
+namespace EVDELIX.Indicator.MarketProfilePlus.Core
+{
+	internal partial class MarketProfilePlusParameters : EngineParametersBase<MarketProfilePlusEngine>
+	{
+		/// <summary>
+		/// Stored as object but always read back as a string array, which becomes the
+		/// ExcludedProperties of the POC/VA settings created in onDefaultValues.
+		/// </summary>
+		private readonly object pocVaExcluded = new[] { nameof(PocVaStatisticsSettings.CalculationMode) };
+		private int openRangeLength;
+
+		[System.ComponentModel.DataAnnotations.Range(1, int.MaxValue)]
+		public int OpenRangeLength
+		{
+			get => openRangeLength;
+			// Invalid input is dropped without notice, so the old value stays. With TpoLength 30,
+			// 60 and 90 are kept, while 30 and 45 are ignored.
+			set
+			{
+				// No need to run change logic if value is unchanged
+				if (value == this.openRangeLength)
+					return;
+				// Value must be greater than TpoLength
+				if (value <= this.tpoLength)
+					return;
+				// Value must be a multiple of the TpoLength
+				if (value % this.tpoLength != 0)
+					return;
+
+				this.openRangeLength = value;
+				OnPropertyChanged(nameof(IsValid));
+			}
+		}
+
+		private int ibLength;
+
+		[System.ComponentModel.DataAnnotations.Range(1, int.MaxValue)]
+		public int InitialBalanceLength
+		{
+			get => ibLength;
+			set
+			{
+				// No need to run change logic if value is unchanged
+				if (value == ibLength)
+					return;
+
+				ibLength = value;
+				OnPropertyChanged(nameof(IsValid));
+			}
+		}
+
+		private int tpoLength;
+
+		[System.ComponentModel.DataAnnotations.Range(1, int.MaxValue)]
+		public int TpoLength
+		{
+			get => tpoLength;
+			set
+			{
+				// No need to run change logic if value is unchanged
+				if (value == tpoLength)
+					return;
+
+				tpoLength = value;
+
+				// Message the engine that this property has changed.
+				OnPropertyChanged(nameof(IsValid));
+			}
+		}
+
+		private bool includeEmptyToSingles;
+
+		public bool IncludeEmptyToSingles
+		{
+			get => includeEmptyToSingles;
+			set
+			{
+				// No need to run change logic if value is unchanged
+				if (value == includeEmptyToSingles)
+					return;
+
+				includeEmptyToSingles = value;
+
+				// Message the engine that this property has changed.
+				OnPropertyChanged(nameof(IsValid));
+			}
+		}
+
+		private object templatesDirectory;
+
+		public string TemplatesDirectory
+		{
+			get => (string)templatesDirectory;
+			// Null or empty input is ignored, so once set the folder can never be cleared through
+			// this setter.
+			set
+			{
+				if (string.IsNullOrEmpty(value))
+					return;
+				if (!string.Equals(value, (string)templatesDirectory))
+				{
+					templatesDirectory = value;
+					OnPropertyChanged(nameof(IsValid));
+				}
+			}
+		}
+
+		private object sessionSplitMergeTemplate;
+
+		public string SessionSplitMergeTemplate
+		{
+			get => (string)sessionSplitMergeTemplate;
+			set
+			{
+				if (string.IsNullOrEmpty(value))
+					return;
+				if (!string.Equals(value, (string)sessionSplitMergeTemplate))
+				{
+					sessionSplitMergeTemplate = value;
+					OnPropertyChanged(nameof(IsValid));
+				}
+			}
+		}
+
+		private object autoSplitTimes;
+		private object autoSplitTimesString;
+
+		public TimeSpan[] AutoSplitTimes
+		{
+			get => (TimeSpan[])autoSplitTimes;
+			set
+			{
+				// Equals on an array compares references, so a new array with the same times still
+				// counts as a change and raises both notifications.
+				if (value == null)
+					return;
+				else if (value.Equals(autoSplitTimes))
+					return;
+
+				autoSplitTimes = value;
+				// The text form is rebuilt here so that the array and the string always describe
+				// the same times.
+				autoSplitTimesString = GenerateAutoSplitTimesString((TimeSpan[])autoSplitTimes);
+				OnPropertyChanged(nameof(IsValid));
+				OnPropertyChanged(nameof(AutoSplitTimesString));
+			}
+		}
+
+		public string AutoSplitTimesString
+		{
+			get => (string)autoSplitTimesString;
+			// A null value is treated as empty text.
+			set
+			{
+				value = value ?? "";
+				if (string.Equals(value, (string)autoSplitTimesString))
+					return;
+
+				autoSplitTimesString = value;
+				// After parsing, the text is rebuilt from the result, so the stored string is the
+				// normalized form of what was parsed, not the raw input.
+				autoSplitTimes = ParseAutoSplitTimesString((string)autoSplitTimesString);
+				autoSplitTimesString = GenerateAutoSplitTimesString((TimeSpan[])autoSplitTimes);
+
+				OnPropertyChanged(nameof(AutoSplitTimesString));
+				OnPropertyChanged(nameof(IsValid));
+			}
+		}
+
+		private object pocVaSettings;
+
+		public PocVaStatisticsSettings PocVaSettings => (PocVaStatisticsSettings)pocVaSettings;
+
+		public MarketProfilePlusParameters() : this(Product.MarketProfilePlus)
+		{
+		}
+
+		/// <summary>
+		/// Frees the POC/VA settings before the base cleanup and clears the references so they are
+		/// not used after release.
+		/// </summary>
+		internal override void Free()
+		{
+			Disposer.FreeObject<PocVaStatisticsSettings>((PocVaStatisticsSettings)pocVaSettings, null);
+			pocVaSettings = null;
+			autoSplitTimes = null;
+			base.Free();
+		}
+
+		protected override void onDefaultValues()
+		{
+			base.onDefaultValues();
+			this.HistoricalDataSource = HistoricalDataSource.OneMinuteData;
+			this.pocVaSettings = new PocVaStatisticsSettings()
+			{
+				ExcludedProperties = (string[])pocVaExcluded,
+				CalculationMode =
+					PocVaStatisticsMode.Poc
+					| PocVaStatisticsMode.Mean
+					| PocVaStatisticsMode.VaMean
+					| PocVaStatisticsMode.Va1
+					| PocVaStatisticsMode.Va2
+			};
+		}
+
+		private string GenerateAutoSplitTimesString(TimeSpan[] values)
+		{
+			if (values == null || values.Length == 0)
+				return "";
+
+			// Each time uses the default TimeSpan format, so two splits become
+			// "09:30:00,14:00:00".
+			return string.Join(",", values.Select(x => x.ToString()).ToArray());
+		}
+	}
+}

@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using NinjaTrader.NinjaScript;
+
+using Glib = Sharp4NT8.Lib.GlobalLib;
+using Prm = EVDELIX.Indicator.PriceAction.Core.PriceActionParameters;
+
+using EVDELIX.Common;
+using EVDELIX.Common.Data;
+using EVDELIX.Common.Data.Instrument;
+using EVDELIX.Common.Features;
+using EVDELIX.Common.Profile;
+using EVDELIX.Common.Profile.Statistics.PocVa;
+using EVDELIX.Core;
+using EVDELIX.Core.Session;
+using EVDELIX.Extensions;
+using EVDELIX.Indicator.PriceAction.Classes;
+using EVDELIX.Indicator.PriceAction.Events;
+
+namespace EVDELIX.Indicator.PriceAction.Core
+{
+    internal partial class PriceActionEngine : EngineBase<PriceActionParameters>
+    {
+
+        #region Properties
+
+        public Dictionary<Direction, GapFibo> ActiveGap2Fibo => currentGap2Fibo;
+        public Dictionary<Direction, PivotFibo> ActivePivotFibo => currentPivotFibo;
+        public VolumeProfile Volumes => (VolumeProfile)volumeProfile;
+
+        #endregion
+        #region Methods
+
+        /// <summary>
+        /// Releases every collection and the profile, then clears all references before the base
+        /// class frees its own state.
+        /// </summary>
+        internal override void Free()
+        {
+            Disposer.FreeCollection<Gap>(allGaps, null);
+            Disposer.FreeCollection<InitialBalance>(allIbs, null);
+            Disposer.FreeCollection<Pivot>(allPivots, null);
+            Disposer.FreeCollection<Gap>(activeGaps, null);
+            Disposer.FreeCollection<Pivot>(activePivots, null);
+            Disposer.FreeCollection<Pivot>(closedPivots, null);
+
+            Disposer.FreeCollection<KeyValuePair<Direction, GapFibo>>(currentGapFibo, null);
+            Disposer.FreeCollection<KeyValuePair<Direction, GapFibo>>(currentGap2Fibo, null);
+            Disposer.FreeCollection<KeyValuePair<Direction, PivotFibo>>(currentPivotFibo, null);
+
+            Disposer.FreeObject<VolumeProfile>((VolumeProfile)volumeProfile, ReleaseVolumeProfile);
+
+            allGaps = null;
+            allIbs = null;
+            allPivots = null;
+            activeGaps = null;
+            activePivots = null;
+            closedPivots = null;
+            
+            currentGap = null;
+            currentIb = null;
+            currentPivotL = null;
+            currentPivotH = null;
+
+            currentGapFibo = null;
+            currentGap2Fibo = null;
+            currentPivotFibo = null;
+
+            volumeProfile = null;
+
+            base.Free();
+        }
+
+        #region Startup Methods
+
+        /// <summary>
+        /// The engine is valid only while the pivot, gap and initial balance collections exist,
+        /// that is, until Free sets them to null.
+        /// </summary>
+        protected override Boolean onIsValid() =>
+            base.onIsValid() && (allPivots != null && allGaps != null && allIbs != null);
+
+        protected override Boolean onStart()
+        {
+            if (!base.onStart())
+                return false;
+
+            // The profile is built only once; on a restart the existing one is kept and only reset
+            // by Clear.
+            if (this.volumeProfile == null)
+            {
+                VolumeProfile profile = new VolumeProfile(this, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo);
+                profile.IsActive = true;
+                profile.UpdateOnTick = Settings.UpdateProfileOnTick;
+                this.volumeProfile = profile;
+
+                ((VolumeProfile)this.volumeProfile).AddStatistics(new PocVaStatistics((VolumeProfile)this.volumeProfile, Parameters.StatisticsSettings, VolumeProfileDataType.Total), false);
+                ((VolumeProfile)this.volumeProfile).Recalculated += this.OnVolumeProfileRecalculatedHandler;
+            }
+
+            // Clear runs after the profile exists so its Reset also applies on the first start.
+            Clear();
+
+            return true;
+        }
+
+        #endregion
+
+        protected override void onStop()
+        {
+            Clear();
+            base.onStop();
+        }
+
+        protected override void onStateTransition()
+        {
+            base.onStateTransition();
+
+            // After the state transition the profile always recalculates on every tick, overriding
+            // Settings.UpdateProfileOnTick chosen at start.
+            if (volumeProfile != null)
+                ((VolumeProfile)volumeProfile).UpdateOnTick = true;
+        }
+
+        /// <summary>
+        /// Clear empties the collections but keeps them allocated, so onIsValid stays true; Free is
+        /// what nulls them.
+        /// </summary>
+        private void Clear()
+        {
+            currentGap = null;
+            currentPivotH = null;
+            currentPivotL = null;
+            currentIb = null;
+
+            // The dictionaries are expected to hold a key for every Direction value, since they
+            // are indexed directly here.
+            foreach (Direction key in Enum.GetValues(typeof(Direction)))
+            {
+                Disposer.FreeObject<GapFibo>(currentGapFibo[key], null);
+                Disposer.FreeObject<GapFibo>(currentGap2Fibo[key], null);
+                Disposer.FreeObject<PivotFibo>(currentPivotFibo[key], null);
+
+                currentGapFibo[key] = null;
+                currentGap2Fibo[key] = null;
+                currentPivotFibo[key] = null;
+            }
+
+            Disposer.FreeCollection<Gap>(allGaps, null);
+            Disposer.FreeCollection<InitialBalance>(allIbs, null);
+            Disposer.FreeCollection<Pivot>(allPivots, null);
+            Disposer.FreeCollection<Gap>(activeGaps, null);
+            Disposer.FreeCollection<Pivot>(activePivots, null);
+            Disposer.FreeCollection<Pivot>(closedPivots, null);
+
+            if (volumeProfile != null)
+                ((VolumeProfile)volumeProfile).Reset();
+        }
+
+        protected override void onProcessTick(Tick tick)
+        {
+            base.onProcessTick(tick);
+
+            DistributeTick(tick);
+
+            // Detection reads LastTick after DistributeTick has run, so the order of these calls
+            // must stay.
+            CheckForGap(LastTick);
+            CheckForIb(LastTick);
+            CheckForPivot(LastTick);
+        }
+
+        protected override void onNewSession(Tick tick, SessionTimes sessionData)
+        {
+            base.onNewSession(tick, sessionData);
+
+            _WriteDebugAndPrint((String)Glib.Constants.LoadStrings.GetString(Glib.Constants.LoadStrings.Type.Engine_NewSessionStart), FeatureDetail.EnterExit, PrintTo.OutputTab1);
+
+            sessionStartBar = tick.BarIndex;
+
+            // The previous session's initial balance is marked completed before its reference is
+            // dropped below.
+            if (currentIb != null)
+                ((InitialBalance)currentIb).IsCompleted = true;
+
+            // Only entries still open (EndBar below zero) are closed, at their last bar, so
+            // entries already ended keep their own end bar.
+            for (Int32 i = activeGaps.Count - 1; i >= 0; i--)
+            {
+                if (activeGaps[i].EndBar >= 0)
+                    continue;
+
+                activeGaps[i].EndBar = activeGaps[i].LastBar;
+            }
+
+            for (Int32 i = activePivots.Count - 1; i >= 0; i--)
+            {
+                if (activePivots[i].EndBar >= 0)
+                    continue;
+
+                activePivots[i].EndBar = activePivots[i].LastBar;
+            }
+
+            currentGap = null;
+            currentIb = null;
+            currentPivotL = null;
+            currentPivotH = null;
+
+            // Each session gets fresh pivot Fibonacci objects per direction; the old ones are
+            // freed first and listeners get a Changed event for the new one before handlers are
+            // attached, so that first notice does not come from the object itself.
+            foreach (Direction key in Enum.GetValues(typeof(Direction)))
+            {
+                Disposer.FreeObject<PivotFibo>(currentPivotFibo[key], null);
+                currentPivotFibo[key] = new PivotFibo(key, Parameters.IbLevelsKeys, this);
+                callPivotFiboChangedEvent(new PivotFiboEventArgs(currentPivotFibo[key]));
+                currentPivotFibo[key].Changed += callPivotFiboChangedEvent;
+                currentPivotFibo[key].Ended += callPivotFiboEndedEvent;
+            }
+
+            // The profile is restarted at the session's start time before the initial balance
+            // times are computed for the new session.
+            if (volumeProfile != null)
+                ((VolumeProfile)volumeProfile).SessionStart(sessionData.Start);
+
+            CalculateIbTimes(sessionData);
+
+            _WriteDebugAndPrint((String)Glib.Constants.LoadStrings.GetString(Glib.Constants.LoadStrings.Type.Engine_NewSessionEnd), FeatureDetail.EnterExit, PrintTo.OutputTab1);
+        }
+
+        protected override void onCloseSession()
+        {
+            base.onCloseSession();
+
+            _WriteDebugAndPrint((String)Glib.Constants.LoadStrings.GetString(Glib.Constants.LoadStrings.Type.Engine_Calculating), FeatureDetail.EnterExit, PrintTo.OutputTab1);
+
+            // Flipping UpdateOnTick to true and straight back makes the profile recalculate once
+            // at session close, then keeps the configured per-tick setting for the next session.
+            if (Settings.UpdateProfileOnSessionClose && volumeProfile != null)
+            {
+                ((VolumeProfile)volumeProfile).UpdateOnTick = true;
+                ((VolumeProfile)volumeProfile).UpdateOnTick = Settings.UpdateProfileOnTick;
+            }
+
+            _WriteDebugAndPrint((String)Glib.Constants.LoadStrings.GetString(Glib.Constants.LoadStrings.Type.Engine_Totalities), FeatureDetail.EnterExit, PrintTo.OutputTab1);
+        }
+
+        protected override void onNewBar(Tick tick)
+        {
+            base.onNewBar(tick);
+
+            activeGaps.ForEach(vGa => vGa.UpdateHeight());
+
+            // Current pivots are completed on the new bar, so a pivot only grows within the bar
+            // that created it.
+            if (currentPivotL != null)
+                ((Pivot)currentPivotL).IsCompleted = true;
+            if (currentPivotH != null)
+                ((Pivot)currentPivotH).IsCompleted = true;
+
+            // Pivots closed during the finished bar are reported together, then the list is
+            // emptied so each is reported only once.
+            callPivotsClosedEvent(closedPivots.ToArray());
+
+            closedPivots.Clear();
+
+            currentGap = null;
+            currentPivotL = null;
+            currentPivotH = null;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,23 @@
+using EVDELIX.Resources;
+using System;
+using NinjaTrader.Cbi;
+using NinjaTrader.Data;
+using EVDELIX.Wrapper;
+using EVDELIX.Common;
+using EVDELIX.Database;
+using EVDELIX.Trading;
+using EVDELIX.Machine;
+using EVDELIX.Indicator.PriceAction.Classes;
+
+namespace EVDELIX.Indicator.PriceAction.Events
+{
+    /// <summary>
+    /// Event data for a pivot being found, with its type and price fixed at creation.
+    /// </summary>
+    internal class PivotEventArgs : TimeStampedEventArgs
+    {
+        public Pivot Source { get; private set; }
+        public PivotType Type { get; private set; }
+        public double Price { get; private set; }
+    }
+}

@@ -1,0 +1,23 @@
+using EVDELIX.Resources;
+using NinjaTrader.Cbi;
+using NinjaTrader.Data;
+using EVDELIX.Wrapper;
+using EVDELIX.Common;
+using EVDELIX.Database;
+using EVDELIX.Trading;
+using EVDELIX.Machine;
+using EVDELIX.Indicator.PriceAction.Classes;
+
+namespace EVDELIX.Indicator.PriceAction.Events
+{
+    /// <summary>
+    /// Event data for one or more pivots being closed at once.
+    /// </summary>
+    internal class PivotsCloseEventArgs : TimeStampedEventArgs
+    {
+        /// <summary>
+        /// Array of every pivot this event closes; handlers should allow for an empty array.
+        /// </summary>
+        public Pivot[] Pivots { get; private set; }
+    }
+}

@@ -1,0 +1,252 @@
+using System;
+using EVDELIX.Core.Render;
+using EVDELIX.Common;
+using EVDELIX.Common.ComponentModel;
+using EVDELIX.Indicator.VolumeProfiles.Core;
+using EVDELIX.Indicator.VolumeProfiles.Render;
+using EVDELIX.Core.UserInterface;
+using NinjaTrader.Gui.Tools;
+using EVDELIX.Core.ComponentModel;
+using Com = EVDELIX.Common.CommandLine;
+using NinjaTrader.Gui;
+
+using Color = System.Windows.Media.Color;
+using Brush = System.Windows.Media.Brush;
+using SolidColorBrush = System.Windows.Media.SolidColorBrush;
+using EVDELIX.Common.Profile;
+
+namespace EVDELIX.Indicator.VolumeProfiles.Render
+{
+    internal partial class VolumeProfilesRenderer : RendererBase
+        <VolumeProfilesEngine, VolumeProfilesRendererParameters>
+    {
+
+        #region [Protected methods]
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected override void onMenuClicked(NTMenuItem sender)
+        {
+            // Clicks with no sender or no tag are ignored, since the tag is what selects the
+            // action.
+            if (sender == null)
+                return;
+
+            if (sender.Tag == null)
+                return;
+
+            string menuItemTag = (sender.Tag as string);
+
+            switch (menuItemTag)
+            {
+                case "ManualProfileCreate":
+                    {
+                        // This only switches into create mode. The profile itself is drawn by
+                        // later chart input.
+                        ChangeManualProfileMode(ManualProfileMode.Create);
+                        break;
+                    }
+                case "ManualProfileDelete":
+                    {
+                        // Each manual profile is disposed before the list is cleared, because the
+                        // list holds the only references this method can reach. Clearing first
+                        // would leave them undisposed. Disposing while iterating is fine since the
+                        // collection itself is not changed until after the loop.
+                        foreach (var profile in Engine.ManualProfiles)
+                        {
+                            profile.Dispose();
+                        }
+
+                        Engine.ManualProfiles.Clear();
+                        break;
+                    }
+                case "ShowSessionProfiles":
+                    {
+                        // Checkable items pass their new checked state straight through, so the
+                        // menu and the parameter stay in step.
+                        Parameters.ShowSessionProfiles = sender.IsChecked;
+                        break;
+                    }
+                case "ShowCompositeProfiles":
+                    {
+                        Parameters.ShowCompositeProfiles = sender.IsChecked;
+                        break;
+                    }
+                case "ShowManualProfiles":
+                    {
+                        Parameters.ShowManualProfiles = sender.IsChecked;
+                        break;
+                    }
+                case "ShowDevelopingProfile":
+                    {
+                        Parameters.ShowDevelopingProfile = sender.IsChecked;
+                        break;
+                    }
+                case "ShowProfileToolbar":
+                    {
+                        Parameters.ShowProfileToolbar = sender.IsChecked;
+                        break;
+                    }
+                case "ExtendVolumeArea":
+                    {
+                        // Extended is only written while the volume area is shown. If the area is
+                        // hidden, the click changes nothing on the shared settings.
+                        if (Parameters.ProfileSettings.ShowVolumeArea)
+                            Parameters.ProfileSettings.VolumeArea.Extended = sender.IsChecked;
+
+                        // Manual profiles keep their own settings, so the same menu toggle is
+                        // pushed to each of them. A profile whose volume area is hidden is skipped
+                        // and keeps its previous Extended value.
+                        foreach (var profile in manualProfileSettings.Values)
+                        {
+                            if (!profile.ShowVolumeArea)
+                                continue;
+
+                            profile.VolumeArea.Extended = sender.IsChecked;
+                        }
+                        break;
+                    }
+                case "ExtendPoc":
+                    {
+                        // Same rule as the volume area: the shared POC and each manual profile's
+                        // POC only follow the toggle where the POC is shown.
+                        if (Parameters.ProfileSettings.ShowPoc)
+                            Parameters.ProfileSettings.Poc.Extended = sender.IsChecked;
+
+                        foreach (var profile in manualProfileSettings.Values)
+                        {
+                            if (!profile.ShowPoc)
+                                continue;
+
+                            profile.Poc.Extended = sender.IsChecked;
+                        }
+                        break;
+                    }
+                case "ExtendVolumeNodes":
+                    {
+                        // Volume nodes follow the same rule. Hidden nodes keep their previous
+                        // Extended value.
+                        if (Parameters.ProfileSettings.ShowVolumeNodes)
+                            Parameters.ProfileSettings.VolumeNodes.Extended = sender.IsChecked;
+
+                        foreach (var profile in manualProfileSettings.Values)
+                        {
+                            if (!profile.ShowVolumeNodes)
+                                continue;
+
+                            profile.VolumeNodes.Extended = sender.IsChecked;
+                        }
+                        break;
+                    }
+                case "ShowVolumeNodesLabels":
+                    {
+                        // Labels are only switched while volume nodes are shown. Otherwise the
+                        // click leaves ShowLabels unchanged.
+                        if (Parameters.ProfileSettings.ShowVolumeNodes)
+                            Parameters.ProfileSettings.VolumeNodes.ShowLabels = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowPoc":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowPoc = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowValueArea":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowValueArea = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowVwap":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowVwap = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowNakedPoc":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowNakedPoc = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowHighVolumeNodes":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowHighVolumeNodes = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowLowVolumeNodes":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowLowVolumeNodes = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowStatistics":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowStatistics = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowPriceLabels":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowPriceLabels = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowVolumeLabels":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowVolumeLabels = sender.IsChecked;
+                        break;
+                    }
+                case "PVCS_ShowSessionRange":
+                    {
+                        Parameters.PriceVolumeChartsSettings.ShowSessionRange = sender.IsChecked;
+                        break;
+                    }
+            }
+
+            // The prefix checks run after the switch and are independent of it. None of the switch
+            // tags carries one of these prefixes, so one click sets at most one value. The rest of
+            // the tag after the prefix must be an integer: int.Parse throws on anything else, for
+            // example "PVDM_3" gives display mode 3. The integer is cast to the enum without a
+            // range check, so an unlisted number is stored as is.
+            if (menuItemTag.StartsWith("PVDM_"))
+            {
+                int displayMode = int.Parse(menuItemTag.Replace("PVDM_", ""));
+
+                Parameters.PriceVolumeChartsSettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
+            }
+
+            if (menuItemTag.StartsWith("PVHP_DisplayMode_"))
+            {
+                int displayMode = int.Parse(menuItemTag.Replace("PVHP_DisplayMode_", ""));
+
+                Parameters.StrategyDevelopingProfileSettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
+            }
+
+            if (menuItemTag.StartsWith("NLI_"))
+            {
+                int displayMode = int.Parse(menuItemTag.Replace("NLI_DisplayMode_", ""));
+
+                Parameters.PriceVolumeChartsSettings.NakedLinesDisplayMode
+                    = (NakedLinesDisplayMode)displayMode;
+            }
+
+            if (menuItemTag.StartsWith("VNDM_DisplayMode_"))
+            {
+                int displayMode = int.Parse(menuItemTag.Replace("VNDM_DisplayMode_", ""));
+
+                Parameters.StrategyDevelopingProfileSettings
+                    .VolumeNodesDisplayMode = (VolumeNodesDisplayMode)displayMode;
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected override void onRegisterAllHotKeys()
+        {
+            // Registers the base hotkeys first, then binds the manual profile hotkey to the same
+            // "ManualProfileCreate" tag that onMenuClicked handles, so the hotkey and the menu
+            // item start the same action.
+            hotKeyRegister();
+
+            HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this,
+                "ManualProfileCreate", "ConfigSettings_PVProfilesPage_CreateProfileManually",
+                Parameters.ManualProfileHotKeyToolTip, null);
+        }
+
+        #endregion
+
+    }
+}
