@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 using EVDELIX.Util.Converter;
-using EVDELIX.Util.Helper;
 
 namespace EVDELIX.Common {
     /// <summary>

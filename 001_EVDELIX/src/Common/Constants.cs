@@ -1,4 +1,3 @@
-using EVDELIX.Properties;
 using NinjaTrader.Core;
 
 namespace EVDELIX.Common {
@@ -25,7 +24,7 @@ namespace EVDELIX.Common {
         /// Every path below joins plain strings with a trailing slash, so each folder constant must
         /// keep its final slash for file names to be appended directly.
         /// </summary>
-        public static string Path_Root = Globals.UserDataDir + "SyroVex/";
+        public static string Path_Root = NinjaTrader.Core.Globals.UserDataDir + "SyroVex/";
 
         /// <summary>
         /// Static fields run in text order, so Path_Root must stay above every field that uses it,

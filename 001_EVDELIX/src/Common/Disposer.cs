@@ -1,4 +1,3 @@
-using EVDELIX.Features;
 using NinjaTrader.NinjaScript;
 using System;
 using System.Collections.Generic;

@@ -135,4 +135,85 @@ namespace EVDELIX.Common
         [Data("<=")]
         SmallerThanOrEqual,
     }
+
+    /// <summary>
+    /// The data series an engine offers: per-bar volumes and deltas, and session profile values.
+    /// </summary>
+    [TypeConverter(typeof(EnumDataConverter))]
+    public enum DataSeriesType
+    {
+        [Data("None")] None,
+        [Data("Delta")] Delta,
+        [Data("Cumulative delta")] CumulativeDelta,
+        [Data("Bid volume")] BidVolume,
+        [Data("Ask volume")] AskVolume,
+        [Data("Total volume")] TotalVolume,
+        [Data("Cumulative volume")] CumulativeVolume,
+        [Data("Momentum signal")] MomentumSignal,
+        [Data("POC")] Poc,
+        [Data("VA1 low")] Va1Low,
+        [Data("VA1 high")] Va1High,
+        [Data("VA2 low")] Va2Low,
+        [Data("VA2 high")] Va2High,
+        [Data("VA mean")] VaMean,
+        [Data("Mean")] Mean,
+        [Data("Last POC")] LastPoc,
+        [Data("Last VA1 low")] LastVa1Low,
+        [Data("Last VA1 high")] LastVa1High,
+        [Data("Last VA2 low")] LastVa2Low,
+        [Data("Last VA2 high")] LastVa2High,
+        [Data("Last VA mean")] LastVaMean,
+        [Data("Last mean")] LastMean,
+        [Data("Session open")] SessionOpen,
+        [Data("Session high")] SessionHigh,
+        [Data("Session low")] SessionLow,
+        [Data("Open range high")] OpenRangeHigh,
+        [Data("Open range low")] OpenRangeLow,
+    }
+
+    /// <summary>
+    /// Direction of a gap or pivot.
+    /// </summary>
+    [TypeConverter(typeof(EnumDataConverter))]
+    public enum Direction
+    {
+        [Data("Up")] Up,
+        [Data("Down")] Down,
+    }
+
+    /// <summary>
+    /// Which value of a session is meant: the developing one or the last completed one.
+    /// </summary>
+    [TypeConverter(typeof(EnumDataConverter))]
+    public enum ValueVariant
+    {
+        [Data("Current")] Current,
+        [Data("Last")] Last,
+    }
+
+    /// <summary>
+    /// Severity of a notification.
+    /// </summary>
+    public enum NotificationType
+    {
+        Alert,
+        Information,
+        Warning,
+        Error,
+    }
+
+    /// <summary>
+    /// What a notification reports.
+    /// </summary>
+    public enum NotificationCode
+    {
+        NoCode,
+        NoDataAvailable,
+        GeneralError,
+    }
+
+    /// <summary>
+    /// How a data source is released once its time is due.
+    /// </summary>
+    internal delegate void LateReleaseMethod();
 }

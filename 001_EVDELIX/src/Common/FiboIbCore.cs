@@ -8,6 +8,9 @@ using EVDELIX.Util;
 
 namespace EVDELIX.Common
 {
+    internal delegate void FiboIbCoreChangeEventHandler(FiboIbCore fiboIbCore);
+    internal delegate void FiboIbLevelsChangeEventHandler();
+
     internal class FiboIbCore : BasicObjectBase
     {
         private object locker = new object();

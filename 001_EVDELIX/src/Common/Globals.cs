@@ -10,8 +10,6 @@ using EVDELIX.Common.CustomLevel;
 using EVDELIX.Core.License;
 using EVDELIX.Core.Render;
 using EVDELIX.Drawing;
-using EVDELIX.Indicators;
-using EVDELIX.MarketAnalyzerColumn;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
 using NinjaTrader.Core;

@@ -1,5 +1,7 @@
 namespace EVDELIX.Common
 {
+    internal delegate void OnSecondTimerHandler(OneSecondTimerEventArgs e);
+
     using System;
     using System.Timers;
     using EVDELIX.Util;

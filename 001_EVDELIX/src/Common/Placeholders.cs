@@ -1,7 +1,4 @@
-using EVDELIX.Common.Core;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Common.Types;
-using EVDELIX.UI;
 
 namespace EVDELIX.Common
 {

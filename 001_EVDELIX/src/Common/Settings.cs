@@ -5,10 +5,11 @@ using System.Threading;
 using System.Xml.Serialization; 
 using NinjaTrader.Cbi;
 using EVDELIX.Util;
-using EVDELIX.Features;
 
 namespace EVDELIX.Common
 { 
+    public delegate void SettingsLoaded();
+
     [XmlType("Settings")]
     public class Settings : CopyableObjectBase
     {

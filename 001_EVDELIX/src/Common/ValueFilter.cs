@@ -7,19 +7,6 @@ using System.Xml.Serialization;
 
 namespace EVDELIX.Common
 {
-    public enum ValueFilterMode
-    {
-        None,
-        [Label(">")]
-        LargerThan,
-        [Label(">=")]
-        LargerThanOrEqual,
-        [Label("<")]
-        SmallerThan,
-        [Label("<=")]
-        SmallerThanOrEqual
-    }
-
     [XmlType("ValueFilter")]
     public class ValueFilter : ConfigurableCopyableObjectBase
     {

@@ -1,11 +1,12 @@
 namespace EVDELIX.Core
 {
+    internal delegate string ChartLabelChangeHandler(string template);
+
     using System;
     using System.ComponentModel.DataAnnotations;
     using EVDELIX.Common;
-    using EVDELIX.Common.Features;
+    using static EVDELIX.Common.Features;
     using EVDELIX.Core.Session;
-    using EVDELIX.Util.Logger;
     using EVDELIX.Util.Extensions;
 
     using NinjaTrader.NinjaScript;

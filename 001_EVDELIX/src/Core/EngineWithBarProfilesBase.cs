@@ -2,7 +2,7 @@ using NinjaTrader.NinjaScript;
 using System.Collections.Generic;
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Features;
+using static EVDELIX.Common.Features;
 
 namespace EVDELIX.Core
 {

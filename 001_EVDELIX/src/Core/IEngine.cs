@@ -8,6 +8,15 @@ using EVDELIX.Core.Session;
 
 namespace EVDELIX.Core
 {
+    internal delegate void NotificationHandler(Notification notification);
+    internal delegate void EngineNewBarEventHandler(EVDELIX.Indicator.Core.Events.EngineNewBarEventArgs e);
+    internal delegate void EngineCloseBarEventHandler();
+    internal delegate void EngineNewSessionEventHandler();
+    internal delegate void EngineSessionStartedEventHandler();
+    internal delegate void EngineCloseSessionEventHandler();
+    internal delegate void EngineLicenseCheckEventHandler();
+    internal delegate void EngineDataProcessedEventHandler(Tick tick, bool isInSession);
+
     /// <summary>
     /// Central calculation engine: processes ticks, tracks bars and sessions, raises events and
     /// owns the data series.

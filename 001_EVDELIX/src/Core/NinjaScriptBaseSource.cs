@@ -9,10 +9,9 @@ namespace EVDELIX.Core
     using NinjaTrader.Data;
     using EVDELIX.Common;
     using EVDELIX.Common.Data;
-    using EVDELIX.Common.Features;
+    using static EVDELIX.Common.Features;
     using EVDELIX.Core.MarketAnalyzer;
     using EVDELIX.Core.Indicator;
-    using EVDELIX.Core.Data;
     using EVDELIX.Core.Render;
     using EVDELIX.Util;
     using EVDELIX.Util.Extensions;

@@ -3,7 +3,7 @@ namespace EVDELIX.Drawing
     using System;
 
     using EVDELIX.Common;
-    using EVDELIX.Common.Features;
+    using static EVDELIX.Common.Features;
     using EVDELIX.Core.Render;
 
     using NinjaTrader.NinjaScript;

@@ -11,7 +11,6 @@ using EVDELIX.Util.Extensions;
 using SharpDX;
 using SharpDX.Direct2D1;
 using SharpDX.DirectWrite;
-using SharpDX.Windows;
 
 
 
@@ -574,7 +573,7 @@ namespace EVDELIX.Drawing
 
             // A new stroke style is created for every call and disposed in the finally block, so
             // nothing created here outlives the call even if the draw throws.
-            StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties() { DashStyle = style.ToDxDashStyle() });
+            StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties() { DashStyle = style.ToDxDashStyle() });
             try
             {
                 // The background brush is stroked first with the same width and style, then the
@@ -656,7 +655,7 @@ namespace EVDELIX.Drawing
             {
                 // Triangle caps and miter-or-bevel joins apply only to rectangle borders; other
                 // shapes use the default stroke properties apart from dash style.
-                StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties()
+                StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties()
                 {
                     DashStyle = style.ToDxDashStyle(),
                     DashCap = CapStyle.Triangle,
@@ -775,7 +774,7 @@ namespace EVDELIX.Drawing
             // no effect.
             if (!fill)
             {
-                StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties() { DashStyle = style.ToDxDashStyle() });
+                StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties() { DashStyle = style.ToDxDashStyle() });
                 try
                 {
                     if (brushClear != null)
@@ -853,7 +852,7 @@ namespace EVDELIX.Drawing
 
             if (!fill)
             {
-                StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties() { DashStyle = style.ToDxDashStyle() });
+                StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties() { DashStyle = style.ToDxDashStyle() });
                 try
                 {
                     if (brushClear != null)
@@ -927,7 +926,7 @@ namespace EVDELIX.Drawing
                 return null;
 
             // The returned PathGeometry is owned by the caller, who must dispose it.
-            PathGeometry geometry = new PathGeometry(Globals.D2DFactory);
+            PathGeometry geometry = new PathGeometry(NinjaTrader.Core.Globals.D2DFactory);
             using (GeometrySink sink = geometry.Open())
             {
                 // The first point starts the figure and is passed again to AddLines, so it is
@@ -986,7 +985,7 @@ namespace EVDELIX.Drawing
 
             // The layout is disposed as soon as the metrics are read; the result is a copied
             // value.
-            using (TextLayout layout = new TextLayout(Globals.DirectWriteFactory, (string)text, (TextFormat)font, areaWidth, areaHeight))
+            using (TextLayout layout = new TextLayout(NinjaTrader.Core.Globals.DirectWriteFactory, (string)text, (TextFormat)font, areaWidth, areaHeight))
             {
                 if (layout == null)
                     return Size2F.Zero;
@@ -1043,7 +1042,7 @@ namespace EVDELIX.Drawing
             if ((brush as DisposeBase).IsDisposed)
                 return;
 
-            using (TextLayout layout = new TextLayout(Globals.DirectWriteFactory, (string)text, (TextFormat)font, size.Width, size.Height))
+            using (TextLayout layout = new TextLayout(NinjaTrader.Core.Globals.DirectWriteFactory, (string)text, (TextFormat)font, size.Width, size.Height))
             {
                 if (layout == null)
                     return;

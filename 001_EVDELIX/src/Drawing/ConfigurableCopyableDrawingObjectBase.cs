@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using EVDELIX.Common;
 using EVDELIX.Drawing;
-using EVDELIX.Util.Painter;
 
 namespace EVDELIX.Drawing
 {

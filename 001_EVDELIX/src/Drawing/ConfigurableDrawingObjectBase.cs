@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 
 using EVDELIX.Common;
 using EVDELIX.Util.Converter;
-using EVDELIX.Util.Painter;
 
 namespace EVDELIX.Drawing
 {

@@ -1,7 +1,6 @@
 using System;
 using EVDELIX.Common;
 using EVDELIX.Drawing;
-using EVDELIX.Util.Painter;
 
 namespace EVDELIX.Drawing
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using EVDELIX.Common;
-using EVDELIX.Core.Chart;
 using EVDELIX.Core.Indicator;
 using EVDELIX.Util.Extensions;
 using NinjaTrader.Gui.NinjaScript;

@@ -1,8 +1,5 @@
 using EVDELIX.Common.Condition;
-using EVDELIX.Common.Dpi;
 using EVDELIX.Core;
-using EVDELIX.Core.Implementation;
-using EVDELIX.Util.Item;
 using NinjaTrader.Cbi;
 using NinjaTrader.NinjaScript;
 using System.Collections.Generic;

@@ -20,7 +20,7 @@ namespace EVDELIX.Util {
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string GetActiveWorkspaceName() {
-      return Globals.ActiveWorkspace;
+      return NinjaTrader.Core.Globals.ActiveWorkspace;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -40,7 +40,7 @@ namespace EVDELIX.Util {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string GetSharedServiceEmailAddress() {
-      foreach (ShareService ss in Globals.GeneralOptions.ShareServices) {
+      foreach (ShareService ss in NinjaTrader.Core.Globals.GeneralOptions.ShareServices) {
         // Only a configured, default Gmail share service counts; the first one found wins.
         if (ss.GetType().FullName != "NinjaTrader.NinjaScript.ShareServices.GmailShareService") continue;
         if (!ss.IsConfigured) continue;

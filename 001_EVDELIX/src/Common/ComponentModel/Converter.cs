@@ -6,7 +6,6 @@ namespace EVDELIX.Common.ComponentModel
     using System.Linq;
     using System.Windows;
     using System.Windows.Data;
-    using EVDELIX.Core.DataCommunication;
     using EVDELIX.Core.License;
 
     internal static class Converter

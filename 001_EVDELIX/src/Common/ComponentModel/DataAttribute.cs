@@ -25,6 +25,10 @@ namespace EVDELIX.Common.ComponentModel
             set { this.value = value; }
         }
 
+        public DataAttribute(string label) : this(label, null)
+        {
+        }
+
         public DataAttribute(string label, double? value)
         {
             this.label = label;

@@ -45,9 +45,9 @@ namespace EVDELIX.Common.ComponentModel
             set { this.extendedType = value; }
         }
 
-        public VisualSettingsAttribute(bool displayProperty)
+        public VisualSettingsAttribute(bool hideInChart)
         {
-            this.displayProperty = displayProperty;
+            this.displayProperty = hideInChart;
             // Every attribute starts on the general tab; a TabName set in the attribute usage runs
             // after the constructor and replaces it.
             this.tabName = Constants.GeneralTabName;
@@ -61,6 +61,11 @@ namespace EVDELIX.Common.ComponentModel
         /// </summary>
         public VisualSettingsAttribute() : this(true)
         {
+        }
+
+        public VisualSettingsAttribute(VisualSettingsExtendedType extendedType) : this(true)
+        {
+            this.ExtendedType = extendedType;
         }
     }
 }

@@ -10,7 +10,6 @@ using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;
 using NinjaTrader.Gui.SuperDom;
 using NinjaTrader.NinjaScript.DrawingTools;
-using EVDELIX.Common.Visitability;
 using EVDELIX.Common.Condition;
 
 #endregion

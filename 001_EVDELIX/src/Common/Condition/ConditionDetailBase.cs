@@ -14,7 +14,6 @@ using NinjaTrader.Gui.SuperDom;
 using System.Windows.Media;
 using NinjaTrader.NinjaScript.DrawingTools;
 using EVDELIX.Common.Condition;
-using EVDELIX.Common.Visitability;
 #endregion
 
 using NinjaTrader.NinjaScript;

@@ -10,7 +10,6 @@ using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.CustomLevel;
 using EVDELIX.Core;
 using EVDELIX.Drawing;
-using EVDELIX.Extensions;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
 

@@ -7,7 +7,7 @@ namespace EVDELIX.Common.CustomLevel
     using System.Xml.Serialization;
 
     using EVDELIX.Core;
-    using EVDELIX.Common.Placeholders;
+    using static EVDELIX.Common.Placeholders;
     using EVDELIX.Core.License;
     using EVDELIX.Util;
     using EVDELIX.Util.Extensions;

@@ -3,12 +3,12 @@ using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using NinjaTrader.Data;
-using NinjaTrader.CustomLevel;
 using NinjaTrader.Cbi;
-using MarketProfitPack;
 using EVDELIX.Common.CustomLevel;
 
 namespace EVDELIX.Common.CustomLevel {
+    internal delegate void CustomLevelChangedEventHandler(CustomLevelBase sender, CustomLevelChangeStatus status);
+
 	[XmlType("Level")]
 	[XmlInclude(typeof(ChartLevel))]
 	[XmlInclude(typeof(SyroVexLevel))]

@@ -1,4 +1,3 @@
-using EVDELIX.Common.General;
 using NinjaTrader.NinjaScript;
 using System.Xml.Serialization;
 

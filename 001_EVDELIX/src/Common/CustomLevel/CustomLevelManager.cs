@@ -10,27 +10,22 @@ using System.IO;
 using System.Collections;
 
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Exceptions;
 using EVDELIX.Core;
 using EVDELIX.Drawing;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Core.Logging;
-using EVDELIX.GUI;
-using EVDELIX.GUI.CustomLevelManager;
-using EVDELIX.GUI.Util;
 
 using NinjaTrader.Gui;
 using NinjaTrader.NinjaScript;
 
 using Placeholders = EVDELIX.Common.Placeholder.LorraNexPlaceholders;
-using static EVDELIX.Common.Condition.ConditionBase;
-using EVDELIX.Core.Logging.Exceptions;
 
 #endregion
 
 namespace EVDELIX.Common.CustomLevel
 {
+    internal delegate void CustomLevelsChangedEventHandler(CustomLevelChangeStatus status);
+
     internal partial class CustomLevelManager : LoggableObjectBase
     {
 

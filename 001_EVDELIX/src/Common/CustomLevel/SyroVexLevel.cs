@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using EVDELIX.Common.Data;
 using EVDELIX.Core.License;
 using EVDELIX.Util.Extensions;
-using NinjaTrader.Gui.Serialization;
 using EVDELIX.Core;
 
 using static EVDELIX.Common.CustomLevel.CustomLevelBase;

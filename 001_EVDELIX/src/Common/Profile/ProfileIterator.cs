@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 
 
-using EVDELIX.Common.Features;
+using static EVDELIX.Common.Features;
 
 namespace EVDELIX.Common.Profile
 {

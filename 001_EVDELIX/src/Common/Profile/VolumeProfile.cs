@@ -4,11 +4,12 @@ using System.Linq;
 using System.Threading;
 using EVDELIX.Common.Data;
 using EVDELIX.Common.Profile.Statistics;
-using EVDELIX.Common.Utilities;
 using EVDELIX.Core;
 
 namespace EVDELIX.Common.Profile
 {
+    internal delegate void VolumeProfileRecalculatedEventHandler(VolumeProfile volumeProfile);
+
     internal class VolumeProfile : SortedPricesList<VolumeProfileRow>, IBarProfile, IDistributable
     {
         #region Variables

@@ -6,6 +6,9 @@ using NinjaTrader.Cbi;
 
 namespace EVDELIX.Core.License
 {
+    internal delegate void ActionStartedEventHandler(string action);
+    internal delegate void ActionStoppedEventHandler();
+
 	/// <summary>
 	/// Counts running actions so ActionStarted fires as each action is started and ActionStopped
 	/// fires only once the count returns to zero.

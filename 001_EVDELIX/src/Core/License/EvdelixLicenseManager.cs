@@ -16,6 +16,8 @@ using Connection = NinjaTrader.Cbi.Connection;
 
 namespace EVDELIX.Core.License
 {
+    internal delegate void LicensesReloadedHandler();
+
     internal class EvdelixLicenseManager : LoggableObjectBase
     {
         #region Instance management

@@ -1,6 +1,4 @@
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Common.License;
-using EVDELIX.Common.Variable;
 using EVDELIX.Util;
 
 namespace EVDELIX.Core.License

@@ -1,5 +1,4 @@
 using EVDELIX.Common;
-using EVDELIX.Core.Utils;
 using EVDELIX.Gui;
 using EVDELIX.Util.Extensions;
 

@@ -1,6 +1,5 @@
-using EVDELIX.Common.ComponentModel.Converter;
-using EVDELIX.Common.Features;
-using EVDELIX.Gui.Tools;
+using static EVDELIX.Common.ComponentModel.Converter;
+using static EVDELIX.Common.Features;
 using NinjaTrader.Gui.Tools;
 using System;
 using System.Runtime.CompilerServices;

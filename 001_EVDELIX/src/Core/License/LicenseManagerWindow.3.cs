@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Xml.Serialization;
-using EVDELIX.Common.ComponentModel.Converter;
-using EVDELIX.Core.License.DynamicObjects;
+using static EVDELIX.Common.ComponentModel.Converter;
 using EVDELIX.Core.License.RequestObjects;
-using EVDELIX.Invariants;
 using NinjaTrader.Gui.Tools;
 
 

@@ -8,7 +8,6 @@ using System.Data;
 using System.ComponentModel;
 using NinjaTrader.Gui.Tools;
 using EVDELIX.Common;
-using EVDELIX.WPFControl;
 
 namespace EVDELIX.Core.License
 {

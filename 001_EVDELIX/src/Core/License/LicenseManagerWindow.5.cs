@@ -1,7 +1,4 @@
 using EVDELIX.Common;
-using EVDELIX.Common.Account;
-using EVDELIX.Common.License;
-using EVDELIX.Common.NinjaTrader;
 using EVDELIX.Core.License.ResponseObjects;
 using NinjaTrader.Gui.Tools;
 using System;

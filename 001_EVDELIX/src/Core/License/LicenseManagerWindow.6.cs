@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using EVDELIX.Core.License.RequestObjects;
 using EVDELIX.Core.License.ResponseObjects;
-using EVDELIX.Global;
 using NinjaTrader.Gui.Tools;
 
 namespace EVDELIX.Core.License

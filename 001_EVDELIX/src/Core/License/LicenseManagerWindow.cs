@@ -19,7 +19,7 @@ namespace EVDELIX.Core.License
         #region Variables
 
         private int extend_count = 0;
-        private EvdelixAddons userAddons = null;
+        private UserAddons userAddons = null;
         private LoggedUser loggedUser = null;
         private ProductLicenses userLicenses = null;
         private DataTable dtProdcuts = null;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime;
 using EVDELIX.Common;
-using EVDELIX.Core.Chart_NT8;
 using EVDELIX.Util;
 
 namespace EVDELIX.Core.License
@@ -15,7 +14,7 @@ namespace EVDELIX.Core.License
 
         private const String HashSalt = "<HASH_SALT>";
 
-        private Dictionary<Product, License.License> licensesList;
+        private Dictionary<Product, License> licensesList;
         private List<Product> licensesToRemove;
 
         private DateTime lastOnlineCheck = DateTime.MinValue;
@@ -40,13 +39,13 @@ namespace EVDELIX.Core.License
                 return licensesList.Count;
             }
         }
-        public Dictionary<Product, License.License> AllLicenses { get { return licensesList; } }
+        public Dictionary<Product, License> AllLicenses { get { return licensesList; } }
 
-        public License.License this[Product index]
+        public License this[Product index]
         {
             get
             {
-                License.License license;
+                License license;
 
                 if (licensesList != null && licensesList.TryGetValue(index, out license))
                     return license;
@@ -63,7 +62,7 @@ namespace EVDELIX.Core.License
         {
             Debug.WriteLine("Create Licenses");
 
-            licensesList = new Dictionary<Product, License.License>();
+            licensesList = new Dictionary<Product, License>();
             licensesToRemove = new List<Product>();
 
             LastOnlineCheck = DateTime.MinValue;
@@ -105,12 +104,12 @@ namespace EVDELIX.Core.License
 
         public void AddLicense(Product product, LicenseType licenseType, int daysToExpire)
         {
-            License.License license = new License.License { Product = product, LicenseType = licenseType, DaysToExpire = daysToExpire };
+            License license = new License { Product = product, LicenseType = licenseType, DaysToExpire = daysToExpire };
 
             AddLicense(license);
         }
 
-        public void AddLicense(License.License license)
+        public void AddLicense(License license)
         {
             if (license == null)
                 return;
@@ -174,7 +173,7 @@ namespace EVDELIX.Core.License
 
         public void LoadFromFile()
         {
-            License.License license;
+            License license;
 
             String filePath = Constants.License_File;
 
@@ -292,7 +291,7 @@ namespace EVDELIX.Core.License
 
                 foreach (String strLicense in licensesDataItemsTemp)
                 {
-                    license = (License.License)License.License.FromString(strLicense);
+                    license = (License)License.FromString(strLicense);
 
                     if (Error)
                         continue;
@@ -343,7 +342,7 @@ namespace EVDELIX.Core.License
 
                 licensesDataItems.Add(EvdelixLicenseManager.Instance.ComputerUID + "|" + LastOnlineCheck.ToShortDateString() + "|" + LastOfflineCheck.ToShortDateString() + "|" + licensesList.Count);
 
-                foreach (KeyValuePair<Product, License.License> keyValuePair in licensesList)
+                foreach (KeyValuePair<Product, License> keyValuePair in licensesList)
                 {
                     licensesDataItems.Add(keyValuePair.Value.ToString());
                 }

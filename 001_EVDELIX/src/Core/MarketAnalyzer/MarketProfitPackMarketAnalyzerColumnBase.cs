@@ -18,7 +18,7 @@ using NinjaTrader.NinjaScript.MarketAnalyzerColumns;
 using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Features;
+using static EVDELIX.Common.Features;
 using EVDELIX.Indicator.Core;
 using EVDELIX.Indicator.Core.Events;
 using EVDELIX.MarketAnalyzer;

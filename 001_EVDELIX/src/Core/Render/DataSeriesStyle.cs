@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using EVDELIX.Common.Condition;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Variable;
 using EVDELIX.Util;
 using EVDELIX.Util.Converter;
 

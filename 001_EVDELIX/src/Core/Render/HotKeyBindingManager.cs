@@ -1,5 +1,5 @@
 using EVDELIX.Common;
-using EVDELIX.Common.Features;
+using static EVDELIX.Common.Features;
 using EVDELIX.Gui;
 using EVDELIX.Util;
 using NinjaTrader.Gui.Tools;

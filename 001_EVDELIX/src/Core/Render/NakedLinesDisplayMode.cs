@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.Data;
-using EVDELIX.Core.Profile;
 using EVDELIX.Util.Converter;
 
 namespace EVDELIX.Core.Render

@@ -1,7 +1,6 @@
 using Gui = NinjaTrader.Gui.Chart;
 using NinjaTrader.Gui.Chart;
 using EVDELIX.Common;
-using EVDELIX.Core.Model;
 using SharpDX;
 using SharpDX.Direct2D1;
 using System;
@@ -9,6 +8,8 @@ using System.Windows;
 
 namespace EVDELIX.Core.Render
 {
+    internal delegate void RenderTimerElapsedHandler(DateTime time);
+
     /// <summary>
     /// Process-wide timer reached through Instance; it raises Elapsed with each tick's signal time.
     /// Nothing shown ever creates the underlying timer, so Start and Stop do nothing until it

@@ -18,7 +18,6 @@ namespace EVDELIX.Core.Render
     using SharpDX.DirectWrite;
     using DXPixelFormat = SharpDX.Direct2D1.PixelFormat;
     using DXAlphaMode = SharpDX.Direct2D1.AlphaMode;
-    using DXAlphaFormat = SharpDX.Direct2D1.AlphaFormat;
     using DXMatrix = SharpDX.Matrix;
     using DXPoint = SharpDX.Point;
 
@@ -37,8 +36,6 @@ namespace EVDELIX.Core.Render
     using EVDELIX.Core.Indicator;
     using EVDELIX.Drawing;
     using EVDELIX.Indicator;
-    using EVDELIX.Indicator.Calc;
-    using EVDELIX.Indicator.Core.Calc;
     using EVDELIX.Indicator.Core.Events;
     using EVDELIX.Gui;
     using EVDELIX.Gui.VisualSettings;
@@ -649,11 +646,11 @@ namespace EVDELIX.Core.Render
         {
             base.onCreateResources();
 
-            if (fontDebug == null) fontDebug = new TextFormat(Globals.DirectWriteFactory, "Verdana", 11f);
+            if (fontDebug == null) fontDebug = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, "Verdana", 11f);
 
-            if (fontError == null) fontError = new TextFormat(Globals.DirectWriteFactory, "Consolas", SharpDX.DirectWrite.FontWeight.Bold, SharpDX.DirectWrite.FontStyle.Normal, 11f);
+            if (fontError == null) fontError = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, "Consolas", SharpDX.DirectWrite.FontWeight.Bold, SharpDX.DirectWrite.FontStyle.Normal, 11f);
 
-            if (fontMessage == null) fontMessage = new TextFormat(Globals.DirectWriteFactory, "Consolas", 11f);
+            if (fontMessage == null) fontMessage = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, "Consolas", 11f);
 
             if (lineSessionStart == null)
             {

@@ -5,7 +5,6 @@ using System.Windows.Resources;
 using System.Windows.Threading;
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
-using EVDELIX.Core.Engine;
 using EVDELIX.Util.Extensions;
 using NinjaTrader.Cbi;
 using NinjaTrader.Core;
@@ -356,7 +355,7 @@ namespace EVDELIX.Core.Render
 
             // A new stroke style is made on every call and disposed in finally, so no native
             // Direct2D object outlives the call.
-            StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()) });
+            StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()) });
             try
             {
                 // The clear brush is drawn first with the same width and dash, so the main stroke
@@ -398,7 +397,7 @@ namespace EVDELIX.Core.Render
                 return;
             }
 
-            StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()), DashCap = CapStyle.Triangle, LineJoin = LineJoin.MiterOrBevel });
+            StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()), DashCap = CapStyle.Triangle, LineJoin = LineJoin.MiterOrBevel });
             try
             {
                 // Outline width has a floor of 0.1, while lines, ellipses and geometries have a
@@ -458,7 +457,7 @@ namespace EVDELIX.Core.Render
                 return;
             }
 
-            StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()) });
+            StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()) });
             try
             {
                 if (brushClear != null) RenderTarget.DrawEllipse(ellipse, brushClear, Math.Max(1.0f, width), strokeStyle);
@@ -500,7 +499,7 @@ namespace EVDELIX.Core.Render
                 return;
             }
 
-            StrokeStyle strokeStyle = new StrokeStyle(Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()) });
+            StrokeStyle strokeStyle = new StrokeStyle(NinjaTrader.Core.Globals.D2DFactory, new StrokeStyleProperties { DashStyle = ((LineDashStyle)style.ToDxDashStyle()) });
             try
             {
                 if (brushClear != null) RenderTarget.DrawGeometry(geometry, brushClear, Math.Max(1.0f, width), strokeStyle);
@@ -536,7 +535,7 @@ namespace EVDELIX.Core.Render
             if (points.Length == 0)
                 return null;
 
-            PathGeometry geometry = new PathGeometry(Globals.D2DFactory);
+            PathGeometry geometry = new PathGeometry(NinjaTrader.Core.Globals.D2DFactory);
             // The sink must be closed before the geometry can be used. Dispose in finally frees it
             // even if building the figure throws.
             GeometrySink sink = geometry.Open();
@@ -569,7 +568,7 @@ namespace EVDELIX.Core.Render
 
             // The layout wraps text to the area width, so the measured size can be taller than a
             // single line.
-            var textFormat = new TextLayout(Globals.DirectWriteFactory, text, font, (float)area.Width, (float)area.Height);
+            var textFormat = new TextLayout(NinjaTrader.Core.Globals.DirectWriteFactory, text, font, (float)area.Width, (float)area.Height);
             try
             {
                 if (textFormat == null)
@@ -588,7 +587,7 @@ namespace EVDELIX.Core.Render
             if (font == null || string.IsNullOrEmpty(text))
                 return Size2F.Zero;
 
-            var textFormat = new TextLayout(Globals.DirectWriteFactory, text, font, areaWidth, areaHeight);
+            var textFormat = new TextLayout(NinjaTrader.Core.Globals.DirectWriteFactory, text, font, areaWidth, areaHeight);
             try
             {
                 if (textFormat == null)
@@ -620,7 +619,7 @@ namespace EVDELIX.Core.Render
             if (brush == null || brush.IsDisposed || RenderTarget == null || RenderTarget.IsDisposed || font == null || string.IsNullOrEmpty(text) || size.Width < 1 || size.Height < 1)
                 return;
 
-            var textFormat = new TextLayout(Globals.DirectWriteFactory, text, font, size.Width, size.Height);
+            var textFormat = new TextLayout(NinjaTrader.Core.Globals.DirectWriteFactory, text, font, size.Width, size.Height);
             try
             {
                 if (textFormat == null)

@@ -4,8 +4,7 @@ using System.Windows.Media;
 using EVDELIX.Drawing;
 using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Common.ComponentModel.Annotations;
-using EVDELIX.Common.Features;
+using static EVDELIX.Common.Features;
 using NinjaTrader.NinjaScript;
 
 namespace EVDELIX.Core.Render {

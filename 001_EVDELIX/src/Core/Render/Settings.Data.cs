@@ -1,5 +1,4 @@
 using NinjaTrader.Cbi;
-using static EVDELIX.Core.RewindableEvent;
 using System.Xml.Serialization;
 using EVDELIX.Common;
 using NinjaTrader.Gui.Tools;

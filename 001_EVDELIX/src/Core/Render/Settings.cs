@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using NinjaTrader.Gui.Tools;
 using EVDELIX.Common;
 using EVDELIX.Drawing;
-using EVDELIX.UI;
 using NinjaTrader.Cbi;
 
 

@@ -1,6 +1,5 @@
 using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Common.ComponentModel.Annotations;
 using SharpDX;
 using SharpDX.Direct2D1;
 using SharpDX.DirectWrite;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Core.Profile;
 using EVDELIX.Util.Converter;
 
 namespace EVDELIX.Core.Render

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.Data;
 using EVDELIX.Common.Profile;
-using EVDELIX.Common.Variable;
 using EVDELIX.Util;
 using EVDELIX.Util.Converter;
 

@@ -119,10 +119,10 @@ namespace EVDELIX.Core.Render
             base.onCreateResources();
 
             if (fontValue == null)
-                fontValue = new TextFormat(Globals.DirectWriteFactory, Elements.FontFamilyCalibri, 9);
+                fontValue = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Elements.FontFamilyCalibri, 9);
 
             if (fontButton == null)
-                fontButton = new TextFormat(Globals.DirectWriteFactory, Elements.FontFamilyCalibri, 9);
+                fontButton = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Elements.FontFamilyCalibri, 9);
 
             if (buttonStyles == null)
                 buttonStyles = new VolumeProfileButtonStyles();
@@ -561,7 +561,7 @@ namespace EVDELIX.Core.Render
                             if (helper.TickHeight >= 9)
                             {
                                 float fontSize = Math.Min(helper.TickHeight - 1, 15);
-                                textFormat = new TextFormat(Globals.DirectWriteFactory, Elements.FontFamilyCalibri, fontSize);
+                                textFormat = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Elements.FontFamilyCalibri, fontSize);
                             }
                             isFirstText = true;
                         }

@@ -1,4 +1,3 @@
-using EVDELIX.Core.Profile;
 using EVDELIX.Drawing;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

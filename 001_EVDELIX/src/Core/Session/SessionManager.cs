@@ -1,6 +1,6 @@
 using EVDELIX.Common;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Common.Features;
+using static EVDELIX.Common.Features;
 using EVDELIX.Util;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
-using MarketProfit.Controls;
 using EVDELIX.Common;
 using EVDELIX.Common.CustomLevel;
 using EVDELIX.Core;
-using EVDELIX.Gui.Toolbar;
 using NinjaTrader.Cbi;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;

@@ -2,7 +2,6 @@ using EVDELIX.Common.CustomLevel;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;
 using System.Xml.Serialization;
-using EVDELIX.Client.Foundation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -13,8 +12,6 @@ using NinjaTrader.Gui.NinjaScript;
 using System.Runtime.ExceptionServices;
 using EVDELIX.Common;
 using System.Windows.Controls.Primitives;
-using EVDELIX.Gui.Foundation;
-using EVDELIX.Gui.Helper;
 
 namespace EVDELIX.Gui.CustomLevel
 {
@@ -59,22 +56,22 @@ namespace EVDELIX.Gui.CustomLevel
         /// One picker per caption placement, a three by three grid of left, center and right
         /// against above, on and below the line, each paired with the label of the same name.
         /// </summary>
-        private EVDELIXColorPicker cpLeftAbove;
-        private EVDELIXColorPicker cpLeft;
-        private EVDELIXColorPicker cpLeftBelow;
-        private EVDELIXColorPicker cpCenterAbove;
-        private EVDELIXColorPicker cpCenter;
-        private EVDELIXColorPicker cpCenterBelow;
-        private EVDELIXColorPicker cpRightAbove;
-        private EVDELIXColorPicker cpRight;
-        private EVDELIXColorPicker cpRightBelow;
+        private System.Windows.Shapes.Rectangle cpLeftAbove;
+        private System.Windows.Shapes.Rectangle cpLeft;
+        private System.Windows.Shapes.Rectangle cpLeftBelow;
+        private System.Windows.Shapes.Rectangle cpCenterAbove;
+        private System.Windows.Shapes.Rectangle cpCenter;
+        private System.Windows.Shapes.Rectangle cpCenterBelow;
+        private System.Windows.Shapes.Rectangle cpRightAbove;
+        private System.Windows.Shapes.Rectangle cpRight;
+        private System.Windows.Shapes.Rectangle cpRightBelow;
 
         private TextBox tbCaption;
-        private NumericBox tbPrice;
-        private NumericBox tbPriceRangeUpper;
-        private NumericBox tbPriceRangeLower;
-        private Button btnAddAlert;
-        private Button btnRemoveAlert;
+        private TextBox tbPrice;
+        private TextBox tbPriceRangeUpper;
+        private TextBox tbPriceRangeLower;
+        private Label btnAddAlert;
+        private Label btnRemoveAlert;
 
         private CheckBox chbValidFrom;
         private CheckBox chbValidTo;
@@ -88,9 +85,9 @@ namespace EVDELIX.Gui.CustomLevel
         private TextBox tbToMinutes;
         private TextBox tbToSeconds;
 
-        private EVDELIXColorPicker pnlLineColor;
+        private Grid pnlLineColor;
         private ComboBox cbLineStyle;
-        private NumericBox tbLineWidth;
+        private TextBox tbLineWidth;
 
         private TextBox tbLevelID;
         private ComboBox cbFileName;
@@ -98,27 +95,27 @@ namespace EVDELIX.Gui.CustomLevel
 
         private DataGrid dgAlerts;
         private DataGrid dgLinkedLevels;
-        private Button btnAddLinkedLevel;
-        private Button btnRemoveLinkedLevel;
+        private Label btnAddLinkedLevel;
+        private Label btnRemoveLinkedLevel;
         private Label lblLinkedLevels;
         private Grid gridLinkedLevels;
 
-        private EVDELIXCalendar calFromDate;
-        private EVDELIXCalendar calToDate;
+        private Calendar calFromDate;
+        private Calendar calToDate;
         /// <summary>
         /// Holds the calendar popup that is open, so only one date picker is shown at a time.
         /// </summary>
         private Popup currentDisplayedCalendar;
 
-        private Button btnTemplates;
+        private Label btnTemplates;
         /// <summary>
         /// Tracks whether the template buttons are shown; lblArrows sits beside btnTemplates as its
         /// expand marker.
         /// </summary>
         private bool templatesExpanded;
         private Label lblArrows;
-        private Button btnTemplateSave;
-        private Button btnTemplateLoad;
+        private Label btnTemplateSave;
+        private Label btnTemplateLoad;
 
         private Button btnRemoveLevel;
 
@@ -152,10 +149,10 @@ namespace EVDELIX.Gui.CustomLevel
         /// Raised with a reason value so listeners can react to the kind of edit instead of
         /// rereading every property.
         /// </summary>
-        public delegate void PropertyValueChangedHandler(CustomLevelWindow window, CustomLevelWindowPropertyChangedReason reason);
+        public delegate void PropertyValueChangedHandler();
         public event PropertyValueChangedHandler OnPropertyValueChanged;
 
-        public delegate void CloseFormHandler(CustomLevelWindow window, CustomLevelWindowResult result);
+        public delegate void CloseFormHandler(CustomLevelWindowResult result, CustomLevelBase processedLevel);
         public event CloseFormHandler OnFormClosed;
 
         #endregion

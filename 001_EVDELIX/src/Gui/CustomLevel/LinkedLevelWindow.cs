@@ -5,14 +5,13 @@ using System.Windows.Controls;
 using EVDELIX.Common.CustomLevel;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using EVDELIX.Connector.NT8;
+using Rectangle = System.Windows.Shapes.Rectangle;
 using EVDELIX.Drawing;
 using EVDELIX.Core;
 using EVDELIX.Util;
 using System.Windows.Input;
 using System.Data;
 using System.Windows.Data;
-using EVDELIX.Gui.Dialog;
 
 namespace EVDELIX.Gui.CustomLevel
 {

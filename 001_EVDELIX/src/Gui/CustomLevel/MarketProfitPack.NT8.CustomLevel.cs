@@ -23,8 +23,6 @@ namespace EVDELIX.Gui.CustomLevel
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     internal static void Initialize()
     {
-      // Initialize can also be called directly, so this call may run more than once.
-      UiZbhHFOiKbiAyA353.lp9dednsjcYpSNSMcl.kLjw4iIsCLsZtxc4lksN0j();
     }
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EVDELIX.Log;
 using EVDELIX.Util;
 
 namespace EVDELIX.Gui.VisualSettings

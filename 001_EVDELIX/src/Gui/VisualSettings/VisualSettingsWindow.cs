@@ -17,6 +17,8 @@ using Screen = System.Windows.Forms.Screen;
 
 namespace EVDELIX.Gui.VisualSettings
 {
+    public delegate void VisualSettingsPropertyValueChangedHandler(string propertyName, bool invalidateDx);
+
 	internal partial class VisualSettingsWindow : NinjaTrader.Gui.Tools.NTWindow
 	{
 		private bool processing;
@@ -40,9 +42,9 @@ namespace EVDELIX.Gui.VisualSettings
 		private Brush textBrush;
 		private Brush classPropertyBrush;
 		private static bool displayed;
-		private Indicator indicator;
+		private NinjaTrader.NinjaScript.Indicators.Indicator indicator;
 
-		public Indicator Indicator
+		public NinjaTrader.NinjaScript.Indicators.Indicator Indicator
 		{
 			get
 			{
@@ -637,7 +639,7 @@ namespace EVDELIX.Gui.VisualSettings
 			}
 		}
 
-		public VisualSettingsWindow(Indicator indicator, string productName = "")
+		public VisualSettingsWindow(NinjaTrader.NinjaScript.Indicators.Indicator indicator, string productName = "")
 		{
 			if (indicator == null)
 			{

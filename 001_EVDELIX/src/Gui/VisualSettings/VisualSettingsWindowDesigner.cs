@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using EVDELIX.Log;
 using EVDELIX.Util;
 
 namespace EVDELIX.Gui.VisualSettings

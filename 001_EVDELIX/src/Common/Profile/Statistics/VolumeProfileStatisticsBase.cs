@@ -1,8 +1,6 @@
 using System;
 using NinjaTrader.NinjaScript;
 using EVDELIX.Common;
-using EVDELIX.Config;
-using EVDELIX.MarketData;
 using EVDELIX.Common.Profile;
 using System.Threading;
 

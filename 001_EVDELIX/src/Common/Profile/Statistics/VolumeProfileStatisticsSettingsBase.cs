@@ -9,6 +9,8 @@ using System.Runtime.CompilerServices;
 
 namespace EVDELIX.Common.Profile.Statistics
 {
+    internal delegate void ProfileStatisticsSettingsChanged();
+
     /// <summary>
     /// Statistics settings whose edits raise Changed so the owner can recalculate.
     /// </summary>

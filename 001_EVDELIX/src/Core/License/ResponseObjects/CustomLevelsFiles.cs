@@ -5,7 +5,6 @@ namespace EVDELIX.Core.License.ResponseObjects
     using System.Collections.Generic;
     using EVDELIX.Common;
     using EVDELIX.Gui;
-    using EVDELIX.Licensing;
     using EVDELIX.Util.Extensions;
     #endregion
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using EVDELIX.Core.BaseObjects;
 
 namespace EVDELIX.Core.License.ResponseObjects
 {

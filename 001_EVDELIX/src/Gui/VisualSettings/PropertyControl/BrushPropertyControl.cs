@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using EVDELIX.Gui.VisualSettings.PropertyControl;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Util.Helper;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;
 using NinjaTrader.NinjaScript;
@@ -36,7 +35,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl {
         #region Properties
 
         // The indicator for which the property is shown for
-        public Indicator Indicator { get; set; }
+        public NinjaTrader.NinjaScript.Indicators.Indicator Indicator { get; set; }
 
         // Checkerboard brush for drawing the checkerboard behind property (if on transparent background)
         public DrawingBrush CheckerBrush { get; set; }

@@ -1,6 +1,4 @@
 using EVDELIX.Core;
-using EVDELIX.PriceDistribution;
-using EVDELIX.Settings;
 using System;
 using System.Drawing.Text;
 using System.Runtime.CompilerServices;

@@ -59,12 +59,12 @@ namespace EVDELIX.Indicator.CustomLevels.Render {
             base.onCreateResources();
             if (fontCustomLevel == null) {
                 fontCustomLevel = new TextFormat(
-                        Globals.DirectWriteFactory, Constants.FontFamilyName, 11
+                        NinjaTrader.Core.Globals.DirectWriteFactory, Constants.FontFamilyName, 11
                 );
             }
             if (fontMovingLevel == null) {
                 fontMovingLevel = new TextFormat(
-                        Globals.DirectWriteFactory, Constants.FontFamilyName, 10
+                        NinjaTrader.Core.Globals.DirectWriteFactory, Constants.FontFamilyName, 10
                 );
             }
             // This is paired with the unsubscribe in onReleaseResources, so reloads keep the file

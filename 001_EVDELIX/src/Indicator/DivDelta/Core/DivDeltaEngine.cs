@@ -7,7 +7,6 @@ using EVDELIX.Common.Data;
 using EVDELIX.Common.Condition;
 using EVDELIX.Core.Session;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Indicator.Common;
 using EVDELIX.Indicator.DivDelta.Classes;
 using System;
 using System.Linq;

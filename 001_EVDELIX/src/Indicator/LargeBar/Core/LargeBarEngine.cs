@@ -11,6 +11,8 @@ using EVDELIX.Util;
 
 namespace EVDELIX.Indicator.LargeBar.Core
 {
+    internal delegate void LargeBarNewEventHandler(LargeBarEventArgs e);
+
 	/// <summary>
 	/// Large bar engine implementation. 
 	/// </summary>

@@ -7,8 +7,6 @@ using EVDELIX.Core.Render;
 using EVDELIX.Drawing;
 using EVDELIX.Gui;
 using EVDELIX.Indicator.LargeBar.Core;
-using EVDELIX.IO;
-using EVDELIX.IO.Serialization;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
 using NinjaTrader.Core;
@@ -47,7 +45,7 @@ namespace EVDELIX.Indicator.LargeBar.Render
             // that the next create builds it again.
             if (this.font == null)
             {
-                this.font = new TextFormat(Globals.DirectWriteFactory, BuildInfoFile.Common.Lzdcs_Residents_Sonance_Arse__Saudi, 11f);
+                this.font = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, BuildInfoFile.Common.Lzdcs_Residents_Sonance_Arse__Saudi, 11f);
             }
         }
 

@@ -4,9 +4,7 @@ using IO = System.IO;
 
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Render;
 using EVDELIX.Common.ComponentModel;
-using DL = EVDELIX.DL;
 using System.Windows.Media;
 using System;
 using EVDELIX.Drawing;
@@ -16,14 +14,10 @@ using EVDELIX.Core;
 using SWM = System.Windows.Media;
 using SharpDX.Direct2D1;
 using System.ComponentModel.DataAnnotations;
-using EVDELIX.Common.Data.Outlier;
 using EVDELIX.Common;
-using EVDELIX.Common.Data.IO;
 using EVDELIX.Common.Data;
 using NinjaTrader.Data;
 using NtData = NinjaTrader.Data;
-using EVDELIX.Core.UI;
-using EVDELIX.Core.Events;
 using EVDELIX.Indicator.LargeBar.Core;
 using EVDELIX.Indicator.LargeBar;
 

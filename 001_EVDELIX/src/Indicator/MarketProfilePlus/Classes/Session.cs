@@ -4,7 +4,6 @@ using System.Linq;
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
 using EVDELIX.Common.Profile;
-using EVDELIX.Common.Profile.Interface;
 using EVDELIX.Common.Profile.Statistics;
 using EVDELIX.Common.Profile.Statistics.MaxSum;
 using EVDELIX.Indicator.MarketProfilePlus.Core;

@@ -6,9 +6,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
     using EVDELIX.Indicator.MarketProfilePlus.Classes;
     using EVDELIX.Util.Extensions;
     using EVDELIX.Util;
-    using EVDELIX.Skin;
     using EVDELIX.Common;
-    using EVDELIX.Indicator.MarketProfilePlus.Core.ChartMarker;
     using EVDELIX.Common.Data;
     using EVDELIX.Common.Profile;
     using EVDELIX.Core;

@@ -1,5 +1,3 @@
-using EVDELIX.Common.Extensions;
-using EVDELIX.Common.Utils;
 using EVDELIX.Core.Render;
 using EVDELIX.Core.Session;
 using EVDELIX.Indicator.MarketProfilePlus.Classes;

@@ -17,18 +17,6 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
     /// </summary>
     internal partial class MarketProfilePlusRenderer : RendererBase<MarketProfilePlusEngine, MarketProfilePlusRendererParameters>
     {
-        #region Fields
-
-        private float tpoWidth;
-        private float tpoHeight;
-        private float totalTpoWidth;
-        private float sizePoc;
-
-        [Resource]
-        private VolumeProfileRenderer volumeProfileRenderer;
-
-        #endregion
-
         #region Methods
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using SharpDX.Direct2D1;
 using EVDELIX.Core.Render;
 using EVDELIX.Drawing;
-using EVDELIX.Extensions;
 using EVDELIX.Indicator.MarketProfilePlus.Classes;
 using EVDELIX.Indicator.MarketProfilePlus.Core;
 

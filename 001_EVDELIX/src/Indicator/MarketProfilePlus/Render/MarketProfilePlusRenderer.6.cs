@@ -16,7 +16,6 @@ using NinjaTrader.Data;
 
 using EVDELIX.Drawing;
 using EVDELIX.Common;
-using EVDELIX.Core.Rendering.Parameters;
 
 
 namespace EVDELIX.Indicator.MarketProfilePlus.Render

@@ -1,9 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using EVDELIX.Common.Extensions;
-using EVDELIX.Common.Profile.Calculator.Common;
-using EVDELIX.Common.Profile.Common;
-using EVDELIX.Common.Profile.Factory;
 using EVDELIX.Common.Profile.Statistics;
 using EVDELIX.Common.Profile.Statistics.PocVa;
 using EVDELIX.Core.Render;

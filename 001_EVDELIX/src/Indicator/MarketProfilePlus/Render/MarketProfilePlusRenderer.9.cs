@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Media;
 using EVDELIX.Core.Render;
 using EVDELIX.Indicator.MarketProfilePlus.Classes;
-using EVDELIX.Indicator.MarketProfilePlus.Render.ViewModels;
 using SharpDX;
 using SharpDX.Direct2D1;
 using Rectangle = EVDELIX.Drawing.Rectangle;

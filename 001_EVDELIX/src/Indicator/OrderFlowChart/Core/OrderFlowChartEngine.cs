@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Data.Collections;
 using EVDELIX.Indicator.OrderFlowChart.Classes;
 using EVDELIX.Common.Profile;
 using EVDELIX.Core;

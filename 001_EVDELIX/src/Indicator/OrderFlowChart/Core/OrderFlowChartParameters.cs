@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using EVDELIX.Common;
 using EVDELIX.Core;
-using EVDELIX.Trading;
-using EVDELIX.Persistance;
 using EVDELIX.Util.Converter;
 using System.ComponentModel.DataAnnotations;
 

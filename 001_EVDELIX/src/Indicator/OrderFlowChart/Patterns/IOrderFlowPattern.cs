@@ -1,6 +1,5 @@
 using EVDELIX.Drawing;
 using EVDELIX.Indicator.OrderFlowChart.Classes;
-using EVDELIX.Indicator.OrderFlowChart.Gui.ParameterControl;
 using EVDELIX.Indicator.OrderFlowChart.Patterns.Absorbtion;
 using EVDELIX.Indicator.OrderFlowChart.Render;
 

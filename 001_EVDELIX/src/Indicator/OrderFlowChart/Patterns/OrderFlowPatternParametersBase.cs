@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using EVDELIX.Drawing;
 using System.ComponentModel;
-using EVDELIX.Persistance;
-using EVDELIX.Indicator.OrderFlowChart.Rendering;
 using System.ComponentModel.DataAnnotations;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Util.Converter;

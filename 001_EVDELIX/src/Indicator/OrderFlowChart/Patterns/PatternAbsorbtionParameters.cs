@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Xml.Serialization;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Drawing;
-using EVDELIX.Indicator.OrderFlowChart.SignalAlert;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
 using EVDELIX.Util.Serializer;

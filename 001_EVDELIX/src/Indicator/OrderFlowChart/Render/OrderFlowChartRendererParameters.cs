@@ -4,8 +4,7 @@ using System.Windows.Media;
 
 using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Common.Interfaces;
-using EVDELIX.Common.Settings;
+using static EVDELIX.Common.Settings;
 using EVDELIX.Core.Render;
 using EVDELIX.Drawing;
 using EVDELIX.Indicator.OrderFlowChart.Core;

@@ -2,7 +2,6 @@
 
 using EVDELIX.Common;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Util.Extensions.TimeSeries;
 using System.Runtime.CompilerServices;
 
 #endregion

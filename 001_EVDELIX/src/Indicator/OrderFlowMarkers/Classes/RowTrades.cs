@@ -4,7 +4,6 @@ using EVDELIX.Common;
 using EVDELIX.Common.Data;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Util.Extensions.ListExtensions;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -6,6 +6,10 @@ using EVDELIX.Indicator.PriceAction.Events;
 
 namespace EVDELIX.Indicator.PriceAction.Classes
 {
+    internal delegate void InitialBalanceStartEventHandler(InitialBalanceEventArgs e);
+    internal delegate void InitialBalanceChangeEventHandler(InitialBalanceEventArgs e);
+    internal delegate void InitialBalanceStopEventHandler(InitialBalanceEventArgs e);
+
   /// <summary>
   /// Initial Balance class.
   /// </summary>

@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace EVDELIX.Indicator.PriceAction.Classes
 {
+    internal delegate void PivotFiboChangeEventHandler(PivotFiboEventArgs e);
+
     internal class PivotFibo : BasicObjectBase
     {
         private enum Operation

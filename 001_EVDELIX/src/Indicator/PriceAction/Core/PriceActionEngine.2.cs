@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using EVDELIX.Core.Events;
 using EVDELIX.Common;
 using EVDELIX.Common.Profile;
 using EVDELIX.Core;

@@ -9,13 +9,11 @@ using Prm = EVDELIX.Indicator.PriceAction.Core.PriceActionParameters;
 
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Data.Instrument;
-using EVDELIX.Common.Features;
+using static EVDELIX.Common.Features;
 using EVDELIX.Common.Profile;
 using EVDELIX.Common.Profile.Statistics.PocVa;
 using EVDELIX.Core;
 using EVDELIX.Core.Session;
-using EVDELIX.Extensions;
 using EVDELIX.Indicator.PriceAction.Classes;
 using EVDELIX.Indicator.PriceAction.Events;
 

@@ -1,20 +1,14 @@
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Features;
-using EVDELIX.Common.TimeHandles;
-using EVDELIX.Common.WaveShared;
+using static EVDELIX.Common.Features;
 using EVDELIX.Core;
-using EVDELIX.Core.Deviation;
 using EVDELIX.Indicator.PriceAction.Classes;
-using EVDELIX.Indicator.VolumeProfile.Core;
-using EVDELIX.Indicator.VolumeProfile.Levels;
 using NinjaTrader.NinjaScript;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using Color = System.Windows.Media.Color;
-using PriceActionRule = EVDELIX.Indicator.PriceAction.Classes.Rule<EVDELIX.Indicator.PriceAction.Core.PriceActionParameters>;
 using Brush = System.Windows.Media.Brush;
 
 namespace EVDELIX.Indicator.PriceAction.Core

@@ -2,11 +2,8 @@
 
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Locking;
-using EVDELIX.Common.MathHelper;
 using EVDELIX.Common.Profile;
 using EVDELIX.Core;
-using EVDELIX.Core.State_General;
 using EVDELIX.Indicator.PriceAction.Classes;
 using EVDELIX.Indicator.PriceAction.Events;
 using NinjaTrader.NinjaScript;

@@ -8,6 +8,16 @@ using EVDELIX.Indicator.PriceAction.Classes;
 
 namespace EVDELIX.Indicator.PriceAction.Core
 {
+    internal delegate void GapOpenEventHandler(GapEventArgs e);
+    internal delegate void GapCloseEventHandler(GapCloseEventArgs e);
+    internal delegate void GapEndEventHandler(GapEventArgs e);
+    internal delegate void GapFiboChangeEventHandler(GapFiboEventArgs e);
+    internal delegate void GapFiboEndEventHandler(GapFiboEventArgs e);
+    internal delegate void PivotOpenEventHandler(PivotEventArgs e);
+    internal delegate void PivotCloseEventHandler(PivotEventArgs e);
+    internal delegate void PivotEndEventHandler(PivotEventArgs e);
+    internal delegate void PivotsCloseEventHandler(PivotsCloseEventArgs e);
+
 	internal partial class PriceActionEngine : EngineBase<PriceActionParameters>
 	{
 #region Fields

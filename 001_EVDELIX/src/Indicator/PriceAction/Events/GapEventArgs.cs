@@ -1,12 +1,7 @@
-using EVDELIX.Resources;
 using System;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;
-using EVDELIX.Wrapper;
 using EVDELIX.Common;
-using EVDELIX.Database;
-using EVDELIX.Trading;
-using EVDELIX.Machine;
 using EVDELIX.Indicator.PriceAction.Classes;
 
 namespace EVDELIX.Indicator.PriceAction.Events

@@ -1,11 +1,6 @@
-using EVDELIX.Resources;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;
-using EVDELIX.Wrapper;
 using EVDELIX.Common;
-using EVDELIX.Database;
-using EVDELIX.Trading;
-using EVDELIX.Machine;
 using EVDELIX.Indicator.PriceAction.Classes;
 
 namespace EVDELIX.Indicator.PriceAction.Events

@@ -72,9 +72,9 @@ namespace EVDELIX.Indicator.PriceAction.Render
             base.onCreateResources();
 
             if (fontInfo == null)
-                fontInfo = new TextFormat(Globals.DirectWriteFactory, "Lucida Console", 12);
+                fontInfo = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, "Lucida Console", 12);
             if (fontIb == null)
-                fontIb = new TextFormat(Globals.DirectWriteFactory, "Lucida Console", 11);
+                fontIb = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, "Lucida Console", 11);
             if (colorInfoBack == null)
                 colorInfoBack = Brushes.Yellow.GetFrozenBrush();
             if (lineGapArrowDown == null)

@@ -11,6 +11,8 @@ using System.Windows.Media;
 
 namespace EVDELIX.Indicator.SyroVex.Core
 {
+    internal delegate void SyroVexChangeEventHandler(SyroVexEventArgs e);
+
     // Engine to draw SyroVex.
     internal class SyroVexEngine : EngineBase<SyroVexParameters>
     {

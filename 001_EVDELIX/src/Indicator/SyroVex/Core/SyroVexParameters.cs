@@ -1,6 +1,5 @@
 using EVDELIX.Common;
 using EVDELIX.Core;
-using EVDELIX.Indicator.SyroVex.Plot;
 
 namespace EVDELIX.Indicator.SyroVex.Core {
     /// <summary>

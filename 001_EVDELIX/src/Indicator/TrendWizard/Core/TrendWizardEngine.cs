@@ -1,10 +1,8 @@
 using System;
 using EVDELIX.Common;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Interfaces;
 using EVDELIX.Core;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Util.Logger;
 using System.Windows.Media;
 using Brushes = System.Windows.Media.Brushes;
 using EVDELIX.Util;

@@ -8,7 +8,7 @@ using EVDELIX.Drawing;
 using EVDELIX.Gui;
 using EVDELIX.Indicator.TrendWizard.Classes;
 using EVDELIX.Indicator.TrendWizard.Core;
-using EVDELIX.Util.Extensions.CollectionExtensions;
+using static EVDELIX.Util.Extensions.CollectionExtensions;
 using NinjaTrader.Gui.Tools;
 using SharpDX.Direct2D1;
 

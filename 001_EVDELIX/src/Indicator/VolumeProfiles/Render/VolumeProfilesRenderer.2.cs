@@ -4,10 +4,7 @@ using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Indicator.VolumeProfiles.Core;
 using EVDELIX.Indicator.VolumeProfiles.Render;
-using EVDELIX.Core.UserInterface;
 using NinjaTrader.Gui.Tools;
-using EVDELIX.Core.ComponentModel;
-using Com = EVDELIX.Common.CommandLine;
 using NinjaTrader.Gui;
 
 using Color = System.Windows.Media.Color;

@@ -1,16 +1,8 @@
 using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Common.Data.Row;
-using EVDELIX.Common.Drawing;
-using EVDELIX.Common.Enum;
 using EVDELIX.Common.Profile;
 using EVDELIX.Core;
 using EVDELIX.Core.Render;
-using EVDELIX.Core.Theme;
-using EVDELIX.Indicator.NinjaScript;
-using EVDELIX.Indicator.VolumeProfiles.Core.Render;
-using EVDELIX.Indicator.VolumeProfiles.NinjaScript.Render;
-using EVDELIX.Indicator.VolumeProfiles.NinjaScript.UI;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
 using NinjaTrader.Gui;

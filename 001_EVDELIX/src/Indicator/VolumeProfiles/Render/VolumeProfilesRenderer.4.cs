@@ -6,7 +6,6 @@ using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.Profile;
 using EVDELIX.Core.Render;
 using EVDELIX.Drawing;
-using EVDELIX.Indicator.VolumeProfiles.Common.Host;
 using EVDELIX.Indicator.VolumeProfiles.Core;
 using EVDELIX.Util.Extensions;
 

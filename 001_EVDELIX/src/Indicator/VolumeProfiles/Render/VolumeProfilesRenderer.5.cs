@@ -2,21 +2,14 @@
 using System;
 using System.Windows.Forms;
 
-using EVDELIX.Common.Styles;
 using EVDELIX.Common.Profile;
-using EVDELIX.Common.VisibleRange;
-using EVDELIX.Common.Settings;
+using static EVDELIX.Common.Settings;
 using EVDELIX.Core.Render;
-using EVDELIX.Core.Statistics;
 
-using EVDELIX.Core.Common.Data;
 
 using EVDELIX.Indicator.VolumeProfiles.Core;
-using EVDELIX.Common.DataBase;
-using Plugin.Tools;
 using System.IO;
 using System.Xml.Serialization;
-using EVDELIX.Common.Data.IO;
 
 using SharpDX.Direct2D1;
 

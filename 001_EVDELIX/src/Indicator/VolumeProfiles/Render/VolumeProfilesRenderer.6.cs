@@ -5,22 +5,17 @@ using EVDELIX.Core.Render;
 using EVDELIX.Drawing;
 using EVDELIX.Indicator.VolumeProfiles.Core;
 using SharpDX.DirectWrite;
-using EVDELIX.Drawing.Object.CustomObject;
 using System.Runtime.CompilerServices;
 using SharpDX;
 using EVDELIX.Common.Profile;
 using EVDELIX.Common.Profile.Statistics;
 using EVDELIX.Common.Profile.Statistics.MaxSum;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Drawing.Object;
-using EVDELIX.Core.Interactions;
-using EVDELIX.Core.Interactions.WPF;
 using EVDELIX.Gui;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows;
 using EVDELIX.Common.Profile.Statistics.PocVa;
-using Brushes = EVDELIX.Common.ComponentModel.Brushes;
 using WpfBrushes = System.Windows.Media.Brushes;
 
 namespace EVDELIX.Indicator.VolumeProfiles.Render

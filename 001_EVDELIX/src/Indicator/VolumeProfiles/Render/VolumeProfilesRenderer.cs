@@ -5,7 +5,6 @@ using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.Profile;
 using EVDELIX.Core.Render;
-using EVDELIX.Core.Render.Resources;
 using EVDELIX.Gui;
 using EVDELIX.Indicator.VolumeProfiles.Core;
 using EVDELIX.Util;

@@ -1,5 +1,4 @@
 using EVDELIX.Core;
-using EVDELIX.Core.Engine;
 using EVDELIX.Core.Indicator;
 using EVDELIX.Core.Render;
 using EVDELIX.Indicator.OrderFlowMarkers.Classes;
@@ -18,30 +17,20 @@ using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;
 using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.DrawingTools;
-using EVDELIX.UI.Theme;
 using System.Windows.Media.TextFormatting;
 using NinjaTrader.Cbi;
-using EVDELIX.Gui.Render;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using EVDELIX.Core.Assert;
 using EVDELIX.Gui;
 using System.Diagnostics;
 using EVDELIX.Util;
-using EVDELIX.Core.Render.Core;
-using EVDELIX.Core.Data;
-using EVDELIX.Indicator.OrderFlowMarkers.Core.Draw;
 using EVDELIX.Common;
 using EVDELIX.Common.ComponentModel;
-using EVDELIX.Common.Calculation;
-using EVDELIX.Core.Calculation;
 using NinjaTrader.Gui.Tools;
 using SharpDX;
 using NinjaTrader.Data;
 using EVDELIX.Util.Serializer;
-using EVDELIX.Data;
-using EVDELIX.Indicator.OrderFlowMarkers.Panel;
 
 #region NinjaScript generated code. Neither change nor remove.
 

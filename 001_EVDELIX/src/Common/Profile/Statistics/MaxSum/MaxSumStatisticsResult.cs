@@ -1,8 +1,5 @@
 using System.Runtime.CompilerServices;
-using EVDELIX.Common.Layout;
-using EVDELIX.Core.Misc;
 using EVDELIX.Util.Extensions;
-using EVDELIX.Util.Misc;
 namespace EVDELIX.Common.Profile.Statistics.MaxSum
 {
 	/// <summary>

@@ -1,8 +1,5 @@
 using NinjaTrader.Cbi;
 using System.Runtime.CompilerServices;
-using EVDELIX.Common.Draw;
-using EVDELIX.Common.Layout;
-using EVDELIX.Core.Misc;
 namespace EVDELIX.Common.Profile.Statistics.MaxSum
 {
 	public class MaxSumStatisticsSettings : VolumeProfileStatisticsSettingsBase

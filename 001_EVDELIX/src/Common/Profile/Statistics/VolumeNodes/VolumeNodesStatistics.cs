@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EVDELIX.Common.Profile.Statistics.MaxSum;
-using EVDELIX.Core.Data.Vertex;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
 using NinjaTrader.Data;

@@ -1,6 +1,5 @@
 using System;
 using EVDELIX.Common;
-using EVDELIX.Common.Attributes;
 using EVDELIX.Common.Data;
 using EVDELIX.Drawing;
 using EVDELIX.Indicator.OrderFlowChart.Classes;

@@ -10,7 +10,6 @@ using EVDELIX.Common.Profile;
 using EVDELIX.Core;
 using EVDELIX.Indicator.OrderFlowChart.Classes;
 using EVDELIX.Indicator.OrderFlowChart.Core;
-using EVDELIX.Indicator.OrderFlowChart.Parameters;
 using EVDELIX.Indicator.OrderFlowChart.Render;
 using Rectangle = EVDELIX.Drawing.Rectangle;
 

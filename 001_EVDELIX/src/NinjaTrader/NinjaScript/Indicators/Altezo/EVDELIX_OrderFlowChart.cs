@@ -5,7 +5,6 @@ using EVDELIX.Core.Indicator;
 using EVDELIX.Core.Render;
 using EVDELIX.Indicator.OrderFlowChart.Core;
 using EVDELIX.Indicator.OrderFlowChart.Patterns;
-using EVDELIX.Indicator.OrderFlowChart.Patterns.FootprintBarValues;
 using EVDELIX.Indicator.OrderFlowChart.Patterns.UnfinishedBusiness;
 using EVDELIX.Indicator.OrderFlowChart.Render;
 using EVDELIX.Util;

@@ -14,7 +14,6 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
     using EVDELIX.Common;
     using EVDELIX.Common.Data;
     using EVDELIX.Common.ComponentModel;
-    using EVDELIX.Common.ComponentModel.MarketAnalyzer;
     using EVDELIX.Util.Extensions;
 
     /// <summary>

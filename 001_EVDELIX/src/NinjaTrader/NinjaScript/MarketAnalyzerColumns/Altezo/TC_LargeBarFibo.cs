@@ -10,7 +10,6 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
 	using EVDELIX.Indicator.LargeBar.Classes;
 	using EVDELIX.Indicator.LargeBar.Core;
 	using EVDELIX.Indicator.LargeBar.Events;
-	using EVDELIX.Indicator.LargeBar.Settings;
 	using EVDELIX.Util;
 	using EVDELIX.Util.Extensions;
 

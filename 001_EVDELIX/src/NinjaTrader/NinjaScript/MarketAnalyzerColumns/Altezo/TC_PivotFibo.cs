@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using NinjaTrader.Gui.NinjaScript;
 using EVDELIX.Indicator.PriceAction.Core;
-using NinjaTrader.Gui.MarketAnalyzer;
 using EVDELIX.Common;
 using EVDELIX.Indicator.PriceAction.Events;
 using System.ComponentModel.DataAnnotations;

@@ -10,7 +10,6 @@ using EVDELIX.Common.ComponentModel;
 using EVDELIX.Core;
 using EVDELIX.Core.MarketAnalyzer;
 using EVDELIX.Common.Data;
-using EVDELIX.Common.Extensions;
 using EVDELIX.Indicator.TrendWizard.Core;
 using NinjaTrader.Data;
 using NinjaTrader.NinjaScript;
