@@ -2,7 +2,7 @@ using NinjaTrader.NinjaScript;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using static EVDELIX.Features.Features;
+using static EVDELIX.Common.Features;
 
 namespace EVDELIX.Common
 {

@@ -1,10 +1,10 @@
 namespace EVDELIX.Common
 {
-    internal delegate void OnSecondTimerHandler(OneSecondTimerEventArgs e);
-
     using System;
     using System.Timers;
     using EVDELIX.Util;
+
+    internal delegate void OnSecondTimerHandler(OneSecondTimerEventArgs e);
 
     /// <summary>
     /// Represents a time that occurs each second. Handles minor time drifting so the event guarantee to fire on each second begining.

@@ -1,7 +1,5 @@
 namespace EVDELIX.Core
 {
-    internal delegate string ChartLabelChangeHandler(string template);
-
     using System;
     using System.ComponentModel.DataAnnotations;
     using EVDELIX.Common;
@@ -10,6 +8,8 @@ namespace EVDELIX.Core
     using EVDELIX.Util.Extensions;
 
     using NinjaTrader.NinjaScript;
+
+    internal delegate string ChartLabelChangeHandler(string template);
 
     /// <summary>
     /// Settings base shared by engines; changes raise property notifications, and assigning Engine

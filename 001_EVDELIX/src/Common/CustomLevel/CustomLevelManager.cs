@@ -18,7 +18,7 @@ using EVDELIX.Util.Extensions;
 using NinjaTrader.Gui;
 using NinjaTrader.NinjaScript;
 
-using Placeholders = EVDELIX.Common.Placeholder.LorraNexPlaceholders;
+using Placeholders = EVDELIX.Common.Placeholders;
 
 #endregion
 

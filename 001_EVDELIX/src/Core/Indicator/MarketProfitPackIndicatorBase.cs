@@ -23,7 +23,7 @@ namespace EVDELIX.Core.Indicator
     using EVDELIX.Util.Converter;
 
 	[TypeConverter(typeof(EVDELIX.Util.Converter.IndicatorConverter))]
-	public abstract class MarketProfitPackIndicatorBase : Indicator, ISource, IDynamicProperties, IInternalIdProvider, IProductProvider
+	public abstract class MarketProfitPackIndicatorBase : NinjaTrader.NinjaScript.Indicators.Indicator, ISource, IDynamicProperties, IInternalIdProvider, IProductProvider
 	{
 		private long internalId = -1;
 		private bool handlersRegistered;

@@ -17,6 +17,7 @@ using DashStyle = EVDELIX.Drawing.LineDashStyle;
 using LineDashStyle = SharpDX.Direct2D1.DashStyle;
 using Point = System.Windows.Point;
 using Rectangle = EVDELIX.Drawing.Rectangle;
+using LineSettings = EVDELIX.Drawing.LineSettings;
 
 namespace EVDELIX.Core.Render
 {

@@ -294,22 +294,6 @@ namespace EVDELIX.Gui.CustomLevel
 
             templatesExpanded = !templatesExpanded;
         }
-
-        private void ButtonTemplateSaveClick(object sender, MouseButtonEventArgs e)
-        {
-            // The form is committed first so unsaved edits go into the template. The template is
-            // stored only when the dialog returns true.
-            StoreFormDataToCustomLevel();
-            callPropertyChanged();
-            TemplatesWindow form = new TemplatesWindow((IEngine)engine);
-            form.SetTemplateDialogType(TemplateDialogType.SaveDialog);
-            form.ShowDialog();
-            bool? result = form.DialogResult;
-            if (result.HasValue && (bool) result)
-            {
-                EVDELIXUtils.StoreCustomLevelToTemplate((IEngine)engine, currentLevel, form.GetTemplateName());
-            }
-        }
     }
 
 }

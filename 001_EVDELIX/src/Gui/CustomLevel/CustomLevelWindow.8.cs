@@ -85,7 +85,7 @@ namespace EVDELIX.Gui.CustomLevel
       return ((BasicCustomLevel)level).Caption;
     }
 
-    internal static void SetCaption(object level, object caption)
+    internal static void SetLevelCaption(object level, object caption)
     {
       ((BasicCustomLevel)level).Caption = (CustomLevelCaption)caption;
     }

@@ -426,7 +426,7 @@ namespace EVDELIX.Gui.CustomLevel
             return (string)first != (string)second;
         }
 
-        internal static void SetCaption(object window, object caption)
+        internal static void SetWindowCaption(object window, object caption)
         {
             ((NTWindow)window).Caption = (string)caption;
         }
@@ -439,11 +439,6 @@ namespace EVDELIX.Gui.CustomLevel
         internal static object LoadWindowContent(object source)
         {
             return WindowUtil.LoadContent(source);
-        }
-
-        internal static void SetContent(object control, object content)
-        {
-            ((ContentControl)control).Content = content;
         }
 
         internal static object GetContent(object control)

@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using EVDELIX.Util;
-using VisualSettingsProperty = EVDELIX.Global.VisualSettingsProperty;
-using VisualSettingsExtendedType = EVDELIX.Global.VisualSettingsExtendedType;
-using VisualSettingsWindow = NinjaTrader.Gui.Tools.VisualSettingsWindow;
+using VisualSettingsProperty = EVDELIX.Gui.VisualSettings.VisualSettingsProperty;
+using VisualSettingsExtendedType = EVDELIX.Gui.VisualSettings.VisualSettingsExtendedType;
+using VisualSettingsWindow = EVDELIX.Gui.VisualSettings.VisualSettingsWindow;
 
 namespace EVDELIX.Gui.VisualSettings.PropertyControl
 {

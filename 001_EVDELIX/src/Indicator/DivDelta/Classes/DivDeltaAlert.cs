@@ -1,6 +1,7 @@
 using EVDELIX.Common;
 using EVDELIX.Common.Condition;
 using EVDELIX.Core;
+using EVDELIX.Indicator.DivDelta.Core;
 using EVDELIX.Util.Extensions;
 
 using System.ComponentModel;

@@ -132,7 +132,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Core
 			return new OrderFlowBar(this, barIndex);
 		}
 
-		protected override void onSessionStart(Tick tick, Session.SessionTimes sessionData)
+		protected override void onSessionStart(Tick tick, EVDELIX.Core.Session.SessionTimes sessionData)
 		{
 			base.onSessionStart(tick, sessionData);
 			// A new entry is added for every session start, so the last entry always holds the

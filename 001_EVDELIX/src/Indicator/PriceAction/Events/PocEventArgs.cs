@@ -12,7 +12,7 @@ namespace EVDELIX.Indicator.PriceAction.Events
 		/// Setters are private, so handlers can read these values but cannot change them after the
 		/// event is raised.
 		/// </summary>
-		public PocVa.VaCalculationMode Mode { get; private set; }
+		public EVDELIX.Common.Profile.Statistics.PocVa.VaCalculationMode Mode { get; private set; }
 		public ValueVariant Variant { get; private set; }
 		public double Low { get; private set; }
 		public double High { get; private set; }

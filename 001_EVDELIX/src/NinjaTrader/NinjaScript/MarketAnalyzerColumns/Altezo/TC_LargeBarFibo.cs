@@ -17,7 +17,7 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
 	/// Watch-list column that shows the chosen Fibonacci level of the latest large bar, either as a
 	/// price or as a distance from the current price.
 	/// </summary>
-	public class TC_LargeBarFibo : LorraNexMarketAnalyzerColumnBase
+	public class TC_LargeBarFibo : MarketProfitPackMarketAnalyzerColumnBase
 	{
 		internal LargeBarParameters Parameters => (LargeBarParameters)base.Parameters;
 		internal LargeBarEngine Engine => (LargeBarEngine)base.Engine;
