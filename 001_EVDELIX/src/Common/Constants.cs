@@ -93,5 +93,45 @@ namespace EVDELIX.Common {
         /// Lives in the root folder itself, not in Settings.
         /// </summary>
         public static string CustomLevelsService_SettingsFilename  = Path_Root + "CustomLevelsService.json";
+
+        public static string ApplicationName = PackageProductName;
+        public static System.Version ApplicationVersion = Version.Assembly.GetName().Version;
+        public static string Copyright = " Copyright © " + Owner;
+        public static string GeneralTabName = "General";
+        public static string FontFamilyName = "Arial";
+        public static string Templates_File_Extension = ".xml";
+        public static string Filter_Xml = "*.xml";
+        public static string CustomLevelsFileName = "Custom Levels.xml";
+        public static string DATA_ARRAY_SEPARATOR = "|";
+        public static string Format_ElapsedTime = @"hh\:mm\:ss\.fff";
+        public static string DateFormatyyyyMMddHHmmssFftt = "yyyyMMddHHmmssfftt";
+        public static char   LowerCaseATpoChar = 'a';
+        public static int    TpoLettersCount = 26;
+        // Levels in percent of the IB range, as Util/FiboIbUtil.ParseIbLevels reads them.
+        public static string IbLevels_RomanDvorak = "-100;-50;min;50;max;150;200";
+        public static string IbLevels_LudvikTurek = "-200;-100;-50;min;50;max;150;200;300";
+        // {0} is a property name: matches it and its sub-properties.
+        public static string RegExpPropertyPatternPattern = @"^{0}(\..+)?$";
+        // Handled when typed text has anything but digits.
+        public static string RegExDigitsOnly = "[^0-9]";
+        public static string EMAIL_VALIDATE = "Please enter a valid e-mail address.";
+        public static string MSG_EMAIL_FAIL = "Invalid e-mail address";
+        // Key of the server variable with the download address of the latest version.
+        public static string LatestDownloadWinUrlKey = "NT8_LatestDownloadWinUrl";
+        public static string LicenseManagerLoadingMessage = "Loading licenses, please wait...";
+        public static string Event_LoadUserLicenses = "Loading user licenses...";
+        public static string Event_LoadUnregisteredProducts = "Loading unregistered products...";
+        public static string Event_LoadRegisteredComputers = "Loading registered computers...";
+        public static string Lang_Common_Confirmation = "Confirmation";
+        // Keys of server variables that hold the licence confirmation texts.
+        public static string Lang_Window_License_Confirm_RegisterForexExpertDemo = "Lang_Window_License_Confirm_RegisterForexExpertDemo";
+        public static string Lang_WindowAddOn_License_Confirm_RequestTrial = "Lang_WindowAddOn_License_Confirm_RequestTrial";
+        public static string Lang_Window_License_Confirm_RegisterDemo = "Lang_Window_License_Confirm_RegisterDemo";
+        public static string Lang_Window_License_Confirm_RegisterFree = "Lang_Window_License_Confirm_RegisterFree";
+        public static string Lang_License_SetDefaultUser = "Set as default user";
+        public static string Lang_License_SetDefaultUserTooltip = "Log in as this user automatically";
+        public static string Lang_License_UnsetDefaultUser = "Unset default user";
+        public static string Lang_License_UnsetDefaultUserTooltip = "Stop logging in as this user automatically";
+        public static string Lang_License_UserCurrent = " (current user)";
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EVDELIX.Common;
 using EVDELIX.Core.License;
+using EVDELIX.Util;
 
 namespace EVDELIX.Common
 {

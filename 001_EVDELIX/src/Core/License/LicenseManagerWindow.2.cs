@@ -74,8 +74,8 @@ namespace EVDELIX.Core.License
                 this.lblNewVersion = LogicalTreeHelper.FindLogicalNode(content, "lblNewVersion") as Label;
                 if (this.lblVersion != null)
                 {
-                    this.lblVersion.Content = String.Format("({0} version: {1})", EVDELIX.Common.Core.Constants.ApplicationName,
-                                                            EVDELIX.Common.Core.Constants.ApplicationVersion.ToString(3));
+                    this.lblVersion.Content = String.Format("({0} version: {1})", EVDELIX.Common.Constants.ApplicationName,
+                                                            EVDELIX.Common.Constants.ApplicationVersion.ToString(3));
                 }
                 if (this.tcMain != null)
                 {
@@ -99,7 +99,7 @@ namespace EVDELIX.Core.License
                 {
                     this.lblLicenseInfo.Foreground = Brushes.Orange;
                     this.lblLicenseInfo.Visibility = Visibility.Visible;
-                    this.lblLicenseInfo.Content = Constants.LicenseManagerLoadingMessage;
+                    this.lblLicenseInfo.Content = EVDELIX.Common.Constants.LicenseManagerLoadingMessage;
                 }
                 if (this.chbRememberUsername != null)
                 {

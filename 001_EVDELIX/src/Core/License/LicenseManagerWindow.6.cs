@@ -32,7 +32,7 @@ namespace EVDELIX.Core.License
             MaxWidth = 1100;
             Height = 490;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            Title = Constants.ApplicationName + Global.Constants.Copyright;
+            Title = EVDELIX.Common.Constants.ApplicationName + EVDELIX.Common.Constants.Copyright;
 
             this.InitControls(this.Content as DependencyObject);
         }

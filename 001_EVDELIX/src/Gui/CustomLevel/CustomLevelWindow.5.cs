@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 using System.Xml.Serialization;
 using EVDELIX.Common;
 using EVDELIX.Common.CustomLevel;
+using EVDELIX.Util;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;
 using Binding = System.Windows.Data.Binding;

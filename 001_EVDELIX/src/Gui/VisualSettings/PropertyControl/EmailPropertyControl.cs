@@ -92,7 +92,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
                         return true;
                     }
 
-                    NinjaTrader.Gui.NTMessageBox.Show(window, Core.Globals.EMAIL_VALIDATE, Core.Globals.MSG_EMAIL_FAIL, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    NinjaTrader.Gui.NTMessageBox.Show(window, EVDELIX.Common.Constants.EMAIL_VALIDATE, EVDELIX.Common.Constants.MSG_EMAIL_FAIL, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     return false;
                 }
             }

@@ -177,7 +177,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 		private void OnTextBoxCheckHandler(object sender, TextCompositionEventArgs e)
 		{
 			// Setting Handled to true drops the typed text before it reaches the box.
-			e.Handled = Regex.IsMatch(e.Text, global::EVDELIX.Core.Constants.RegExDigitsOnly);
+			e.Handled = Regex.IsMatch(e.Text, global::EVDELIX.Common.Constants.RegExDigitsOnly);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
