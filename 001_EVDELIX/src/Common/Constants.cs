@@ -74,7 +74,7 @@ namespace EVDELIX.Common {
         public static string IbLevels_RalvoVik = IbLevels_Short;
         public static string IbLevels_MelreRia = IbLevels_Short;
 
-        public static string  Default_CustomLevelsFile = "Custom Levels.json";
+        public static string  Default_CustomLevelsFile = "Custom Levels";
         /// <summary>
         /// Prints one decimal at most, so 12.34 becomes 12.3 and 12.0 becomes 12.
         /// </summary>

@@ -25,11 +25,14 @@ namespace EVDELIX.Common.CustomLevel
 		private int zoneRangeLower;
 		private int zoneRangeUpper;
 		private CustomLevelCaption caption;
-		private List<CustomLevelAlert> alerts;
+		private List<CustomLevelAlert> alerts = new List<CustomLevelAlert>();
 		[Resource]
 		private LineSettings line;
 
 		private BasicCustomLevel parent;
+
+		protected BasicCustomLevel() { }
+		protected BasicCustomLevel(BasicCustomLevel other) { CopyFrom(other); }
 
 		/// <summary>
 		/// The setter compares against the raw field, but the getter goes through the virtual

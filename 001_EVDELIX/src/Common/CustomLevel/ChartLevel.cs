@@ -23,7 +23,7 @@ namespace EVDELIX.Common.CustomLevel
 
         private bool isMoving;
         private double priceBeforeMoving;
-        private List<LinkedLevel> linkedLevels;
+        private List<LinkedLevel> linkedLevels = new List<LinkedLevel>();
         private string workspace;
         private bool showInAllWorkspaces;
 

@@ -36,6 +36,9 @@ namespace EVDELIX.Common.CustomLevel
 
         #endregion
 
+        public CustomLevelAlert() { SetDefaultValues(); }
+        public CustomLevelAlert(CustomLevelAlert other) : this() { CopyFrom(other); }
+
         #region Public Properties
 
         internal BasicCustomLevel Parent { get; set; }
@@ -239,6 +242,12 @@ namespace EVDELIX.Common.CustomLevel
             }
         }
 
+        /// <summary>
+        /// Prints the alert message to the output window when the alert fires.
+        /// </summary>
+        [XmlAttribute("AlertPrint")]
+        public bool AlertPrint { get; set; }
+
         [XmlAttribute("SendEmail")]
         public bool SendEmail
         {
@@ -317,6 +326,7 @@ namespace EVDELIX.Common.CustomLevel
             SoundFile = src.SoundFile;
             Message = src.Message;
             SendEmail = src.SendEmail;
+            AlertPrint = src.AlertPrint;
             EmailSubject = src.EmailSubject;
             EmailMessage = src.EmailMessage;
             IsInActiveZone = src.IsInActiveZone;

@@ -33,7 +33,7 @@ namespace EVDELIX.Common.CustomLevel {
 			fileName    = otherLevel.fileName;
 			startTime   = otherLevel.startTime;
 			endTime = otherLevel.endTime;
-			SetAlerts(otherLevel.Alerts);
+			SetAlerts<CustomLevelAlert>(otherLevel.Alerts);
 
 			return true;
 		}
@@ -57,7 +57,7 @@ namespace EVDELIX.Common.CustomLevel {
 		internal InstrumentPrice InstrumentPrice { get; set; }
 
 		internal override void onCallChangedEvent(CustomLevelChangeStatus status) {
-			if (status == CustomLevelChangeStatus.None)
+			if (status == CustomLevelChangeStatus.Nothing)
 				return;
 
 			// The old file is marked as changed before listeners run, so every change to a level

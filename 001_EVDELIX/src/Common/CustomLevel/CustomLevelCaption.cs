@@ -4,6 +4,9 @@ using System.Xml.Serialization;
 namespace EVDELIX.Common.CustomLevel {
     [XmlType("Caption")]
     public class CustomLevelCaption : CopyableObjectBase {
+        public CustomLevelCaption() { }
+        public CustomLevelCaption(CustomLevelCaption other) { CopyFrom(other); }
+        public CustomLevelCaption(string text, CustomLevelCaptionPosition position) { Text = text; Position = position; }
 
         private string text;
         [XmlAttribute("Text")]

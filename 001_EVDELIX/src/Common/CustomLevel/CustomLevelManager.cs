@@ -286,15 +286,15 @@ namespace EVDELIX.Common.CustomLevel
             if (sender == null)
                 return;
 
-            // Status None means nothing needs saving, so the file is only marked changed for other
+            // Status Nothing means nothing needs saving, so the file is only marked changed for other
             // statuses.
-            if (status != CustomLevelChangeStatus.None)
+            if (status != CustomLevelChangeStatus.Nothing)
                 RegisterChangedFile(sender.FileName);
 
             // During LoadAllLevelsFromXml the event is held back; the load raises NeedsReload once
             // when it finishes.
             if (!isLoading)
-                onLevelChangedHandler(status);
+                callChangedEvent(status);
         }
 
         private void callChangedEvent(CustomLevelChangeStatus status)
@@ -680,7 +680,7 @@ namespace EVDELIX.Common.CustomLevel
             // Reset outside the lock; an exception that escapes before this point would leave
             // isLoading true and hold back all later change events.
             isLoading = false;
-            onLevelChangedHandler(CustomLevelChangeStatus.NeedsReload);
+            callChangedEvent(CustomLevelChangeStatus.NeedsReload);
         }
 
         /// <summary>

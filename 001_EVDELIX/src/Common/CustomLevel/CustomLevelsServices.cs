@@ -25,7 +25,7 @@ namespace EVDELIX.Common.CustomLevel {
         /// <summary>
         /// Services update lock
         /// </summary>
-        private object updatingLock;
+        private object updatingLock = new object();
 
         /// <summary>
         /// Download timer
@@ -422,7 +422,7 @@ namespace EVDELIX.Common.CustomLevel {
             }
 
             Ping customLevelsServer = new Ping();
-            tmpURI = this.URL.Replace("http://", "").Split('/');
+            tmpURI = this.URL.Replace("http://", "").Replace("https://", "").Split('/');
 
             // Send throws on resolution or network failure; a caller inside the download handler
             // has no catch, so the lock is released by its finally and the exception propagates.

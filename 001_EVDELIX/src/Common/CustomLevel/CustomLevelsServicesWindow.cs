@@ -244,7 +244,7 @@ namespace EVDELIX.Common.CustomLevel
                 CustomLevelsServices.Instance.SaveXMLSettings();
                 if (!CustomLevelsServices.Instance.CheckCustomLevelsServer())
                 {
-                    Logger.Instance.Error("CustomLevelsServer URL does not match", null);
+                    Logger.Instance.Error("CustomLevelsServer URL does not match", (Exception)null);
                     Gui.Dialogs.ShowErrorDialog("CustomLevelsServer URL does not match", "", true, false);
                 }
                 else

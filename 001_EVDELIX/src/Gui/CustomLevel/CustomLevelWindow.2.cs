@@ -43,12 +43,12 @@ namespace EVDELIX.Gui.CustomLevel
 			loading = true;
 
 			if (lblType != null)
-				lblType.Text = this.currentLevel.Type.ToString();
+				lblType.Content = this.currentLevel.Type.ToString();
 
 			if (btnConvertToCustomLevel != null)
 			{
 				btnConvertToCustomLevel.Visibility = Visibility.Hidden;
-				if (this.currentLevel.Type == LevelType.SyroVex && ProductInfo.Current == Product.CustomLevels)
+				if (this.currentLevel.Type == LevelType.SyroVex && EVDELIX.Core.License.EvdelixLicenseManager.Instance.SimplyVerifyLicense(Product.CustomLevels))
 				{
 					btnConvertToCustomLevel.Visibility = Visibility.Visible;
 					// The handler is attached on every load of a SyroVex level, so loading twice
@@ -60,19 +60,19 @@ namespace EVDELIX.Gui.CustomLevel
 			if (tbPrice != null)
 			{
 				// The price is formatted by the instrument; SyroVex level prices are locked.
-				tbPrice.Text = ((InstrumentPrice) engine.Instrument).FormatPrice(currentLevel.Price, true);
+				tbPrice.Text = engine.InstrumentPrice.FormatPrice(currentLevel.Price, true);
 				if (currentLevel is SyroVexLevel)
 					tbPrice.IsEnabled = false;
 			}
 			if (tbPriceRangeUpper != null)
-				tbPriceRangeUpper.Text = currentLevel.UpperPriceRange.ToString();
+				tbPriceRangeUpper.Text = currentLevel.ZoneRangeUpper.ToString();
 			if (tbPriceRangeLower != null)
-				tbPriceRangeLower.Text = currentLevel.LowerPriceRange.ToString();
+				tbPriceRangeLower.Text = currentLevel.ZoneRangeLower.ToString();
 
 			if (this.currentLevel != null)
 			{
-				DateTime fromTime = this.currentLevel.ValidFrom;
-				DateTime toTime = this.currentLevel.ValidTo;
+				DateTime fromTime = this.currentLevel.StartTime;
+				DateTime toTime = this.currentLevel.EndTime;
 				// Only chart levels can limit their validity period; for other kinds both
 				// checkboxes are disabled and unchecked.
 				bool timeAware = currentLevel is ChartLevel;
@@ -102,17 +102,17 @@ namespace EVDELIX.Gui.CustomLevel
 			setCaptionPosition(currentLevel.Caption.Position, true);
 
 			if (pnlLineColor != null)
-				pnlLineColor.Background = new SolidColorBrush(((SolidColorBrush) currentLevel.Line.Brush).Color);
+				pnlLineColor.Background = new SolidColorBrush(((SolidColorBrush) currentLevel.Line.Color).Color);
 			if (cbLineStyle != null)
 			{
-				cbLineStyle.ItemsSource = Enum.GetValues(typeof(LineStyle));
-				cbLineStyle.SelectedItem = currentLevel.Line.Style;
+				cbLineStyle.ItemsSource = Enum.GetValues(typeof(EVDELIX.Drawing.LineDashStyle));
+				cbLineStyle.SelectedItem = currentLevel.Line.DashStyle;
 			}
 			if (tbLineWidth != null)
 				tbLineWidth.Text = currentLevel.Line.Width.ToString();
 			if (tbLevelID != null)
 			{
-				tbLevelID.Text = this.currentLevel.GetLevelID();
+				tbLevelID.Text = this.currentLevel.LevelId;
 				tbLevelID.IsEnabled = !(this.currentLevel is SyroVexLevel);
 			}
 
@@ -121,21 +121,21 @@ namespace EVDELIX.Gui.CustomLevel
 				if (this.currentLevel is ChartLevel)
 				{
 					LoadCustomLevelFiles((ComboBox) cbFileName);
-					cbFileName.SelectedItem = currentLevel.GetCustomLevelFile();
+					cbFileName.SelectedItem = currentLevel.FileName;
 				}
 				// SyroVex levels show their file name as text, locked, without loading the file
 				// list.
 				if (this.currentLevel is SyroVexLevel)
 				{
 					cbFileName.IsEnabled = false;
-					cbFileName.Text = currentLevel.GetCustomLevelFile();
+					cbFileName.Text = currentLevel.FileName;
 				}
 			}
 
 			if (chbShowInAllWorkspaces != null)
 			{
 				if (this.currentLevel is ChartLevel)
-					chbShowInAllWorkspaces.IsChecked = ((ChartLevel) currentLevel).ShowInAllChartWindows;
+					chbShowInAllWorkspaces.IsChecked = ((ChartLevel) currentLevel).ShowInAllWorkspaces;
 				if (this.currentLevel is SyroVexLevel)
 					chbShowInAllWorkspaces.Visibility = Visibility.Hidden;
 			}
@@ -172,12 +172,12 @@ namespace EVDELIX.Gui.CustomLevel
 			// Removal is allowed only for chart levels in the custom levels edition, or for SyroVex
 			// levels in the SyroVex edition whose date is today.
 			btnRemoveLevel.IsEnabled = false;
-			if (currentLevel.Type == LevelType.Chart && ProductInfo.Current == Product.CustomLevels)
+			if (currentLevel.Type == LevelType.Chart && EVDELIX.Core.License.EvdelixLicenseManager.Instance.SimplyVerifyLicense(Product.CustomLevels))
 				btnRemoveLevel.IsEnabled = true;
-			if (currentLevel.Type == LevelType.SyroVex && ProductInfo.Current == Product.SyroVex)
+			if (currentLevel.Type == LevelType.SyroVex && EVDELIX.Core.License.EvdelixLicenseManager.Instance.SimplyVerifyLicense(Product.SyroVex))
 			{
 				SyroVexLevel syroVexLevel = (SyroVexLevel) currentLevel;
-				if (syroVexLevel.Date.Date == DateTime.Now.Date)
+				if (syroVexLevel.StartTime.Date == DateTime.Now.Date)
 					btnRemoveLevel.IsEnabled = true;
 			}
 

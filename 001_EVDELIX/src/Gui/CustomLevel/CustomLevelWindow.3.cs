@@ -33,7 +33,7 @@ namespace EVDELIX.Gui.CustomLevel
             {
                 // The price is rounded by the instrument and then written back formatted, so the
                 // text box always shows the value actually stored.
-                currentLevel.Price = ((InstrumentPrice)engine).RoundPrice(tbPrice.Text.Trim());
+                currentLevel.Price = engine.InstrumentPrice.GetPrice(tbPrice.Text.Trim());
                 ChartLevel chartLevel = null;
 
                 // Caption, workspace visibility, file name and validity times exist only on Chart
@@ -41,35 +41,34 @@ namespace EVDELIX.Gui.CustomLevel
                 if (currentLevel.Type == LevelType.Chart)
                 {
                     chartLevel = currentLevel as ChartLevel;
-                    chartLevel.Caption = tbCaption.Text.Trim();
+                    chartLevel.Caption.Text = tbCaption.Text.Trim();
                 }
 
-                tbPrice.Text = ((InstrumentPrice)engine).FormatPrice(currentLevel.Price, true);
+                tbPrice.Text = engine.InstrumentPrice.FormatPrice(currentLevel.Price, true);
 
-                currentLevel.Name = tbLevelID.Text.Trim();
+                currentLevel.LevelId = tbLevelID.Text.Trim();
                 if (chartLevel != null)
                     chartLevel.ShowInAllWorkspaces = (bool)chbShowInAllWorkspaces.IsChecked;
 
-                currentLevel.CaptionPosition = captionPosition;
+                currentLevel.Caption.Position = captionPosition;
                 
-                currentLevel.LineColor = pnlLineColor.BackColor;
-                currentLevel.LineStyle = (EVDELIX.Drawing.LineDashStyle)cbLineStyle.SelectedItem;
-                currentLevel.LineWidth = tbLineWidth.Text.Trim().ReadInt();
+                currentLevel.Line.Color = pnlLineColor.Background;
+                currentLevel.Line.DashStyle = (EVDELIX.Drawing.LineDashStyle)cbLineStyle.SelectedItem;
+                currentLevel.Line.Width = Convert.ToInt32(tbLineWidth.Text.Trim());
 
                 if (chartLevel != null)
                     chartLevel.FileName = (string)cbFileName.SelectedItem;
 
-                // An empty lower bound means unbounded below, stored as double.MinValue.
+                // An empty zone range means no zone on that side.
                 if (tbPriceRangeLower.Text.Trim().Length > 0)
-                    currentLevel.PriceRangeLower = tbPriceRangeLower.Text.Trim().ReadInt();
+                    currentLevel.ZoneRangeLower = Convert.ToInt32(tbPriceRangeLower.Text.Trim());
                 else
-                    currentLevel.PriceRangeLower = double.MinValue;
+                    currentLevel.ZoneRangeLower = 0;
 
-                // An empty upper bound means unbounded above, stored as double.MaxValue.
                 if (tbPriceRangeUpper.Text.Trim().Length > 0)
-                    currentLevel.PriceRangeUpper = tbPriceRangeUpper.Text.Trim().ReadInt();
+                    currentLevel.ZoneRangeUpper = Convert.ToInt32(tbPriceRangeUpper.Text.Trim());
                 else
-                    currentLevel.PriceRangeUpper = double.MaxValue;
+                    currentLevel.ZoneRangeUpper = 0;
 
                 bool? valid;
                 if (chartLevel != null)
@@ -81,28 +80,28 @@ namespace EVDELIX.Gui.CustomLevel
                         // from the separate hour, minute and second boxes, e.g. date 3/5 with
                         // boxes 9, 30, 0 gives 09:30:00 on that day.
                         DateTime d = DateTime.Parse(tbFromDate.Text.Trim(), System.Globalization.CultureInfo.CurrentCulture);
-                        chartLevel.FromValidTime = new DateTime(d.Year, d.Month, d.Day, tbFromHours.Text.ReadInt(), tbFromMinutes.Text.ReadInt(), tbFromSeconds.Text.ReadInt());
+                        chartLevel.StartTime = new DateTime(d.Year, d.Month, d.Day, Convert.ToInt32(tbFromHours.Text), Convert.ToInt32(tbFromMinutes.Text), Convert.ToInt32(tbFromSeconds.Text));
                         // The controls are refreshed from the level so they show the value as
                         // stored.
-                        UpdateFromDateTimeControls(chartLevel);
+                        UpdateFromDateTimeControls(chartLevel.StartTime);
                     }
                     else
-                        chartLevel.FromValidTime = DateTime.MinValue;
+                        chartLevel.StartTime = DateTime.MinValue;
 
                     valid = chbValidTo.IsChecked;
                     if ((bool)valid && tbToDate.Text.Trim().Length > 0)
                     {
                         DateTime d = DateTime.Parse(tbToDate.Text.Trim(), System.Globalization.CultureInfo.CurrentCulture);
-                        chartLevel.ToValidTime = new DateTime(d.Year, d.Month, d.Day, tbToHours.Text.ReadInt(), tbToMinutes.Text.ReadInt(), tbToSeconds.Text.ReadInt());
-                        UpdateToDateTimeControls(chartLevel);
+                        chartLevel.EndTime = new DateTime(d.Year, d.Month, d.Day, Convert.ToInt32(tbToHours.Text), Convert.ToInt32(tbToMinutes.Text), Convert.ToInt32(tbToSeconds.Text));
+                        UpdateToDateTimeControls(chartLevel.EndTime);
                     }
                     else
-                        chartLevel.ToValidTime = DateTime.MaxValue;
+                        chartLevel.EndTime = DateTime.MaxValue;
                 }
             }
             catch (System.Exception ex)
             {
-                Log.Error(ex);
+                Logger.Instance.Error(ex.Message, ex);
             }
         }
 
@@ -117,7 +116,7 @@ namespace EVDELIX.Gui.CustomLevel
                 return;
 
             // print column
-            var bindingPrint = new Binding("AlertPrint") { Mode = BindingMode.TwoWay };
+            var bindingPrint = new System.Windows.Data.Binding("AlertPrint") { Mode = BindingMode.TwoWay };
             var templatePrint = new DataTemplate();
             var factoryPrint = new FrameworkElementFactory(typeof(CheckBox));
 
@@ -145,7 +144,7 @@ namespace EVDELIX.Gui.CustomLevel
         {
             // A window closed without an explicit result counts as Abort. The close callback is
             // always invoked with the current level.
-            if (windowResult == CustomLevelWindowResult.Undefined)
+            if (windowResult == CustomLevelWindowResult.Unknown)
                 windowResult = CustomLevelWindowResult.Abort;
 
             callCloseForm(windowResult, CurrentLevel);
@@ -169,6 +168,18 @@ namespace EVDELIX.Gui.CustomLevel
             }
         }
 
+        private static T GetFirstDescendantOfType<T>(DependencyObject parent) where T : DependencyObject
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                var found = child as T ?? GetFirstDescendantOfType<T>(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
         private void FormKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == System.Windows.Input.Key.Escape)
@@ -185,7 +196,7 @@ namespace EVDELIX.Gui.CustomLevel
                 else
                 {
                     // Focus goes to the calendar's first text box before the calendar is closed.
-                    System.Windows.Controls.TextBox tb = (currentDisplayedCalendar as System.Windows.Controls.Calendar).GetFirstDescendantOfType<System.Windows.Controls.TextBox>() as System.Windows.Controls.TextBox;
+                    System.Windows.Controls.TextBox tb = GetFirstDescendantOfType<System.Windows.Controls.TextBox>(currentDisplayedCalendar);
                     if (tb != null)
                         tb.Focus();
                     CloseCalendar();
@@ -232,7 +243,7 @@ namespace EVDELIX.Gui.CustomLevel
             string message = "Do you wish to convert the SyroVex Level to a Regular Level?";
 
             // The default button is No (Button2), so pressing Enter does not convert the level.
-            MessageBoxResult result = MessageBox.Show(this, message, "EVDELIX CustomLevel", MessageBoxButton.YesNo, MessageBoxImage.Question, System.Windows.Forms.MessageBoxDefaultButton.Button2, true);
+            MessageBoxResult result = NinjaTrader.Gui.NTMessageBox.Show(this, message, "EVDELIX CustomLevel", MessageBoxButton.YesNo, MessageBoxImage.Question, System.Windows.Forms.MessageBoxDefaultButton.Button2, true);
 
             if (result == MessageBoxResult.Yes)
             {

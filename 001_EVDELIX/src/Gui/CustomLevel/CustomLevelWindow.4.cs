@@ -24,11 +24,11 @@ namespace EVDELIX.Gui.CustomLevel
         private void ButtonTemplateLoadClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             var templateWindow = new TemplatesWindow(engine);
-            templateWindow.CreateDialog(TemplateDialogType.LoadDialog);
+            templateWindow.DialogType = TemplateDialogType.LoadDialog;
             templateWindow.ShowDialog();
             if (templateWindow.DialogResult == true)
             {
-                engine.TemplateProperty.LoadTemplate(templateWindow.SelectedValuesItem.TemplateName, currentLevel);
+                CustomLevelManager.Instance.LoadTemplate(currentLevel, templateWindow.TemplateFilename);
                 // Copies the form fields into the level after the template is applied, and only
                 // then reloads the form from the level. Reordering these would push stale form
                 // values into the freshly loaded template or show the old values.
@@ -135,11 +135,14 @@ namespace EVDELIX.Gui.CustomLevel
 
         private void ButtonTemplateSaveClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            // The form is committed first so unsaved edits go into the template.
+            StoreFormDataToCustomLevel();
             var templateWindow = new TemplatesWindow(engine);
-            templateWindow.CreateDialog(TemplateDialogType.SaveDialog);
+            templateWindow.DialogType = TemplateDialogType.SaveDialog;
+            templateWindow.ShowDialog();
             if (templateWindow.DialogResult == true)
             {
-                engine.TemplateProperty.SaveTemplate(templateWindow.SelectedValue, currentLevel);
+                CustomLevelManager.Instance.SaveTemplate(currentLevel, templateWindow.TemplateFilename);
                 callPropertyChanged();
             }
         }
@@ -149,13 +152,13 @@ namespace EVDELIX.Gui.CustomLevel
             CustomLevelAlert alert = new CustomLevelAlert();
 
             CustomLevelAlertWindow customLevelAlertWindow = new CustomLevelAlertWindow(engine);
-            customLevelAlertWindow.CreateDialog(alert);
+            customLevelAlertWindow.Alert = alert;
             customLevelAlertWindow.ShowDialog();
             
             if (customLevelAlertWindow.DialogResult == true)
             {
                 // The alert is attached only on OK; on cancel the new alert object is dropped.
-                alert.AddToCustomLevel(currentLevel);
+                currentLevel.AddAlert(alert);
 
                 GetAlertsDataTable();
 
@@ -179,7 +182,7 @@ namespace EVDELIX.Gui.CustomLevel
             if (linkedLevel == null)
                 return;
 
-            currentLevel.RemoveFromAlerts(linkedLevel);
+            currentLevel.RemoveAlert(linkedLevel);
 
             GetAlertsDataTable();
             callPropertyChanged();
@@ -195,14 +198,14 @@ namespace EVDELIX.Gui.CustomLevel
             var linkedLevel = new LinkedLevel();
             // The ID is taken from the engine before the dialog opens, so it is already set while
             // the user edits the new linked level.
-            linkedLevel.ID = engine.LinkedLevelProperty.FindNextKey();
+            linkedLevel.Guid = Guid.NewGuid();
             LinkedLevelWindow LinkedLevelWindow = new LinkedLevelWindow(engine);
-            LinkedLevelWindow.CreateDialog(linkedLevel);
-            LinkedLevelWindow.PropertyValueChanged += LinkeLevelPropertyValueChanged;
+            LinkedLevelWindow.LinkedLevel = linkedLevel;
+            LinkedLevelWindow.OnPropertyValueChanged += LinkeLevelPropertyValueChanged;
             LinkedLevelWindow.ShowDialog();
             if (LinkedLevelWindow.DialogResult == true)
             {
-                (currentLevel as ChartLevel).AddToLinkedLevels(linkedLevel);
+                (currentLevel as ChartLevel).AddLinkedLevel(linkedLevel);
                 GetLinkedLevelsDataTable();
                 callPropertyChanged();
             }
@@ -225,7 +228,7 @@ namespace EVDELIX.Gui.CustomLevel
             if (linkedLevel == null) { return; }
 
             if (currentLevel is ChartLevel)
-                (currentLevel as ChartLevel).RemoveFromLinkedLevels(linkedLevel);
+                (currentLevel as ChartLevel).RemoveLinkedLevel(linkedLevel);
 
             GetLinkedLevelsDataTable();
             callPropertyChanged();
@@ -241,7 +244,7 @@ namespace EVDELIX.Gui.CustomLevel
 
             CustomLevelAlert alert = (CustomLevelAlert)(((DataRowView)dgAlerts.SelectedItems[0]).Row)["CustomLevelAlert"];
             CustomLevelAlertWindow customLevelAlertWindow = new CustomLevelAlertWindow(engine);
-            customLevelAlertWindow.CreateDialog(alert);
+            customLevelAlertWindow.Alert = alert;
             customLevelAlertWindow.ShowDialog();
 
             // The grid is rebuilt whatever the dialog returns, because the dialog edits the alert
@@ -264,8 +267,8 @@ namespace EVDELIX.Gui.CustomLevel
 
             LinkedLevel linkedLevel = (LinkedLevel)(((DataRowView)dgLinkedLevels.SelectedItems[0]).Row)["LinkedLevel"];
             LinkedLevelWindow linkedLevelWindow = new LinkedLevelWindow(engine);
-            linkedLevelWindow.CreateDialog(linkedLevel);
-            linkedLevelWindow.PropertyValueChanged += LinkeLevelPropertyValueChanged;
+            linkedLevelWindow.LinkedLevel = linkedLevel;
+            linkedLevelWindow.OnPropertyValueChanged += LinkeLevelPropertyValueChanged;
             linkedLevelWindow.ShowDialog();
 
             // The grid is rebuilt whatever the dialog returns, since the linked level is edited in

@@ -57,7 +57,7 @@ namespace EVDELIX.Gui.CustomLevel
             alertsDataTable = new DataTable();
 
             // alert
-            alertsDataTable.Columns.Add("ALERT3", typeof(CustomLevelAlert));
+            alertsDataTable.Columns.Add("CustomLevelAlert", typeof(CustomLevelAlert));
 
             // enabled
             alertsDataTable.Columns.Add("Enabled", typeof(bool));
@@ -88,7 +88,7 @@ namespace EVDELIX.Gui.CustomLevel
             linkedLevelsDataTable = new DataTable();
 
             // linked level
-            linkedLevelsDataTable.Columns.Add("LINKED", typeof(LinkedLevel));
+            linkedLevelsDataTable.Columns.Add("LinkedLevel", typeof(LinkedLevel));
 
             // PaintModeString
             linkedLevelsDataTable.Columns.Add("PaintMode", typeof(string));
@@ -121,7 +121,7 @@ namespace EVDELIX.Gui.CustomLevel
             foreach (CustomLevelAlert alert in ((BasicCustomLevel)currentLevel).Alerts)
             {
                 string symbol;
-                switch (alert.AlertType)
+                switch (alert.BaseLevel)
                 {
                     case CustomLevelAlertBaseType.Level:
                         symbol = "✱";
@@ -137,16 +137,16 @@ namespace EVDELIX.Gui.CustomLevel
                         break;
                 }
 
-                var level = (alert.LevelCount == 0) ? "" : alert.LevelCount + " @ " + engine.InstrumentPrice.FormatPrice(alert.LevelPrice, true);
-                var zone = (alert.ZoneCount == 0) ? "" : alert.ZoneCount + " @ " + engine.InstrumentPrice.FormatPrice(alert.ZonePrice, true);
+                var level = (alert.ZoneRangeUpper == 0) ? "" : alert.ZoneRangeUpper + " @ " + engine.InstrumentPrice.FormatPrice(alert.ZonePriceUpper, true);
+                var zone = (alert.ZoneRangeLower == 0) ? "" : alert.ZoneRangeLower + " @ " + engine.InstrumentPrice.FormatPrice(alert.ZonePriceLower, true);
 
                 // An alert counts as having sound only when its SoundFile is non-empty. The
                 // "color" column reflects sound and the "background" column reflects the bubble
-                // state.
+                // (e-mail) state.
                 SolidColorBrush textColor = (alert.SoundFile.Length > 0) ? primaryTextColor : inactiveTextColor;
-                SolidColorBrush backColor = (alert.BubbleAlert) ? primaryTextColor : inactiveTextColor;
+                SolidColorBrush backColor = (alert.SendEmail) ? primaryTextColor : inactiveTextColor;
 
-                alertsDataTable.Rows.Add(alert, alert.IsEnabled, symbol, level, zone, (alert.SoundFile.Length > 0), alert.BubbleAlert, textColor, backColor);
+                alertsDataTable.Rows.Add(alert, alert.IsEnabled, symbol, level, zone, (alert.SoundFile.Length > 0), alert.SendEmail, textColor, backColor);
             }
         }
 
@@ -158,7 +158,7 @@ namespace EVDELIX.Gui.CustomLevel
             }
 
             // For other level types the table is left as it was, not cleared.
-            if ((((BasicCustomLevel)currentLevel).LevelType != LevelType.SyroVex) && (((BasicCustomLevel)currentLevel).LevelType != LevelType.Chart))
+            if ((((BasicCustomLevel)currentLevel).Type != LevelType.SyroVex) && (((BasicCustomLevel)currentLevel).Type != LevelType.Chart))
             {
                 return;
             }
@@ -167,7 +167,7 @@ namespace EVDELIX.Gui.CustomLevel
 
             // A SyroVex level ends with an empty linked table, because only Chart levels carry
             // linked levels.
-            if (((BasicCustomLevel)currentLevel).LevelType != LevelType.Chart)
+            if (((BasicCustomLevel)currentLevel).Type != LevelType.Chart)
             {
                 return;
             }
@@ -178,15 +178,15 @@ namespace EVDELIX.Gui.CustomLevel
 
             foreach (LinkedLevel linkedLevel in chartLevel.LinkedLevels)
             {
-                SolidColorBrush color = (linkedLevel.IsAvailable) ? primaryTextColor : inactiveTextColor;
+                SolidColorBrush color = (linkedLevel.UseAdvancedFeatures) ? primaryTextColor : inactiveTextColor;
 
-                var levelY = (linkedLevel.LevelCount == 0) ? "" : linkedLevel.LevelCount + " @ " + engine.InstrumentPrice.FormatPrice(linkedLevel.LinkedLevelPrice, true);
-                var zoneTop = (linkedLevel.ZoneY2Count == 0) ? "" : linkedLevel.ZoneY2Count + " @ " + engine.InstrumentPrice.FormatPrice(linkedLevel.LinkedLevelZoneY2, true);
+                var levelY = (linkedLevel.Distance == 0) ? "" : linkedLevel.Distance + " @ " + engine.InstrumentPrice.FormatPrice(linkedLevel.Price, true);
+                var zoneTop = (linkedLevel.ZoneRangeUpper == 0) ? "" : linkedLevel.ZoneRangeUpper + " @ " + engine.InstrumentPrice.FormatPrice(linkedLevel.ZonePriceHigh, true);
                 // Unlike the level and top zone values, the bottom zone is always shown, even with
                 // a count of 0, for example "0 @ price".
-                var zoneBottom = linkedLevel.ZoneY1Count + " @ " + engine.InstrumentPrice.FormatPrice(linkedLevel.LinkedLevelZoneY1, true);
+                var zoneBottom = linkedLevel.ZoneRangeLower + " @ " + engine.InstrumentPrice.FormatPrice(linkedLevel.ZonePriceLow, true);
 
-                linkedLevelsDataTable.Rows.Add(linkedLevel, linkedLevel.GetPaintModeString(engine), zoneBottom, levelY, zoneTop, new SolidColorBrush(linkedLevel.Color), color);
+                linkedLevelsDataTable.Rows.Add(linkedLevel, linkedLevel.GetLevelCaption(engine), zoneBottom, levelY, zoneTop, linkedLevel.Line.Color, color);
             }
         }
         #endregion

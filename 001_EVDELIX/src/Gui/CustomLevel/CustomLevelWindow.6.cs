@@ -77,16 +77,15 @@ namespace EVDELIX.Gui.CustomLevel {
 		private void ColorPanelClick(object sender, System.Windows.Input.MouseButtonEventArgs e) {
 			ColorPickerDialog dialog;
 			dialog = new ColorPickerDialog();
-			(dialog).Owner = System.Windows.Application.Current.MainWindow;
-			
-			(dialog).Color = ((sender as System.Windows.Controls.Grid)?.Background as System.Windows.Media.SolidColorBrush).Color;
-			(dialog).ShowDialog();
+
+			(dialog).InitialColor = ((sender as System.Windows.Controls.Grid)?.Background as System.Windows.Media.SolidColorBrush).Color;
+			(dialog).Show();
 			
 			// DialogResult is null or false when the picker is cancelled; the colour is then left
 			// unchanged.
 			if ((dialog).DialogResult.HasValue && (dialog).DialogResult.Value) {
-				((sender as System.Windows.Controls.Grid)).Background = new System.Windows.Media.SolidColorBrush((dialog).Color);
-				((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Stroke.Brush = ((sender as System.Windows.Controls.Grid)).Background;
+				((sender as System.Windows.Controls.Grid)).Background = new System.Windows.Media.SolidColorBrush((dialog).SelectedColor);
+				((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Line.Color = ((sender as System.Windows.Controls.Grid)).Background;
 				callPropertyChanged();
 			}
 		}
@@ -175,14 +174,14 @@ namespace EVDELIX.Gui.CustomLevel {
 					if (control.Tag.ToString() == "high") {
 						// The high side adds ticks times tick size to the level price, for example
 						// 100 + 4 × 0.25 = 101.
-						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price + ticks * ((EVDELIX.Core.IEngine)engine).Instrument.TickSize;
+						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price + ticks * ((EVDELIX.Core.IEngine)engine).InstrumentPrice.TickSize;
 					}
 					if (control.Tag.ToString() == "low") {
 						// The low side subtracts the same offset, for example 100 − 4 × 0.25 = 99.
-						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price - ticks * ((EVDELIX.Core.IEngine)engine).Instrument.TickSize;
+						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price - ticks * ((EVDELIX.Core.IEngine)engine).InstrumentPrice.TickSize;
 					}
 					
-					EVDELIX.Common.InstrumentPrice tm = ((EVDELIX.Common.InstrumentPrice)((EVDELIX.Core.IEngine)engine).Instrument);
+					EVDELIX.Common.InstrumentPrice tm = ((EVDELIX.Core.IEngine)engine).InstrumentPrice;
 					control.ToolTip = string.Format(@"{0}: {1}", control.Tag, tm.FormatPrice(price, true));
 				}
 			} catch ( System.Exception ) {
@@ -195,7 +194,7 @@ namespace EVDELIX.Gui.CustomLevel {
 				return;
 			}
 			
-			(tbCaption).ToolTip = (((tbCaption).Text.Length) > 0 ? (@"The value will replaced (if it has macro) on: " + ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).ParsePlaceholders(((EVDELIX.Core.IEngine)engine), ((tbCaption).Text), ((EVDELIX.Core.IEngine)engine).Instrument.ParsePrice((tbPrice).Text))) : @"");
+			(tbCaption).ToolTip = (((tbCaption).Text.Length) > 0 ? (@"The value will replaced (if it has macro) on: " + ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).ParsePlaceholders(((EVDELIX.Core.IEngine)engine), ((tbCaption).Text), ((EVDELIX.Core.IEngine)engine).InstrumentPrice.GetPrice((tbPrice).Text))) : @"");
 		}
 		
 		private void CaptionPositionClick(object sender, System.Windows.Input.MouseButtonEventArgs e) {
@@ -209,11 +208,11 @@ namespace EVDELIX.Gui.CustomLevel {
 		}
 
 		private void ButtonMouseEnter(object sender, System.Windows.Input.MouseEventArgs e) {
-			((sender as System.Windows.Controls.Label)).Background = ButtonMouseEnteredBrush;
+			((sender as System.Windows.Controls.Label)).FontWeight = System.Windows.FontWeights.Bold;
 		}
 
 		private void ButtonMouseLeave(object sender, System.Windows.Input.MouseEventArgs e) {
-			((sender as System.Windows.Controls.Label)).Background = ButtonMouseLeavedBrush;
+			((sender as System.Windows.Controls.Label)).FontWeight = System.Windows.FontWeights.Normal;
 		}
 	}
 	

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using EVDELIX.Common;
 using EVDELIX.Common.CustomLevel;
 using EVDELIX.Core;
+using EVDELIX.Util;
 
 namespace EVDELIX.Gui.CustomLevel
 {
@@ -30,7 +31,7 @@ namespace EVDELIX.Gui.CustomLevel
             {
                 case CustomLevelCaptionPosition.LeftAbove:
                     lblLeftAbove.Foreground = fontBrush;                        
-                    cpLeftAbove.Background = fontBrush;
+                    cpLeftAbove.Stroke = fontBrush;
                     // Focus is only moved on user selection; during loading it stays where it is
                     // so restoring saved levels does not steal focus.
                     if (!loading)
@@ -39,56 +40,56 @@ namespace EVDELIX.Gui.CustomLevel
 
                 case CustomLevelCaptionPosition.LeftBelow:
                     lblLeftBelow.Foreground = fontBrush;                        
-                    cpLeftBelow.Background = fontBrush;
+                    cpLeftBelow.Stroke = fontBrush;
                     if (!loading)
                         cpLeftBelow.Focus();
                 break;
 
                 case CustomLevelCaptionPosition.Left:
                     lblLeft.Foreground = fontBrush;                        
-                    cpLeft.Background = fontBrush;
+                    cpLeft.Stroke = fontBrush;
                     if (!loading)
                         cpLeft.Focus();
                 break;
 
                 case CustomLevelCaptionPosition.CenterAbove:
                     lblCenterAbove.Foreground = fontBrush;
-                    cpCenterAbove.Background = fontBrush;
+                    cpCenterAbove.Stroke = fontBrush;
                     if (!loading)
                         cpCenterAbove.Focus();
                 break;
                 
                 case CustomLevelCaptionPosition.CenterBelow:
                     lblCenterBelow.Foreground = fontBrush;
-                    cpCenterBelow.Background = fontBrush;
+                    cpCenterBelow.Stroke = fontBrush;
                     if (!loading)
                         cpCenterBelow.Focus();
                 break;
 
                 case CustomLevelCaptionPosition.Center:
                     lblCenter.Foreground = fontBrush;                        
-                    cpCenter.Background = fontBrush;
+                    cpCenter.Stroke = fontBrush;
                     if (!loading)
                         cpCenter.Focus();
                 break;
 
                 case CustomLevelCaptionPosition.RightAbove:       
                     lblRightAbove.Foreground = fontBrush;                        
-                    cpRightAbove.Background = fontBrush;
+                    cpRightAbove.Stroke = fontBrush;
                     if (!loading)
                         cpRightAbove.Focus();
                 break;
 
                 case CustomLevelCaptionPosition.RightBelow:
                     lblRightBelow.Foreground = fontBrush;                        
-                    cpRightBelow.Background = fontBrush;
+                    cpRightBelow.Stroke = fontBrush;
                     if (!loading)
                         cpRightBelow.Focus();
                 break;
 
                 case CustomLevelCaptionPosition.Right:
                     lblRight.Foreground = fontBrush;                        
-                    cpRight.Background = fontBrush;
+                    cpRight.Stroke = fontBrush;
                     if (!loading)
                         cpRight.Focus();
                 break;
@@ -112,55 +113,55 @@ namespace EVDELIX.Gui.CustomLevel
             // Every control is null-checked because this reset can run before the named controls
             // have been initialised.
             if (cpLeftAbove != null)
-                cpLeftAbove.Background = defaultCaptionBorderColor;
+                cpLeftAbove.Stroke = defaultCaptionBorderColor;
             
             //Center above
             if (lblCenterAbove != null)
                 lblCenterAbove.Foreground = defaultCaptionColor;
             if (cpCenterAbove != null)
-                cpCenterAbove.Background = defaultCaptionBorderColor;
+                cpCenterAbove.Stroke = defaultCaptionBorderColor;
             
             //Right above
             if (lblRightAbove != null)
                 lblRightAbove.Foreground = defaultCaptionColor;
             if (cpRightAbove != null)
-                cpRightAbove.Background = defaultCaptionBorderColor;
+                cpRightAbove.Stroke = defaultCaptionBorderColor;
 
             //Left
             if (lblLeft != null)
                 lblLeft.Foreground = defaultCaptionColor;
             if (cpLeft != null)
-                cpLeft.Background = defaultCaptionBorderColor;
+                cpLeft.Stroke = defaultCaptionBorderColor;
 
             //Center
             if (lblCenter != null)
                 lblCenter.Foreground = defaultCaptionColor;
             if (cpCenter != null)
-                cpCenter.Background = defaultCaptionBorderColor;
+                cpCenter.Stroke = defaultCaptionBorderColor;
 
             //Right
             if (lblRight != null)
                 lblRight.Foreground = defaultCaptionColor;
             if (cpRight != null)
-                cpRight.Background = defaultCaptionBorderColor;
+                cpRight.Stroke = defaultCaptionBorderColor;
 
             //Left below
             if (lblLeftBelow != null)
                 lblLeftBelow.Foreground = defaultCaptionColor;
             if (cpLeftBelow != null)
-                cpLeftBelow.Background = defaultCaptionBorderColor;
+                cpLeftBelow.Stroke = defaultCaptionBorderColor;
             
             //Center below
             if (lblCenterBelow != null)
                 lblCenterBelow.Foreground = defaultCaptionColor;
             if (cpCenterBelow != null)
-                cpCenterBelow.Background = defaultCaptionBorderColor;
+                cpCenterBelow.Stroke = defaultCaptionBorderColor;
             
             //Right below
             if (lblRightBelow != null)
                 lblRightBelow.Foreground = defaultCaptionColor;
             if (cpRightBelow != null)
-                cpRightBelow.Background = defaultCaptionBorderColor;
+                cpRightBelow.Stroke = defaultCaptionBorderColor;
         }
 
         /// <summary>
@@ -220,10 +221,11 @@ namespace EVDELIX.Gui.CustomLevel
             // LoadCustomLevelFiles builds its search pattern from it.
             Name = "L0005";
             Caption = "L0060";
-            Title = Language.GetString("L0060");
+            Title = GetString("L0060");
 
             // Controls are collected from the window content; until this runs the caption controls
             // may still be null.
+            Content = WindowUtil.LoadContent("CustomLevelWindow.xaml");
             InitControls(Content as System.Windows.DependencyObject);
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             // Kept on top so the dialog is not hidden behind the chart while the level is being
@@ -239,7 +241,7 @@ namespace EVDELIX.Gui.CustomLevel
         {
             // The delegate is copied to a local before the null check so a handler removed on
             // another thread between the check and the call cannot cause a null invocation.
-            PropertyValueChangedHandler processaPropertyValueChanged = uq;
+            PropertyValueChangedHandler processaPropertyValueChanged = OnPropertyValueChanged;
             if (processaPropertyValueChanged != null)
                 processaPropertyValueChanged.Invoke();
         }
@@ -253,11 +255,16 @@ namespace EVDELIX.Gui.CustomLevel
         {
             // Copied to a local for the same reason as the property-changed handler: the check and
             // the call must see the same delegate.
-            CloseFormHandler closeFormHandler = ur;
+            CloseFormHandler closeFormHandler = OnFormClosed;
             if (closeFormHandler != null)
                 closeFormHandler(result, processedLevel);
         }
 
         #endregion
+
+        private static string GetString(string id)
+        {
+            return "";
+        }
     }
 }

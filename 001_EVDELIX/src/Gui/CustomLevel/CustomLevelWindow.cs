@@ -36,6 +36,8 @@ namespace EVDELIX.Gui.CustomLevel
         private Brush defaultCaptionColor;
         private Brush defaultCaptionBorderColor;
         private Brush fontBrush;
+        private SolidColorBrush primaryTextColor = Brushes.Black;
+        private SolidColorBrush inactiveTextColor = Brushes.Transparent;
 
         private Button btnOk;
         private Grid gridMain;
@@ -105,7 +107,7 @@ namespace EVDELIX.Gui.CustomLevel
         /// <summary>
         /// Holds the calendar popup that is open, so only one date picker is shown at a time.
         /// </summary>
-        private Popup currentDisplayedCalendar;
+        private Calendar currentDisplayedCalendar;
 
         private Label btnTemplates;
         /// <summary>
@@ -124,7 +126,7 @@ namespace EVDELIX.Gui.CustomLevel
         /// </summary>
         private CustomLevelWindowResult windowResult;
 
-        private object engine;
+        private EVDELIX.Core.IEngine engine;
 
         #endregion
 

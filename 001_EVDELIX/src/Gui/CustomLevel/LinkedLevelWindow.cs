@@ -1122,8 +1122,6 @@ namespace EVDELIX.Gui.CustomLevel
         #region CreateWindow
         public LinkedLevelWindow(IEngine engine)
         {
-            InitializeComponent();
-
             SizeToContent = System.Windows.SizeToContent.WidthAndHeight;
             Caption = Resource.CLLWWindowCaption;
             Name = "LinkedLevelWindow";

@@ -28,7 +28,7 @@ namespace EVDELIX.Indicator.CustomLevels.Render {
     /// </summary>
     internal class CustomLevelsRenderer : RendererBase<CustomLevelsEngine, CustomLevelsRendererParameters> {
 
-        private Dictionary<string, bool> enabledFiles;
+        private Dictionary<string, bool> enabledFiles = new Dictionary<string, bool>();
         private bool isInLevelCreateMode;
         private CustomLevelWindow customLevelWindow;
 
@@ -39,6 +39,9 @@ namespace EVDELIX.Indicator.CustomLevels.Render {
         [DxResource] private Brush dxBrushMovingLevel;
 
         #endregion
+
+        public CustomLevelsRenderer(CustomLevelsEngine engine, CustomLevelsRendererParameters parameters) : base(engine, parameters) {
+        }
 
         #region Events and Overrides
 

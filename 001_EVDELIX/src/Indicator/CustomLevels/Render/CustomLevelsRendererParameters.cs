@@ -22,6 +22,10 @@ namespace EVDELIX.Indicator.CustomLevels.Render
         private bool autoShowNewFileLevels;
         private string addEditLevelHotKey;
 
+        public CustomLevelsRendererParameters(CustomLevelsParameters parameters) : base(parameters)
+        {
+        }
+
         /// <summary>
         /// Always true, so this parameter set takes part in visual settings.
         /// </summary>

@@ -23,10 +23,11 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
     public class TC_CustomLevels : MarketProfitPackMarketAnalyzerColumnBase
     {
         protected const string WAITING = "-WAITING-";
+        protected const string UNSET_TEXT = "";
         
-        private Dictionary<double, BasicCustomLevel> levels;
+        private Dictionary<double, BasicCustomLevel> levels = new Dictionary<double, BasicCustomLevel>();
 
-        private Dictionary<TraderCopAlertCondition, HashSet<Guid>> usedGuids;
+        private Dictionary<TraderCopAlertCondition, HashSet<Guid>> usedGuids = new Dictionary<TraderCopAlertCondition, HashSet<Guid>>();
         private BasicCustomLevel currentLevel;
         private bool hasInactiveLevel;
         private DateTime inactiveLevelTime;
