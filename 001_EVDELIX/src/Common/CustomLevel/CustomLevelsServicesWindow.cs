@@ -43,7 +43,7 @@ namespace EVDELIX.Common.CustomLevel
             WindowStartupLocation		= WindowStartupLocation.CenterScreen;
 			SizeToContent				= SizeToContent.WidthAndHeight;
 			
-			Content						= Util.WindowUtil.LoadContent(@"Markets\CustomLevels\EVDELIX.xml");
+			Content						= Util.WindowUtil.LoadContent("CustomLevelsServicesWindow.xaml");
             textBrush					= Application.Current.TryFindResource("FontControlBrush") as SolidColorBrush;
 
             InitControls((Content as DependencyObject));

@@ -10,8 +10,7 @@ namespace EVDELIX.Util
         public const string DialogHoursError = "Invalid time value.";
 
         public const string CLLWWindowCaption = "Linked level";
-        // Markup of the window content; the XAML is not in the repository (empty: no content).
-        public const string CL_LinkedLevelWindowContentXaml = "";
+        public const string CL_LinkedLevelWindowContentXaml = "LinkedLevelWindow.xaml";
         public const string CLLWPriceRangeUpperToolTip = "Upper zone range in ticks";
         public const string CLLWPriceRangeLowerToolTip = "Lower zone range in ticks";
         public const string CLLWZonePriceValueToolTip = "{0}: {1}";
