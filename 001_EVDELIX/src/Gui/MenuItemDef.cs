@@ -23,6 +23,7 @@ namespace EVDELIX.Gui
 		public string ToolTip { get; set; } = "";
 		public object Icon { get; set; } = null;
 		public bool IsHeader { get; set; } = false;
+		public bool IsRadio { get; set; }
 		/// <summary>
 		/// Starts as an empty list, so sub-entries can be added without a null check.
 		/// </summary>
@@ -35,6 +36,8 @@ namespace EVDELIX.Gui
 		private string DebuggerDisplay => IsSeparator ? "-" : $"{Tag} [{Text}]: IsCheckable={IsCheckable}, IsHeader={IsHeader}";
 
 		public MenuItemDef(string tag, string text, bool isCheckable, bool isSeparator) { Tag = tag; Text = text; IsCheckable = isCheckable; IsSeparator = isSeparator; }
+		public MenuItemDef(string tag, string text, bool isCheckable, MenuItemDef[] items) : this(tag, text, isCheckable, false) { Items = new List<MenuItemDef>(items); }
+		public MenuItemDef(string text, bool isCheckable, params MenuItemDef[] items) : this(null, text, isCheckable, items) { }
 		public MenuItemDef(string tag, string text, bool isCheckable) : this(tag, text, isCheckable, false) { }
 		/// <summary>
 		/// Two-string overload makes the entry checkable; pass isCheckable false explicitly for a

@@ -62,6 +62,11 @@ namespace EVDELIX.Util
             else
             {
                 item.IsCheckable = ((MenuItemDef)menuItem).IsCheckable;
+                // Radio items: checking one unchecks its siblings.
+                if (((MenuItemDef)menuItem).IsRadio)
+                {
+                    item.Checked += (s, e) => { foreach (object o in ((item.Parent as ItemsControl)?.Items ?? (System.Collections.IEnumerable)new object[0])) if (o != item && o is MenuItem m) m.IsChecked = false; };
+                }
                 // A handler on the item wins over the menu-wide handler. The two are never both
                 // attached.
                 if (((MenuItemDef)menuItem).ClickEventHandler != null)
@@ -138,7 +143,7 @@ namespace EVDELIX.Util
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static MenuItemDef CreateItemWithEnum(object prefix, object text, System.Type enumType, bool isCheckable, Func<Enum, string> prefixFunc = null, Func<Enum, string> textFunc = null)
+        public static MenuItemDef CreateItemWithEnum(object prefix, object text, System.Type enumType, bool isCheckable = false, Func<Enum, string> prefixFunc = null, Func<Enum, string> textFunc = null, bool useRadioButtons = false)
         {
             if (enumType == null || enumType.IsEnum == false)
             {
@@ -156,8 +161,9 @@ namespace EVDELIX.Util
 
             // The parent node is never checkable. Only the enum children take isCheckable.
             MenuItemDef item = new MenuItemDef(((string)prefix), ((string)text), false);
-            foreach (MenuItemDef menuItemDef in CreateEnumItems(prefix, enumType, isCheckable, prefixFunc, textFunc))
+            foreach (MenuItemDef menuItemDef in CreateEnumItems(prefix, enumType, isCheckable || useRadioButtons, prefixFunc, textFunc))
             {
+                menuItemDef.IsRadio = useRadioButtons;
                 item.Items.Add(menuItemDef);
             }
             return item;
