@@ -532,7 +532,7 @@ namespace EVDELIX.Drawing
             // drawing object, an array of them, a single-argument generic enumerable of them, or a
             // two-argument dictionary with drawing objects as key or value. Anything else counts
             // as an ordinary resource.
-            var membersList = GetAllMembersOf(objectType, typeof(MemberAttribute), true);
+            var membersList = GetAllMembersOf(objectType, typeof(EVDELIX.Common.ComponentModel.ResourceAttribute), true);
 
             for (var m = 0; m < membersList.Length; m++)
             {

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using NinjaTrader.Gui.Tools;
+using EVDELIX.Util.Extensions;
 
 namespace EVDELIX.Util
 {
@@ -17,6 +18,11 @@ namespace EVDELIX.Util
 		{
 			if (((System.Collections.IEnumerable)xamlstring).IsNullOrEmpty())
 				return null;
+			// A view name reads the markup embedded in this assembly under that name, or that name plus ".xaml".
+			var view = typeof(WindowUtil).Assembly.GetManifestResourceStream((string)xamlstring) ?? typeof(WindowUtil).Assembly.GetManifestResourceStream(xamlstring + ".xaml");
+			if (view != null)
+				using (var reader = new System.IO.StreamReader(view))
+					xamlstring = reader.ReadToEnd();
 				
 			try 
 			{
