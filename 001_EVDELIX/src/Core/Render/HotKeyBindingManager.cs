@@ -98,7 +98,7 @@ namespace EVDELIX.Core.Render
 				return;
 			}
 
-			Gui.MenuDef menuDef = Binding.GetProperty(renderer, "MainMenu") as MenuDef;
+			Gui.MenuDef menuDef = Binding.GetProperty(renderer, "MenuDef") as MenuDef;
 			if (menuDef == null )
 			{
 				return;

@@ -31,9 +31,9 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 
 		protected override bool onSupportsProperty(VisualSettingsProperty visualProperty)
 		{
-			// Only integer properties marked as a coloring scheme get this control; other
+			// Only string properties marked as a coloring scheme get this control; other
 			// properties are left to other controls.
-			return (visualProperty.ExtendedType == VisualSettingsExtendedType.ColorScheme && visualProperty.Property.PropertyType == typeof(int));
+			return (visualProperty.ExtendedType == VisualSettingsExtendedType.ColorScheme && visualProperty.Property.PropertyType == typeof(string));
 		}
 
 		protected override bool onAddPropertyControl(VisualSettingsProperty visualProperty, Grid grid, ref int top)

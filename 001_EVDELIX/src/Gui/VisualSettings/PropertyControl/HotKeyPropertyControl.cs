@@ -38,9 +38,9 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
         protected override bool onSupportsProperty(VisualSettingsProperty visualProperty)
         {
             // Both checks must hold: the setting is marked as a hotkey and the underlying property
-            // is of type Key.
+            // is a string holding the key gesture.
             return visualProperty.ExtendedType == VisualSettingsExtendedType.HotKey
-                && ((PropertyInfo)visualProperty.Property).PropertyType == typeof(Key);
+                && ((PropertyInfo)visualProperty.Property).PropertyType == typeof(string);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
