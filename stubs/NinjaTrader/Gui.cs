@@ -138,6 +138,12 @@ namespace NinjaTrader.Gui.Chart
 	}
 
 	public class ChartTimeAxis : FrameworkElement { }
+
+	public static class ChartingExtensions
+	{
+		public static int ConvertToHorizontalPixels(this double wpfX, PresentationSource target) => (int)Math.Round(wpfX * (target?.CompositionTarget?.TransformToDevice.M11 ?? 1));
+		public static int ConvertToVerticalPixels(this double wpfY, PresentationSource target) => (int)Math.Round(wpfY * (target?.CompositionTarget?.TransformToDevice.M22 ?? 1));
+	}
 }
 
 namespace NinjaTrader.Gui.Tools

@@ -95,7 +95,7 @@ namespace EVDELIX.Common
 		}
 
 		[MethodImpl(NoInlining)]
-		public static ICollection<FieldInfo> GetAllFields(Type type, bool recursive = false)
+		public static ICollection<FieldInfo> GetAllFields(this Type type, bool recursive = false)
 		{
 			if (type == null)
 			{
@@ -138,7 +138,7 @@ namespace EVDELIX.Common
 		}
 
 		[MethodImpl(NoInlining)]
-		public static ICollection<PropertyInfo> GetAllProperties(Type type, bool recursive = false)
+		public static ICollection<PropertyInfo> GetAllProperties(this Type type, bool recursive = false)
 		{
 			if (type == null)
 			{

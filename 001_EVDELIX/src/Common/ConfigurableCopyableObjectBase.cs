@@ -14,6 +14,8 @@ namespace EVDELIX.Common
             : base()
         {
         }
+
+        protected ConfigurableCopyableObjectBase(object other) : this() { CopyFrom(other); }
 		
         /// <summary>
         /// Returning null makes Clone fall back to the public parameterless constructor; override

@@ -26,6 +26,8 @@ namespace EVDELIX.Common
         {
         }
 
+        protected CopyableObjectBase(object other) : this() { CopyFrom(other); }
+
 
         public bool CopyFrom(object other)
         {

@@ -17,7 +17,7 @@ namespace EVDELIX.Common
         /// <param name="obj"></param>
         /// <param name="freeFunc"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void FreeObject<T>(T obj, Action<T> freeFunc = null)
+        public static void FreeObject<T>(this T obj, Action<T> freeFunc = null)
         {
             // For a value type T this check is always false, so structs always go on to freeFunc.
             if (obj == null)
@@ -60,7 +60,7 @@ namespace EVDELIX.Common
         /// <param name="objs"></param>
         /// <param name="freeFunc"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void FreeCollection<T>(ICollection<T> objs, Action<T> freeFunc = null)
+        public static void FreeCollection<T>(this ICollection<T> objs, Action<T> freeFunc = null)
         {
             if (objs == null)
                 return;

@@ -91,6 +91,38 @@ namespace EVDELIX.Common
 		private Feature featureVwapMarketProfile;
 		#endregion
 
+		private Features()
+		{
+			checkInterval = 60;
+			var allDetails = (FeatureDetail[])Enum.GetValues( typeof( FeatureDetail ) );
+			featureLog = AddFeature( "Log", allDetails );
+			featureDebugLog = AddFeature( "DebugLog", allDetails );
+			featureDebugPrint = AddFeature( "DebugPrint", allDetails );
+			featureLicense = AddFeature( "License", FeatureDetail.StageServer );
+			featureChart = AddFeature( "Chart", FeatureDetail.BarIndex, FeatureDetail.Info, FeatureDetail.Indicator );
+			featureMemory = AddFeature( "Memory", FeatureDetail.GarbageCollector );
+			featureSyroVex = AddFeature( "SyroVex" );
+			featureCustomLevels = AddFeature( "CustomLevels" );
+			featureDivDelta = AddFeature( "DivDelta" );
+			featureLargeBar = AddFeature( "LargeBar" );
+			featureOrderFlowChart = AddFeature( "OrderFlowChart" );
+			featureOrderFlowMarkers = AddFeature( "OrderFlowMarkers" );
+			featureMarketProfilePlus = AddFeature( "MarketProfilePlus" );
+			featurePriceAction = AddFeature( "PriceAction" );
+			featureTapeReader = AddFeature( "TapeReader" );
+			featureTraderCop = AddFeature( "TraderCop" );
+			featureTrendWizard = AddFeature( "TrendWizard" );
+			featureVolumeProfiles = AddFeature( "VolumeProfiles" );
+			featureVwapMarketProfile = AddFeature( "VwapMarketProfile" );
+		}
+
+		private Feature AddFeature( string name, params FeatureDetail[] allowedDetails )
+		{
+			var feature = new Feature( Path.Combine( (string)FeaturesDir, name ), allowedDetails );
+			allFeatures.Add( feature );
+			return feature;
+		}
+
 		#region setup start/stop
 		internal void Start()
 		{

@@ -43,6 +43,13 @@ namespace EVDELIX.Common
 
         public string PriceFormat { [MethodImpl(MethodImplOptions.NoInlining)] get { return priceFormat; } [MethodImpl(MethodImplOptions.NoInlining)] private set { priceFormat = value; } }
 
+        public InstrumentPrice(Instrument instrument, int multiplicator)
+        {
+            Setup(instrument, multiplicator);
+        }
+
+        public InstrumentPrice(IEngine engine, int multiplicator) : this(engine.Source.Instrument, multiplicator) { }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override void Free()
         {

@@ -58,6 +58,14 @@ namespace EVDELIX.Common
         }
         #endregion
 
+        public LowHighRange(double low, double high)
+        {
+            Low = low;
+            High = high;
+        }
+
+        public LowHighRange(LowHighRange other) : this(other.Low, other.High) { }
+
         #region Public
         #region *** Comparision ***
         /// <summary>

@@ -28,6 +28,8 @@ namespace EVDELIX.Common
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        protected ObjectBase() { SetDefaultValues(); }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void SetDefaultValues() { onSetDefaultValues(); }
 
@@ -116,6 +118,12 @@ namespace EVDELIX.Common
                 return;
 
             this.callPropertyChanged(propertyName, notifyAlso.ToArray());
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void OnPropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

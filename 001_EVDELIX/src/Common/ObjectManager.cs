@@ -37,7 +37,7 @@ namespace EVDELIX.Common
 
             // The flag is read once, at creation. Changing Memory.IsEnabled later does not start
             // or stop counting for this instance.
-            featureEnabled = Features.Features.Instance.Memory.IsEnabled;
+            featureEnabled = Features.Instance.Memory.IsEnabled;
         }
 
         /// <summary>

@@ -4,11 +4,7 @@ namespace EVDELIX.Common
 {
     internal static class Placeholders
     {
-        /// <summary>
-        /// The fields are typed object although each holds a PlaceholderCreator, so callers must
-        /// cast before calling Create.
-        /// </summary>
-        public static readonly object
+        public static readonly PlaceholderCreator
             Name,
             DataSeries,
             Value,

@@ -24,6 +24,14 @@ namespace EVDELIX.Common
         /// </summary>
         public int Tick { get; private set; }
 
+        public PriceTickPair(double price, int tick)
+        {
+            Price = price;
+            Tick = tick;
+        }
+
+        public PriceTickPair(PriceTickPair other) : this(other.Price, other.Tick) { }
+
         /// <summary>
         /// Creates a PriceTickPair from a price value.
         /// </summary>

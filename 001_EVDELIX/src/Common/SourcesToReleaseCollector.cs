@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using static EVDELIX.Common.Features;
 
 namespace EVDELIX.Common
 {
@@ -15,6 +16,13 @@ namespace EVDELIX.Common
             public object SourceObject { get; private set; }
             public LateReleaseMethod Method { get; private set; }
             public DateTime Time { get; private set; }
+
+            public ObjectToRelease(object sourceObject, LateReleaseMethod method, DateTime time)
+            {
+                SourceObject = sourceObject;
+                Method = method;
+                Time = time;
+            }
 
             internal override void Free()
             {

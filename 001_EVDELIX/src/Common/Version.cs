@@ -7,14 +7,14 @@ namespace EVDELIX.Common
         /// <summary>
         /// Zero means the timestamp has not been read yet; it is read once and then cached.
         /// </summary>
-        static private int buildNumber;
-        static public int BuildNumber {
+        static private long buildNumber;
+        static public long BuildNumber {
             get {
                 if (buildNumber == 0) {
                     var linkerTimestamp = GetLinkerTimestamp();
                     // The yyMMddHHmm format turns the local link time into a digit string that
                     // grows with time.
-                    buildNumber = int.Parse(linkerTimestamp.ToString("yyMMddHHmm"));
+                    buildNumber = long.Parse(linkerTimestamp.ToString("yyMMddHHmm"));
                 }
                 return buildNumber;
             }

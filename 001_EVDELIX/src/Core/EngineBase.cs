@@ -617,7 +617,7 @@ namespace EVDELIX.Core
 			base.onPropertyChangedHandler(propertyName);
 
 			// Keeps the price helper's multiplier in step with changes to the parameter.
-			if (propertyName == Parameters.BasePropertyNames.PricePerLevelMultiplicator)
+			if (propertyName == "Parameters." + nameof(IEngineParameters.PricePerLevelMultiplicator))
 				InstrumentPrice.Multiplicator = Parameters.PricePerLevelMultiplicator;
 		}
 
@@ -1874,7 +1874,7 @@ namespace EVDELIX.Core
 			if (string.IsNullOrEmpty(id) || backColor == null || textColor == null || !triggerCondition)
 				return;
 
-			NinjaTrader.NinjaScript.Alert.AlertCallback(Source.Instrument, Source, id, time, priority.ToNTPriority(), Placeholder.Replace(message, placeholders), soundFile, backColor, textColor, 0);
+			NinjaTrader.NinjaScript.Alert.AlertCallback(Source.Instrument, Source.SourceObject, id, time, priority.ToNTPriority(), Placeholder.Replace(message, placeholders), soundFile, backColor, textColor, 0);
 
 			if (sendEmail)
 			{

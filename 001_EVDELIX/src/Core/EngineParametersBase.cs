@@ -73,7 +73,7 @@ namespace EVDELIX.Core
             get { return this.historicalDataSource; }
             set { if (value != this.historicalDataSource) { this.historicalDataSource = value; this.OnPropertyChanged("HistoricalDataSource"); } }
         }
-        HistoricalDataSource historicalDataSource = HistoricalDataSource.File;
+        HistoricalDataSource historicalDataSource = HistoricalDataSource.IndicatorBars;
 
         public Boolean LoadOnlyLastSession
         {
@@ -118,6 +118,12 @@ namespace EVDELIX.Core
         public String ChartLabel { get; private set; }
 
         #endregion
+
+        protected EngineParametersBase(Product productCode)
+        {
+            this.ProductCode = productCode;
+            this.DefaultValues();
+        }
 
         #region Free
 

@@ -298,6 +298,16 @@ namespace EVDELIX.Core
 
         #region .ctor
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public NinjaScriptBaseSource(object source)
+        {
+            this.sourceObject = source;
+            this.isIndicator = source is MarketProfitPackIndicatorBase;
+            this.isMarketAnalyzerColumn = source is MarketProfitPackMarketAnalyzerColumnBase;
+            this.internalId = source is IInternalIdProvider provider ? provider.InternalId : -1;
+            this.isValid = this.isIndicator || this.isMarketAnalyzerColumn;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         ~NinjaScriptBaseSource() { }
         #endregion
 
@@ -696,7 +706,7 @@ namespace EVDELIX.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetString(int id)
         {
-            return (string)(object)btFy13pd5uf4WC4h18.kgbOBx7BanbFa22Hp9.ol99ukmDA(id);
+            return "";
         }
         #endregion
     }

@@ -933,7 +933,7 @@ namespace EVDELIX.Drawing
                 // added once more as a zero-length segment. Example: three points give a figure
                 // starting at p0 with segments to p0, p1 and p2.
                 sink.BeginFigure(((Vector2[])points)[0], figureBegin);
-                sink.AddLines((Vector2[])points);
+                sink.AddLines(System.Array.ConvertAll((Vector2[])points, p => (SharpDX.Mathematics.Interop.RawVector2)p));
                 // With the default Closed end mode a closing segment back to the first point is
                 // added, so the last point need not repeat it.
                 sink.EndFigure(figureEnd);

@@ -8,6 +8,7 @@ namespace EVDELIX.Drawing
 	public abstract class ConfigurableCopyableDrawingObjectBase : ConfigurableDrawingObjectBase, ICopyable
 	{
 		protected ConfigurableCopyableDrawingObjectBase() : base() { }
+		protected ConfigurableCopyableDrawingObjectBase(object other) : this() { CopyFrom(other); }
 
 		protected virtual object onClone() { return null; }
 		protected virtual bool onCopyFrom(object other) { return true; }

@@ -10,6 +10,7 @@ namespace EVDELIX.Drawing
 		protected virtual bool onCopyFrom(object other) { return true; }
 
 		protected CopyableDrawingObjectBase() : base() { }
+		protected CopyableDrawingObjectBase(object other) : this() { CopyFrom(other); }
 
 		public bool CopyFrom(object other)
 		{

@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 using SharpDX.Direct2D1;
 
 using EVDELIX.Common;
+using EVDELIX.Common.ComponentModel;
 using EVDELIX.Util.Extensions;
 
 using RenderTarget = SharpDX.Direct2D1.RenderTarget;
@@ -532,7 +533,7 @@ namespace EVDELIX.Drawing
             // drawing object, an array of them, a single-argument generic enumerable of them, or a
             // two-argument dictionary with drawing objects as key or value. Anything else counts
             // as an ordinary resource.
-            var membersList = GetAllMembersOf(objectType, typeof(MemberAttribute), true);
+            var membersList = GetAllMembersOf(objectType, typeof(ResourceAttribute), true);
 
             for (var m = 0; m < membersList.Length; m++)
             {

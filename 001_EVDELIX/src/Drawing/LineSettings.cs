@@ -25,6 +25,22 @@ namespace EVDELIX.Drawing
         private LineDashStyle dashStyle;
         [Resource] private Brush color;
 
+        public LineSettings() { }
+
+        public LineSettings(LineSettings other) : base(other) { }
+
+        public LineSettings(Brush color, float width, LineDashStyle dashStyle = LineDashStyle.Solid)
+        {
+            Color = color;
+            Width = width;
+            DashStyle = dashStyle;
+        }
+
+        public LineSettings(System.Windows.Media.Color color, float width, LineDashStyle dashStyle = LineDashStyle.Solid) : this(color.ToBrush(), width, dashStyle) { }
+
+        public LineSettings(int argb, float width, LineDashStyle dashStyle = LineDashStyle.Solid)
+            : this(System.Windows.Media.Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb), width, dashStyle) { }
+
         [NotifyParentProperty(true)]
         [XmlIgnore]
         [RefreshProperties(RefreshProperties.Repaint)]

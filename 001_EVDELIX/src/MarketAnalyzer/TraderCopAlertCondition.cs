@@ -13,6 +13,10 @@ namespace EVDELIX.MarketAnalyzer
     {
         private bool isRealtime;
 
+        public TraderCopAlertCondition() { }
+
+        public TraderCopAlertCondition(TraderCopAlertCondition other) : base(other) { }
+
         [Display(GroupName = "(#) Condition", Name = "Realtime", Order = 4)]
         [XmlElement("IsRealtime")]
         public bool IsRealtime
@@ -47,5 +51,10 @@ namespace EVDELIX.MarketAnalyzer
             // Removes the rule from the alerts of the column that owns its engine's source.
             this.Engine.Source.MarketAnalyzerColumn.Alerts.Remove(this);
         }
+    }
+
+    internal static class DataStore
+    {
+        internal static string Get(int id) { return ""; }
     }
 }

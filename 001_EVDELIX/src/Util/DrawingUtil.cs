@@ -7,10 +7,10 @@ using System.Runtime.CompilerServices;
 
 namespace EVDELIX.Util
 {
-    internal class DrawingUtil
+    internal static class DrawingUtil
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Brush GetFrozenBrush(object color, int? transparency = null)
+        public static Brush GetFrozenBrush(this object color, int? transparency = null)
         {
             if (color == null) return null;
             var c = DrawingExtensions.ToColor(color);
@@ -55,10 +55,10 @@ namespace EVDELIX.Util
             var dxEndColor = ((SharpDX.Direct2D1.Brush)endBrush).ars();
             var dxColor = dxStartColor;
             // At amount 0.5, red 0 and 200 blend to 100; the cast truncates.
-            dxColor.R = (byte)MathUtil.LinearInterpolatedValue(dxStartColor.R, dxEndColor.R, amount);
-            dxColor.G = (byte)MathUtil.LinearInterpolatedValue(dxStartColor.G, dxEndColor.G, amount);
-            dxColor.B = (byte)MathUtil.LinearInterpolatedValue(dxStartColor.B, dxEndColor.B, amount);
-            dxColor.A = (byte)MathUtil.LinearInterpolatedValue(dxStartColor.A, dxEndColor.A, amount);
+            dxColor.R = (byte)SharpDX.MathUtil.Lerp(dxStartColor.R, dxEndColor.R, amount);
+            dxColor.G = (byte)SharpDX.MathUtil.Lerp(dxStartColor.G, dxEndColor.G, amount);
+            dxColor.B = (byte)SharpDX.MathUtil.Lerp(dxStartColor.B, dxEndColor.B, amount);
+            dxColor.A = (byte)SharpDX.MathUtil.Lerp(dxStartColor.A, dxEndColor.A, amount);
             return dxColor.ToDxBrush((SharpDX.Direct2D1.RenderTarget)renderTarget);
         }
 

@@ -51,5 +51,10 @@ namespace EVDELIX.Util {
       return "";
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static string GetMPKey() {
+      return EVDELIX.Common.Constants.PackageProductName;
+    }
+
   }
 }

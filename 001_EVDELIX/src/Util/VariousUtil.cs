@@ -74,7 +74,7 @@ namespace EVDELIX.Util {
       // A trailing 'b' is dropped, so "42b" is read as 42.
       if (otherVersion.Length > 0 && otherVersion[otherVersion.Length - 1] == 'b')
         otherVersion = otherVersion.Substring(0, otherVersion.Length - 1);
-      if (!int.TryParse(otherVersion, out int evdelixVersion))
+      if (!long.TryParse(otherVersion, out long evdelixVersion))
         evdelixVersion = 0;
       // An unreadable or non-positive product version never reports an update.
       if (evdelixVersion <= 0)

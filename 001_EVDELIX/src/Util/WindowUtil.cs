@@ -4,6 +4,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using NinjaTrader.Gui.Tools;
+using EVDELIX.Util.Extensions;
 
 namespace EVDELIX.Util
 {

@@ -254,6 +254,10 @@ namespace EVDELIX.Common.Condition
 
         #endregion Properties
 
+        protected AlertConditionBase() { }
+
+        protected AlertConditionBase(AlertConditionBase other) : base(other) { }
+
         internal override void Free()
         {
             engine = null;
@@ -354,7 +358,7 @@ namespace EVDELIX.Common.Condition
                         Placeholders.Price.Create(engine.InstrumentPrice.FormatPrice(engine.CurrentPrice, true)),
                         Placeholders.PriceNumber.Create(engine.InstrumentPrice.FormatPriceNumber(engine.CurrentPrice, true)),
                         Placeholders.Distance.Create(engine.InstrumentPrice.Distance(engine.CurrentPrice, v)),
-                        Placeholders.Value.Create((ConditionType == ConditionType.Price)
+                        Placeholders.Value.Create((ConditionType == ConditionType.Numeric)
                         ? v.ToString()
                         : onGetText(v, text)),
                         Placeholders.Workspace.Create(engine.Workspace),

@@ -206,6 +206,12 @@ namespace EVDELIX.Common.Condition
 		
 		#region  Methods
 
+		public ConditionDetailBase()
+		{
+			NumericCondition = new NumericCondition();
+			TextCondition = new TextCondition();
+		}
+
 		public ConditionDetailBase(ConditionDetailBase other) : base(other)
 		{
 		

@@ -80,6 +80,18 @@ namespace EVDELIX.Common.Condition
         /// </summary>
         public NumericCondition() : this(NumericOperatorType.Equals, 0) { }
 
+        public NumericCondition(NumericOperatorType @operator, double conditionValue)
+        {
+            this.@operator = @operator;
+            this.conditionValue = conditionValue;
+        }
+
+        public NumericCondition(NumericCondition other) : this(other.Operator, other.ConditionValue)
+        {
+            pipsDistance = other.PipsDistance;
+            isAbsolute = other.IsAbsolute;
+        }
+
         #endregion
 
         #region Methods

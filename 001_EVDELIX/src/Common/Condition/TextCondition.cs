@@ -54,6 +54,14 @@ namespace EVDELIX.Common.Condition
         /// </summary>
         public TextCondition() : this(TextOperatorType.Equals, "") { }
 
+        public TextCondition(TextOperatorType @operator, string conditionValue)
+        {
+            this.@operator = @operator;
+            this.conditionValue = conditionValue;
+        }
+
+        public TextCondition(TextCondition other) : this(other.Operator, other.ConditionValue) { }
+
         #endregion
 
         #region Methods

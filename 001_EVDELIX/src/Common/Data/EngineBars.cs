@@ -157,6 +157,15 @@ namespace EVDELIX.Common.Data
         public virtual Tick this[int index] => GetBar(index);
 
 
+        public EngineBars(object engine, int barsSeriesIndex)
+        {
+            this.engine = engine;
+            this.barsSeriesIndex = barsSeriesIndex;
+
+            if (Bars != null)
+                onBarsPeriodChange();
+        }
+
         /// <summary>
         /// Frees the object.
         /// </summary>

@@ -34,6 +34,10 @@ partial class Period : IEquatable<Period>
 
 	public bool IsTime => !IsSpecial;
 
+	public bool IsSpecial => Type.IsIn(PeriodType.Tick, PeriodType.Volume, PeriodType.Range);
+
+	public bool IsIntraday => IsSpecial || Type.IsIn(PeriodType.Second, PeriodType.Minute);
+
 	public static Period OneTickPeriod => new Period(PeriodType.Tick, 1);
 
 	public static Period OneMinutePeriod => new Period(PeriodType.Minute, 1);

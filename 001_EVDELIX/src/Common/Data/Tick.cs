@@ -69,6 +69,11 @@ namespace EVDELIX.Common.Data {
         /// The price field starts at -1 without going through the setter, so OHLC keep whatever the
         /// base copy gave them.
         /// </summary>
+        public Tick(TickType tickType, int barIndex) {
+            TickType = tickType;
+            BarIndex = barIndex;
+        }
+
         public Tick(Tick other, int? barIndex = null) : base(other) {
             price = -1;
             if (barIndex != null) UpdateBarIndex((int)barIndex);

@@ -405,6 +405,10 @@ public abstract class MarketProfitPackMarketAnalyzerColumnBase : MarketAnalyzerC
     internal IEngineParameters Parameters => parameters;
 
     internal IEngine Engine => engine;
+
+    private bool IsCurrentValueSet { get; set; }
+
+    private bool IsCurrentTextSet { get; set; }
     
     public override string DisplayName => Name;
 
@@ -412,13 +416,13 @@ public abstract class MarketProfitPackMarketAnalyzerColumnBase : MarketAnalyzerC
     /// The object is registered before the defaults are set, and SetDefaultValues calls the
     /// abstract onCreateParameters from here, while the derived constructor has not run yet.
     /// </summary>
-    protected MarketProfitPackMarketAnalyzerColumnBase(string name)
+    protected MarketProfitPackMarketAnalyzerColumnBase(string name = null)
     {
         ObjectManager.Instance.RegisterObject(this);
 
         isConfigured = false;
 
-        columnName = name;
+        columnName = name ?? GetType().Name;
 
         SetDefaultValues();
 

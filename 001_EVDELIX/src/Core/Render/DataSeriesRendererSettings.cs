@@ -290,5 +290,9 @@ namespace EVDELIX.Core.Render
             DxBrushStandard = ColorStandard.ToDxBrush(target);
             DxBrushNegative = ColorNegative.ToDxBrush(target);
         }
+
+        public DataSeriesRendererSettings() { }
+
+        public DataSeriesRendererSettings(DataSeriesRendererSettings other) : base(other) { }
     }
 }

@@ -36,6 +36,12 @@ namespace EVDELIX.Core.Render
 
         private bool useDxRenderTarget;
 
+        public RendererHelper(IRenderer renderer, IEngine engine)
+        {
+            this.renderer = renderer;
+            this.engine = engine;
+        }
+
         public IEngine Engine { get { return (IEngine)engine; } }
         public IRenderer Renderer { get { return (IRenderer)renderer; } }
 
@@ -545,7 +551,7 @@ namespace EVDELIX.Core.Render
                 sink.BeginFigure(points[0], figureBegin);
                 // points[0] is both the figure start and the first entry of AddLines, which adds a
                 // zero-length first segment. A single point still makes a valid figure.
-                sink.AddLines(points);
+                sink.AddLines(System.Array.ConvertAll(points, p => (SharpDX.Mathematics.Interop.RawVector2)p));
                 sink.EndFigure(figureEnd);
 
                 sink.Close();

@@ -89,6 +89,11 @@ namespace EVDELIX.Core.Render {
             }
         }
 
+        protected RendererParametersBase(TParameters engineParameters) {
+            this.engineParameters = engineParameters;
+            DefaultValues();
+        }
+
         #region DrawingObjectBase Methods
 
         /// <summary>

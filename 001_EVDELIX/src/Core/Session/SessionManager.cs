@@ -61,6 +61,18 @@ namespace EVDELIX.Core.Session
         EngineBars bars;
         SessionSettings settings;
 
+        // Bar time stamps mark the end of a bar, so a time equal to a session end still belongs to
+        // it; replayed ticks carry their own times.
+        public SessionManager(EngineBars bars, SessionSettings settings, HistoricalDataSource historicalDataSource)
+        {
+            this.bars = bars;
+            this.settings = settings;
+            sessions = new List<SessionTimes>();
+            sessionIterator = new SessionIterator(bars.Bars);
+            includeEndTime = historicalDataSource != HistoricalDataSource.TickReplay;
+            includeStartTime = !includeEndTime;
+        }
+
         // Methods
         internal override void Free()
 		{

@@ -20,6 +20,16 @@ namespace EVDELIX.Core.Session
         int customStartDay;
         int customEndDay;
 
+        public SessionSettings() { }
+
+        public SessionSettings(SessionType type, int value)
+        {
+            Type = type;
+            Value = value;
+        }
+
+        public SessionSettings(SessionSettings other) : base(other) { }
+
         internal string Label
         {
             // Shows the type followed by the length, e.g. "Day 5".

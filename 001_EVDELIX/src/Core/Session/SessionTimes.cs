@@ -27,6 +27,21 @@ namespace EVDELIX.Core.Session
         public bool IncludeStartTime { get; private set; }
         public bool IncludeEndTime { get; private set; }
 
+        public SessionTimes(DateTime start, DateTime end) : this(start, end, true, true)
+        {
+            IsDaily = true;
+        }
+
+        public SessionTimes(DateTime start, DateTime end, bool includeStartTime, bool includeEndTime)
+        {
+            Start = start;
+            End = end;
+            IncludeStartTime = includeStartTime;
+            IncludeEndTime = includeEndTime;
+            StartBar = -1;
+            EndBar = -1;
+        }
+
         public void UpdateStartBar(int barIndex)
         {
             // Only the first bar index is kept; later calls leave StartBar unchanged while it is

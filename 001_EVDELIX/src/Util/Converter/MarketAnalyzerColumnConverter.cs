@@ -39,7 +39,7 @@ namespace EVDELIX.Util.Converter
 			PropertyDescriptorCollection propertyDescriptorCollection = null;
 			// Reaches the platform's own descriptor builder by reflection so its special
 			// descriptors are kept; if anything is missing it falls back to the standard ones.
-			Assembly assembly = Assembly.GetAssembly(typeof(MarketAnalyzer));
+			Assembly assembly = Assembly.GetAssembly(typeof(NTMessageBox));
 			if (assembly != null)
 			{
 				object obj = assembly.CreateInstance("NinjaTrader.Gui.TypeDescriptor");

@@ -65,7 +65,7 @@ namespace EVDELIX.Util.Extensions
         {
             // Reads the Color4 of a Direct2D SolidColorBrush and converts it to byte channels; any
             // other brush type throws on the cast.
-            var color = (SharpDX.Color)((SharpDX.Direct2D1.SolidColorBrush)dxBrush).Color;
+            var color = (SharpDX.Color)(SharpDX.Color4)((SharpDX.Direct2D1.SolidColorBrush)dxBrush).Color;
             return new SharpDX.Color(color.R, color.G, color.B, color.A);
         }
 

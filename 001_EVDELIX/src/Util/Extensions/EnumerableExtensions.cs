@@ -69,5 +69,10 @@ namespace EVDELIX.Util.Extensions
 
             return indexArray;
         }
+
+        public static bool IsNullOrEmpty(this System.Collections.IEnumerable source)
+        {
+            return source == null || !source.GetEnumerator().MoveNext();
+        }
     }
 }

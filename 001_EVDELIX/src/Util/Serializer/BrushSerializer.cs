@@ -28,7 +28,7 @@ namespace EVDELIX.Util.Serializer
                 brush.Opacity = double.Parse(arr[1]);
 
             // The brush is frozen before being returned.
-            return EVDELIX.UiUtilities.DrawingUtil.GetFrozenBrush(brush);
+            return EVDELIX.Util.DrawingUtil.GetFrozenBrush(brush);
         }
 
         public static string ToString(object obj)

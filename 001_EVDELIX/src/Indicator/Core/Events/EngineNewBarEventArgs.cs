@@ -12,5 +12,12 @@ namespace EVDELIX.Indicator.Core.Events
         public int SessionBarIndex { get; private set; }
 
         public bool IsInSession { get; private set; }
+
+        public EngineNewBarEventArgs(int barIndex, int sessionBarIndex, bool isInSession)
+        {
+            BarIndex = barIndex;
+            SessionBarIndex = sessionBarIndex;
+            IsInSession = isInSession;
+        }
     }
 }

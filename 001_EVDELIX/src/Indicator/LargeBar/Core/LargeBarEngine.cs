@@ -154,7 +154,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
 			base.onNewSession(tick, sessionData);
 
 			// Clear only at the session start
-			if (Parameters.CalculationMode == LargeBarCalculationMode.Session)
+			if (Parameters.CalculationMode == LargeBarCalculationMode.SessionMaxRange)
 				Clear();
 		}
 		
@@ -170,7 +170,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
 			if (!IsBarInSession)
 				return;
 
-			if (Parameters.CalculationMode == LargeBarCalculationMode.Session)
+			if (Parameters.CalculationMode == LargeBarCalculationMode.SessionMaxRange)
 			{
 				// In session mode the threshold carries the largest range seen so far, so a later
 				// bar must exceed every earlier bar of the session.

@@ -170,7 +170,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
         private Int32 barsBackCount;
         private Double percentSize;
         private Object fiboLevels;
-        private List<Int32> fiboLevelsKeys;
+        private List<Int32> fiboLevelsKeys = new List<Int32>();
         private FiboIbLevelsChangeEventHandler fiboLevelsChanged;
 
         #endregion

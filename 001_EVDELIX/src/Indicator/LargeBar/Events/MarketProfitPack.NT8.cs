@@ -40,5 +40,12 @@ namespace EVDELIX.Indicator.LargeBar.Events
 		/// Size of the bar, as an integer count.
 		/// </summary>
 		public int Range { get; private set; }
+
+		public LargeBarEventArgs(Tick bar, FiboIbCore fibo, int range)
+		{
+			Bar = bar;
+			Fibo = fibo;
+			Range = range;
+		}
 	}
 }

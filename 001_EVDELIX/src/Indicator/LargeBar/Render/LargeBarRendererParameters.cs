@@ -41,6 +41,8 @@ namespace EVDELIX.Indicator.LargeBar.Render
 		[Resource]
 		private LineSettings lineRange;
 
+		public LargeBarRendererParameters(LargeBarParameters parameters) : base(parameters) { }
+
 		public bool ShowRange
 		{
 			get

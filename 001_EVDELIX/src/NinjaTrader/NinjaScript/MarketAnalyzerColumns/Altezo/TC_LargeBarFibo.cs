@@ -128,7 +128,7 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
 
 		internal override IEngine onCreateEngine()
 		{
-			return new LargeBarEngine(Source, Parameters, LicenseProductCode);
+			return new LargeBarEngine(Source, Parameters, new[] { LicenseProductCode });
 		}
 
 		protected override void onSetDefaultValues()
