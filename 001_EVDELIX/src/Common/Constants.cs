@@ -133,5 +133,6 @@ namespace EVDELIX.Common {
         public static string Lang_License_UnsetDefaultUser = "Unset default user";
         public static string Lang_License_UnsetDefaultUserTooltip = "Stop logging in as this user automatically";
         public static string Lang_License_UserCurrent = " (current user)";
+        public static string Settings_FileName = "Settings.xml";
     }
 }

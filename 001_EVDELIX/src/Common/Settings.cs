@@ -503,7 +503,7 @@ namespace EVDELIX.Common
         {
             try
             {
-                var filePath = VariousUtil.GetPath(Constants.Path_Settings);
+                var filePath = VariousUtil.GetPath(Constants.Path_Settings, Constants.Settings_FileName);
                 
                 // First run: write the current values out so a settings file exists next time, and
                 // return without raising Loaded.
@@ -556,7 +556,7 @@ namespace EVDELIX.Common
 
                 // StreamWriter creates or overwrites the settings file, so each save replaces the
                 // whole previous content.
-                using (TextWriter twSave = new StreamWriter(VariousUtil.GetPath(Constants.Path_Settings)))
+                using (TextWriter twSave = new StreamWriter(VariousUtil.GetPath(Constants.Path_Settings, Constants.Settings_FileName)))
                 {
                     var xsSave = new XmlSerializer(typeof(Settings));
                     xsSave.Serialize(twSave, this);
