@@ -26,12 +26,6 @@ namespace EVDELIX.Util
 				
 			try 
 			{
-				// A view name (no markup) is read from the view shipped in the assembly.
-				var name = (string)xamlstring;
-				if (!name.TrimStart().StartsWith("<"))
-					using (var stream = typeof(WindowUtil).Assembly.GetManifestResourceStream(name.EndsWith(".xaml") ? name : name + ".xaml"))
-						xamlstring = stream == null ? null : new System.IO.StreamReader(stream).ReadToEnd();
-
 				var page = XamlReader.Parse((string)xamlstring) as Page;	
                 if (page != null)
 					return page.Content as DependencyObject;
