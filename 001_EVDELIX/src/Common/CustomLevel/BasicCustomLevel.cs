@@ -32,7 +32,7 @@ namespace EVDELIX.Common.CustomLevel
 		private BasicCustomLevel parent;
 
 		protected BasicCustomLevel() { }
-		protected BasicCustomLevel(BasicCustomLevel other) { CopyFrom(other); }
+		protected BasicCustomLevel(BasicCustomLevel other) : base(other) { }
 
 		/// <summary>
 		/// The setter compares against the raw field, but the getter goes through the virtual

@@ -36,8 +36,8 @@ namespace EVDELIX.Common.CustomLevel
 
         #endregion
 
-        public CustomLevelAlert() { SetDefaultValues(); }
-        public CustomLevelAlert(CustomLevelAlert other) : this() { CopyFrom(other); }
+        public CustomLevelAlert() { }
+        public CustomLevelAlert(CustomLevelAlert other) : base(other) { }
 
         #region Public Properties
 

@@ -5,7 +5,7 @@ namespace EVDELIX.Common.CustomLevel {
     [XmlType("Caption")]
     public class CustomLevelCaption : CopyableObjectBase {
         public CustomLevelCaption() { }
-        public CustomLevelCaption(CustomLevelCaption other) { CopyFrom(other); }
+        public CustomLevelCaption(CustomLevelCaption other) : base(other) { }
         public CustomLevelCaption(string text, CustomLevelCaptionPosition position) { Text = text; Position = position; }
 
         private string text;
