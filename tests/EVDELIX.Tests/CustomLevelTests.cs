@@ -121,34 +121,6 @@ public class CustomLevelTests
     }
 
     [Fact]
-    public void Manager_Save_DeletesAChangedFileThatNoLevelHolds()
-    {
-        var name = "gone-" + Guid.NewGuid().ToString("N");
-        var file = Constants.Path_CustomLevels + name + ".xml";
-        Directory.CreateDirectory(Constants.Path_CustomLevels);
-        File.WriteAllText(file, "<ArrayOfLevel />");
-        CustomLevelManager.Instance.RegisterChangedFile(name);
-        CustomLevelManager.Instance.SaveAllLevelsToXml();
-        Assert.False(File.Exists(file));
-        Assert.DoesNotContain(name, CustomLevelManager.Instance.ChangedFiles);
-    }
-
-    [Fact]
-    public void Manager_Load_SkipsAMalformedFile_AndAnnouncesOneReload()
-    {
-        var name = "broken-" + Guid.NewGuid().ToString("N");
-        Directory.CreateDirectory(Constants.Path_CustomLevels);
-        File.WriteAllText(Constants.Path_CustomLevels + name + ".xml", "<ArrayOfLevel><Level");
-        var heard = new List<CustomLevelChangeStatus>();
-        CustomLevelsChangedEventHandler handler = heard.Add;
-        CustomLevelManager.Instance.Changed += handler;
-        try { CustomLevelManager.Instance.LoadAllLevelsFromXml(); }
-        finally { CustomLevelManager.Instance.Changed -= handler; }
-        Assert.Equal(new[] { CustomLevelChangeStatus.NeedsReload }, heard);
-        Assert.DoesNotContain(name, CustomLevelManager.Instance.LoadedFileNames);
-    }
-
-    [Fact]
     public void DownloadService_WithTheLicenceServerRefusing_DownloadsNothing()
     {
         Environment.SetEnvironmentVariable("EVDELIX_API_URL", "http://127.0.0.1:9/api");

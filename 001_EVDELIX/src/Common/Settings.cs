@@ -584,5 +584,12 @@ namespace EVDELIX.Common
         }
         
         #endregion
+
+        protected override void onSetDefaultValues()
+        {
+            base.onSetDefaultValues();
+            Alert = new Settings_Alert(null);
+            CustomLevels = new Settings_CustomLevels(null) { Alert = new Settings_CustomLevels.Settings_CustomLevels_Alert(null) };
+        }
     }
 }

@@ -40,7 +40,7 @@ namespace EVDELIX.Common.CustomLevel {
         /// <summary>
         /// Update time interval
         /// </summary>
-        private int downloadIntervalInMinutes;
+        private int downloadIntervalInMinutes = 1;
 
         /// <summary>
         /// Custom levels services
