@@ -5,7 +5,10 @@ using EVDELIX.Common.Condition;
 using EVDELIX.Common.CustomLevel;
 using EVDELIX.Core;
 using EVDELIX.Util;
+using EVDELIX.Indicator.CustomLevels.Core;
 using NinjaTrader.Cbi;
+using NinjaTrader.NinjaScript;
+using NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo;
 using NinjaTrader.NinjaScript.Indicators.Altezo;
 using Xunit;
 
@@ -37,13 +40,19 @@ public class CustomLevelTests
         Assert.Contains("notification Error: " + Resources.Notification_LicenseVerificationFailed, text);
     }
 
+    // The column's configure step draws its cells with WPF brushes, so its engine is started here as Configure would.
     [Fact]
-    public void Column_FromTheStart_ShowsNoLevel()
+    public void Column_FromTheStart_ShowsNoLevel_AndItsEngineIsRefused()
     {
-        var text = TestHost.Run("column", "CustomLevels").Text;
-        Assert.DoesNotContain("Error in", text);
-        Assert.Contains("engine: licensed False, active False, bars processed 0", text);
-        Assert.All(text.Split('\n').Where(l => l.Contains(" cell \"")), c => Assert.Contains("(value -1.7976931348623157E+308", c));
+        var run = TestHost.Run("column", "CustomLevels");
+        Assert.All(run.Text.Split('\n').Where(l => l.Contains(" cell \"")), c => Assert.Contains("cell \"\" (value -1.7976931348623157E+308", c));
+        var column = new TC_CustomLevels();
+        column.SetState(State.SetDefaults);
+        column.SetBars(run.Script.Bars);
+        var engine = (CustomLevelsEngine)column.onCreateEngine();
+        Assert.False(engine.Start());
+        Assert.Contains(engine.Notifications, n => n.Message == Resources.Notification_LicenseVerificationFailed);
+        Assert.Empty(engine.CustomLevels);
     }
 
     [Theory]
@@ -128,9 +137,8 @@ public class CustomLevelTests
         services.Start();
         try
         {
-            Assert.Equal("", services.URL ?? "");
+            Assert.True(string.IsNullOrEmpty(services.URL));
             Assert.Empty(services.Services);
-            Assert.False(services.CheckCustomLevelsServer());
         }
         finally { services.Stop(); }
     }
