@@ -15,6 +15,7 @@ using EVDELIX.Util.Extensions;
 
 namespace EVDELIX.Common.CustomLevel
 {
+	[XmlInclude(typeof(CustomLevelBase))]
 	public abstract class BasicCustomLevel:CopyableObjectBase
 	{
 		private bool processChanges;
