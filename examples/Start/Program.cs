@@ -10,6 +10,8 @@ static class Program
         switch (args[0])
         {
             case "setup": return Setup(args);
+            case "indicator":
+            case "column": return HostRun.Run(args);
             default: return Usage();
         }
     }
@@ -18,6 +20,7 @@ static class Program
     {
         Console.Error.WriteLine("usage: Start setup add|remove <ntVersion> <folder> <indicator>");
         Console.Error.WriteLine("       Start setup running <processName>");
+        Console.Error.WriteLine("       Start indicator|column <Name> <bars.csv> [options]");
         return 2;
     }
 

@@ -9,6 +9,8 @@
 //   script.ProcessBar(barsInProgress, index) sets BarsInProgress, CurrentBars[barsInProgress]=index,
 //                                            IsFirstTickOfBar=true, then calls OnBarUpdate.
 //   script.ProcessMarketData(e) / ProcessMarketDepth(e)   call OnMarketData / OnMarketDepth.
+//   script.ProcessTick(e)                    a realtime tick: OnMarketData, then OnBarUpdate of the primary series'
+//                                            current bar with IsFirstTickOfBar=false.
 //   AddDataSeries(type, value), asked by a script, records the period. Each added series gets a Bars over the
 //   same bars as the primary series (the only data here) with the requested period, so BarsArray, BarsPeriods,
 //   CurrentBars, Times and IsTickReplays have one entry per series (primary first, then in the order asked).
@@ -65,5 +67,13 @@ namespace NinjaTrader.NinjaScript
 
 		public void ProcessMarketData(MarketDataEventArgs e) => OnMarketData(e);
 		public void ProcessMarketDepth(MarketDepthEventArgs e) => OnMarketDepth(e);
+
+		public void ProcessTick(MarketDataEventArgs e)
+		{
+			OnMarketData(e);
+			BarsInProgress = 0;
+			IsFirstTickOfBar = false;
+			OnBarUpdate();
+		}
 	}
 }

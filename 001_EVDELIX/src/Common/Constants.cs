@@ -76,9 +76,9 @@ namespace EVDELIX.Common {
 
         public static string  Default_CustomLevelsFile = "Custom Levels.json";
         /// <summary>
-        /// Prints one decimal at most, so 12.34 becomes 12.3 and 12.0 becomes 12.
+        /// Session type and length, e.g. "Day 1"; the length prints one decimal at most.
         /// </summary>
-        public static string  Format_NoLabel           = "{0:0.#}";
+        public static string  Format_NoLabel           = "{0} {1:0.#}";
         public static string  Format_Name              = "{0} ({1:0.#})";
         public static int     CustomLevelTolerance     = 5;
 
