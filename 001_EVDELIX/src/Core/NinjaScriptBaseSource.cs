@@ -646,7 +646,7 @@ namespace EVDELIX.Core
                 debugSource = GetString(177236);
                 unitBarsPeriod = Period.OneHourPeriod;
             }
-            else if (this.Parameters.HistoricalDataSource == HistoricalDataSource.OneDayData && !((EngineBars)this.Engine.Bars).Period.IsIntraday)
+            else if (this.Parameters.HistoricalDataSource == HistoricalDataSource.OneDayData && !this.SourceObject.BarsPeriod.ToEvdelixPeriod().IsIntraday)
             {
                 debugSource = GetString(177250);
                 unitBarsPeriod = Period.OneDayPeriod;
