@@ -96,6 +96,12 @@ namespace EVDELIX.Common
         [Licensed]
         [LicenseTypes(LicenseTypes.Subscription)]
         CLS_AltezoLevels,
+
+        [Data("Expert")]
+        Expert,
+
+        [Data("Satchmo Indicator")]
+        SatchmoIndicator,
     }
 
     /// <summary>

@@ -152,25 +152,22 @@ namespace EVDELIX.Common
         private static void RegisterAllIndicators()
         {
             Logger.Instance.Log("List of EVDELIX Indicators:");
-            var indicatorType = typeof(EVDELIX.Indicators.IndicatorBase);
+            var indicatorType = typeof(EVDELIX.Core.Indicator.MarketProfitPackIndicatorBase);
             // GetCallingAssembly is the assembly that called this private method, which is the one
             // declaring Globals; only exported, public classes in exactly this namespace that
             // derive from IndicatorBase are matched, not sub-namespaces.
             Assembly.GetCallingAssembly().GetExportedTypes()
-                .Where(t => t.IsClass && t.Namespace == "EVDELIX.Indicators" && t.IsSubclassOf(indicatorType))
+                .Where(t => t.IsClass && t.Namespace == "NinjaTrader.NinjaScript.Indicators.Altezo" && t.IsSubclassOf(indicatorType))
                     .ToList()
                         .ForEach(t =>
                         {
-                            var pInfo = t.GetProperty("Name");
+                            var pInfo = t.GetProperty("LicenseProductCode");
                             if (pInfo != null)
                             {
-                                // The static Name property is cast to Product, so a type whose
-                                // Name is of another type throws here and stops the remaining
-                                // registrations; a type without Name still gets ComponentLoaded.
                                 availableProducts.Add((Product)pInfo.GetValue(null));
                             }
                             Logger.Instance.Log("\t- " + t.Name);
-                            t.InvokeMethod("ComponentLoaded");
+                            Binding.InvokeMethod(t, "RegisterIndicator", null);
                         });
             Logger.Instance.Log("EVDELIX Indicators registered.");
         }
@@ -182,16 +179,16 @@ namespace EVDELIX.Common
         private static void UnregisterAllIndicators()
         {
             Logger.Instance.Log("\r\nForce cleanup product available flags...");
-            var indicatorType = typeof(EVDELIX.Indicators.IndicatorBase);
+            var indicatorType = typeof(EVDELIX.Core.Indicator.MarketProfitPackIndicatorBase);
             // Uses the same filter as registration, so every type that got ComponentLoaded gets
             // ComponentUnloaded.
             Assembly.GetCallingAssembly().GetExportedTypes()
-                .Where(t => t.IsClass && t.Namespace == "EVDELIX.Indicators" && t.IsSubclassOf(indicatorType))
+                .Where(t => t.IsClass && t.Namespace == "NinjaTrader.NinjaScript.Indicators.Altezo" && t.IsSubclassOf(indicatorType))
                     .ToList()
                         .ForEach(t =>
                         {
                             Logger.Instance.Log("\t- " + t.Name);
-                            t.InvokeMethod("ComponentUnloaded");
+                            Binding.InvokeMethod(t, "UnregisterIndicator", null);
                         });
             Logger.Instance.Log("EVDELIX Indicators unregistered.");
         }
@@ -202,19 +199,19 @@ namespace EVDELIX.Common
         private static void RegisterAllMarketAnalyzerColumns()
         {
             Logger.Instance.Log("List of EVDELIX MarketAnalyzerColumns:");
-            var marketAnalyzerColumnType = typeof(EVDELIX.MarketAnalyzerColumn.MarketAnalyzerColumnBase);
+            var marketAnalyzerColumnType = typeof(EVDELIX.Core.MarketAnalyzer.MarketProfitPackMarketAnalyzerColumnBase);
             Assembly.GetCallingAssembly().GetExportedTypes()
-                .Where(t => t.IsClass && t.Namespace == "EVDELIX.MarketAnalyzerColumn" && t.IsSubclassOf(marketAnalyzerColumnType))
+                .Where(t => t.IsClass && t.Namespace == "NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo" && t.IsSubclassOf(marketAnalyzerColumnType))
                     .ToList()
                         .ForEach(t =>
                         {
-                            var pInfo = t.GetProperty("Name");
+                            var pInfo = t.GetProperty("LicenseProductCode");
                             if (pInfo != null)
                             {
                                 availableProducts.Add((Product)pInfo.GetValue(null));
                             }
                             Logger.Instance.Log("\t- " + t.Name);
-                            t.InvokeMethod("ComponentLoaded");
+                            Binding.InvokeMethod(t, "ComponentLoaded", null);
                         });
             Logger.Instance.Log("EVDELIX MarketAnalyzerColumns registered.");
         }
@@ -226,14 +223,14 @@ namespace EVDELIX.Common
         private static void UnregisterAllMarketAnalyzerColumns()
         {
             Logger.Instance.Log("\r\nForce cleanup product available flags...");
-            var marketAnalyzerColumnType = typeof(EVDELIX.MarketAnalyzerColumn.MarketAnalyzerColumnBase);
+            var marketAnalyzerColumnType = typeof(EVDELIX.Core.MarketAnalyzer.MarketProfitPackMarketAnalyzerColumnBase);
             Assembly.GetCallingAssembly().GetExportedTypes()
-                .Where(t => t.IsClass && t.Namespace == "EVDELIX.MarketAnalyzerColumn" && t.IsSubclassOf(marketAnalyzerColumnType))
+                .Where(t => t.IsClass && t.Namespace == "NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo" && t.IsSubclassOf(marketAnalyzerColumnType))
                     .ToList()
                         .ForEach(t =>
                         {
                             Logger.Instance.Log("\t- " + t.Name);
-                            t.InvokeMethod("ComponentUnloaded");
+                            Binding.InvokeMethod(t, "ComponentUnloaded", null);
                         });
             Logger.Instance.Log("EVDELIX MarketAnalyzerColumns unregistered.");
         }
@@ -263,7 +260,7 @@ namespace EVDELIX.Common
                    .ToList()
                        .ForEach(t =>
                        {
-                           DrawingObjectBase.GetAllAnnotatedMembers(t, ref drawingObjects, ref resources, ref dxResources);
+                           DrawingObjectBase.GetAllAnnotatedMembers(t, out drawingObjects, out resources, out dxResources);
                            // Text is appended to result on every type, so the final string grows
                            // with the number of drawing types and is printed once at the end.
                            result = String.Format("{0}Class '{1}':\r\n\tDrawingObjects: [{2}]\r\n\tResources: [{3}]\r\n\tDxResources: [{4}]", 

@@ -11,7 +11,7 @@ namespace EVDELIX.Common
         /// </summary>
         public static bool IsLicensed(this Product productValue)
         {
-            return productValue.GetType().GetField(productValue.ToString()).IsDefined(typeof(LicenseTypesAttribute));
+            return productValue.GetType().GetField(productValue.ToString()).IsDefined(typeof(LicensedAttribute));
         }
         /// <summary>
         /// Returns null when the member carries no LicenseTypesAttribute; only the first instance

@@ -92,13 +92,58 @@ namespace EVDELIX.Core.License
 		/// succeeded.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public bool PostRequest(Enum command, string[] data)
+		public bool PostRequest(Enum command, params string[] data)
 		{
 			if (this.NewRequest(command, data) != null)
 			{
 				this.CurrentRequest.PostToAPI();
 			}
 			return this.CurrentRequest != null;
+		}
+
+		public string ServerAddress
+		{
+			get { return Environment.GetEnvironmentVariable("EVDELIX_API_URL") ?? (Features.Instance.License.HasDetail(Features.FeatureDetail.StageServer) ? Constants.API_StageUrl : Constants.API_ProductionUrl); }
+		}
+
+		public bool IsConnectionFailed
+		{
+			get { return CurrentRequest != null && CurrentRequest.Response.HasError && CurrentRequest.Response.Error.Level == 3; }
+		}
+
+		public bool IsUserLoggedIn
+		{
+			get { return UserID != 0 && !string.IsNullOrEmpty(Ticket); }
+		}
+
+		public string DefaultUser
+		{
+			get { return APICommandRequests.GetDefaultUser(); }
+			set
+			{
+				if (string.IsNullOrEmpty(value))
+					APICommandRequests.RemoveDefaultUser();
+				else
+					APICommandRequests.SetDefaultUser();
+			}
+		}
+
+		public bool SendExtendLicenseRequests(RequestObjects.ProductRequests requests)
+		{
+			APICommandRequests.SetExtendRequests(requests.GetAPIData());
+			return !IsConnectionFailed;
+		}
+
+		public bool SendRegisterRequests(RequestObjects.ProductRequests requests)
+		{
+			APICommandRequests.SetRegisterRequests(requests.GetAPIData());
+			return !IsConnectionFailed;
+		}
+
+		public ResponseObjects.RegisteredComputers GetRegisteredComputers()
+		{
+			APICommandRequests.GetRegisteredComputers();
+			return CurrentRequest?.Response.ResponseObject as ResponseObjects.RegisteredComputers ?? new ResponseObjects.RegisteredComputers(null);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -33,7 +33,7 @@ namespace EVDELIX.Core.License
 		public APIRequest(APIEngine api)
 		{
 			if (api == null)
-				throw new ArgumentNullException(Language.GetString(176));
+				throw new ArgumentNullException(GetString(176));
 			
 			this.api		= api;
 			
@@ -52,10 +52,10 @@ namespace EVDELIX.Core.License
 			if (Parameters == null)
 				return;
 
-			// The licence's stage-server detail picks both the URL and whether credentials are
-			// attached.
+			// The licence's stage-server detail picks whether credentials are attached; the
+			// address is the engine's ServerAddress ($EVDELIX_API_URL when set).
 			bool			useStage		= Features.Instance.License.HasDetail(Features.FeatureDetail.StageServer);
-			string			apiUrl			= useStage ? Constants.API_StageUrl : Constants.API_ProductionUrl;
+			string			apiUrl			= ((APIEngine) api).ServerAddress;
 			bool			useAuthentication = useStage ? Constants.API_StageUseAuthentication : Constants.API_ProductionUseAuthentication;
 			
 			string			request			= Parameters.HTTPParameters;
@@ -148,6 +148,11 @@ namespace EVDELIX.Core.License
 			}
 		}
 		
+		private static string GetString(int id)
+		{
+			return "";
+		}
+
 		public string RequestMessage(string message) 
 		{
 			return (Parameters == null

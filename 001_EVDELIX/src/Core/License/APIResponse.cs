@@ -254,7 +254,7 @@ namespace EVDELIX.Core.License
 
         private static string GetString(int id)
         {
-            return (string)btFy13pd5uf4WC4h18.kgbOBx7BanbFa22Hp9.ol99ukmDA(id);
+            return "";
         }
 
         // Nested Classes

@@ -17,6 +17,16 @@ namespace EVDELIX.Core.License
         /// </summary>
         public int Count => License_IDs?.Count ?? -1;
 
+        public string ResultMessage { get; private set; }
+
+        public void ProcessPaste(string toCUID)
+        {
+            ToCUID = toCUID;
+            APICommandRequests.CopyAssignedLicenses(GetAPIData());
+            var request = EvdelixLicenseManager.Instance.API?.CurrentRequest;
+            ResultMessage = request == null || request.Response.HasError ? "The licenses could not be pasted." : "The licenses have been pasted.";
+        }
+
         public AssignedProductsCache()
         {
             License_IDs = new List<int>();

@@ -68,6 +68,7 @@ namespace EVDELIX.Core.License
         public APIEngine API { get; private set; }
         public string ComputerUID { get; private set; }
         public Licenses Licenses { get; private set; }
+        public bool IsKeepMeLoggedIn { get; set; }
 
         #endregion /*Public attributes*/
 

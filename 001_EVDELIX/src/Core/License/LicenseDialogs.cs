@@ -13,7 +13,7 @@ namespace EVDELIX.Core.License
         {
             string caption = Resources.Messages.licExpiredCaption;
             string message = string.Format(Constants.OwnerProductNameFormat, product.GetLabel());
-            Dialogs.ShowWarningDialog(caption, message, true, false);
+            Dialogs.ShowWarningDialog(message, caption, true, false);
         }
 
         /// <summary>
@@ -26,14 +26,14 @@ namespace EVDELIX.Core.License
             // an empty string.
             string caption = string.Format(Resources.Messages.licExpireSoon, daysToExpire, daysToExpire > 1 ? Resources.Messages.days : "");
             string message = string.Format(Constants.OwnerProductNameFormat, product.GetLabel());
-            Dialogs.ShowWarningDialog(caption, message, true, false);
+            Dialogs.ShowWarningDialog(message, caption, true, false);
         }
 
         public static void ShowLicenseInvalidDialog(Product product)
         {
             string caption = Resources.Messages.licInvalidCaption;
             string message = string.Format(Constants.OwnerProductNameFormat, product.GetLabel());
-            Dialogs.ShowWarningDialog(caption, message, true, false);
+            Dialogs.ShowWarningDialog(message, caption, true, false);
         }
     }
 }

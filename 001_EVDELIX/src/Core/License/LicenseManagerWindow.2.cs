@@ -30,11 +30,11 @@ namespace EVDELIX.Core.License
             try
             {
                 this.userAddons = new UserAddons();
-                this.userAddons.Load();
+                this.userAddons.LoadFromFile();
                 // Static events: this window stays referenced by UserAddons for as long as these
                 // handlers remain subscribed.
-                UserAddons.ActionStarted += new ActionStartedEventHandler(this.StartAction);
-                UserAddons.ActionStopped += new ActionStoppedEventHandler(this.StopAction);
+                ActionWorker.ActionStarted += new ActionStartedEventHandler(this.StartAction);
+                ActionWorker.ActionStopped += new ActionStoppedEventHandler(this.StopAction);
                 this.textBrush = Application.Current.FindResource("sbBrushText") as SolidColorBrush;
                 // Each lookup yields null when the name is missing or the element has another
                 // type; most later uses check for null, so a missing control is skipped rather
@@ -83,7 +83,7 @@ namespace EVDELIX.Core.License
                 }
                 if (this.tbPCID != null)
                 {
-                    this.tbPCID.Text = ComputerInfo.GetId();
+                    this.tbPCID.Text = EvdelixLicenseManager.Instance.ComputerUID;
                 }
                 if (this.tbPCName != null)
                 {
@@ -195,7 +195,7 @@ namespace EVDELIX.Core.License
 
                 if (this.lblServer != null)
                 {
-                    string url = (Feed.Channel == EVDELIX.Common.Features.FeatureDetail.StageServer) ? EVDELIX.Common.Constants.API_StageUrl : EVDELIX.Common.Constants.API_ProductionUrl;
+                    string url = EvdelixLicenseManager.Instance.API.ServerAddress;
                     // Removes the fixed prefix from the API address and keeps only the text before
                     // the first slash, so the label shows just the server part and never the path
                     // after it.
@@ -220,7 +220,7 @@ namespace EVDELIX.Core.License
                 {
                     // Hidden rather than Collapsed, so the label keeps its space and the layout
                     // does not shift when an update appears.
-                    this.lblNewVersion.Visibility = CheckUpgradeCommon.IsNewVersionAvailable() ? Visibility.Visible : Visibility.Hidden;
+                    this.lblNewVersion.Visibility = EVDELIX.Util.VariousUtil.IsNewVersionAvailable() ? Visibility.Visible : Visibility.Hidden;
                 }
             }
             catch (Exception exception)

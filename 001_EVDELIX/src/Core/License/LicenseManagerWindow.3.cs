@@ -116,7 +116,7 @@ namespace EVDELIX.Core.License
 		{
 			if (dgComputers == null) return;
 
-			var m = (APIEngine)APIEngine.Instance;
+			var m = EvdelixLicenseManager.Instance.API;
 			if (m == null) return;
 			// With no computer selected, both licence grids are emptied rather than left showing
 			// the previous computer's licences.
@@ -130,34 +130,33 @@ namespace EVDELIX.Core.License
 			if (loadLinkedLicenses == null) return;
 			// Only the first selected row is used, and its computerUniqueId column must hold a
 			// string.
-			loadLinkedLicenses(new object[] {(string)((DataRowView)((DataGrid)dgComputers).SelectedItems[0]).Row["computerUniqueId"] });
+			loadLinkedLicenses.SetParameters(new object[] {(string)((DataRowView)((DataGrid)dgComputers).SelectedItems[0]).Row["computerUniqueId"] });
 			ActionWorker.RunAction (ref loadLinkedLicenses);
 		}
 		private void ButtonLoginClick(object sender, RoutedEventArgs e) 
 		{
 			AsyncAction login = ActionWorker.PrepareAction (@"Logging in EVDELIX. Please wait ... ", DoLogin, CompletedLogin);
 			if (login == null) return;
-			// The password is passed on as a SecureString and is not read as plain text here.
-			login (new object[] {((TextBox)tbUsername).Text, ((PasswordBox)pbPassword).SecurePassword});
+			login.SetParameters(new object[] {((TextBox)tbUsername).Text, ((PasswordBox)pbPassword).Password});
 			ActionWorker.RunAction (ref login);
 		}
 		private void GetDefaultUser()
 		{
-			var m = (APIEngine)APIEngine.Instance;
+			var m = EvdelixLicenseManager.Instance.API;
 			if (m == null) return;
 			if (userAddons != null)
 			{
-				userAddons = m.DefaultUser;
+				userAddons.DefaultUserTicket = m.DefaultUser;
 			}
 		}
 		
 		private void ButtonDefaultUserClick(object sender, RoutedEventArgs e) 
 		{
-			var m = (APIEngine)APIEngine.Instance;
+			var m = EvdelixLicenseManager.Instance.API;
 			if (m == null) return;
 			if (userAddons == null) return;
 			// The button's Content holds an int, and the casts throw if it holds anything else.
-			if (((string)userAddons).Equals(m.DefaultUser))
+			if (userAddons.DefaultUserTicket.Equals(m.DefaultUser))
 			{
 				if ((int)((Button)btnDefaultUser).Content > 1) ((Button)btnDefaultUser).Content = (int)((Button)btnDefaultUser).Content + 1;
 				return;
@@ -167,7 +166,7 @@ namespace EVDELIX.Core.License
 			// default and resets the content to 0.
 			if ((int)((Button)btnDefaultUser).Content == 1)
 			{
-				m.DefaultUser = (string)userAddons;
+				m.DefaultUser = userAddons.DefaultUserTicket;
 				CheckDefaultUserButton();
 			}
 			else
@@ -183,7 +182,7 @@ namespace EVDELIX.Core.License
 		    {
 		        // Rows whose licence type is NONE are skipped, so the request list can end up
 		        // empty and is still sent.
-		        if ((LicenseType)((DataRowView)selectedProduct).Row["licenseType"] == LicenseType.NONE)
+		        if ((LicenseType)((DataRowView)selectedProduct).Row["licenseType"] == LicenseType.Unknown)
 		        {
 		            continue;
 		        }
@@ -192,7 +191,7 @@ namespace EVDELIX.Core.License
 		    }
 			AsyncAction sendExtendLicenseRequests = ActionWorker.PrepareAction (@"Sending extend license request(s) ... ", DoSendExtendLicenseRequests, CompletedSendExtendLicenseRequests);
 			if (sendExtendLicenseRequests == null) return;
-		    sendExtendLicenseRequests(productRequests);
+		    sendExtendLicenseRequests.SetParameters(productRequests);
 			ActionWorker.RunAction (ref sendExtendLicenseRequests);
 		}
 		/// <summary>
@@ -204,7 +203,7 @@ namespace EVDELIX.Core.License
 			var productRequests = new ProductRequests();
 			foreach(var selectedProduct in ((DataGrid)dgUnregisteredProducts).SelectedItems)
 			{
-				if ((LicenseType)((DataRowView)selectedProduct).Row ["licenseType"] == LicenseType.NONE)
+				if ((LicenseType)((DataRowView)selectedProduct).Row ["licenseType"] == LicenseType.Unknown)
 				{
 					continue;
 				}
@@ -212,7 +211,7 @@ namespace EVDELIX.Core.License
 			}
 			AsyncAction sendRegisterRequests = ActionWorker.PrepareAction (@"Sending register license request(s) ... ", DoSendRegisterRequests, CompletedSendRegisterRequests);
 			if (sendRegisterRequests == null) return;
-			sendRegisterRequests (productRequests);
+			sendRegisterRequests.SetParameters(productRequests);
 			ActionWorker.RunAction (ref sendRegisterRequests);
 		}
 	}

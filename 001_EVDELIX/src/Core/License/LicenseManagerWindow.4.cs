@@ -49,13 +49,13 @@ namespace EVDELIX.Core.License
 			hardwareKey = ObfuscateString(Environment.MachineName);
 			try
 			{
-				engine.ExecuteCMDGet(APIEngine.Cmd.RegisterComputer, licenseKey, hardwareKey);
+				engine.PostRequest(APICommands.AuthorizedCommands.RegisterCurrentComputer, licenseKey, hardwareKey);
 				LoadRegisteredComputers();
 				dgComputers.Focus();
 			}
 			catch (Exception ex)
 			{
-				Logger.GetInstance().LogAndError("License Manager", "Call '" + APIEngine.Cmd.RegisterComputer + "' error :" + ex.Message, ex);
+				Logger.Instance.LogAndError("License Manager", "Call '" + APICommands.AuthorizedCommands.RegisterCurrentComputer + "' error :" + ex.Message, ex);
 			}
 		}
 
@@ -68,12 +68,12 @@ namespace EVDELIX.Core.License
 			{
 				// This reads only the first selected row. With no computer selected,
 				// SelectedItems[0] throws before the try block is reached.
-				engine.ExecuteCMDGet(APIEngine.Cmd.DeleteComputer, (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"]);
+				engine.PostRequest(APICommands.AuthorizedCommands.RemoveRegisteredComputer, (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"]);
 				LoadRegisteredComputers();
 			}
 			catch (Exception ex)
 			{
-				Logger.GetInstance().LogAndError("License Manager", "Call '" + APIEngine.Cmd.DeleteComputer + "' error :" + ex.Message, ex);
+				Logger.Instance.LogAndError("License Manager", "Call '" + APICommands.AuthorizedCommands.RemoveRegisteredComputer + "' error :" + ex.Message, ex);
 			}
 		}
 		#endregion
@@ -91,7 +91,7 @@ namespace EVDELIX.Core.License
 			// available. The worker then receives only a hardware key (string) and a
 			// MasterProductID (int), in that order. DoAddAssignedProduct casts pars[0] and pars[1]
 			// back by position, so the order must match.
-			act.Argument = new object[] { (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"], (int)((DataRowView)dgAvailableProducts.SelectedItems[0])["MasterProductID"] };
+			act.SetParameters(new object[] { (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"], (int)((DataRowView)dgAvailableProducts.SelectedItems[0])["MasterProductID"] });
 			ActionWorker.RunAction(ref act);
 		}
 
@@ -100,7 +100,7 @@ namespace EVDELIX.Core.License
 			var engine = (APIEngine)Dispatcher.Invoke(new Func<APIEngine>(GetAPIEngine));
 			if (engine == null) return;// no engine
 			var pars = (object[])e.Argument;
-			engine.ExecuteCMDPost(APIEngine.Cmd.AssignProduct, (string)pars[0], (int)pars[1]);
+			engine.PostRequest(APICommands.AuthorizedCommands.AssignLicense, (string)pars[0], pars[1].ToString());
 			// The list is reloaded inside the worker, after the post call returns. An exception
 			// from the post call skips the reload.
 			LoadLinkedLicenses((string)pars[0]);
@@ -126,7 +126,7 @@ namespace EVDELIX.Core.License
 			if (act == null) return;
 			// Same argument layout as the add handler: the hardware key first, then the
 			// MasterProductID.
-			act.Argument = new object[] { (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"], (int)((DataRowView)dgAssignedLicenses.SelectedItems[0])["MasterProductID"] };
+			act.SetParameters(new object[] { (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"], (int)((DataRowView)dgAssignedLicenses.SelectedItems[0])["MasterProductID"] });
 			ActionWorker.RunAction(ref act);
 
 		}
@@ -136,7 +136,7 @@ namespace EVDELIX.Core.License
 			var engine = (APIEngine)Dispatcher.Invoke(new Func<APIEngine>(GetAPIEngine));
 			if (engine == null) return;// no engine
 			var pars = (object[])e.Argument;
-			engine.ExecuteCMDPost(APIEngine.Cmd.RevokeProduct, (string)pars[0], (int)pars[1]);
+			engine.PostRequest(APICommands.AuthorizedCommands.RemoveAssignedLicense, (string)pars[0], pars[1].ToString());
 			LoadLinkedLicenses((string)pars[0]);
 		}
 
@@ -162,7 +162,7 @@ namespace EVDELIX.Core.License
 				// one instead of merging with it.
 				assignedCache.Clear();
 			}
-			assignedCache.SourceHardwareKey = (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"];
+			assignedCache.FromCUID = (string)((DataRowView)dgComputers.SelectedItems[0])["HardwareKey"];
 
 			// The cache takes the product IDs currently shown for the selected computer, together
 			// with that computer's hardware key as the source.
@@ -178,7 +178,7 @@ namespace EVDELIX.Core.License
 		private void ButtonPasteAssignedClick(Object sender, RoutedEventArgs e)
 		{
 			if (assignedCache == null) return; // no cache has been initialized
-			if (assignedCache.Count() == 0) return; // no items on cache to paste
+			if (assignedCache.Count == 0) return; // no items on cache to paste
 			// The confirmation is asked only when the target computer already has licenses,
 			// because only then is something overwritten.
 			if (dgAssignedLicenses.Items.Count > 0) // if the destination has no items then is not necessary to ask to override the items at destination
@@ -205,7 +205,7 @@ namespace EVDELIX.Core.License
 		{
 			if (!(sender is ComboBox)) return; // do nothing 
 			var cB = (ComboBox)sender;
-			((DataRowView)dgProducts.SelectedItems[0])["LicenseDays"] = (int)((LicenseTypeComboboxItem)cB.SelectedItem);
+			((DataRowView)dgProducts.SelectedItems[0])["LicenseDays"] = (int)((LicenseTypeComboboxItem)cB.SelectedItem).LicenseType;
 			CheckSendExtendLicenseRequests();
 		}
 		#endregion

@@ -25,14 +25,14 @@ namespace EVDELIX.Core.License
 
             var item = (LicenseTypeComboboxItem)cb.SelectedItem;
 
-            ((DataRowView)dgUnregisteredProducts.Items[0]).Row["ReqLicenseType"] = item.Value;
+            ((DataRowView)dgUnregisteredProducts.Items[0]).Row["ReqLicenseType"] = item.LicenseType;
 
             CheckSendRegisterRequests();
 
             // Only a subscription request on a product that allows subscriptions goes on to ask
             // for confirmation; any other choice stops here, after the type is already stored and
             // the send button updated.
-            if (!(bool)((DataRowView)dgUnregisteredProducts.Items[0]).Row["AllowSubscr"] || item.Value != LicenseType.Subscr)
+            if (!(bool)((DataRowView)dgUnregisteredProducts.Items[0]).Row["AllowSubscr"] || item.LicenseType != LicenseType.Subscr)
                 return;
 
             var product = (Product)((DataRowView)dgUnregisteredProducts.Items[0]).Row["ProdID"];
@@ -43,10 +43,10 @@ namespace EVDELIX.Core.License
 
                     // Declining the confirmation leaves the stored request type as Subscr; only
                     // the follow-up message is skipped.
-                    if (MessageBox.Show(EvdelixVariables.Current.GetVariableValue<string>(Constants.Lang_Window_License_Confirm_RegisterForexExpertDemo, null), Constants.Lang_Common_Confirmation, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                    if (MessageBox.Show(EvdelixVariables.Instance.GetVariableValue<string>(Constants.Lang_Window_License_Confirm_RegisterForexExpertDemo, null), Constants.Lang_Common_Confirmation, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                         return;
 
-                    MessageBox.Show(EvdelixVariables.Current.GetVariableValue<string>(Constants.Lang_WindowAddOn_License_Confirm_RequestTrial, null));
+                    MessageBox.Show(EvdelixVariables.Instance.GetVariableValue<string>(Constants.Lang_WindowAddOn_License_Confirm_RequestTrial, null));
 
                     break;
 
@@ -55,10 +55,10 @@ namespace EVDELIX.Core.License
                 case Product.Expert:
                 case Product.SatchmoIndicator:
 
-                    if (MessageBox.Show(EvdelixVariables.Current.GetVariableValue<string>(Constants.Lang_Window_License_Confirm_RegisterDemo, null), Constants.Lang_Common_Confirmation, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                    if (MessageBox.Show(EvdelixVariables.Instance.GetVariableValue<string>(Constants.Lang_Window_License_Confirm_RegisterDemo, null), Constants.Lang_Common_Confirmation, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                         return;
 
-                    MessageBox.Show(EvdelixVariables.Current.GetVariableValue<string>(Constants.Lang_Window_License_Confirm_RegisterFree, null));
+                    MessageBox.Show(EvdelixVariables.Instance.GetVariableValue<string>(Constants.Lang_Window_License_Confirm_RegisterFree, null));
 
                     break;
             }
@@ -75,7 +75,7 @@ namespace EVDELIX.Core.License
             {
                 // Credentials are passed as an object array of username then password, read when
                 // the action is prepared.
-                act.Argument = new object[] { tbUsername.Text, pbPassword.Password };
+                act.SetParameters(new object[] { tbUsername.Text, pbPassword.Password });
 
                 ActionWorker.RunAction(ref act);
             }
@@ -95,7 +95,7 @@ namespace EVDELIX.Core.License
             {
                 // The flag tells the completion handler whether this load follows sending register
                 // requests.
-                act.Argument = afterSendRegisterRequests;
+                act.SetParameters(afterSendRegisterRequests);
 
                 ActionWorker.RunAction(ref act);
             }
@@ -116,18 +116,18 @@ namespace EVDELIX.Core.License
         /// </summary>
         private void LoadLinkedLicenses(string cuid)
         {
-            var api = (APIEngine)AccountAnalyzer.CurrentUser.API;
+            var api = EvdelixLicenseManager.Instance.API;
 
             if (api == null)
                 return;
 
             // Both requests are read back through api.LastRequest, so each response must be read
             // right after its own call and before the next one.
-            APIEngine.AssignedLicenses(cuid);
+            APICommandRequests.GetAssignedLicenses(cuid);
 
-            var response = api.LastRequest.Response;
+            var response = api.CurrentRequest.Response;
 
-            if (response.IsError())
+            if (response.HasError)
             {
                 // A failed assigned-licenses request only clears that grid; the linked-licenses
                 // request below still runs.
@@ -135,9 +135,9 @@ namespace EVDELIX.Core.License
             }
             else
             {
-                if (response.IsStructure())
+                if (response.ResponseObject is LinkedLicenses)
                 {
-                    assignedLicenses = response.ConvertTo<LinkedLicenses>();
+                    assignedLicenses = (LinkedLicenses)response.ResponseObject;
                 }
                 else
                 {
@@ -152,20 +152,20 @@ namespace EVDELIX.Core.License
                 Dispatcher.Invoke(() => UpdateGridSource(assignedLicenses));
             }
 
-            APIEngine.LinkedLicenses(cuid);
+            APICommandRequests.GetAvailableLicenses(cuid);
 
-            response = api.LastRequest.Response;
+            response = api.CurrentRequest.Response;
 
-            if (response.IsError())
+            if (response.HasError)
             {
                 Dispatcher.Invoke(() => ClearAvailableLicensesGrid());
 
                 return;
             }
 
-            if (response.IsStructure())
+            if (response.ResponseObject is LinkedLicenses)
             {
-                availableLicenses = response.ConvertTo<LinkedLicenses>();
+                availableLicenses = (LinkedLicenses)response.ResponseObject;
             }
             else
             {
@@ -196,7 +196,7 @@ namespace EVDELIX.Core.License
 
         private void LoadUserName()
         {
-            AccountAnalyzer.LoadUser(Constants.License_UserAddonsFile);
+            userAddons.LoadFromFile();
         }
 
         private void UsernameChangedHandler(object sender, TextChangedEventArgs e)
@@ -237,7 +237,7 @@ namespace EVDELIX.Core.License
             // Enables sending when at least one row has a period type other than NotSelected.
             foreach (DataRowView row in dgProducts.Items)
             {
-                if ((LicenseType)row.Row["LicensePeriodType"] == LicenseType.NotSelected)
+                if ((LicenseType)row.Row["LicensePeriodType"] == LicenseType.Unknown)
                     continue;
 
                 state = true;
@@ -250,8 +250,8 @@ namespace EVDELIX.Core.License
 
         private void CheckUnregisteredProducts()
         {
-            dgUnregisteredProducts.Visibility = (unregisteredProducts != null && ((UnregisteredProducts)unregisteredProducts).Count > 0) ? Visibility.Visible : Visibility.Hidden;
-            lblUnregisteredProductsInfo.Visibility = (unregisteredProducts == null || ((UnregisteredProducts)unregisteredProducts).Count == 0) ? Visibility.Visible : Visibility.Hidden;
+            dgUnregisteredProducts.Visibility = (unregisteredProducts != null && unregisteredProducts.Count > 0) ? Visibility.Visible : Visibility.Hidden;
+            lblUnregisteredProductsInfo.Visibility = (unregisteredProducts == null || unregisteredProducts.Count == 0) ? Visibility.Visible : Visibility.Hidden;
         }
 
         private void CheckSendRegisterRequests()
@@ -263,7 +263,7 @@ namespace EVDELIX.Core.License
 
             foreach (DataRowView row in dgUnregisteredProducts.Items)
             {
-                if ((LicenseType)row.Row["ReqLicenseType"] == LicenseType.NotSelected)
+                if ((LicenseType)row.Row["ReqLicenseType"] == LicenseType.Unknown)
                     continue;
 
                 state = true;
@@ -276,7 +276,7 @@ namespace EVDELIX.Core.License
 
         private void CheckRegisterCurrentComputer()
         {
-            var api = (APIEngine)AccountAnalyzer.CurrentUser.API;
+            var api = EvdelixLicenseManager.Instance.API;
 
             if (api == null || btnRegisterCurrentComputer == null)
                 return;
@@ -287,13 +287,13 @@ namespace EVDELIX.Core.License
             {
                 // Registration is allowed only below the computer limit, and only if no registered
                 // entry's Name equals the current user's CUID.
-                state = ((RegisteredComputers)registeredComputers).Computers.Count < maximumAllowedComputers;
+                state = registeredComputers.Computers.Count < maximumAllowedComputers;
 
                 if (state)
                 {
-                    foreach (var computer in ((RegisteredComputers)registeredComputers).Computers)
+                    foreach (var computer in registeredComputers.Computers)
                     {
-                        if (computer.Name != AccountAnalyzer.CurrentUser.CUID)
+                        if (computer.Name != EvdelixLicenseManager.Instance.ComputerUID)
                             continue;
 
                         state = false;
@@ -316,7 +316,7 @@ namespace EVDELIX.Core.License
             // unchanged.
             if ((int)btnDefaultUser.Tag == 0)
             {
-                lblUserFullname.Content = ((AccountInfo)loggedUser).Fullname;
+                lblUserFullname.Content = loggedUser.Name;
                 lblUserFullname.Foreground = (Brush)textBrush;
                 btnDefaultUser.Content = Constants.Lang_License_UnsetDefaultUser;
                 btnDefaultUser.ToolTip = Constants.Lang_License_UnsetDefaultUserTooltip;
@@ -324,7 +324,7 @@ namespace EVDELIX.Core.License
 
             if ((int)btnDefaultUser.Tag == 1)
             {
-                lblUserFullname.Content = ((AccountInfo)loggedUser).Fullname + Constants.Lang_License_UserCurrent;
+                lblUserFullname.Content = loggedUser.Name + Constants.Lang_License_UserCurrent;
                 lblUserFullname.Foreground = Brushes.Red;
                 btnDefaultUser.Content = Constants.Lang_License_SetDefaultUser;
                 btnDefaultUser.ToolTip = Constants.Lang_License_SetDefaultUserTooltip;

@@ -39,7 +39,7 @@ namespace EVDELIX.Core.License
 
         public void Show()
         {
-            IsDisplayed = true;
+            WindowDisplayed = true;
 
             base.Show();
         }
@@ -73,7 +73,7 @@ namespace EVDELIX.Core.License
             // pas de paste
             // pas de ligne dans computer
             // Si on selectionne la ligne déjà coller 
-            this.btnPasteAssigned.IsEnabled = assignedCache != null && assignedCache.Count > 0 && this.dgComputers.SelectedItems.Count > 0 && !String.IsNullOrEmpty(assignedCache.Tag) && assignedCache.Tag != name;
+            this.btnPasteAssigned.IsEnabled = assignedCache != null && assignedCache.Count > 0 && this.dgComputers.SelectedItems.Count > 0 && !String.IsNullOrEmpty(assignedCache.FromCUID) && assignedCache.FromCUID != name;
         }
 
       
@@ -129,7 +129,7 @@ namespace EVDELIX.Core.License
         {
             // Controls are only toggled while a user is logged in; before login the call leaves
             // them as they are.
-            if (loggedUser != null && loggedUser.IsLogged)
+            if (loggedUser != null && loggedUser.Logged)
             {
                 btnDefaultUser.IsEnabled = enabled;
 
@@ -168,10 +168,10 @@ namespace EVDELIX.Core.License
         {
             // Assumes assignedLicenses is a LinkedLicenses; any other type makes the cast null and
             // throws here.
-            this.dgAssignedLicenses.ItemsSource = (assignedLicenses as LinkedLicenses).Licenses.DefaultView;
+            this.dgAssignedLicenses.ItemsSource = (assignedLicenses as LinkedLicenses).GetDataTable().DefaultView;
             // Copy stays disabled for a computer with no assigned licenses, so an empty set is
             // never cached.
-            this.btnCopyAssigned.IsEnabled = (assignedLicenses as LinkedLicenses).Licenses.Rows.Count > 0;
+            this.btnCopyAssigned.IsEnabled = (assignedLicenses as LinkedLicenses).GetDataTable().Rows.Count > 0;
         }
 
         private void ClearAssignedLicensesData()
@@ -181,7 +181,7 @@ namespace EVDELIX.Core.License
 
         private void RefreshAvailableLicensesData()
         {
-            this.dgAvailableProducts.ItemsSource = (availableLicenses as LinkedLicenses).Licenses.DefaultView;
+            this.dgAvailableProducts.ItemsSource = (availableLicenses as LinkedLicenses).GetDataTable().DefaultView;
         }
 
         private void ClearAvailableLicensesData()

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using NinjaTrader.Gui.Tools;
 using EVDELIX.Core.License.ResponseObjects;
+using EVDELIX.Common;
 using EVDELIX.Gui;
 
 namespace EVDELIX.Core.License
@@ -25,11 +26,11 @@ namespace EVDELIX.Core.License
         private DataTable dtProdcuts = null;
         private EvdelixProducts unregisteredProducts = null;
         private object currentTabItem = null;
-        private object registeredComputers = null;
+        private RegisteredComputers registeredComputers = null;
         private int maximumAllowedComputers = 0;
         private object assignedLicenses = null;
         private object availableLicenses = null;
-        private object assignedCache = null;
+        private AssignedProductsCache assignedCache = null;
 
         //UI
         bool controlsInitialized = false;
@@ -118,31 +119,31 @@ namespace EVDELIX.Core.License
 
         private void DoLogin(object sender, DoWorkEventArgs e)
         {
-            var apiEngine = GetAPI();
+            var apiEngine = GetAPIEngine();
             if (apiEngine == null)
                 return;
 
             // The argument must be an object array holding the username at index 0 and the
             // password at index 1.
             object[] credentials = (object[])e.Argument;
-            APICommands.Login((string)credentials[0], (string)credentials[1]);
+            APICommandRequests.LoginUser((string)credentials[0], (string)credentials[1]);
             // A null result tells CompletedLogin to stop; it stays null on any failure path below.
             e.Result = null;
 
-            var response = apiEngine.LastCommand.Response;
+            var response = apiEngine.CurrentRequest.Response;
             // Only a connection failure gets a dialog here; other errors are logged and end the
             // login silently.
             if (response.HasError)
             {
-                Logger.Instance.Write("", "" + response.Error.ToString());
-                if (response.Error.Code == APIErrorCode.ConnectionFailed)
+                Logger.Instance.Log("", "" + response.Error.ToString());
+                if (response.Error.Level == 3)
                     Dialogs.ShowErrorDialog("Can't connect to license server. Please check your internet connection or contact support.", "", false, true);
                 return;
             }
 
             // Set only on success, so CompletedLogin can read loggedUser once it sees a non-null
             // result.
-            loggedUser = (LoggedUser)response.Data;
+            loggedUser = (LoggedUser)response.ResponseObject;
             e.Result = loggedUser;
         }
 
@@ -157,24 +158,24 @@ namespace EVDELIX.Core.License
 
             // A response can succeed yet still carry a login error; the switch shows a warning for
             // each known kind and then stops before any controls unlock.
-            if (loggedUser.HasLoginError())
+            if (loggedUser.Error)
             {
-                switch (loggedUser.GetLoginError())
+                switch (loggedUser.ErrorType)
                 {
                     case LoginError.RegistrationIncomplete:
-                        Logger.Instance.Write("", "");
+                        Logger.Instance.Log("", "");
                         Dialogs.ShowWarningDialog("", caption, false, true);
                         break;
                     case LoginError.InvalidPassword:
-                        Logger.Instance.Write("", "");
+                        Logger.Instance.Log("", "");
                         Dialogs.ShowWarningDialog("", caption, false, true);
                         break;
                     case LoginError.UserBlocked:
-                        Logger.Instance.Write("", "");
+                        Logger.Instance.Log("", "");
                         Dialogs.ShowWarningDialog("", caption, false, true);
                         break;
                     case LoginError.UserNotFound:
-                        Logger.Instance.Write("", "" + tbUsername.Text + "");
+                        Logger.Instance.Log("", "" + tbUsername.Text + "");
                         Dialogs.ShowWarningDialog("" + tbUsername.Text + "", caption, false, true);
                         break;
                 }
@@ -193,8 +194,8 @@ namespace EVDELIX.Core.License
             GetDefaultUser();
 
             // Falls back to the typed name when the server returns an empty username.
-            if (loggedUser.Username.Length == 0)
-                loggedUser.Username = tbUsername.Text;
+            if (loggedUser.Name.Length == 0)
+                loggedUser.Name = tbUsername.Text;
 
             btnDefaultUser.Visibility = Visibility.Visible;
             // Tag 1 marks that the user has add-ons and 0 that there are none;
@@ -227,26 +228,26 @@ namespace EVDELIX.Core.License
 
         private void DoLoadUserLicenses(object sender, DoWorkEventArgs e)
         {
-            var apiEngine = GetAPI();
+            var apiEngine = GetAPIEngine();
             if (apiEngine == null)
                 return;
 
-            if (string.IsNullOrEmpty(apiEngine.SessionToken))
+            if (string.IsNullOrEmpty(apiEngine.Ticket))
                 return;
 
             // Reset before the request so an error or empty response leaves no stale licenses and
             // the completed handler gets a null result.
             userLicenses = null;
-            APICommands.GetUserLicenses();
+            APICommandRequests.GetUserLicenses();
 
-            var response = apiEngine.LastCommand.Response;
+            var response = apiEngine.CurrentRequest.Response;
             if (response.HasError)
                 Dialogs.ShowErrorDialog("" + response.Error.Message, "", true, true);
             else if (response.HasData)
             {
-                userLicenses = (ProductLicenses)response.Data;
+                userLicenses = (ProductLicenses)response.ResponseObject;
                 maximumAllowedComputers = userLicenses.MaximumAllowedComputers;
-                dtProdcuts = userLicenses.GetProductsTable();
+                dtProdcuts = userLicenses.GetDataTable();
             }
 
             // e is null when this is called directly from DoLoadUnregisteredProducts rather than
@@ -270,11 +271,11 @@ namespace EVDELIX.Core.License
         {
             bool reloadLicenses = (bool)e.Argument;
 
-            var apiEngine = GetAPI();
+            var apiEngine = GetAPIEngine();
             if (apiEngine == null)
                 return;
 
-            EvdelixProducts localProducts = EvdelixProducts.GetLocalProducts();
+            EvdelixProducts localProducts = EvdelixProducts.GetEvdelixIndicators();
 
             if (unregisteredProducts == null)
                 unregisteredProducts = new EvdelixProducts();
@@ -289,9 +290,9 @@ namespace EVDELIX.Core.License
                 DoLoadUserLicenses(null, null);
 
             AuthorizedProducts authorizedProducts = null;
-            APICommands.GetAuthorizedProducts();
+            APICommandRequests.GetAuthorizedProducts();
 
-            var response = apiEngine.LastCommand.Response;
+            var response = apiEngine.CurrentRequest.Response;
             // With an error or no data from the server, every local product is dropped, so nothing
             // is offered for registration rather than everything.
             if (response.HasError)
@@ -300,7 +301,7 @@ namespace EVDELIX.Core.License
                 localProducts.Products.Clear();
             else
             {
-                authorizedProducts = (AuthorizedProducts)response.Data;
+                authorizedProducts = (AuthorizedProducts)response.ResponseObject;
 
                 List<string> notAuthorized = new List<string>();
                 // Collect the unauthorized keys first and remove them in a second loop; removing

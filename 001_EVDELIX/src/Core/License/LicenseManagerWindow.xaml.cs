@@ -29,7 +29,7 @@ namespace EVDELIX.Core.License {
             // The worker argument must be a ProductRequests; any other type throws
             // InvalidCastException.
             var request = (ProductRequests)e.Argument;
-            APIEngine engine = (APIEngine)EvdelixLicenseManager.Instance();
+            APIEngine engine = EvdelixLicenseManager.Instance.API;
 
             if( engine != null ) {
                 // A false return means the server could not be reached, so an error naming the
@@ -49,7 +49,7 @@ namespace EVDELIX.Core.License {
         //Send register computer licenses requests
         void DoSendRegisterRequests( object sender, DoWorkEventArgs e ) {
             var request = (ProductRequests)e.Argument;
-            APIEngine engine = (APIEngine)EvdelixLicenseManager.Instance();
+            APIEngine engine = EvdelixLicenseManager.Instance.API;
 
             if( engine != null ) {
                 if( engine.SendRegisterRequests( request ) == false) {
@@ -66,7 +66,7 @@ namespace EVDELIX.Core.License {
         }
         //Load registered computers
         void DoLoadRegisteredComputers( object sender, DoWorkEventArgs e ) {
-            APIEngine engine = (APIEngine)EvdelixLicenseManager.Instance();
+            APIEngine engine = EvdelixLicenseManager.Instance.API;
 
             if( engine == null )
                 return;
@@ -119,19 +119,19 @@ namespace EVDELIX.Core.License {
             if( chbRememberUsername.IsChecked.Value ) {
                 if( userAddons != null )
                     userAddons.Clear();
-                ((EvdelixLicenseManager)EvdelixLicenseManager.Instance()).IsKeepMeLoggedIn = false;
+                EvdelixLicenseManager.Instance.IsKeepMeLoggedIn = false;
             }
             else {
                 if( userAddons != null )
                     userAddons.Clear();
             }
 
-            ((EvdelixLicenseManager)EvdelixLicenseManager.Instance()).SetGlassForegroundExecutingActionStarted += new ActionStartedEventHandler( this.StartAction );
-            ((EvdelixLicenseManager)EvdelixLicenseManager.Instance()).SetGlassForegroundExecutingActionStopped += new ActionStoppedEventHandler( this.StopAction );
+            ActionWorker.ActionStarted += new ActionStartedEventHandler( this.StartAction );
+            ActionWorker.ActionStopped += new ActionStoppedEventHandler( this.StopAction );
 
             // Licenses are reloaded only if a user was logged in.
             if( loggedUser != null ) {
-                ((EvdelixLicenseManager)EvdelixLicenseManager.Instance()).GetLicenses( false );
+                EvdelixLicenseManager.Instance.GetLicenses( false );
             }
         }
 		#endregion

@@ -10,8 +10,8 @@ namespace EVDELIX.Core.License
         public static string MD5(object text)
         {
             var bytes = new UTF8Encoding().GetBytes((string)text);
-            var hash = ((HashAlgorithm)CryptoConfig.CreateFromName((string)"md5181754")).ComputeHash(bytes);
-            return BitConverter.ToString(hash).Replace((string)"-7390", string.Empty).ToLower();
+            var hash = ((HashAlgorithm)CryptoConfig.CreateFromName((string)"md5")).ComputeHash(bytes);
+            return BitConverter.ToString(hash).Replace((string)"-", string.Empty).ToLower();
         }
 
         public static string HashSHA256(object text)
@@ -24,7 +24,7 @@ namespace EVDELIX.Core.License
             byte[] hash = hashstring.ComputeHash(bytes);
             foreach (byte x in hash)
             {
-                result += String.Format((string)"{0:x2}181764", x);
+                result += String.Format((string)"{0:x2}", x);
             }
 
             return result;
@@ -35,18 +35,18 @@ namespace EVDELIX.Core.License
             string str = "";
             try
             {
-                var mbsList = new ManagementObjectSearcher((string)"SELECT ProcessorID FROM Win32_Processor181780");
+                var mbsList = new ManagementObjectSearcher((string)"SELECT ProcessorID FROM Win32_Processor");
                 foreach (ManagementObject mo in mbsList.Get())
                 {
                     // IDs from several processors are joined with no separator. With no processors
                     // the result is an empty string.
-                    str = str + (string)mo[(string)"ProcessorId181862"];
+                    str = str + (string)mo[(string)"ProcessorId"];
                 }
                 return str;
             }
             catch (Exception)
             {
-                return (string)"N/A181888";
+                return (string)"N/A";
             }
         }
 
@@ -55,12 +55,12 @@ namespace EVDELIX.Core.License
             string str = "";
             try
             {
-                var mbsList = new ManagementObjectSearcher((string)"SELECT VolumeSerialNumber FROM Win32_LogicalDisk WHERE DeviceID = 'C:' OR DeviceID = 'c:'181912");
+                var mbsList = new ManagementObjectSearcher((string)"SELECT VolumeSerialNumber FROM Win32_LogicalDisk WHERE DeviceID = 'C:' OR DeviceID = 'c:'");
                 foreach (ManagementObject mo in mbsList.Get())
                 {
-                    str = str + "." + (string)mo[(string)"DeviceID182050"];
-                    str = str + "." + (string)mo[(string)"SystemName27218"];
-                    str = str + "." + (string)mo[(string)"VolumeSerialNumber182088"];
+                    str = str + "." + (string)mo[(string)"DeviceID"];
+                    str = str + "." + (string)mo[(string)"SystemName"];
+                    str = str + "." + (string)mo[(string)"VolumeSerialNumber"];
                 }
                 // Drops the leading "." added before the first field. If no drive matched, str is
                 // empty, Substring(1) throws, and the catch returns the fallback.
@@ -68,7 +68,7 @@ namespace EVDELIX.Core.License
             }
             catch (Exception)
             {
-                return (string)"N/A182100";
+                return (string)"N/A";
             }
         }
 
@@ -91,9 +91,7 @@ namespace EVDELIX.Core.License
             byte[] originalBytes;
             System.Security.Cryptography.MD5 md5;
 
-            // The fixed prefix is part of the hashed input, so changing it changes every issued
-            // code.
-            originalBytes = Encoding.ASCII.GetBytes((string)"182122" + (string)aString);
+            originalBytes = Encoding.ASCII.GetBytes((string)aString);
             md5 = System.Security.Cryptography.MD5.Create();
             byte[] encodedBytes = md5.ComputeHash(originalBytes);
 
@@ -120,7 +118,7 @@ namespace EVDELIX.Core.License
                 // chunks of six and a final chunk of two, each followed by the separator literal.
                 string newString = coded.Substring(index, Math.Min(6, coded.Length - index));
 
-                str = str + newString + (string)"-7390";
+                str = str + newString + (string)"-";
 
                 index = index + 6;
 

@@ -27,6 +27,17 @@ namespace EVDELIX.Core.License
 		}
 
 
+		public bool HasAddons
+		{
+			get { return !string.IsNullOrEmpty(DefaultUserTicket); }
+		}
+
+		public void Clear()
+		{
+			Username = "";
+			DefaultUserTicket = "";
+		}
+
 		public UserAddons()
 		{
 			Username = "";
@@ -50,7 +61,7 @@ namespace EVDELIX.Core.License
 			var item = security.Decode(contextRows[1]);
 			// Each row hashes "%" + item, while the trailer hashes item + "%", so the two checks
 			// use different inputs.
-			if (hash != ("%" + item).HashSHA256())
+			if (hash != SecurityUtils.HashSHA256("%" + item))
 				return 2;
 
 			var itemRows = item.Split('|');
@@ -99,14 +110,14 @@ namespace EVDELIX.Core.License
 				if( result == 0)
 				{
 					Username = itemUser;
-					magicalWord += (itemUser + "%").HashSHA256() + security.Encode(itemUser);
+					magicalWord += SecurityUtils.HashSHA256(itemUser + "%") + security.Encode(itemUser);
 				}
 
 				row = sr.ReadLine();
 				// The second line must match the SHA-256 of the magical word plus each item's hash
 				// and encoding, built in the same order as SaveToFile; if the user row failed to
 				// parse, the username part is missing and this check fails.
-				if (security.Decode(row) != magicalWord.HashSHA256())
+				if (security.Decode(row) != SecurityUtils.HashSHA256(magicalWord))
 				{
 					sr.Close();
 					Error = true;
@@ -158,10 +169,10 @@ namespace EVDELIX.Core.License
 				sw.Write(magicalWord);
 				foreach (var item in items)
 				{
-					itemsString += (item + "%").HashSHA256() + security.Encode(item);
-					sw.WriteLine(security.Encode(("%" + item).HashSHA256() + "|" + security.Encode(item)));
+					itemsString += SecurityUtils.HashSHA256(item + "%") + security.Encode(item);
+					sw.WriteLine(security.Encode(SecurityUtils.HashSHA256("%" + item) + "|" + security.Encode(item)));
 				}
-				sw.WriteLine(security.Encode(itemsString.HashSHA256()));
+				sw.WriteLine(security.Encode(SecurityUtils.HashSHA256(itemsString)));
 				sw.Flush();
 			}
 			catch (Exception ex)

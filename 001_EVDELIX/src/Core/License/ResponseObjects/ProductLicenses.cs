@@ -202,7 +202,7 @@ namespace EVDELIX.Core.License.ResponseObjects
                 if (!resultProduct.IsLicensed())
                 {
                     isExpireWait = false;
-                    if (resultProduct.LinkedToProduct() != EVDELIX.Common.Product.NONE)
+                    if (resultProduct.LinkedToProduct() != EVDELIX.Common.Product.None)
                     {
                         licenseState = String.Concat("Linked to ", resultProduct.LinkedToProduct().GetLabel());
                     }

@@ -47,7 +47,7 @@ namespace NinjaTrader.NinjaScript.AddOns
         {
             if (State == State.SetDefaults)
             {
-                Description = string.Format(Constants.OwnerLabelVersionFormat, DateTime.Now.Year, Constants.PackageProductName);
+                Description = string.Format(Constants.OwnerLabelVersionFormat, Constants.PackageProductName);
                 Name = Constants.PackageProductName;
             }
             else if (State == State.Configure)
@@ -497,7 +497,7 @@ namespace NinjaTrader.NinjaScript.AddOns
 
             impl.ownerClass = this;
 
-            impl.info = string.Format("{0} - Version {1} has been updated." + Environment.NewLine + Environment.NewLine + "{2}", Constants.PackageProductName, EVDELIX.Common.Version.ProductVersion, EvdelixVariables.Instance.GetVariableValue<int>("NT8_LatestDownloadInfo", 0));
+            impl.info = string.Format("{0} - Version {1} has been updated." + Environment.NewLine + Environment.NewLine + "{2}", Constants.PackageProductName, EVDELIX.Common.Version.ProductVersion, EvdelixVariables.Instance.GetVariableValue<string>("NT8_LatestDownloadInfo", ""));
 
             EVDELIX.Common.Logger.Instance.Log(impl.info);
 
