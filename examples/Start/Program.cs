@@ -10,6 +10,7 @@ static class Program
         switch (args[0])
         {
             case "setup": return Setup(args);
+            case "addon": return AddOnRun.Run(args);
             default: return Usage();
         }
     }

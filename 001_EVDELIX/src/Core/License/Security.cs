@@ -113,7 +113,7 @@ namespace EVDELIX.Core.License
             if (this.MagicNumber1 >= 0 && this.MagicNumber1 <= 12)
                 str2 = ((char)(this.MagicNumber1 + 65)).ToString();
             str1 += str2;
-            str2 = this.MagicNumber2.ToString();
+            str2 = this.MagicNumber2.ToString("00");
             if (this.MagicNumber2 >= 12 && this.MagicNumber2 <= 25)
                 str2 = ((char)(this.MagicNumber2 - 12 + 97)).ToString();
             str1 += str2;
@@ -121,7 +121,7 @@ namespace EVDELIX.Core.License
             if (this.MagicNumber3 >= 0 && this.MagicNumber3 <= 10)
                 str2 = ((char)(this.MagicNumber3 + 65)).ToString();
             str1 += str2;
-            str2 = this.MagicNumber4.ToString();
+            str2 = this.MagicNumber4.ToString("00");
             if (this.MagicNumber4 >= 36 && this.MagicNumber4 <= 61)
                 str2 = ((char)(this.MagicNumber4 - 36 + 97)).ToString();
             str1 += str2;
