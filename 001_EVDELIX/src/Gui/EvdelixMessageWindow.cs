@@ -77,14 +77,6 @@ namespace EVDELIX.Gui
 
         #endregion
 
-        private const string MessageWindowContent =
-            "<Page xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'><Grid Name='MainGrid' MinWidth='300'>" +
-            "<Label Name='MessageType' FontSize='28' Margin='8,4,0,0' HorizontalAlignment='Left' VerticalAlignment='Top'/>" +
-            "<Label Name='MessageTitle' FontWeight='Bold' Margin='45,4,4,0' VerticalAlignment='Top'/>" +
-            "<TextBlock Name='MessageText' TextWrapping='Wrap' Margin='45,30,4,50'/>" +
-            "<Button Name='ButtonOk' Content='OK' Width='80' Margin='0,0,10,10' HorizontalAlignment='Right' VerticalAlignment='Bottom' IsDefault='True'/>" +
-            "</Grid></Page>";
-
         #region Constructor
 
         public EvdelixMessageWindow()
@@ -98,7 +90,7 @@ namespace EVDELIX.Gui
 
             // The controls are found by name in this loaded content, so the names in it must match
             // those used in InitControls.
-            Content = WindowUtil.LoadContent(MessageWindowContent);
+            Content = WindowUtil.LoadContent("MessageWindowContent");
             // The field is set directly, so the caption and symbol are not refreshed until the
             // DialogType property is assigned.
             dialogType = DialogType.Information;
