@@ -4,7 +4,6 @@
 using EVDELIX.Common;
 using EVDELIX.Core.License;
 using NinjaTrader.NinjaScript;
-using NinjaTrader.NinjaScript.AddOns;
 
 static class AddOnRun
 {
@@ -15,7 +14,14 @@ static class AddOnRun
             Environment.SetEnvironmentVariable("EVDELIX_API_URL", "http://127.0.0.1:9/api");
         Console.WriteLine("user data folder: " + NinjaTrader.Core.Globals.UserDataDir);
         Console.WriteLine("licence API: " + Environment.GetEnvironmentVariable("EVDELIX_API_URL"));
-        var addOn = new MarketProfitPack();
+        // The host finds the add-on in the assembly by name and creates it.
+        var type = typeof(Constants).Assembly.GetType("NinjaTrader.NinjaScript.AddOns.MarketProfitPack");
+        if (type == null)
+        {
+            Console.WriteLine("The add-on MarketProfitPack is not in the build.");
+            return 1;
+        }
+        var addOn = (NinjaScript)Activator.CreateInstance(type);
         Step(addOn, State.SetDefaults);
         Console.WriteLine($"add-on: {addOn.Name} - {addOn.Description}");
         Step(addOn, State.Configure);

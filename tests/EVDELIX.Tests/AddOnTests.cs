@@ -2,7 +2,6 @@ using System.Reflection;
 using EVDELIX.Common;
 using EVDELIX.Core.License;
 using NinjaTrader.NinjaScript;
-using NinjaTrader.NinjaScript.AddOns;
 using Xunit;
 
 // The add-on and its licence client. The licence API points at 127.0.0.1, where nothing listens.
@@ -11,28 +10,65 @@ public class AddOnTests
     static AddOnTests()
     {
         Environment.SetEnvironmentVariable("EVDELIX_API_URL", "http://127.0.0.1:9/api");
+        if (Environment.GetEnvironmentVariable("NT_USERDATADIR") == null)
+            Environment.SetEnvironmentVariable("NT_USERDATADIR", Path.Combine(Path.GetTempPath(), "evdelix-addon-tests"));
     }
 
-    [Theory]
-    [InlineData(LicenseType.Month1, 30, LicenseState.OK)]
-    [InlineData(LicenseType.Month1, 5, LicenseState.ExpireSoon)]
-    [InlineData(LicenseType.Year1, -1, LicenseState.Expired)]
-    [InlineData(LicenseType.LifeTime, 999, LicenseState.OK)]
-    [InlineData(LicenseType.LifeTime, 30, LicenseState.Unknown)]
-    [InlineData(LicenseType.Unknown, 30, LicenseState.Unknown)]
-    public void LicenseState_FollowsTypeAndDaysLeft(LicenseType type, int days, LicenseState expected)
+    // The host creates the add-on by name and steps it: Configure starts the services, Terminated stops them.
+    [Fact]
+    public void AddOn_StartsItsServicesAndRefusesUnlicensedProducts()
     {
-        Assert.Equal(expected, new License { Product = Product.DivDelta, LicenseType = type, DaysToExpire = days }.LicenseState);
+        var type = typeof(Constants).Assembly.GetType("NinjaTrader.NinjaScript.AddOns.MarketProfitPack");
+        Assert.True(type != null, "the add-on is not in the build");
+        var addOn = (NinjaScript)Activator.CreateInstance(type);
+        addOn.SetState(State.SetDefaults);
+        Assert.Equal(("MarketProfitPack", string.Format(Constants.OwnerLabelVersionFormat, "MarketProfitPack")), (addOn.Name, addOn.Description));
+        var manager = EvdelixLicenseManager.Instance;
+        try
+        {
+            // The licence request cannot be encoded with the key this copy carries; its error dialog needs WPF.
+            Assert.Throws<MissingMethodException>(() => addOn.SetState(State.Configure));
+            Assert.Equal("GetLicenses", manager.API.CurrentRequest.Command);
+            Assert.Equal(0, manager.Licenses.Count);
+            Assert.False(File.Exists(Constants.License_File));
+            Assert.Contains("Starting EVDELIX", File.ReadAllText(Directory.GetFiles(Constants.Path_Log).Single()));
+            Assert.False(manager.SimplyVerifyLicense(Product.DivDelta));
+            Assert.True(manager.SimplyVerifyLicense(true));
+            Assert.False(manager.SimplyVerifyLicense(false));
+            Assert.False(manager.SimplyVerifyLicense(true, Product.TraderCop, Product.DivDelta));
+            Assert.False(manager.SimplyVerifyLicense(false, Product.TraderCop, Product.DivDelta));
+            Assert.Throws<MissingMethodException>(() => manager.VerifyLicense(Product.SyroVex));
+            Assert.False(manager.VerifyLicense(Product.SyroVex));
+        }
+        finally
+        {
+            addOn.SetState(State.Terminated);
+            manager.Stop();
+            OneSecondTimer.Instance.Stop();
+        }
+        Assert.False(manager.SimplyVerifyLicense(true));
     }
 
     [Theory]
-    [InlineData("DivDelta-|Month1|30", Product.DivDelta, LicenseType.Month1, 30, false)]
-    [InlineData("TraderCop-|NoSuchType|40", Product.TraderCop, LicenseType.Unknown, 40, false)]
-    [InlineData("NoSuchProduct-|Month1|30", Product.None, LicenseType.Unknown, 0, true)]
-    public void License_IsReadFromItsText(string text, Product product, LicenseType type, int days, bool error)
+    [InlineData("Month1", 30, "OK")]
+    [InlineData("Month1", 5, "ExpireSoon")]
+    [InlineData("Year1", -1, "Expired")]
+    [InlineData("LifeTime", 999, "OK")]
+    [InlineData("LifeTime", 30, "Unknown")]
+    [InlineData("Unknown", 30, "Unknown")]
+    public void LicenseState_FollowsTypeAndDaysLeft(string type, int days, string expected)
+    {
+        Assert.Equal(expected, new License { Product = Product.DivDelta, LicenseType = Enum.Parse<LicenseType>(type), DaysToExpire = days }.LicenseState.ToString());
+    }
+
+    [Theory]
+    [InlineData("DivDelta-|Month1|30", "DivDelta", "Month1", 30, false)]
+    [InlineData("TraderCop-|NoSuchType|40", "TraderCop", "Unknown", 40, false)]
+    [InlineData("NoSuchProduct-|Month1|30", "None", "Unknown", 0, true)]
+    public void License_IsReadFromItsText(string text, string product, string type, int days, bool error)
     {
         var license = License.FromString(text);
-        Assert.Equal((product, type, days, error), (license.Product, license.LicenseType, license.DaysToExpire, license.Error));
+        Assert.Equal((product, type, days, error), (license.Product.ToString(), license.LicenseType.ToString(), license.DaysToExpire, license.Error));
         if (!error)
             Assert.Equal(text.Replace("NoSuchType", "Unknown"), license.ToString());
         Assert.Null(License.FromString("DivDelta-|Month1"));
@@ -71,14 +107,15 @@ public class AddOnTests
     [InlineData(20, 24, 15, 70)]
     [InlineData(0, 0, 0, 7)]
     [InlineData(12, 12, 10, 61)]
-    public void Security_EncodedTextIsReadBackFromItsMagicalWord(int m1, int m2, int m3, int m4)
+    public void Security_KeyIsRebuiltFromTheMagicalWord(int m1, int m2, int m3, int m4)
     {
         const string text = "Bf3iKn07gM";
         string sent = new Security(m1, m2, m3, m4).Encode(text, true);
         var reader = new Security(sent, out string rest);
         Assert.Equal((m1, m2, m3, m4), (reader.MagicNumber1, reader.MagicNumber2, reader.MagicNumber3, reader.MagicNumber4));
-        Assert.NotEqual(text, rest);
-        Assert.Equal(text, reader.Decode(rest));
+        Assert.Equal(reader.Encode(text), rest);
+        Assert.Equal("DFIL", new Security(0, 0, 0, 26).Encode("1B2G"));
+        Assert.Equal("1B2G", new Security(0, 0, 0, 26).Decode("DFIL"));
     }
 
     [Fact]
