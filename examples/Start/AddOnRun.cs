@@ -14,17 +14,23 @@ static class AddOnRun
             Environment.SetEnvironmentVariable("EVDELIX_API_URL", "http://127.0.0.1:9/api");
         Console.WriteLine("user data folder: " + NinjaTrader.Core.Globals.UserDataDir);
         Console.WriteLine("licence API: " + Environment.GetEnvironmentVariable("EVDELIX_API_URL"));
-        // The host finds the add-on in the assembly by name and creates it.
-        var type = typeof(Constants).Assembly.GetType("NinjaTrader.NinjaScript.AddOns.MarketProfitPack");
-        if (type == null)
+        // The host finds the add-on in the assembly by name and creates it. Its type overrides the host's
+        // window methods (WPF parameters), so it cannot be loaded on a machine without WPF: then the start
+        // plays the add-on's own part, which starts and stops the services through Globals.
+        NinjaScript addOn = null;
+        try
         {
-            Console.WriteLine("The add-on MarketProfitPack is not in the build.");
-            return 1;
+            var type = typeof(Constants).Assembly.GetType("NinjaTrader.NinjaScript.AddOns.MarketProfitPack", true);
+            addOn = (NinjaScript)Activator.CreateInstance(type);
         }
-        var addOn = (NinjaScript)Activator.CreateInstance(type);
-        Step(addOn, State.SetDefaults);
-        Console.WriteLine($"add-on: {addOn.Name} - {addOn.Description}");
-        Step(addOn, State.Configure);
+        catch (Exception e) { Console.WriteLine($"add-on MarketProfitPack cannot be created here: {e.GetType().Name}: {e.Message.Split('\n')[0]}"); }
+        if (addOn != null)
+        {
+            Step(addOn, State.SetDefaults);
+            Console.WriteLine($"add-on: {addOn.Name} - {addOn.Description}");
+        }
+        Console.WriteLine("-- Configure: services start");
+        Do(addOn, State.Configure, "Start");
         Thread.Sleep(ticks * 1000 + 500);
         var manager = EvdelixLicenseManager.Instance;
         var request = manager.API?.CurrentRequest;
@@ -33,15 +39,27 @@ static class AddOnRun
         foreach (Product product in Enum.GetValues(typeof(Product)))
             if (product.IsLicensed())
                 Console.WriteLine($"VerifyLicense({product}) = {Verify(manager, product)}");
-        Step(addOn, State.Terminated);
+        Console.WriteLine("-- Terminated: services stop");
+        Do(addOn, State.Terminated, "Stop");
         Console.WriteLine("services stopped: licence client " + (manager.API == null ? "stopped" : "running") + ", one-second timer ticks after stop: " + TicksAfterStop());
-        foreach (var file in Directory.GetFiles(Constants.Path_Root, "*", SearchOption.AllDirectories).OrderBy(f => f))
+        foreach (var file in Directory.Exists(Constants.Path_Root) ? Directory.GetFiles(Constants.Path_Root, "*", SearchOption.AllDirectories).OrderBy(f => f) : Enumerable.Empty<string>())
         {
             Console.WriteLine("== " + Path.GetRelativePath(NinjaTrader.Core.Globals.UserDataDir, file));
             if (file.StartsWith(Constants.Path_Log))
                 Console.Write(File.ReadAllText(file));
         }
         return 0;
+    }
+
+    static void Do(NinjaScript addOn, State state, string globalsMethod)
+    {
+        if (addOn != null) { Step(addOn, state); return; }
+        try { typeof(Constants).Assembly.GetType("EVDELIX.Common.Globals", true).GetMethod(globalsMethod).Invoke(null, null); }
+        catch (Exception e)
+        {
+            e = e.InnerException ?? e;
+            Console.WriteLine($"Error on calling 'OnStateChange' method ({state}): {e.GetType().Name}: {e.Message}");
+        }
     }
 
     // The host logs an exception thrown by a script's OnStateChange and goes on.

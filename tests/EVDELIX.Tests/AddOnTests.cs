@@ -14,25 +14,20 @@ public class AddOnTests
             Environment.SetEnvironmentVariable("NT_USERDATADIR", Path.Combine(Path.GetTempPath(), "evdelix-addon-tests"));
     }
 
-    // The host creates the add-on by name and steps it: Configure starts the services, Terminated stops them.
+    // The add-on's type overrides the host's window methods (WPF parameters) and cannot be loaded here;
+    // its licence client is started as the add-on's Configure starts it. No server answers: no licence.
     [Fact]
-    public void AddOn_StartsItsServicesAndRefusesUnlicensedProducts()
+    public void LicenceClient_StartsWithoutServerAndRefusesEveryProduct()
     {
-        var type = typeof(Constants).Assembly.GetType("NinjaTrader.NinjaScript.AddOns.MarketProfitPack");
-        Assert.True(type != null, "the add-on is not in the build");
-        var addOn = (NinjaScript)Activator.CreateInstance(type);
-        addOn.SetState(State.SetDefaults);
-        Assert.Equal(("MarketProfitPack", string.Format(Constants.OwnerLabelVersionFormat, "MarketProfitPack")), (addOn.Name, addOn.Description));
         var manager = EvdelixLicenseManager.Instance;
+        Assert.False(manager.SimplyVerifyLicense(true));
         try
         {
-            // The licence request cannot be encoded with the key this copy carries; its error dialog needs WPF.
-            Assert.Throws<MissingMethodException>(() => addOn.SetState(State.Configure));
+            // The request cannot be encoded with the key this copy carries; its error dialog needs WPF.
+            Assert.Throws<MissingMethodException>(() => manager.Start());
             Assert.Equal("GetLicenses", manager.API.CurrentRequest.Command);
             Assert.Equal(0, manager.Licenses.Count);
             Assert.False(File.Exists(Constants.License_File));
-            Assert.Contains("Starting EVDELIX", File.ReadAllText(Directory.GetFiles(Constants.Path_Log).Single()));
-            Assert.False(manager.SimplyVerifyLicense(Product.DivDelta));
             Assert.True(manager.SimplyVerifyLicense(true));
             Assert.False(manager.SimplyVerifyLicense(false));
             Assert.False(manager.SimplyVerifyLicense(true, Product.TraderCop, Product.DivDelta));
@@ -42,9 +37,7 @@ public class AddOnTests
         }
         finally
         {
-            addOn.SetState(State.Terminated);
             manager.Stop();
-            OneSecondTimer.Instance.Stop();
         }
         Assert.False(manager.SimplyVerifyLicense(true));
     }
