@@ -12,6 +12,7 @@ static class Program
             case "setup": return Setup(args);
             case "indicator":
             case "column": return HostRun.Run(args);
+            case "addon": return AddOnRun.Run(args);
             default: return Usage();
         }
     }
