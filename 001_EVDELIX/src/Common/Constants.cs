@@ -74,7 +74,7 @@ namespace EVDELIX.Common {
         public static string IbLevels_RalvoVik = IbLevels_Short;
         public static string IbLevels_MelreRia = IbLevels_Short;
 
-        public static string  Default_CustomLevelsFile = "Custom Levels.json";
+        public static string  Default_CustomLevelsFile = "Custom Levels";
         /// <summary>
         /// Session type and length, e.g. "Day 1"; the length prints one decimal at most.
         /// </summary>

@@ -43,7 +43,7 @@ namespace EVDELIX.Common.CustomLevel
             WindowStartupLocation		= WindowStartupLocation.CenterScreen;
 			SizeToContent				= SizeToContent.WidthAndHeight;
 			
-			Content						= Util.WindowUtil.LoadContent(@"Markets\CustomLevels\EVDELIX.xml");
+			Content						= Util.WindowUtil.LoadContent("CustomLevelsServicesWindow.xaml");
             textBrush					= Application.Current.TryFindResource("FontControlBrush") as SolidColorBrush;
 
             InitControls((Content as DependencyObject));
@@ -244,7 +244,7 @@ namespace EVDELIX.Common.CustomLevel
                 CustomLevelsServices.Instance.SaveXMLSettings();
                 if (!CustomLevelsServices.Instance.CheckCustomLevelsServer())
                 {
-                    Logger.Instance.Error("CustomLevelsServer URL does not match", null);
+                    Logger.Instance.Error("CustomLevelsServer URL does not match", (Exception)null);
                     Gui.Dialogs.ShowErrorDialog("CustomLevelsServer URL does not match", "", true, false);
                 }
                 else
