@@ -7,6 +7,10 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 	[XmlType("CustomSessionSplit")]
 	public class CustomSessionSplit : BasicObjectBase
 	{
+		public CustomSessionSplit() { }
+
+		public CustomSessionSplit(DateTime start, DateTime end) { Start = start; End = end; }
+
 		/// <summary>
 		/// Start is kept in UTC and only the Start attribute is written to XML.
 		/// </summary>

@@ -6,6 +6,7 @@ using EVDELIX.Common.Data;
 using EVDELIX.Common.Profile;
 using EVDELIX.Common.Profile.Statistics;
 using EVDELIX.Common.Profile.Statistics.MaxSum;
+using EVDELIX.Common.Profile.Statistics.PocVa;
 using EVDELIX.Indicator.MarketProfilePlus.Core;
 using EVDELIX.Util.Extensions;
 
@@ -47,6 +48,17 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
         private Boolean isUnwrapped, isDone;
         
         #endregion
+
+        public Session(MarketProfilePlusEngine engine, DateTime start, DateTime end)
+        {
+            this.engine = engine;
+            this.startTpoSlotIndex = this.endTpoSlotIndex = -1;
+            this.profile = new VolumeProfile(engine, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo) { CanCalculateStatistics = true };
+            this.profile.AddStatistics(new PocVaStatistics(this.profile, engine.Parameters.PocVaSettings), false);
+            this.tpoSlots = new Dictionary<Int32, List<Int32>>();
+            this.singles = new List<LowHighRange>();
+            this.SetTimes(start, end);
+        }
 
         #region Public properties
 
@@ -470,8 +482,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 			if (!this.IsValid)
 				return;
 
-			this.open = new PriceTickPair(startTpoSlot.Open);
-			this.close = new PriceTickPair(endTpoSlot.Close);
+			this.open = new PriceTickPair(startTpoSlot.Open.Price, startTpoSlot.Open.Tick);
+			this.close = new PriceTickPair(endTpoSlot.Close.Price, endTpoSlot.Close.Tick);
 
 			// Low/high are initialized to the first TpoSlot in the interval, so the loop
 			// starts from startIndex + 1.
@@ -539,8 +551,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 				nextHigh = (PriceTickPair) tpoSlot.High;
 
 				// Count the pairs of high/low
-				this.rotationFactor += nextHigh > prevHigh ? 1 : (nextHigh == prevHigh ? 0 : -1);
-				this.rotationFactor += nextLow > prevLow ? 1 : (nextLow == prevLow ? 0 : -1);
+				this.rotationFactor += nextHigh > prevHigh ? 1 : (nextHigh.Tick == prevHigh.Tick ? 0 : -1);
+				this.rotationFactor += nextLow > prevLow ? 1 : (nextLow.Tick == prevLow.Tick ? 0 : -1);
 
 				prevLow = nextLow;
 				prevHigh = nextHigh;
@@ -570,7 +582,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 				range[1] = Math.Max(range[1], this.Engine.TpoSlots[i].High.Price);
 			}
 
-			this.initialBalance = new LowHighRange(range);
+			this.initialBalance = new LowHighRange(range[0], range[1]);
 		}
 		
 		public void CalculateOpenRange()
@@ -594,14 +606,14 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 			// For non-intraday periods the open range is the open price.
 			if (!bars.Period.IsIntraday)
 			{
-				this.openRange = new LowHighRange(range);
+				this.openRange = new LowHighRange(range[0], range[1]);
 				return;
 			}
 
 			barIndex = this.StartBarIndex;
 			if (barIndex < 0 || barIndex >= bars.Count)
 			{
-				this.openRange = new LowHighRange(range);
+				this.openRange = new LowHighRange(range[0], range[1]);
 				return;
 			}
 
@@ -629,7 +641,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 				endTime = bars.GetEndTime(barIndex);
 			}
 
-            this.openRange = new LowHighRange(range);
+            this.openRange = new LowHighRange(range[0], range[1]);
 		}
 		
 		/// <summary>

@@ -30,6 +30,16 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 
     #endregion
 
+    public TpoSlot(MarketProfilePlusEngine engine, int tpoIndex, DateTime startTime, DateTime endTime)
+    {
+      this.engine = engine;
+      this.tpoIndex = tpoIndex;
+      this.startTime = startTime;
+      this.endTime = endTime;
+      startBarIndex = endBarIndex = -1;
+      profile = new VolumeProfile(engine, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo);
+    }
+
     #region Properties
 
     internal MarketProfilePlusEngine Engine => (MarketProfilePlusEngine)engine;

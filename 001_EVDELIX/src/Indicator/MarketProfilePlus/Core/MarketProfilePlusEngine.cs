@@ -29,6 +29,14 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		private DateTime lastTickTime;
 		#endregion
 
+		public MarketProfilePlusEngine(NinjaScriptBaseSource source, MarketProfilePlusParameters parameters, Product[] licenseCheckProducts = null)
+			: base(source, parameters, licenseCheckProducts)
+		{
+			allTpoSlots = new List<TpoSlot>();
+			allSessions = new List<Session>();
+			customSessionSplitList = new CustomSessionSplitList();
+		}
+
 		#region Public properties
 
 		/// <summary>
@@ -338,13 +346,11 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 
 		private string GetCustomSplitsDefaultFileName()
 		{
-			return string.Format(@"templates\{0}{1}-{2}-{3}-{4}.xml",
-																					Parameters.TemplatesDirectory,
-																					Parameters.TemplatesDirectory.EndsWith("\\") ? "" : "\\",
+			return System.IO.Path.Combine(Parameters.TemplatesDirectory, string.Format(@"{0}-{1}-{2}.xml",
                                                                                     string.IsNullOrEmpty(Parameters.SessionSplitMergeTemplate) ? 
 																					Source.Instrument.FullName : Parameters.SessionSplitMergeTemplate,
 																					Parameters.Session.Type,
-																					Parameters.Session.Value);
+																					Parameters.Session.Value));
 		}
 
 		private void CheckCustomSessionSplit()

@@ -36,7 +36,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 					return;
 
 				this.openRangeLength = value;
-				OnPropertyChanged(nameof(IsValid));
+				OnPropertyChanged(nameof(OpenRangeLength));
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 					return;
 
 				ibLength = value;
-				OnPropertyChanged(nameof(IsValid));
+				OnPropertyChanged(nameof(InitialBalanceLength));
 			}
 		}
 
@@ -72,7 +72,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 				tpoLength = value;
 
 				// Message the engine that this property has changed.
-				OnPropertyChanged(nameof(IsValid));
+				OnPropertyChanged(nameof(TpoLength));
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 				includeEmptyToSingles = value;
 
 				// Message the engine that this property has changed.
-				OnPropertyChanged(nameof(IsValid));
+				OnPropertyChanged(nameof(IncludeEmptyToSingles));
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 				if (!string.Equals(value, (string)templatesDirectory))
 				{
 					templatesDirectory = value;
-					OnPropertyChanged(nameof(IsValid));
+					OnPropertyChanged(nameof(TemplatesDirectory));
 				}
 			}
 		}
@@ -125,7 +125,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 				if (!string.Equals(value, (string)sessionSplitMergeTemplate))
 				{
 					sessionSplitMergeTemplate = value;
-					OnPropertyChanged(nameof(IsValid));
+					OnPropertyChanged(nameof(SessionSplitMergeTemplate));
 				}
 			}
 		}
@@ -149,7 +149,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 				// The text form is rebuilt here so that the array and the string always describe
 				// the same times.
 				autoSplitTimesString = GenerateAutoSplitTimesString((TimeSpan[])autoSplitTimes);
-				OnPropertyChanged(nameof(IsValid));
+				OnPropertyChanged(nameof(AutoSplitTimes));
 				OnPropertyChanged(nameof(AutoSplitTimesString));
 			}
 		}
@@ -171,15 +171,15 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 				autoSplitTimesString = GenerateAutoSplitTimesString((TimeSpan[])autoSplitTimes);
 
 				OnPropertyChanged(nameof(AutoSplitTimesString));
-				OnPropertyChanged(nameof(IsValid));
+				OnPropertyChanged(nameof(AutoSplitTimes));
 			}
 		}
 
 		private object pocVaSettings;
 
-		public PocVaStatisticsSettings PocVaSettings => (PocVaStatisticsSettings)pocVaSettings;
+		public PocVaStatisticsSettings PocVaSettings { get => (PocVaStatisticsSettings)pocVaSettings; set { if (value == null || ReferenceEquals(value, pocVaSettings)) return; pocVaSettings = value; OnPropertyChanged(nameof(PocVaSettings)); } }
 
-		public MarketProfilePlusParameters() : this(Product.MarketProfilePlus)
+		public MarketProfilePlusParameters() : base(Product.MarketProfilePlus)
 		{
 		}
 
@@ -199,6 +199,11 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		{
 			base.onDefaultValues();
 			this.HistoricalDataSource = HistoricalDataSource.OneMinuteData;
+			this.tpoLength = 30;
+			this.ibLength = 2;
+			this.openRangeLength = 60;
+			this.TemplatesDirectory = Constants.Path_Templates_MarketProfilePlus;
+			this.AutoSplitTimesString = "";
 			this.pocVaSettings = new PocVaStatisticsSettings()
 			{
 				ExcludedProperties = (string[])pocVaExcluded,
@@ -209,6 +214,14 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 					| PocVaStatisticsMode.Va1
 					| PocVaStatisticsMode.Va2
 			};
+		}
+
+		private TimeSpan[] ParseAutoSplitTimesString(string value)
+		{
+			// Entries that are no time of day are dropped; the rest come back sorted, each once.
+			return value.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
+				.Select(x => TimeSpan.TryParse(x, System.Globalization.CultureInfo.InvariantCulture, out var t) && t >= TimeSpan.Zero && t.TotalDays < 1 ? t : TimeSpan.MinValue)
+				.Where(t => t != TimeSpan.MinValue).Distinct().OrderBy(t => t).ToArray();
 		}
 
 		private string GenerateAutoSplitTimesString(TimeSpan[] values)

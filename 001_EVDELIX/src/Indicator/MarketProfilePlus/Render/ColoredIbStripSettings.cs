@@ -278,6 +278,10 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
 		#endregion
 
+		public ColoredIbStripSettings() { }
+
+		public ColoredIbStripSettings(ColoredIbStripSettings other) : base(other) { }
+
 		/// <summary>
 		/// Defaults are applied only to colours still unset, so colours loaded from XML or copied
 		/// from another instance are kept.

@@ -52,6 +52,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 this.startPos = start;
             }
 
+            public float Start { get => startPos; set => startPos = value; }
+
             public int SessionIndex
             {
                 get
@@ -176,7 +178,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         /// This is a price level taken from one of the session values named in VirginLineType. It
         /// is drawn from StartPos to EndPos with its own line settings.
         /// </summary>
-        private class VirginLine
+        internal class VirginLine
         {
             public enum VirginLineType
             {
@@ -284,6 +286,19 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 {
                     this.line = value;
                 }
+            }
+
+            /// <summary>
+            /// A line is reached when its price lies inside a later session's low-high range, ends
+            /// included; it then ends at that session's right edge and is never tested again.
+            /// </summary>
+            public void Reach(double low, double high, float endPos)
+            {
+                if (!Active || Price < low || Price > high)
+                    return;
+
+                EndPos = endPos;
+                Active = false;
             }
         }
     }

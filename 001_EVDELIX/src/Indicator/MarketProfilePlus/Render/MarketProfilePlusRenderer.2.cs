@@ -24,7 +24,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 		{
 			UpdateVisibleSessions();
 
-			// Fonts and geometry depend on the current chart scale, so they are rebuilt on every
+						// Fonts and geometry depend on the current chart scale, so they are rebuilt on every
 			// draw and the old ones released.
 			if(fontTpo != null)
 			{
@@ -45,7 +45,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			fontTpoBold = null;
 			openMarkGeometry = null;
 
-			tpoHeight = Math.Max(1.0f, (Single)Core.CurrentChartScale);
+			tpoHeight = Math.Max(1.0f, Helper.TickHeight);
 
 			// Below 8 pixels per row letters cannot be read, so rows become square blocks and
 			// letters are turned off whatever the parameter says.
@@ -57,31 +57,32 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			}
 			else
 			{
-				drawLetters = Parameters.DrawLetters;
+				drawLetters = Parameters.CanShowLetters;
 
-				fontTpo = new TextFormat(RenderProperties.DxFactory, ChartFontConstants.MarketProfile.FontFamilyName, tpoHeight - 2)
+				fontTpo = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, ChartFontConstants.MarketProfile.FontFamilyName, tpoHeight - 2)
 				{
 					TextAlignment = TextAlignment.Center
 				};
 
-				fontTpoBold = new TextFormat(RenderProperties.DxFactory, ChartFontConstants.MarketProfile.FontFamilyName, FontWeight.Bold, FontStyle.Normal, tpoHeight - 2)
+				fontTpoBold = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, ChartFontConstants.MarketProfile.FontFamilyName, FontWeight.Bold, FontStyle.Normal, tpoHeight - 2)
 				{
 					TextAlignment = TextAlignment.Center
 				};
 
-				Size2F fontSize = Core.MeasureString(TpoLetters.Letters, fontTpo);
+				Size2F fontSize = Helper.GetTextSize(Constants.LowerCaseATpoChar.ToString(), fontTpo);
 
-				// Width fits the widest measured letter plus one pixel of padding on each side.
+				// The TPO font is monospaced, so one letter's width plus one pixel of padding on each
+				// side fits every letter.
 				tpoWidth = drawLetters ? (Int32)(fontSize.Width + 2) : tpoHeight;
 			}
 
 			// The gap is a quarter of the row width, at least 3 pixels, when letters are shown,
 			// and 1 pixel for blocks.
-			tpoSpace = Parameters.TpoSpace ? (drawLetters ? (Int32)Math.Max(3, tpoWidth / 4) : 1) : 0;
+			tpoSpace = Parameters.ShowSpaceBetweenTpos ? (drawLetters ? (Int32)Math.Max(3, tpoWidth / 4) : 1) : 0;
 
 			totalTpoWidth = tpoWidth + tpoSpace;
 
-			sizePoc = Math.Max(6.0f, Parameters.PocSize + 4.0f);
+			sizePoc = Math.Max(6.0f, Parameters.VolumeProfileSettings.LineWidth + 4.0f);
 
 			// The open mark is 40% of the row height, held between 4 and 20.
 			var openMarkSize = (Single)Math.Max(4, Math.Min(tpoHeight * 0.4, 20));
@@ -93,7 +94,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			}
 
 			openMarkGeometry =
-				Core.CreateGeometry
+				Helper.CreateGeometry
 				(
 					new[]
 					{
@@ -105,7 +106,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					FigureEnd.Closed
 				);
 
-			maxSessionsVolume = Engine.MaxSessionsVolume;
+			maxSessionsVolume = Engine.MaxVolumeOfAllSessions;
 
 			var sessions = Engine.Sessions;
 
@@ -191,12 +192,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			// the session lies wholly above or below the visible price range.
 			DrawColoredStrip(session, sp);
 
-			if(session.Low > Core.HighPrice)
+			if(session.Low.Price > Helper.Max)
 			{
 				return false;
 			}
 
-			if(session.High < Core.LowPrice)
+			if(session.High.Price < Helper.Min)
 			{
 				return false;
 			}
@@ -216,24 +217,24 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DrawSessionLine(Session session, SessionPositions sp)
 		{
-			if(session == null || sp == null || !Parameters.DrawStartingLines)
+			if(session == null || sp == null || !Parameters.ShowSessionLines)
 			{
 				return;
 			}
 
-			var x = sp.X - 1;
+			var x = sp.StartX - 1;
 
-			if(x < Core.PlotCoordinates.Left)
+			if(x < Helper.Area.Left)
 			{
 				return;
 			}
 
-			if(x > Core.PlotCoordinates.Right)
+			if(x > Helper.Area.Right)
 			{
 				return;
 			}
 
-			Core.DrawLine(x, Core.PlotCoordinates.Top, x, Core.PlotCoordinates.Bottom, dxSessionStartBrush, 1.0f, LineDashStyle.Dash);
+			Helper.DrawLine(x, Helper.Area.Top, x, Helper.Area.Bottom, dxSessionStartBrush, 1.0f, LineDashStyle.Dash);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -256,11 +257,11 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				return;
 			}
 
-			x = sp.ValueAreaStripX;
+			x = sp.ColoredStrip2X;
 
 			if(Parameters.ColoredStripMode.IsIn(ColoredStripMode.Va1AndVa2, ColoredStripMode.Both))
 			{
-				var pocVaVolume = (PocVaStatistics)session.VolumeProfile.GetStatistics(VolumeProfileStatisticsType.PocMeanVa);
+				var pocVaVolume = (PocVaStatistics)session.Profile.GetStatistics(VolumeProfileStatisticsType.PocMeanVa);
 
 				if(pocVaVolume == null || pocVaVolume.Result == null)
 				{
@@ -269,8 +270,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
 				var valueAreaResult = pocVaVolume.Result;
 
-				var valueArea1 = (LowHighRange)valueAreaResult.ValueArea1;
-				var valueArea2 = (LowHighRange)valueAreaResult.ValueArea2;
+				var valueArea1 = valueAreaResult.Va1;
+				var valueArea2 = valueAreaResult.Va2;
 
 				Double y1;
 				Double y2;
@@ -279,10 +280,10 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				// outside color.
 				if(valueArea1 == null && valueArea2 == null)
 				{
-					y1 = (Double)valueAreaResult.Low;
-					y2 = (Double)valueAreaResult.High;
+					y1 = valueAreaResult.Low.Price;
+					y2 = valueAreaResult.High.Price;
 
-					DrawColoredStripPart(sp, x, y1, y2, Parameters.ValueAreaStrip.DxOutsideBrush, false, true);
+					DrawColoredStripPart(sp, x, y1, y2, Parameters.ColoredVaStripSettings.DxLowBrush, false, true);
 				}
 				else
 				{
@@ -290,24 +291,24 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
 					// The strip steps down from the outer value area's high by one tick so the
 					// outside part does not overlap the value area band drawn below.
-					y1 = (Double)outerValueArea.High + Engine.Tpo.Value;
-					y2 = (Double)valueAreaResult.High;
+					y1 = (Double)outerValueArea.High + Engine.InstrumentPrice.TickSize;
+					y2 = valueAreaResult.High.Price;
 
-					DrawColoredStripPart(sp, x, y1, y2, Parameters.ValueAreaStrip.DxOutsideBrush, false, true);
+					DrawColoredStripPart(sp, x, y1, y2, Parameters.ColoredVaStripSettings.DxHighBrush, false, true);
 
 					if(valueArea1 != null && valueArea2 != null)
 					{
 						// Between bands: from one tick above value area 1 up to value area 2,
 						// split into an upper and a lower part around value area 1.
-						y1 = (Double)valueArea1.High + Engine.Tpo.Value;
+						y1 = (Double)valueArea1.High + Engine.InstrumentPrice.TickSize;
 						y2 = (Double)valueArea2.High;
 
-						DrawColoredStripPart(sp, x, y1, y2, Parameters.ValueAreaStrip.DxBetweenBrush, false, true);
+						DrawColoredStripPart(sp, x, y1, y2, Parameters.ColoredVaStripSettings.DxHighBrush, false, true);
 
 						y1 = (Double)valueArea2.Low;
-						y2 = (Double)valueArea1.Low - Engine.Tpo.Value;
+						y2 = (Double)valueArea1.Low - Engine.InstrumentPrice.TickSize;
 
-						DrawColoredStripPart(sp, x, y1, y2, Parameters.ValueAreaStrip.DxBetweenBrush, true, false);
+						DrawColoredStripPart(sp, x, y1, y2, Parameters.ColoredVaStripSettings.DxLowBrush, true, false);
 					}
 
 					if(valueArea1 != null)
@@ -315,21 +316,21 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 						y1 = (Double)valueArea1.Low;
 						y2 = (Double)valueArea1.High;
 
-						DrawColoredStripPart(sp, x, y1, y2, Parameters.ValueAreaStrip.DxValueAreaBrush, true, true);
+						DrawColoredStripPart(sp, x, y1, y2, Parameters.ColoredVaStripSettings.DxVaBrush, true, true);
 					}
 
-					y1 = (Double)valueAreaResult.Low;
-					y2 = (Double)outerValueArea.Low - Engine.Tpo.Value;
+					y1 = valueAreaResult.Low.Price;
+					y2 = (Double)outerValueArea.Low - Engine.InstrumentPrice.TickSize;
 
-					DrawColoredStripPart(sp, x, y1, y2, Parameters.ValueAreaStrip.DxOutsideBrush, false, true);
+					DrawColoredStripPart(sp, x, y1, y2, Parameters.ColoredVaStripSettings.DxLowBrush, false, true);
 				}
 
 				// The point of control is drawn last as a zero-height part so it sits on top of
 				// the value area colors.
-				DrawColoredStripPart(sp, x, valueAreaResult.Poc, valueAreaResult.Poc, Parameters.ValueAreaStrip.DxPocBrush, true, true);
+				DrawColoredStripPart(sp, x, valueAreaResult.Poc, valueAreaResult.Poc, Parameters.ColoredVaStripSettings.DxPocBrush, true, true);
 			}
 
-			x = sp.InitialBalanceStripX;
+			x = sp.ColoredStrip1X;
 
 			if(!Parameters.ColoredStripMode.IsIn(ColoredStripMode.IbAndOr, ColoredStripMode.Both))
 			{
@@ -337,7 +338,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			}
 
 			var initialBalance = session.InitialBalance;
-			var openingRange = session.OpeningRange;
+			var openingRange = session.OpenRange;
 
 			// A zero or negative range leaves no bands to place, so nothing further is drawn for
 			// this session.
@@ -350,25 +351,25 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
 			// Levels are fractions of the initial balance range; with a range of 10 and Level1 of
 			// 0.25, level1 is 2.5 price units in from each edge.
-			var level1 = range * Parameters.InitialBalanceStrip.Level1;
-			var level2 = range * Parameters.InitialBalanceStrip.Level2;
-			var level3 = range * Parameters.InitialBalanceStrip.Level3;
+			var level1 = range * Parameters.ColoredIbStripSettings.ValueIBx1;
+			var level2 = range * Parameters.ColoredIbStripSettings.ValueIBx2;
+			var level3 = range * Parameters.ColoredIbStripSettings.ValueIBx3;
 
 			// Initial balance bands are drawn from the widest level inward, and the plain initial
 			// balance and opening range come after them, so each later part paints over the
 			// earlier ones.
-			DrawColoredStripPart(sp, x, initialBalance.Low + level2, initialBalance.Low + level3, Parameters.InitialBalanceStrip.DxLevel3Brush, false, true);
-			DrawColoredStripPart(sp, x, initialBalance.High - level3, initialBalance.High - level2, Parameters.InitialBalanceStrip.DxLevel3Brush, true, false);
+			DrawColoredStripPart(sp, x, initialBalance.Low + level2, initialBalance.Low + level3, Parameters.ColoredIbStripSettings.DxIBx3Brush, false, true);
+			DrawColoredStripPart(sp, x, initialBalance.High - level3, initialBalance.High - level2, Parameters.ColoredIbStripSettings.DxIBx3Brush, true, false);
 
-			DrawColoredStripPart(sp, x, initialBalance.Low + level1, initialBalance.Low + level2, Parameters.InitialBalanceStrip.DxLevel2Brush, false, true);
-			DrawColoredStripPart(sp, x, initialBalance.High - level2, initialBalance.High - level1, Parameters.InitialBalanceStrip.DxLevel2Brush, true, false);
+			DrawColoredStripPart(sp, x, initialBalance.Low + level1, initialBalance.Low + level2, Parameters.ColoredIbStripSettings.DxIBx2Brush, false, true);
+			DrawColoredStripPart(sp, x, initialBalance.High - level2, initialBalance.High - level1, Parameters.ColoredIbStripSettings.DxIBx2Brush, true, false);
 
-			DrawColoredStripPart(sp, x, initialBalance.Low, initialBalance.Low + level1, Parameters.InitialBalanceStrip.DxLevel1Brush, false, true);
-			DrawColoredStripPart(sp, x, initialBalance.High - level1, initialBalance.High, Parameters.InitialBalanceStrip.DxLevel1Brush, true, false);
+			DrawColoredStripPart(sp, x, initialBalance.Low, initialBalance.Low + level1, Parameters.ColoredIbStripSettings.DxIBx1Brush, false, true);
+			DrawColoredStripPart(sp, x, initialBalance.High - level1, initialBalance.High, Parameters.ColoredIbStripSettings.DxIBx1Brush, true, false);
 
-			DrawColoredStripPart(sp, x, initialBalance.Low, initialBalance.High, Parameters.InitialBalanceStrip.DxInitialBalanceBrush, true, true);
+			DrawColoredStripPart(sp, x, initialBalance.Low, initialBalance.High, Parameters.ColoredIbStripSettings.DxIBBrush, true, true);
 
-			DrawColoredStripPart(sp, x, openingRange.Low, openingRange.High, Parameters.InitialBalanceStrip.DxOpeningRangeBrush, true, true);
+			DrawColoredStripPart(sp, x, openingRange.Low, openingRange.High, Parameters.ColoredIbStripSettings.DxOpenRangeBrush, true, true);
 		}
 	}
 }

@@ -40,9 +40,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             if (sp == null || brush == null || low > high)
                 return;
 
-            width = Parameters.TpoWidth;
-            highPos = Helper.GetTopYCoordinate(high);
-            lowPos = Helper.GetBottomYCoordinate(low);
+            width = Parameters.ColoredStripWidth;
+            highPos = Helper.GetYPosTop(high);
+            lowPos = Helper.GetYPosBottom(low);
 
             //Draw strip part
             Helper.FillRectangle(new Rectangle(posX, posX + width - 1f, highPos, lowPos),
@@ -51,7 +51,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             startX = posX;
             // The edge marks run from the strip across to one TPO width past the session's right
             // edge.
-            endX = sp.SessionStartX + sp.SessionWidth + tpoWidth;
+            endX = sp.TpoProfileX + tpoWidth;
 
             //Draw bottom
             if (drawMarkBottom)
@@ -98,12 +98,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             if (session == null || sp == null)
                 return;
 
-            if (Parameters.VaMode == PocVaMode.Disabled)
+            if (Parameters.PocVaMode == PocVaMode.Disabled)
                 return;
 
             // The cast assumes the PocMeanVa statistic is always a PocVaStatistics. A null result
             // from it is handled by the check below.
-            pocVa = (PocVaStatistics)session.VolumeProfileSessionStatistics.GetStatisticsTypeValue(VolumeProfileStatisticsType.PocMeanVa);
+            pocVa = (PocVaStatistics)session.Profile.GetStatistics(VolumeProfileStatisticsType.PocMeanVa);
 
             if (pocVa == null)
                 return;
@@ -115,99 +115,99 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
             // Brackets and lines are skipped entirely when value-area drawing is off or there is
             // no value area. POC and mean are then not drawn either, even if they are enabled.
-            if (!pocVa.Settings.DrawVa || item.ValueArea == null)
+            if (!pocVa.Settings.CalculateVa1 || item.Va1 == null)
                 return;
 
-            if (Parameters.VaMode == PocVaMode.Lines)
+            if (Parameters.PocVaMode == PocVaMode.Lines)
             {
                 //Lines end, limited by the panel
-                endX = Math.Min(sp.ToX, Helper.PanelRectangle.Right);
+                endX = Math.Min(sp.EndX, Helper.Area.Right);
 
                 //Half of tpo width
                 halfTpoWidth = tpoWidth / 2;
 
                 //Upper line of va
-                startX = sp.VaHighLineX + Math.Max(2f, halfTpoWidth);
-                vaHighY = Helper.GetYCoordinate(item.ValueArea.High);
+                startX = sp.LineVaHigh + Math.Max(2f, halfTpoWidth);
+                vaHighY = Helper.GetYPos(item.Va1.High);
                 Helper.DrawLine(startX, vaHighY, endX, vaHighY,
-                    Parameters.VolumeProfile.VaHighLineBrush, 2f, LineDashStyle.Solid);
+                    Parameters.VolumeProfileSettings.DxBrushVa1High, 2f, LineDashStyle.Solid);
 
                 //Lower line of va
-                startX = sp.VaLowLineX + Math.Max(2f, halfTpoWidth);
-                vaLowY = Helper.GetYCoordinate(item.ValueArea.Low);
+                startX = sp.LineVaLow + Math.Max(2f, halfTpoWidth);
+                vaLowY = Helper.GetYPos(item.Va1.Low);
                 Helper.DrawLine(startX, vaLowY, endX, vaLowY,
-                    Parameters.VolumeProfile.VaLowLineBrush, 2f, LineDashStyle.Solid);
+                    Parameters.VolumeProfileSettings.DxBrushVa1Low, 2f, LineDashStyle.Solid);
 
                 //Poc line
-                if (pocVa.Settings.DrawPoc)
+                if (pocVa.Settings.CalculatePoc)
                 {
-                    startX = sp.PocLineX + Math.Max(2f, halfTpoWidth);
-                    pocY = Helper.GetYCoordinate(item.PocPrice);
+                    startX = sp.LinePoc + Math.Max(2f, halfTpoWidth);
+                    pocY = Helper.GetYPos(item.Poc);
                     Helper.DrawLine(startX, pocY, endX, pocY,
-                        Parameters.VolumeProfile.PocBrush, 2f, LineDashStyle.Solid);
+                        Parameters.VolumeProfileSettings.DxBrushPoc, 2f, LineDashStyle.Solid);
                 }
 
                 //Mean line
-                if (pocVa.Settings.DrawMean)
+                if (pocVa.Settings.CalculateMean)
                 {
-                    startX = sp.MeanLineX + Math.Max(2f, halfTpoWidth);
-                    meanY = Helper.GetYCoordinate(item.MeanPrice);
+                    startX = sp.LineVaMean + Math.Max(2f, halfTpoWidth);
+                    meanY = Helper.GetYPos(item.Mean);
                     Helper.DrawLine(startX, meanY, endX, meanY,
-                        Parameters.VolumeProfile.MeanBrush, 2f, LineDashStyle.Solid);
+                        Parameters.VolumeProfileSettings.DxBrushMean, 2f, LineDashStyle.Solid);
                 }
             }
-            else if (EnumExtensions.IsIn(Parameters.VaMode, new[] { PocVaMode.BracketLeft, PocVaMode.BracketRight }))
+            else if (EnumExtensions.IsIn(Parameters.PocVaMode, new[] { PocVaMode.BracketLeft, PocVaMode.BracketRight }))
             {
                 // Brackets use row edges (top/bottom), while Lines mode uses the row centre from
                 // GetYCoordinate.
-                vaHighY = Helper.GetTopYCoordinate(item.ValueArea.High);
-                vaLowY = Helper.GetBottomYCoordinate(item.ValueArea.Low);
+                vaHighY = Helper.GetYPosTop(item.Va1.High);
+                vaLowY = Helper.GetYPosBottom(item.Va1.Low);
 
                 //Va bracket
-                rectVa = Rectangle.FromXYWH(sp.VaBracketX, vaHighY, Parameters.TpoWidth, vaLowY - vaHighY + 1f);
+                rectVa = Rectangle.CreateFromPositionAndSize(sp.Va, vaHighY, Parameters.ColoredStripWidth, vaLowY - vaHighY + 1f);
 
                 //Lines start, after the bracket for the left one
-                startX = sp.VaBracketX + (Parameters.VaMode == PocVaMode.BracketLeft ? Parameters.TpoWidth : 0f);
+                startX = sp.Va + (Parameters.PocVaMode == PocVaMode.BracketLeft ? Parameters.ColoredStripWidth : 0f);
 
-                Helper.FillRectangle(rectVa, Parameters.VolumeProfile.VaBrush);
+                Helper.FillRectangle(rectVa, Parameters.VolumeProfileSettings.DxBrushVa1Inside);
 
                 //Top upper line of va
-                Helper.DrawLine(startX, vaHighY + 1f, sp.TpoStartX, vaHighY + 1f,
-                    Parameters.VolumeProfile.VaBrush, 1f, LineDashStyle.Solid);
+                Helper.DrawLine(startX, vaHighY + 1f, sp.TpoProfileX, vaHighY + 1f,
+                    Parameters.VolumeProfileSettings.DxBrushVa1Inside, 1f, LineDashStyle.Solid);
 
                 //Bottom lower line of va
-                Helper.DrawLine(startX, vaLowY + 1f, sp.TpoStartX, vaLowY + 1f,
-                    Parameters.VolumeProfile.VaBrush, 1f, LineDashStyle.Solid);
+                Helper.DrawLine(startX, vaLowY + 1f, sp.TpoProfileX, vaLowY + 1f,
+                    Parameters.VolumeProfileSettings.DxBrushVa1Inside, 1f, LineDashStyle.Solid);
 
                 //Poc bracket
-                if (pocVa.Settings.DrawPoc)
+                if (pocVa.Settings.CalculatePoc)
                 {
-                    topY = Helper.GetTopYCoordinate(item.PocPrice);
-                    bottomY = Helper.GetBottomYCoordinate(item.PocPrice);
-                    rectVa = Rectangle.FromXYWH(sp.PocBracketX, topY, sizePoc, bottomY - topY + 1f);
-                    Helper.FillRectangle(rectVa, Parameters.VolumeProfile.PocBrush);
+                    topY = Helper.GetYPosTop(item.Poc);
+                    bottomY = Helper.GetYPosBottom(item.Poc);
+                    rectVa = Rectangle.CreateFromPositionAndSize(sp.Poc, topY, sizePoc, bottomY - topY + 1f);
+                    Helper.FillRectangle(rectVa, Parameters.VolumeProfileSettings.DxBrushPoc);
                 }
 
                 //Mean bracket
-                if (pocVa.Settings.DrawMean)
+                if (pocVa.Settings.CalculateMean)
                 {
-                    topY = Helper.GetTopYCoordinate(item.MeanPrice);
-                    bottomY = Helper.GetBottomYCoordinate(item.MeanPrice);
+                    topY = Helper.GetYPosTop(item.Mean);
+                    bottomY = Helper.GetYPosBottom(item.Mean);
                     // The mean bracket shares the POC bracket's column and size, which is what
                     // makes the cross overlay possible.
-                    rectVa = Rectangle.FromXYWH(sp.PocBracketX, topY, sizePoc, bottomY - topY + 1f);
+                    rectVa = Rectangle.CreateFromPositionAndSize(sp.Poc, topY, sizePoc, bottomY - topY + 1f);
 
                     //Mean on the poc is drawn as a cross
-                    if (pocVa.Settings.DrawPoc && Engine.Instrument.PriceEquals(item.PocPrice, item.MeanPrice))
+                    if (pocVa.Settings.CalculatePoc && Engine.InstrumentPrice.EqualPrices(item.Poc, item.Mean))
                     {
                         Helper.DrawLine(rectVa.Left, rectVa.Bottom, rectVa.Right, rectVa.Top,
-                            Parameters.VolumeProfile.MeanBrush, 1f, LineDashStyle.Solid);
+                            Parameters.VolumeProfileSettings.DxBrushMean, 1f, LineDashStyle.Solid);
                         Helper.DrawLine(rectVa.Left, rectVa.Top, rectVa.Right, rectVa.Bottom,
-                            Parameters.VolumeProfile.MeanBrush, 1f, LineDashStyle.Solid);
+                            Parameters.VolumeProfileSettings.DxBrushMean, 1f, LineDashStyle.Solid);
                     }
                     else
                     {
-                        Helper.FillRectangle(rectVa, Parameters.VolumeProfile.MeanBrush);
+                        Helper.FillRectangle(rectVa, Parameters.VolumeProfileSettings.DxBrushMean);
                     }
                 }
             }
@@ -230,14 +230,14 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
             // Size mode is forced to pixels on the shared parameters before each draw, because the
             // width passed here is in pixels.
-            Parameters.VolumeProfile.SizeMode = VolumeProfileSizeMode.Pixels;
+            Parameters.VolumeProfileSettings.SizeMode = VolumeProfileSizeMode.Pixels;
 
-            volumeProfileRenderer.Draw(
+            volumeProfileRenderer.RenderBetweenPositions(
                 Helper,
-                Parameters.VolumeProfile,
-                session.VolumeProfileSessionStatistics,
-                sp.VolumeProfileSessionStatisticsPositions,
-                sp.VolumeProfileWidth);
+                Parameters.VolumeProfileSettings,
+                session.Profile,
+                sp.VolumeProfileX,
+                sp.VolumeProfileX + sp.VolumeProfileWidth - 1);
         }
 
         /// <summary>
@@ -279,19 +279,19 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             foreach (var r in session.Singles)
             {
                 //Calc high & low y positions
-                priceHighY = Helper.GetTopYCoordinate(r.High);
+                priceHighY = Helper.GetYPosTop(r.High);
                 // Bracket ends are pulled in by 20% of a TPO height at both top and bottom, so the
                 // diagonals join the spine inside the single-print range. For example, with a
                 // height of 10 the spine spans from high+2 to low-2.
                 midHighY = priceHighY + tpoHeight * .2f;
-                priceLowY = Helper.GetBottomYCoordinate(r.Low);
+                priceLowY = Helper.GetYPosBottom(r.Low);
                 midLowY = priceLowY - tpoHeight * .2f;
 
                 if (Parameters.SinglesMode == SinglesMode.LeftBracket)
                 {
-                    startX = sp.ExtStartX;
-                    delOffsetX = sp.TpoStartX +
-                                 (isTpoEnabled && session.HasTpoSlots
+                    startX = sp.TpoProfileX;
+                    delOffsetX = sp.TpoProfileX +
+                                 (isTpoEnabled && session.TpoSlots.Count > 0
                                      ? (int)(GetMaxTpoSlotsCount(session, true) * totalTpoWidth)
                                      : (isTpoEnabled ? tpoWidth : 0f));
                     // The bracket spine sits 5 pixels left of the line start, so the diagonals
@@ -300,45 +300,45 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 }
                 else if (Parameters.SinglesMode == SinglesMode.RightBracket)
                 {
-                    startX = sp.SessionStartX;
+                    startX = sp.StartX;
                     // Right bracket: lines end at the start of the last TPO column of the widest
                     // row. The spine then sits one full TPO step further right, or 5 pixels
                     // further right without TPO.
-                    delOffsetX = startX + sp.SessionWidth + (isTpoEnabled
+                    delOffsetX = sp.TpoProfileX + (isTpoEnabled
                                      ? (int)((GetMaxTpoSlotsCount(session, false) - 1) * totalTpoWidth)
                                      : 0);
                     delOffsetX2 = delOffsetX + (isTpoEnabled ? totalTpoWidth : 5f);
                 }
                 else if (Parameters.SinglesMode == SinglesMode.Lines)
                 {
-                    startX = sp.SessionStartX;
+                    startX = sp.StartX;
                     // Lines mode sets no spine position, so delOffsetX2 is used only in the two
                     // bracket modes, where it is always assigned first.
-                    delOffsetX = Math.Min(sp.ToX, Helper.PanelRectangle.Right);
+                    delOffsetX = Math.Min(sp.EndX, Helper.Area.Right);
                 }
 
                 //Line high
-                Helper.DrawLine(startX, priceHighY, delOffsetX, priceHighY, Parameters.SinglesLineSettings);
+                Helper.DrawLine(startX, priceHighY, delOffsetX, priceHighY, Parameters.LineSingles);
 
                 //Line low
-                Helper.DrawLine(startX, priceLowY, delOffsetX, priceLowY, Parameters.SinglesLineSettings);
+                Helper.DrawLine(startX, priceLowY, delOffsetX, priceLowY, Parameters.LineSingles);
 
                 //Line middle
                 if (Parameters.SinglesMode == SinglesMode.LeftBracket ||
                     Parameters.SinglesMode == SinglesMode.RightBracket)
                 {
-                    Helper.DrawLine(delOffsetX2, midHighY, delOffsetX2, midLowY, Parameters.SinglesLineSettings);
+                    Helper.DrawLine(delOffsetX2, midHighY, delOffsetX2, midLowY, Parameters.LineSingles);
                 }
 
                 if (Parameters.SinglesMode == SinglesMode.LeftBracket)
                 {
-                    Helper.DrawLine(delOffsetX2, midHighY, startX, priceHighY, Parameters.SinglesLineSettings);
-                    Helper.DrawLine(delOffsetX2, midLowY, startX, priceLowY, Parameters.SinglesLineSettings);
+                    Helper.DrawLine(delOffsetX2, midHighY, startX, priceHighY, Parameters.LineSingles);
+                    Helper.DrawLine(delOffsetX2, midLowY, startX, priceLowY, Parameters.LineSingles);
                 }
                 else if (Parameters.SinglesMode == SinglesMode.RightBracket)
                 {
-                    Helper.DrawLine(delOffsetX, priceHighY, delOffsetX2, midHighY, Parameters.SinglesLineSettings);
-                    Helper.DrawLine(delOffsetX, priceLowY, delOffsetX2, midLowY, Parameters.SinglesLineSettings);
+                    Helper.DrawLine(delOffsetX, priceHighY, delOffsetX2, midHighY, Parameters.LineSingles);
+                    Helper.DrawLine(delOffsetX, priceLowY, delOffsetX2, midLowY, Parameters.LineSingles);
                 }
             }
         }

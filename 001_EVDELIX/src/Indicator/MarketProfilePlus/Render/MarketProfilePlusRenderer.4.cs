@@ -30,16 +30,16 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			// Sessions lying wholly outside the chart horizontally draw nothing.
 			int maxTpoSlotsCountTicks = GetMaxTpoSlotsCount(session, true);
 
-			if (sp.sessionStartX > RendererHelper.ChartBounds.Right)
+			if (sp.TpoProfileX > Helper.Area.Right)
 				return;
 
-			if (sp.sessionStartX + sp.sessionWidth < RendererHelper.ChartBounds.Left)
+			if (sp.TpoProfileX + sp.TpoProfileWidth < Helper.Area.Left)
 				return;
 
 			// Only price levels inside both the session range and the visible price range are
 			// walked.
-			int minTicks = Math.Max(RendererHelper.ToTicks(session.MinPrice), Engine.Instrument.PriceToTicks(RendererHelper.MinPrice));
-			int maxTicks = Math.Min(RendererHelper.ToTicks(session.MaxPrice), Engine.Instrument.PriceToTicks(RendererHelper.MaxPrice));
+			int minTicks = Math.Max(session.Low.Tick, Engine.InstrumentPrice.ToTicks(Helper.Min));
+			int maxTicks = Math.Min(session.High.Tick, Engine.InstrumentPrice.ToTicks(Helper.Max));
 
 			List<int> ticks;
 
@@ -52,12 +52,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				if (ticks.Count == 0)
 					continue;
 
-				double price = Engine.Instrument.TicksToPrice(tick);
-				float y = RendererHelper.GetPixelsFromPrice(price);
+				double price = Engine.InstrumentPrice.ToPrice(tick);
+				float y = Helper.GetYPosTop(price);
 
 				// columns scrolled off the left edge of the chart are skipped
-				int firstVisibleColumn = sp.sessionStartX < RendererHelper.ChartBounds.Left
-					? (int)((RendererHelper.ChartBounds.Left - sp.sessionStartX) / totalTpoWidth)
+				int firstVisibleColumn = sp.TpoProfileX < Helper.Area.Left
+					? (int)((Helper.Area.Left - sp.TpoProfileX) / totalTpoWidth)
 					: 0;
 
 				for (int i = 0; i < ticks.Count; i++)
@@ -71,50 +71,50 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					// Split sessions place each slot by its index offset from the session's first
 					// slot, so a price with no print in a period leaves a gap; unsplit sessions
 					// pack the slots at this price left to right.
-					int column = session.IsSplit ? tpo - session.FirstTpoIndex : i;
+					int column = session.IsUnwrapped ? tpo - session.StartTpoSlotIndex : i;
 					if (column < firstVisibleColumn)
 						continue;
 
-					float x = sp.sessionStartX + column * totalTpoWidth;
-					if (x > RendererHelper.ChartBounds.Right)
+					float x = sp.TpoProfileX + column * totalTpoWidth;
+					if (x > Helper.Area.Right)
 						break;
 
 					// With a border, one pixel is taken off the height as a gap between rows, but
 					// the block is never less than one pixel high.
-					Rectangle rect = new Rectangle(x, y, tpoWidth, Math.Max(1f, tpoHeight - (Parameters.ShowBorder ? 1 : 0)));
+					Rectangle rect = Rectangle.CreateFromPositionAndSize(x, y, tpoWidth, Math.Max(1f, tpoHeight - (Parameters.ShowSpaceBetweenTpos ? 1 : 0)));
 
-					bool isPeriodOpen = tick == RendererHelper.ToTicks(slot.Open);
-					bool isPeriodClose = tick == RendererHelper.ToTicks(slot.Close);
+					bool isPeriodOpen = tick == slot.Open.Tick;
+					bool isPeriodClose = tick == slot.Close.Tick;
 					// The session open needs i == 0 as well, so it can only mark the first slot
 					// drawn at that price, and only when that slot's open falls on this tick.
-					bool isSessionOpen = i == 0 && tpo == session.FirstTpoIndex && isPeriodOpen;
-					bool isSessionClose = tpo == session.LastTpoIndex && isPeriodClose;
+					bool isSessionOpen = i == 0 && tpo == session.StartTpoSlotIndex && isPeriodOpen;
+					bool isSessionClose = tpo == session.EndTpoSlotIndex && isPeriodClose;
 
-					bool isBold = !session.IsFinished && isSessionClose;
-					bool drawPeriodOpen = Parameters.ShowPeriodOpens && isPeriodOpen;
-					bool drawSessionOpen = Parameters.ShowSessionOpen && isSessionOpen;
-					bool highlightClose = Parameters.HighlightClose && !session.IsFinished && isSessionClose;
-					bool drawCloseMark = Parameters.ShowClose && !session.IsSplit && session.IsFinished && isSessionClose;
+					bool isBold = !session.IsDone && isSessionClose;
+					bool drawPeriodOpen = Parameters.HighlightTpoOpenPrice && isPeriodOpen;
+					bool drawSessionOpen = Parameters.ShowOpenLetter && isSessionOpen;
+					bool highlightClose = Parameters.HighlightLastPrice && !session.IsDone && isSessionClose;
+					bool drawCloseMark = Parameters.ShowCloseLetter && !session.IsUnwrapped && session.IsDone && isSessionClose;
 
 					bool drawClose;
-					if (!Parameters.ShowClose)
+					if (!Parameters.ShowCloseLetter)
 						drawClose = false;
-					else if (session.IsFinished)
-						drawClose = session.IsSplit && isPeriodClose;
+					else if (session.IsDone)
+						drawClose = session.IsUnwrapped && isPeriodClose;
 					else
-						drawClose = !highlightClose && (isSessionClose || (session.IsSplit && isPeriodClose));
+						drawClose = !highlightClose && (isSessionClose || (session.IsUnwrapped && isPeriodClose));
 
 					string text;
 
 					if (drawSessionOpen)
 					{
-						brush = Parameters.OpenBrush;
-						text = Parameters.OpenChar.ToString();
+						brush = Parameters.DxBrushOpen;
+						text = Parameters.OpenLetter.ToString();
 					}
 					else if (drawClose)
 					{
-						brush = Parameters.CloseBrush;
-						text = Parameters.CloseChar.ToString();
+						brush = Parameters.DxBrushClose;
+						text = Parameters.CloseLetter.ToString();
 					}
 					else
 					{
@@ -125,26 +125,26 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					if (drawLetters)
 					{
 						if (highlightClose)
-							RendererHelper.FillRectangleWithBorder(rect.Offset(1f, 1f).Deflate(1f, 1f), Parameters.CloseHighlightBrush, dxBrushBlack, null);
+							Helper.FillRectangleWithBorder(rect.Offset(1f, 1f).Resize(-1f, -1f), Parameters.DxBrushLastPriceHighlight, dxBrushBlack, null);
 
-						RendererHelper.DrawText(rect.Offset(0f, -1f), text, isBold ? fontTpoBold : fontTpo, brush, null);
+						Helper.DrawText(rect.Offset(0f, -1f), text, isBold ? fontTpoBold : fontTpo, brush, null);
 
 						if (drawPeriodOpen)
 						{
 							// The open-mark geometry is drawn relative to the slot's top-left
 							// corner; the earlier transform is put back so later drawing is not
 							// shifted.
-							SharpDX.Matrix3x2 transform = RendererHelper.Target.Transform;
-							RendererHelper.Target.Transform = SharpDX.Matrix3x2.Translation(rect.TopLeft);
-							RendererHelper.DrawGeometry(openMarkGeometry, brush, null, true, 1f, LineDashStyle.Solid);
-							RendererHelper.Target.Transform = transform;
-							RendererHelper.DrawRectangle(rect, brush, false, 1f, LineDashStyle.Solid);
+							SharpDX.Matrix3x2 transform = Helper.RenderTarget.Transform;
+							Helper.RenderTarget.Transform = SharpDX.Matrix3x2.Translation(rect.ToTopLeftVector());
+							Helper.DrawGeometry(openMarkGeometry, brush, null, true, 1f, LineDashStyle.Solid);
+							Helper.RenderTarget.Transform = transform;
+							Helper.DrawRectangle(rect, brush, false, 1f, LineDashStyle.Solid);
 						}
 					}
 					else
 					{
-						brush = highlightClose ? Parameters.CloseHighlightBrush : brush;
-						RendererHelper.FillRectangle(rect, brush, null);
+						brush = highlightClose ? Parameters.DxBrushLastPriceHighlight : brush;
+						Helper.FillRectangle(rect, brush, null);
 
 						// Below four pixels high the cross would cover the block, so period opens
 						// are marked only on taller blocks.
@@ -152,12 +152,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 						{
 							// The cross uses a clone of the block brush, which is disposed even if
 							// drawing throws.
-							Brush open = brush.Clone(RendererHelper.Target);
+							Brush open = new SolidColorBrush(Helper.RenderTarget, ((SolidColorBrush)brush).Color);
 
 							try
 							{
-								RendererHelper.DrawLine(rect.Left, rect.Top, rect.Right, rect.Bottom, open, 1f, LineDashStyle.Solid);
-								RendererHelper.DrawLine(rect.Left, rect.Bottom, rect.Right, rect.Top, open, 1f, LineDashStyle.Solid);
+								Helper.DrawLine(rect.Left, rect.Top, rect.Right, rect.Bottom, open, 1f, LineDashStyle.Solid);
+								Helper.DrawLine(rect.Left, rect.Bottom, rect.Right, rect.Top, open, 1f, LineDashStyle.Solid);
 							}
 							finally
 							{
@@ -170,12 +170,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					if (drawCloseMark)
 					{
 						rect = rect.Offset(totalTpoWidth, 0f);
-						brush = Parameters.CloseBrush;
+						brush = Parameters.DxBrushClose;
 
 						if (drawLetters)
-							RendererHelper.DrawText(rect, Parameters.CloseChar.ToString(), fontTpo, brush, null);
+							Helper.DrawText(rect, Parameters.CloseLetter.ToString(), fontTpo, brush, null);
 						else
-							RendererHelper.FillRectangle(rect, brush, null);
+							Helper.FillRectangle(rect, brush, null);
 
 						// The close mark sits one column past this slot, so nothing further is
 						// drawn on this row after it.
@@ -195,11 +195,11 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			if (cumulativePositions == null)
 				return;
 
-			if (!Parameters.IsCurrentSession)
+			if (!Parameters.ShowCumulativeSession)
 				return;
 
 			// With session breaks on, the combined profile is not drawn here.
-			if (Parameters.CumulativeSessionsUseSessionBreaks)
+			if (Parameters.ShowBars)
 				return;
 
 			DrawSession(Engine.CumulativeSession, (SessionPositions)cumulativePositions);

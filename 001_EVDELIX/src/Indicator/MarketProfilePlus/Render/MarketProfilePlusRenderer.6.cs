@@ -47,7 +47,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // With ExtendLines an untouched line stops at the left edge of the last session;
             // otherwise it runs to the panel width.
             if (Parameters.ExtendLines)
-                lastDataPosition = sessionPositions[sessionPositions.Count - 1].XL;
+                lastDataPosition = sessionPositions[sessionPositions.Count - 1].StartX;
             else
                 lastDataPosition = Helper.ChartPanel.W;
 
@@ -64,59 +64,47 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
                 // The cast assumes this statistics type always returns PocVaStatistics; a missing
                 // result drops the session's levels but keeps earlier lines open.
-                previousSessionPocVaStatistics = (PocVaStatistics)previousSession.Profile.GetProfileStatistics(VolumeProfileStatisticsType.PocMeanVa);
+                previousSessionPocVaStatistics = (PocVaStatistics)previousSession.Profile.GetStatistics(VolumeProfileStatisticsType.PocMeanVa);
                 if (previousSessionPocVaStatistics == null || previousSessionPocVaStatistics.Result == null)
                     continue;
 
                 // Lines reached by this session are no longer virgin
                 foreach (var virginLine in virginVaDrawItems)
-                {
-                    if (!virginLine.IsVirgin)
-                        continue;
-
-                    // A line counts as reached when its price lies inside this session's low-high
-                    // range, ends included; it then ends at this session's right edge and is never
-                    // tested again.
-                    if (virginLine.Position >= previousSession.Low.Price && virginLine.Position <= previousSession.High.Price)
-                    {
-                        virginLine.EndPosition = sessionPositions[i].XR;
-                        virginLine.IsVirgin = false;
-                    }
-                }
+                    virginLine.Reach(previousSession.Low.Price, previousSession.High.Price, sessionPositions[i].EndX);
 
                 // new StartPosition
                 if (i < Engine.Sessions.Count - 1)
-                    firstDataPosition = sessionPositions[i + 1].XR;
+                    firstDataPosition = sessionPositions[i + 1].EndX;
                 else
-                    firstDataPosition = sessionPositions[i].XL;
+                    firstDataPosition = sessionPositions[i].StartX;
 
                 // Draw lines
-                if (Parameters.ShowPocLine
-                    && previousSessionPocVaStatistics.Result.POC >= Helper.MinValue
-                    && previousSessionPocVaStatistics.Result.POC <= Helper.MaxValue)
-                    virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.POC,
+                if (Parameters.ShowVirginPoc
+                    && previousSessionPocVaStatistics.Result.Poc >= Helper.Min
+                    && previousSessionPocVaStatistics.Result.Poc <= Helper.Max)
+                    virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.Poc,
                             VirginLine.VirginLineType.Poc,
-                            Parameters.PocLine,
+                            Parameters.LineVirginPoc,
                             firstDataPosition,
                             lastDataPosition)
                         );
 
                 // Both edges of the lower value area row become Va1 lines; each edge is added only
                 // if its price is within the visible price range.
-                if (Parameters.ShowVaLowLine && previousSessionPocVaStatistics.Result.VA_Low != null)
+                if (Parameters.ShowVirginVa1 && previousSessionPocVaStatistics.Result.Va1 != null)
                 {
-                    if (previousSessionPocVaStatistics.Result.VA_Low.Low >= Helper.MinValue && previousSessionPocVaStatistics.Result.VA_Low.Low <= Helper.MaxValue)
-                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.VA_Low.Low,
+                    if (previousSessionPocVaStatistics.Result.Va1.Low >= Helper.Min && previousSessionPocVaStatistics.Result.Va1.Low <= Helper.Max)
+                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.Va1.Low,
                                 VirginLine.VirginLineType.Va1,
-                                Parameters.VaLine,
+                                Parameters.LineVirginVa1,
                                 firstDataPosition,
                                 lastDataPosition)
                             );
 
-                    if (previousSessionPocVaStatistics.Result.VA_Low.High >= Helper.MinValue && previousSessionPocVaStatistics.Result.VA_Low.High <= Helper.MaxValue)
-                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.VA_Low.High,
+                    if (previousSessionPocVaStatistics.Result.Va1.High >= Helper.Min && previousSessionPocVaStatistics.Result.Va1.High <= Helper.Max)
+                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.Va1.High,
                                 VirginLine.VirginLineType.Va1,
-                                Parameters.VaLine,
+                                Parameters.LineVirginVa1,
                                 firstDataPosition,
                                 lastDataPosition)
                             );
@@ -124,65 +112,65 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
                 // Both edges of the upper value area row become Va2 lines, drawn with the
                 // VaHighLine setting.
-                if (Parameters.ShowVaHighLine && previousSessionPocVaStatistics.Result.VA_High != null)
+                if (Parameters.ShowVirginVa2 && previousSessionPocVaStatistics.Result.Va2 != null)
                 {
-                    if (previousSessionPocVaStatistics.Result.VA_High.Low >= Helper.MinValue && previousSessionPocVaStatistics.Result.VA_High.Low <= Helper.MaxValue)
-                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.VA_High.Low,
+                    if (previousSessionPocVaStatistics.Result.Va2.Low >= Helper.Min && previousSessionPocVaStatistics.Result.Va2.Low <= Helper.Max)
+                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.Va2.Low,
                                 VirginLine.VirginLineType.Va2,
-                                Parameters.VaHighLine,
+                                Parameters.LineVirginVa2,
                                 firstDataPosition,
                                 lastDataPosition)
                             );
 
-                    if (previousSessionPocVaStatistics.Result.VA_High.High >= Helper.MinValue && previousSessionPocVaStatistics.Result.VA_High.High <= Helper.MaxValue)
-                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.VA_High.High,
+                    if (previousSessionPocVaStatistics.Result.Va2.High >= Helper.Min && previousSessionPocVaStatistics.Result.Va2.High <= Helper.Max)
+                        virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.Va2.High,
                                 VirginLine.VirginLineType.Va2,
-                                Parameters.VaHighLine,
+                                Parameters.LineVirginVa2,
                                 firstDataPosition,
                                 lastDataPosition)
                             );
                 }
 
                 // VaMean
-                if (Parameters.ShowVaMeanLine
-                    && previousSessionPocVaStatistics.Result.VaMean >= Helper.MinValue
-                    && previousSessionPocVaStatistics.Result.VaMean <= Helper.MaxValue)
+                if (Parameters.ShowVirginVaMean
+                    && previousSessionPocVaStatistics.Result.VaMean >= Helper.Min
+                    && previousSessionPocVaStatistics.Result.VaMean <= Helper.Max)
                     virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.VaMean,
                             VirginLine.VirginLineType.VaMean,
-                            Parameters.VaMeanLine,
+                            Parameters.LineVirginVaMean,
                             firstDataPosition,
                             lastDataPosition)
                         );
 
                 // Mean Line
-                if (Parameters.ShowMeanLine
-                    && previousSessionPocVaStatistics.Result.POC_VaMean >= Helper.MinValue
-                    && previousSessionPocVaStatistics.Result.POC_VaMean <= Helper.MaxValue)
-                    virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.POC_VaMean,
+                if (Parameters.ShowVirginMean
+                    && previousSessionPocVaStatistics.Result.Mean >= Helper.Min
+                    && previousSessionPocVaStatistics.Result.Mean <= Helper.Max)
+                    virginVaDrawItems.AddLast(new VirginLine(previousSessionPocVaStatistics.Result.Mean,
                             VirginLine.VirginLineType.Mean,
-                            Parameters.MeanLine,
+                            Parameters.LineVirginMean,
                             firstDataPosition,
                             lastDataPosition)
                         );
 
                 // Single Low / Single High
-                if (Parameters.ShowSinglePrints)
+                if (Parameters.ShowVirginSingles)
                     foreach (LowHighRange singlesRow in previousSession.Singles)
                     {
                         // Each single print row gives two lines, one at its low and one at its
                         // high, checked separately against the visible range.
-                        if (singlesRow.Low >= Helper.MinValue && singlesRow.Low <= Helper.MaxValue)
+                        if (singlesRow.Low >= Helper.Min && singlesRow.Low <= Helper.Max)
                             virginVaDrawItems.AddLast(new VirginLine(singlesRow.Low,
                                     VirginLine.VirginLineType.SingleLow,
-                                    Parameters.SinglesLine,
+                                    Parameters.LineVirginSingles,
                                     firstDataPosition,
                                     lastDataPosition)
                                 );
 
-                        if (singlesRow.High >= Helper.MinValue && singlesRow.High <= Helper.MaxValue)
+                        if (singlesRow.High >= Helper.Min && singlesRow.High <= Helper.Max)
                             virginVaDrawItems.AddLast(new VirginLine(singlesRow.High,
                                     VirginLine.VirginLineType.SingleHigh,
-                                    Parameters.SinglesLine,
+                                    Parameters.LineVirginSingles,
                                     firstDataPosition,
                                     lastDataPosition)
                                 );
@@ -193,18 +181,18 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             {
                 // Lines entirely to the right or left of the panel, or with no width left, are not
                 // drawn.
-                if (virginLine.StartPosition > Helper.ChartPanel.W)
+                if (virginLine.StartPos > Helper.ChartPanel.W)
                     continue;
 
-                if (virginLine.EndPosition < Helper.ChartPanel.X)
+                if (virginLine.EndPos < Helper.ChartPanel.X)
                     continue;
 
                 // A line ended by the very next drawn session can end at or before its start; it
                 // is then skipped.
-                if (virginLine.StartPosition >= virginLine.EndPosition)
+                if (virginLine.StartPos >= virginLine.EndPos)
                     continue;
 
-                if (virginLine.LineSetting == null)
+                if (virginLine.Line == null)
                     continue;
 
                 float lastPosY;
@@ -212,16 +200,16 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 // bottom edge, so the line frames the single print range; other levels use the row
                 // centre.
                 if (virginLine.Type == VirginLine.VirginLineType.SingleHigh)
-                    lastPosY = Helper.GetYTop(virginLine.Position);
+                    lastPosY = Helper.GetYPosTop(virginLine.Price);
                 else if (virginLine.Type == VirginLine.VirginLineType.SingleLow)
-                    lastPosY = Helper.GetYBottom(virginLine.Position);
+                    lastPosY = Helper.GetYPosBottom(virginLine.Price);
                 else
-                    lastPosY = Helper.GetY(virginLine.Position);
+                    lastPosY = Helper.GetYPos(virginLine.Price);
 
                 // Starting one pixel in keeps the line off the session's right edge.
-                Helper.DrawLine(virginLine.StartPosition + 1f, lastPosY,
-                    virginLine.EndPosition, lastPosY,
-                    virginLine.LineSetting,
+                Helper.DrawLine(virginLine.StartPos + 1f, lastPosY,
+                    virginLine.EndPos, lastPosY,
+                    virginLine.Line,
                     null);
             }
         }
@@ -245,26 +233,26 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         {
             int index;
             
-            // Out-of-range slots, a missing session or an open initial balance give an empty
+            // Out-of-range slots, a missing session or one not yet calculated give an empty
             // string, so no letter is drawn.
             if (tpoIndex < 0)
                 return string.Empty;
 
-            if (tpoIndex >= Engine.TpoSlots.Length)
+            if (tpoIndex >= Engine.TpoSlots.Count)
                 return string.Empty;
 
             if (session is null)
                 return string.Empty;
 
-            if (!session.IsInitialBalanceCompleted)
+            if (!session.IsCalculated)
                 return string.Empty;
 
             // Intraday with global counting, letters follow the overall slot index; otherwise they
             // restart at each session's first slot.
-            if (Parameters.TpoLetterUseGlobalTpoOffsetCounting && Engine.IsIntradaySession)
+            if (Parameters.TpoLettersByTime && Engine.Bars.Period.IsIntraday)
                     index = tpoIndex;
             else
-                index = tpoIndex - session.StartTpoCounter;
+                index = tpoIndex - session.StartTpoSlotIndex;
 
             // A slot before the session's start counter is clamped to the first letter.
             index = Math.Max(0, index);
@@ -279,7 +267,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         private ChartTimeAxis GetTimeAxisControl()
         {
             // Only the first chart panel is searched; null is returned when it holds no time axis.
-            foreach (var element in Owner.ChartControl.ChartPanels[0].PanelUiElements)
+            foreach (var element in Helper.ChartControl.ChartPanels[0].PanelUiElements)
             {
                 if (element is ChartTimeAxis)
                 {

@@ -35,7 +35,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 		SharpDX.Direct2D1.Brush GetTpoColor(int tpoIndex, Session session)
 		{
 			// TpoProfileMode.SameColor
-			if (Parameters.TpoProfileMode == TpoProfileMode.SameColor) return Parameters.DxBrushTpo;
+			if (Parameters.TpoProfileMode == TpoProfileMode.SameColor) return Parameters.DxBrushText;
 			// Invalid / Unknown TPO index
 			if (tpoIndex < 0 || tpoIndex >= Engine.TpoSlots.Count) return dxBrushInverse;
 			// Invalid session
@@ -51,23 +51,23 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				// invalid slot.
 				PriceTickPair open = tpo.Open;
 				PriceTickPair close = tpo.Close;
-				if (open > close) return ChartBars.Properties.ChartStyle.DownBrushDX;
-				if (open < close) return ChartBars.Properties.ChartStyle.UpBrushDX;
+				if (open > close) return Helper.ChartBars.Properties.ChartStyle.DownBrushDX;
+				if (open < close) return Helper.ChartBars.Properties.ChartStyle.UpBrushDX;
 				return dxBrushInverse;
 			}
-			// TpoProfileMode.Color
-			if (Parameters.TpoProfileMode != TpoProfileMode.Color) return dxBrushInverse;
+			// TpoProfileMode.DifferentColors
+			if (Parameters.TpoProfileMode != TpoProfileMode.DifferentColors) return dxBrushInverse;
 			if (Parameters.DxBrushTpoList.Count == 0) return dxBrushInverse;
 			int colorIndex;
-			if (Parameters.ColorPerRange && Engine.CurrentSession.Template.IsMultiRange)
+			if (Parameters.TpoLettersByTime && Engine.Bars.Period.IsIntraday)
 			{
-				colorIndex = tpo.Index;
+				colorIndex = tpo.TpoIndex;
 			}
 			else
 			{
 				// Colours restart at the first TPO of each session, so slot 0 of every session
 				// gets the first brush unless colour per range applies.
-				colorIndex = tpo.Index - session.TpoStartIndex;
+				colorIndex = tpo.TpoIndex - session.StartTpoSlotIndex;
 			}
 			// Guards against a TPO index below the session start, which would give a negative
 			// modulo result.
@@ -82,7 +82,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 		bool IsSessionVisible(SessionPositions sp)
 		{
 			// A session counts as visible when any part of it overlaps the panel from X to W.
-			return (sp.right > ChartPanel.X && sp.left < ChartPanel.W);
+			return (sp.EndX > Helper.ChartPanel.X && sp.StartX < Helper.ChartPanel.W);
 		}
 
 		/// <summary>
@@ -101,14 +101,14 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			// Resetting to -1 means "none visible" when the chart or engine is not ready.
 			firstVisibleSession = lastVisibleSession = -1;
 
-			if (!IsChartReady) return;
-			if (!Engine.IsReady) return;
+			if (!IsValid) return;
+			if (!Engine.IsValid || Engine.ActiveSession == null) return;
 
 			// Right edge of the profiles
-			float x = GetXByTime(Engine.CurrentSession.EndTime);
+			float x = Helper.GetXPos(Engine.ActiveSession.EndTime);
 
 			// Cumulative profile
-			if (!Parameters.PositionByTime && Parameters.TpoCombineRange)
+			if (!Parameters.ShowBars && Parameters.ShowCumulativeSession)
 			{
 				cumulativePositions = CalculateSessionPositions(Engine.CumulativeSession, 0);
 				if (cumulativePositions != null)
@@ -116,11 +116,11 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					SessionPositions cp = (SessionPositions)cumulativePositions;
 					// This gets the index one past the last real session, so it does not clash
 					// with any session index.
-					cp.index = Engine.Sessions.Count;
+					cp.SessionIndex = Engine.Sessions.Count;
 					// The cumulative profile takes the right-most slot, and the sessions are
 					// stacked to its left.
-					cp.MoveTo(x - cp.width);
-					x = cp.left;
+					cp.SetStartPos(x - cp.Width);
+					x = cp.StartX;
 				}
 			}
 
@@ -133,17 +133,17 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				SessionPositions sp = CalculateSessionPositions(s, 0);
 				if (sp != null)
 				{
-					sp.index = i;
+					sp.SessionIndex = i;
 					// In time mode each session is placed at its own end time, so x is not carried
 					// from one session to the next.
-					if (Parameters.PositionByTime)
+					if (Parameters.ShowBars)
 					{
-						sp.MoveTo(GetXByTime(s.EndTime));
+						sp.SetStartPos(Helper.GetXPos(s.EndTime));
 					}
 					else
 					{
-						sp.MoveTo(x - sp.width);
-						x = sp.left;
+						sp.SetStartPos(x - sp.Width);
+						x = sp.StartX;
 					}
 				}
 				// Null entries are inserted too, so sessionPositions stays aligned with
@@ -154,9 +154,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				if (sp == null) continue;
 
 				// The last visible session
-				if (sp.left <= ChartPanel.W && lastVisibleSession < 0) lastVisibleSession = i;
+				if (sp.StartX <= Helper.ChartPanel.W && lastVisibleSession < 0) lastVisibleSession = i;
 				// The first visible session
-				if (sp.left < ChartPanel.W && sp.right >= ChartPanel.X) firstVisibleSession = i;
+				if (sp.StartX < Helper.ChartPanel.W && sp.EndX >= Helper.ChartPanel.X) firstVisibleSession = i;
 			}
 		}
 

@@ -31,15 +31,15 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // means nothing was found.
             result = new[] {-1, -1};
 
-            if (!IsReady || !Engine.IsCalculated || Engine.Sessions.Count == 0 || Engine.TpoSlots.Count == 0)
+            if (!IsValid || !Engine.IsValid || Engine.Sessions.Count == 0 || Engine.TpoSlots.Count == 0)
                 return result;
 
             positions = null;
 
             //Se estiver na área do perfil acumulado
-            if (Parameters.ShowCumulativeProfile && cumulativePositions != null &&
-                x >= ((SessionPositions) cumulativePositions).LeftCoordinates &&
-                x < ((SessionPositions) cumulativePositions).RightCoordinates)
+            if (Parameters.ShowCumulativeSession && cumulativePositions != null &&
+                x >= ((SessionPositions) cumulativePositions).StartX &&
+                x < ((SessionPositions) cumulativePositions).EndX)
             {
                 // The cumulative profile uses one past the last real session index, so
                 // GetSessionOfIndex must accept Sessions.Count for this area.
@@ -57,7 +57,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 if (lastSessionPositions == null)
                     return result;
 
-                if (x > lastSessionPositions.RightCoordinates)
+                if (x > lastSessionPositions.EndX)
                 {
                     // When the cursor is right of the last session, the session found on the
                     // previous move is kept and positions stays null. Only the session is reported
@@ -72,7 +72,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                         if (sessionPositions[i] == null)
                             continue;
 
-                        if (x >= sessionPositions[i].LeftCoordinates && x < sessionPositions[i].RightCoordinates)
+                        if (x >= sessionPositions[i].StartX && x < sessionPositions[i].EndX)
                         {
                             result[0] = sessionPositions[i].SessionIndex;
                             positions = sessionPositions[i];
@@ -92,14 +92,14 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 return result;
 
             // Prices outside the session range cannot map to a level that session holds.
-            if (price < (double) session.LowPrice || price > (double) session.HighPrice)
+            if (price < session.Low.Price || price > session.High.Price)
                 return result;
 
             // The right edge is inclusive here, unlike the session bounds checked above.
-            if (x < positions.TpoLeftCoordinates || x > positions.TpoLeftCoordinates + positions.TpoAreaWidth)
+            if (x < positions.TpoProfileX || x > positions.TpoProfileX + positions.TpoProfileWidth)
                 return result;
 
-            priceIndex = Engine.PriceLevels.GetLevelIndex(price);
+            priceIndex = Engine.InstrumentPrice.ToTicks(price);
             // A price level with no TPOs in this session has no slot to report.
             if (!session.TpoSlots.ContainsKey(priceIndex))
                 return result;
@@ -114,8 +114,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 // counted from FirstTpoSlot. Example: offset 35 with totalTpoWidth 10 gives
                 // FirstTpoSlot + 3. The slot is accepted only if this price level actually printed
                 // it.
-                tpoSlot = session.FirstTpoSlot + (int) ((x - positions.TpoLeftCoordinates)/totalTpoWidth);
-                if (tpoSlot < session.FirstTpoSlot || tpoSlot > session.LastTpoSlot)
+                tpoSlot = session.StartTpoSlotIndex + (int) ((x - positions.TpoProfileX)/totalTpoWidth);
+                if (tpoSlot < session.StartTpoSlotIndex || tpoSlot > session.EndTpoSlotIndex)
                     return result;
 
                 result[1] = tpoSlotsIndex.Contains(tpoSlot) ? tpoSlot : -1;
@@ -125,7 +125,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // In packed mode columns hold only the slots printed at this price, so the column
             // number indexes into that level's list rather than giving a slot. Floor keeps small
             // negative offsets negative, so they fall to -1 instead of column 0.
-            tpoSlotIndex = (int) Math.Floor((x - positions.TpoLeftCoordinates)/totalTpoWidth);
+            tpoSlotIndex = (int) Math.Floor((x - positions.TpoProfileX)/totalTpoWidth);
             result[1] = tpoSlotIndex >= 0 && tpoSlotIndex < tpoSlotsIndex.Count ? tpoSlotsIndex[tpoSlotIndex] : -1;
             return result;
         }
@@ -144,30 +144,30 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             if (session == null || !session.IsValid)
                 return "";
 
-            isSelectedSession = session == Engine.SelectedSession;
+            isSelectedSession = session == Engine.CumulativeSession;
 
             // Both dates are shifted by the label offset, so the type checks below read the
             // shifted values.
-            date = session.InitialDate.AddHours((double) Parameters.SessionsLabelsHoursOffset);
-            dateFinish = session.FinalDate.AddHours((double) Parameters.SessionsLabelsHoursOffset);
+            date = session.StartTime.AddHours((double) Parameters.DateTimeDisplayOffset);
+            dateFinish = session.EndTime.AddHours((double) Parameters.DateTimeDisplayOffset);
 
-            // A session counts as partial unless its start matches a start in the session
-            // template.
+            // A session counts as partial unless its start matches a start of the session
+            // manager's sessions.
             isPartialSession = true;
-            for (j = 0; j < Engine.SessionsTemplate.AllSessions.Length; j++)
+            for (j = 0; j < Engine.SessionManager.Sessions.Length; j++)
             {
-                if (session.InitialDate == Engine.SessionsTemplate.AllSessions[j].InitialDate)
+                if (session.StartTime == Engine.SessionManager.Sessions[j].Start)
                 {
                     isPartialSession = false;
                     break;
                 }
             }
 
-            sessionType = Engine.Parameters.SessionParameters.SessionType;
-            useDaylightSavingSessions = Engine.Parameters.SessionParameters.UseDaylightSavingSessions;
-            isIntraday = Engine.BarsInfo.Period.IsIntraday;
+            sessionType = Engine.Parameters.Session.Type;
+            useDaylightSavingSessions = Engine.Parameters.Session.UseNTTradingHours;
+            isIntraday = Engine.Bars.Period.IsIntraday;
 
-            if (sessionType == SessionType.Custom)
+            if (Engine.Parameters.Session.UseCustomTimes)
             {
                 if (isSelectedSession)
                     return date.Date.ToShortDateString();
@@ -236,7 +236,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             sessionUnderCursor = sessionAndTpoSlot[0];
             tpoSlotUnderCursor = sessionAndTpoSlot[1];
 
-            UpdateSessionDataRender();
+            CallRefresh();
         }
 
         protected override void onDrawChartDebug()

@@ -50,17 +50,37 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         [DxResource] private PathGeometry openMarkGeometry;
         [DxResource] private Brush dxSessionStartBrush;
 
+        public MarketProfilePlusRenderer(MarketProfilePlusEngine engine, MarketProfilePlusRendererParameters parameters) : base(engine, parameters)
+        {
+        }
+
+        /// <summary>
+        /// Creates the session lists on the first draw and again after Free has dropped them.
+        /// </summary>
+        private void UpdateVisibleSessions()
+        {
+            if (visibleSessions == null) visibleSessions = new List<int>();
+            if (sessionPositions == null) sessionPositions = new List<SessionPositions>();
+        }
+
+        private void DrawDebugInfo()
+        {
+            if (fontDebug == null) return;
+            Helper.DrawText(new SharpDX.Vector2(Helper.Area.Left + 5f, Helper.Area.Top + 5f), string.Format("Sessions: {0}, TPO slots: {1}, session: {2}, slot: {3}",
+                Engine.Sessions.Count, Engine.TpoSlots.Count, sessionUnderCursor, tpoSlotUnderCursor), fontDebug, dxBrushInverse);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override void Free()
         {
             // Each collection is freed and then set to null, so a later Free or draw call sees
             // null instead of freed contents.
-            visibleSessions?.Free(); visibleSessions = null;
+            visibleSessions?.Clear(); visibleSessions = null;
             // Free cumulative positions and session positions.
             Disposer.FreeObject<SessionPositions>((SessionPositions)cumulativePositions, null); cumulativePositions = null;
             // This line has no null-conditional, unlike the neighbouring frees, so
             // sessionPositions is expected to be set when Free runs.
-            sessionPositions.FreeCollection(); sessionPositions = null;
+            Disposer.FreeCollection(sessionPositions); sessionPositions = null;
             base.Free();
         }
 
@@ -88,7 +108,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // The session start brush is the chart background colour passed through GetFrozenBrush
             // with 50, so it follows the current background; it depends on the render target and
             // is rebuilt with it.
-            dxSessionStartBrush = DrawingUtil.GetFrozenBrush(((SolidColorBrush)Chart.ChartControl.Properties.ChartBackground).Color, 50).ToDxBrush(target);
+            dxSessionStartBrush = DrawingUtil.GetFrozenBrush(((SolidColorBrush)Helper.ChartControl.Properties.ChartBackground).Color, 50).ToDxBrush(target);
         }
 
         /// <summary>
@@ -99,7 +119,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override MenuItemDef[] onCreateMenuItems(MenuItemDef itemShow)
         {
-            var itemSplit = new MenuItemDef(nameof(Strings.Split), Strings.EVDELIX_MenuSplit_Description, false, new[]
+            var itemSplit = new MenuItemDef(nameof(Strings.Split), Strings.EVDELIX_MenuSplit_Description, false) { Items = new[]
             {
                 new MenuItemDef(nameof(Strings.AddToStart), Strings.EVDELIX_MenuAddToStart_Description, false),
                 new MenuItemDef(nameof(Strings.SplitHere), Strings.EVDELIX_MenuSplitHere_Description, false),
@@ -107,7 +127,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 new MenuItemDef(nameof(Strings.ResetSplits), Strings.EVDELIX_MenuResetSplits_Description, false),
                 new MenuItemDef(nameof(Strings.SplitAllDays), Strings.EVDELIX_MenuSplitAllDays_Description, false),
                 new MenuItemDef(nameof(Strings.SplitAllMonths), Strings.EVDELIX_MenuSplitAllMonths_Description, false),
-            });
+            } };
             return new[] { itemSplit };
         }
 
@@ -149,23 +169,23 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             switch (menuName)
             {
                 case nameof(Strings.AddToStart):
-                    // This item toggles the visibility of the session under the cursor;
+                    // This item toggles the unwrapped layout of the session under the cursor;
                     // GetSessionOfIndex can return null for an index that matches no session.
                     var session = GetSessionOfIndex(sessionUnderCursor);
-                    if (session != null) session.Visible = !session.Visible;
+                    if (session != null) session.IsUnwrapped = !session.IsUnwrapped;
                     break;
                 case nameof(Strings.SplitHere): Engine.SplitSession(sessionUnderCursor, tpoSlotUnderCursor, false); break;
-                case nameof(Strings.Delete): Engine.DeleteSession(sessionUnderCursor); break;
+                case nameof(Strings.Delete): Engine.MergeWithLeftSession(sessionUnderCursor); break;
                 case nameof(Strings.SplitAllDays):
                     // The cursor indices are cleared before splitting all days, because the
                     // session list is rebuilt and the old indices would point at different
                     // sessions.
                     sessionUnderCursor = -1;
                     tpoSlotUnderCursor = -1;
-                    Engine.SplitAllDays();
+                    Engine.DefaultSessions();
                     break;
-                case nameof(Strings.ResetSplits): Engine.ResetSplits(sessionUnderCursor); break;
-                case nameof(Strings.SplitAllMonths): Engine.SplitByTimes(Engine.Parameters.AutoSplitTimes); break;
+                case nameof(Strings.ResetSplits): Engine.MergeWithRightSession(sessionUnderCursor); break;
+                case nameof(Strings.SplitAllMonths): Engine.AutoSplitSessions(Engine.Parameters.AutoSplitTimes); break;
             }
         }
 
@@ -176,12 +196,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         protected override void onRegisterAllHotKeys()
         {
             base.onRegisterAllHotKeys();
-            HotKeyManager.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.AddToStart), nameof(Strings.AddToStart_Shortcut), Strings.AddToStart_Hint, null);
-            HotKeyManager.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.SplitHere), nameof(Strings.SplitHere_Shortcut), Strings.SplitHere_Hint, null);
+            HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.AddToStart), nameof(Strings.AddToStart_Shortcut), Strings.AddToStart_Hint, null);
+            HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.SplitHere), nameof(Strings.SplitHere_Shortcut), Strings.SplitHere_Hint, null);
 
-            HotKeyManager.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.Delete), nameof(Strings.Delete_Shortcut), Strings.Delete_Hint, null);
-            HotKeyManager.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.ResetSplits), nameof(Strings.ResetSplits_Shortcut), Strings.ResetSplits_Hint, null);
-            HotKeyManager.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.SplitAllDays), nameof(Strings.SplitAllDays_Shortcut), Strings.SplitAllDays_Hint, null);
+            HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.Delete), nameof(Strings.Delete_Shortcut), Strings.Delete_Hint, null);
+            HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.ResetSplits), nameof(Strings.ResetSplits_Shortcut), Strings.ResetSplits_Hint, null);
+            HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this, nameof(Strings.SplitAllDays), nameof(Strings.SplitAllDays_Shortcut), Strings.SplitAllDays_Hint, null);
         }
 
         /// <summary>
@@ -192,9 +212,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         {
             base.onStop();
             // The collections are freed here but the fields keep their references, unlike in Free.
-            visibleSessions?.Free();
+            visibleSessions?.Clear();
 
-            sessionPositions?.FreeCollection();
+            Disposer.FreeCollection(sessionPositions);
         }
 
         /// <summary>
@@ -206,21 +226,21 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         {
             base.onCanvasDrawEngine(drawingContext);
             // When labels are hidden, even the label area is not cleared.
-            if (Parameters.HideSessionLabels) return;
+            if (!Parameters.ShowSessionLines) return;
 
-            var zoom = VisualTreeHelper.GetDpi(Chart.ChartControl).PixelsPerDip;
+            var zoom = VisualTreeHelper.GetDpi(Helper.ChartControl).PixelsPerDip;
             // ChartPanel.X is in device pixels and is converted to canvas units before it is
             // compared with mark positions.
-            var xL = Chart.ChartPanel.X / zoom;
-            var canvasSize = Chart.Canvas.RenderSize;
+            var xL = Helper.ChartPanel.X / zoom;
+            var canvasSize = CanvasRenderElement.RenderSize;
             // The label strip begins 3 units below the bottom of the chart canvas.
             var y = canvasSize.Height + 3d;
-            var width = Chart.ChartControl.ActualWidth;
+            var width = Helper.ChartControl.ActualWidth;
             // AxisXHeight is in device pixels, while ActualWidth is already device-independent, so
             // only the height is divided by zoom.
-            var height = Chart.ChartControl.AxisXHeight / zoom;
+            var height = Helper.ChartControl.AxisXHeight / zoom;
             var xR = xL + width;
-            var properties = Chart.ChartControl.Properties;
+            var properties = Helper.ChartControl.Properties;
             var font = properties.LabelFont;
 
             // Clear the label area
@@ -237,7 +257,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                     // Marks are drawn one device pixel left of the stored position, and the result
                     // is divided by PixelsPerDip because the canvas works in device-independent
                     // units; e.g. XPos 151 at 1.5 zoom gives x = 100.
-                    var x = (sessionPositions[i].XPos - 1f) / zoom;
+                    var x = (sessionPositions[i].StartX - 1f) / zoom;
                     // Only the tick mark is clipped to the visible axis range; the label below is
                     // drawn even when its mark falls outside it.
                     if (x >= xL && x <= xR)
@@ -247,7 +267,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                     // sessionPositions must stay aligned one-to-one with Engine.Sessions; a null
                     // entry skips that session entirely.
                     var text = GetSessionLabel(Engine.Sessions[i]);
-                    var textSize = Chart.MeasureString(text, font.ToDirectWriteTextFormat());
+                    var textSize = Helper.GetTextSize(text, font.ToDirectWriteTextFormat());
                     drawingContext.DrawText(new FormattedText(text, CultureInfo.InstalledUICulture, FlowDirection.LeftToRight,
                         new Typeface(font.Family.Source), font.Size / zoom, properties.AxisPen.Brush, zoom), new Point(x - (textSize.Width / 2f + 1f) / zoom, y + 10d / zoom));
                 }
@@ -255,12 +275,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // Draw the cumulative session mark and text on the chart
             if (Parameters.ShowCumulativeSession && cumulativePositions != null)
             {
-                var x = (((SessionPositions)cumulativePositions).XPos - 1f) / zoom;
+                var x = (((SessionPositions)cumulativePositions).StartX - 1f) / zoom;
                 if (x >= xL && x <= xR)
                     drawingContext.DrawLine(pen, new Point(x, y), new Point(x, y + 5d / zoom));
 
                 var text = GetSessionLabel(Engine.CumulativeSession);
-                var textSize = Chart.MeasureString(text, font.ToDirectWriteTextFormat());
+                var textSize = Helper.GetTextSize(text, font.ToDirectWriteTextFormat());
                 drawingContext.DrawText(new FormattedText(text, CultureInfo.InstalledUICulture, FlowDirection.LeftToRight,
                     new Typeface(font.Family.Source), font.Size / zoom, properties.AxisPen.Brush, zoom), new Point(x - (textSize.Width / 2f + 1f) / zoom, y + 10d / zoom));
             }

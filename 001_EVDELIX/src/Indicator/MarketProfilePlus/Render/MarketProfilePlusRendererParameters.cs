@@ -56,10 +56,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         private bool showVirginVaMean;
         private bool showVirginMean;
         private bool showVirginSingles;
+        private bool extendLines;
 
         // Child parameters
         [Resource] private SimpleFont dataBoxFont;
         [Resource] private ColoredIbStripSettings coloredIbStripSettings;
+        [Resource] private ColoredVaStripSettings coloredVaStripSettings;
         [Resource] private Brush textColor;
         [Resource] private Brush openColor;
         [Resource] private Brush closeColor;
@@ -78,6 +80,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         [Resource] private LineSettings lineVirginSingles;
 
         #endregion
+
+        public MarketProfilePlusRendererParameters(MarketProfilePlusParameters parameters) : base(parameters) { }
 
         public override bool SupportsVisualSettings => true;
 
@@ -108,6 +112,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         /// setter.
         /// </summary>
         public ColoredIbStripSettings ColoredIbStripSettings { get => coloredIbStripSettings; set { if(value == null || ReferenceEquals(value, coloredIbStripSettings)) { return; } ChangeChildValue(ref coloredIbStripSettings, new ColoredIbStripSettings(value), nameof(ColoredIbStripSettings)); OnPropertyChanged(nameof(ColoredIbStripSettings)); } }
+
+        public ColoredVaStripSettings ColoredVaStripSettings { get => coloredVaStripSettings; set { if(value == null || ReferenceEquals(value, coloredVaStripSettings)) { return; } ChangeChildValue(ref coloredVaStripSettings, new ColoredVaStripSettings(value), nameof(ColoredVaStripSettings)); OnPropertyChanged(nameof(ColoredVaStripSettings)); } }
 
         public bool HighlightLastPrice { get => highlightLastPrice; set { if (value == highlightLastPrice) { return; } highlightLastPrice = value; OnPropertyChanged(nameof(HighlightLastPrice)); } }
 
@@ -211,6 +217,10 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         public bool ShowVirginVa2 { get => showVirginVa2; set { if (value == showVirginVa2) { return; } showVirginVa2 = value; OnPropertyChanged(nameof(ShowVirginVa2)); } }
         public bool ShowVirginVaMean { get => showVirginVaMean; set { if (value == showVirginVaMean) { return; } showVirginVaMean = value; OnPropertyChanged(nameof(ShowVirginVaMean)); } }
         public bool ShowVirginMean { get => showVirginMean; set { if (value == showVirginMean) { return; } showVirginMean = value; OnPropertyChanged(nameof(ShowVirginMean)); } }
+        /// <summary>
+        /// With this set, a virgin line nothing reached stops at the left edge of the last session.
+        /// </summary>
+        public bool ExtendLines { get => extendLines; set { if (value == extendLines) { return; } extendLines = value; OnPropertyChanged(nameof(ExtendLines)); } }
         public bool ShowVirginSingles { get => showVirginSingles; set { if (value == showVirginSingles) { return; } showVirginSingles = value; OnPropertyChanged(nameof(ShowVirginSingles)); } }
 
         /// <summary>
@@ -273,9 +283,11 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         {
             Disposer.FreeObject(volumeProfileSettings);
             Disposer.FreeObject(coloredIbStripSettings);
+            Disposer.FreeObject(coloredVaStripSettings);
             dataBoxFont = null;
             volumeProfileSettings = null;
             coloredIbStripSettings = null;
+            coloredVaStripSettings = null;
             base.Free();
         }
 
@@ -353,6 +365,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // When no strip settings exist, a parameterless instance supplies the defaults. The
             // setter then stores its own copy.
             if (ColoredIbStripSettings == null) ColoredIbStripSettings = new ColoredIbStripSettings();
+            if (ColoredVaStripSettings == null) ColoredVaStripSettings = new ColoredVaStripSettings();
         }
 
         /// <summary>
