@@ -53,7 +53,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
         {
             this.engine = engine;
             this.startTpoSlotIndex = this.endTpoSlotIndex = -1;
-            this.profile = new VolumeProfile(engine, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo) { CanCalculateStatistics = true };
+            this.profile = new VolumeProfile(engine, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo);
             this.profile.AddStatistics(new PocVaStatistics(this.profile, engine.Parameters.PocVaSettings), false);
             this.tpoSlots = new Dictionary<Int32, List<Int32>>();
             this.singles = new List<LowHighRange>();
