@@ -26,5 +26,7 @@ namespace EVDELIX.Util.Extensions
             // Throws on null or non-string input, so null is never treated as empty.
             return ((string)text).Length == 0;
         }
+
+        public static string ToFormat(this string format, params object[] args) => string.Format(format, args);
     }
 }

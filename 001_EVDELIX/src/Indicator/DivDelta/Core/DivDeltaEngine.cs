@@ -23,7 +23,7 @@ using System.Runtime.CompilerServices;
     internal class DivDeltaEngine : EngineBase<DivDeltaParameters>
     {
 		// Supported DataSeriesTypes list with their preferences
-        internal static DataSeriesType[] DivDeltaSupportedDataSeriesTypes = null;
+        internal static DataSeriesType[] DivDeltaSupportedDataSeriesTypes = new DataSeriesType[] { DataSeriesType.BidVolume, DataSeriesType.AskVolume, DataSeriesType.TotalVolume, DataSeriesType.CumulativeVolume, DataSeriesType.Delta, DataSeriesType.CumulativeDelta };
 
 		// Supported OHLCDataSeriesTypes list with their preferences
         internal static DataSeriesType[] DivDeltaSupportedOHLCDataSeriesTypes = new DataSeriesType[] { DataSeriesType.AskVolume, DataSeriesType.BidVolume, DataSeriesType.CumulativeDelta, DataSeriesType.CumulativeVolume, DataSeriesType.Delta, DataSeriesType.TotalVolume };
@@ -44,7 +44,7 @@ using System.Runtime.CompilerServices;
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override DataSeriesType[] onSupportedDataSeriesTypes()
         {
-			// This array is null, so no plain data series types are offered.
+			// The six series the engine writes, in the order of the indicator's plots.
 			return DivDeltaSupportedDataSeriesTypes;
         }
         

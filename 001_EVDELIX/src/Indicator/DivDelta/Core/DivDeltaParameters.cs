@@ -16,7 +16,7 @@ namespace EVDELIX.Indicator.DivDelta.Core
     {
         private TradePlacementMode tradePlacementMode;
         private ValueFilter tradeFilter;
-        private List<DivDeltaAlert> alerts;
+        private List<DivDeltaAlert> alerts = new List<DivDeltaAlert>();
 
         #region Properties
         #region 1.4 Trade Frequency
@@ -39,7 +39,18 @@ namespace EVDELIX.Indicator.DivDelta.Core
         #endregion
 
         #region 1.5 Filter
-        public ValueFilter TradeFilter => tradeFilter;
+        public ValueFilter TradeFilter
+        {
+            get => tradeFilter;
+            set
+            {
+                if (value == null || value == tradeFilter)
+                    return;
+
+                ChangeChildValue(ref tradeFilter, value);
+                OnPropertyChanged(nameof(TradeFilter));
+            }
+        }
         #endregion
 
         #region 1.4 Trade Filters
@@ -79,7 +90,7 @@ namespace EVDELIX.Indicator.DivDelta.Core
         #endregion
 
         #region Lifecycle
-        public DivDeltaParameters() : base(Common.Product.DivDelta) { }
+        public DivDeltaParameters() : base(Common.Product.DivDelta) { TradeFilter = new ValueFilter(); }
 
         internal override void Free()
         {

@@ -41,10 +41,10 @@ set
 					return;
 
 				reverseNegativeDelta = value;
-				// Turning the toggle on switches both Delta and CumulativeDelta to Straight
-				// together; turning it off returns both to Automatic, so the two series always
+				// Turning the toggle on switches both Delta and CumulativeDelta to Positive
+				// together; turning it off returns both to Normal, so the two series always
 				// share one mode.
-				var mode = ((reverseNegativeDelta) ? DataSeriesRendererSettings.ValueModeEnum.Straight : DataSeriesRendererSettings.ValueModeEnum.Automatic);
+				var mode = ((reverseNegativeDelta) ? DataSeriesRendererSettings.ValueModeEnum.Positive : DataSeriesRendererSettings.ValueModeEnum.Normal);
 				DataSeriesSettings[DataSeriesType.Delta].ValueMode = mode;
 				DataSeriesSettings[DataSeriesType.CumulativeDelta].ValueMode = mode;
 				// The notified name differs from the property name, so listeners must subscribe to
@@ -64,9 +64,9 @@ set
 					return;
 
 				reverseBidVolume = value;
-				// On sets BidVolume to Reverse and off sets it back to Automatic; no other series
+				// On sets BidVolume to Reversed and off sets it back to Normal; no other series
 				// is touched.
-				DataSeriesSettings[DataSeriesType.BidVolume].ValueMode = ((reverseBidVolume) ? DataSeriesRendererSettings.ValueModeEnum.Reverse : DataSeriesRendererSettings.ValueModeEnum.Automatic);
+				DataSeriesSettings[DataSeriesType.BidVolume].ValueMode = ((reverseBidVolume) ? DataSeriesRendererSettings.ValueModeEnum.Reversed : DataSeriesRendererSettings.ValueModeEnum.Normal);
 				OnPropertyChanged((string)"showBidVolume");
 			}
 		}
@@ -86,9 +86,9 @@ protected override void onCreateDataSeriesSettings()
 			AddDataSeriesSettings(DataSeriesType.CumulativeDelta, Brushes.Gray, Brushes.Red, DataSeriesStyle.Line, LineDashStyle.DotDash, 1, DataSeriesRendererSettings.CapabilitiesEnum.None, null);
 			// Modes are reapplied after the series are added because the property setters only
 			// update settings that already exist and skip the update when the value is unchanged.
-			DataSeriesSettings[DataSeriesType.BidVolume].ValueMode = ((ReverseBidVolume) ? DataSeriesRendererSettings.ValueModeEnum.Reverse : DataSeriesRendererSettings.ValueModeEnum.Automatic);
-			DataSeriesSettings[DataSeriesType.Delta].ValueMode = ((ReverseNegativeDelta) ? DataSeriesRendererSettings.ValueModeEnum.Straight : DataSeriesRendererSettings.ValueModeEnum.Automatic);
-			DataSeriesSettings[DataSeriesType.CumulativeDelta].ValueMode = ((ReverseNegativeDelta) ? DataSeriesRendererSettings.ValueModeEnum.Straight : DataSeriesRendererSettings.ValueModeEnum.Automatic);
+			DataSeriesSettings[DataSeriesType.BidVolume].ValueMode = ((ReverseBidVolume) ? DataSeriesRendererSettings.ValueModeEnum.Reversed : DataSeriesRendererSettings.ValueModeEnum.Normal);
+			DataSeriesSettings[DataSeriesType.Delta].ValueMode = ((ReverseNegativeDelta) ? DataSeriesRendererSettings.ValueModeEnum.Positive : DataSeriesRendererSettings.ValueModeEnum.Normal);
+			DataSeriesSettings[DataSeriesType.CumulativeDelta].ValueMode = ((ReverseNegativeDelta) ? DataSeriesRendererSettings.ValueModeEnum.Positive : DataSeriesRendererSettings.ValueModeEnum.Normal);
 			// Colour selection and OHLC candles are enabled only for the two delta series,
 			// overriding the None passed to AddDataSeriesSettings above.
 			DataSeriesSettings[DataSeriesType.Delta].Capabilities = DataSeriesRendererSettings.CapabilitiesEnum.ColorsSelection | DataSeriesRendererSettings.CapabilitiesEnum.OHLCCandle;

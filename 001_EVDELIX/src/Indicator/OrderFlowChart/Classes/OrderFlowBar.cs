@@ -256,7 +256,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
                 // A side change resets the run. A tick with no side does not reset it, but it
                 // still sets lastIsBid to false afterwards. Example: bid 5 and bid 3 give a run of
                 // 8; a following ask of 4 starts a new run of 4.
-                if (tick.TickPlacement != TickPlacement.None && 
+                if (tick.TickPlacement != TickPlacement.Unknown && 
                     tick.TickPlacement.IsBid() != lastIsBid)
                     currentMomentum = 0;
                 currentMomentum += tick.Volume;

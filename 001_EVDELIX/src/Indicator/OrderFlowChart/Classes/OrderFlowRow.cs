@@ -22,6 +22,14 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
 
         public long Volume => AskVolume + BidVolume;
 
+        public OrderFlowRow(OrderFlowBar parent, int tick, TickPlacement tickPlacement, long volume)
+        {
+            Parent = parent;
+            Tick = tick;
+            Price = parent.Engine.InstrumentPrice.ToPrice(tick);
+            AddVolume(tickPlacement, volume);
+        }
+
         internal override void Free()
         {
             // Drops the back-reference to the bar before base cleanup.

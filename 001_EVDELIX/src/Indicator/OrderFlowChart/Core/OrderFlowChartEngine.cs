@@ -13,6 +13,12 @@ namespace EVDELIX.Indicator.OrderFlowChart.Core
 	{
 		#region Constructor / Destructor
 
+		public OrderFlowChartEngine(NinjaScriptBaseSource source, OrderFlowChartParameters parameters, Product[] licenseCheckProducts = null)
+			: base(source, parameters, licenseCheckProducts)
+		{
+			sessionValues = new List<OrderFlowSessionValues>();
+		}
+
 		internal override void Free()
 		{
 			Disposer.FreeCollection(sessionValues);
@@ -160,7 +166,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Core
 			if (Parameters.VolumeDivider > 1)
 				tick.Volume = tick.Volume / Parameters.VolumeDivider;
 
-			return base.GetTickVolume(tick, Parameters.TradePlacementMode);
+			return base.GetTickVolume(tick, Parameters.TradePlacementMode, null);
 		}
 
 		protected override TickPlacement GetTickPlacement(Tick tick)

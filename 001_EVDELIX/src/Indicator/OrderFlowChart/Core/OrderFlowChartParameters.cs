@@ -15,7 +15,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Core
     {
         #region TradePlacementMode
 
-        private TradePlacementMode tradePlacementMode = TradePlacementMode.None;
+        private TradePlacementMode tradePlacementMode = TradePlacementMode.BidAsk;
 
         public TradePlacementMode TradePlacementMode
         {

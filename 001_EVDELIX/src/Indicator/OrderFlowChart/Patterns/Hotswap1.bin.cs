@@ -87,7 +87,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns {
     }
 
     private static string GetString(int id) {
-      return (string) btFy13pd5uf4WC4h18.kgbOBx7BanbFa22Hp9.ol99ukmDA(id);
+      return "";
     }
     #endregion Private Methods
 

@@ -44,7 +44,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns
 
         LineDashStyle dashStyle = LineDashStyle.Solid;
 
-        PatternAbsorbtionAlertMode patternAbsorbtionAlertMode = PatternAbsorbtionAlertMode.Zone;
+        PatternAbsorbtionAlertMode patternAbsorbtionAlertMode = PatternAbsorbtionAlertMode.Realtime;
         bool alertAskAbsorbtion = false;
         bool alertBidAbsorbtion = false;
         

@@ -21,7 +21,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
     [XmlType("ColoringCondition")]
     public class ColoringCondition : CopyableDrawingObjectBase
     {
-        private ConditionPosition position = ConditionPosition.Big;
+        private ConditionPosition position = ConditionPosition.Anywhere;
 
         private List<ConditionRow> conditionRows = new List<ConditionRow>();
 
@@ -33,6 +33,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 
         [Resource]
         private SimpleFont font = new SimpleFont("Arial", 11);
+
+        public ColoringCondition() { }
+
+        public ColoringCondition(ColoringCondition other) { CopyFrom(other); }
 
         /// <summary>
         /// 背景色を適用する場所。

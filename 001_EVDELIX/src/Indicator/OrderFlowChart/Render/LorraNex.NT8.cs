@@ -17,7 +17,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
     {
         private string name = null;
         [Resource]
-        private List<ColoringCondition> coloringConditions = null;
+        private List<ColoringCondition> coloringConditions = new List<ColoringCondition>();
 
         [XmlElement("Name")]
         public string Name
@@ -178,6 +178,8 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 
         [XmlAttribute("Value")]
         public double Value { get; set; }
+
+        public ConditionRow() { }
 
         public ConditionRow(ConditionRow other) : base(other) { }
 

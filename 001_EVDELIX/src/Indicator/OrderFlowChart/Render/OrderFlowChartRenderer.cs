@@ -42,6 +42,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         [DxResource]
         private Brush dxYellowBrush;
 
+        public OrderFlowChartRenderer(OrderFlowChartEngine engine, OrderFlowChartRendererParameters parameters) : base(engine, parameters)
+        {
+        }
+
         /// <summary>
         /// Creates the default coloring schemes
         /// </summary>
@@ -245,7 +249,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
                 DrawingRectangleF rectangle = new DrawingRectangleF(x, xRight, yTop, yBottom);
                 float width = rectangle.WidthF;
 
-                if (this.Parameters.ValueType == ValueType.Ask && this.Parameters.ShowValues)
+                if (this.Parameters.ValueType == ValueType.BidAsk && this.Parameters.ShowValues)
                 {
                     this.Helper.DrawLine(xCenter, yTop - 5, xCenter, yBottom + 5, this.Parameters.DxBrushSeparator, 1, LineDashStyle.Solid);
                 }
@@ -352,7 +356,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
                                 ////
                                 //// Draw ask and bid
                                 ////
-                                if (this.Parameters.ValueType == ValueType.Ask)
+                                if (this.Parameters.ValueType == ValueType.BidAsk)
                                 {
                                     ConditionStyle conditionStyle = new ConditionStyle
                                     {

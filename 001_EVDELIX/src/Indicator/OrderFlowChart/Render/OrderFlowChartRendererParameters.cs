@@ -511,13 +511,22 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 			}
 		}
 
-		private Object orderFlowTableValues;
+		private OrderFlowTableValues orderFlowTableValues;
 
-		/// <summary>
-		/// Read-only view; the backing field is not assigned anywhere in this class except being
-		/// cleared in Free.
-		/// </summary>
-		public OrderFlowTableValues OrderFlowTableValues => (OrderFlowTableValues) this.orderFlowTableValues;
+		public OrderFlowTableValues OrderFlowTableValues
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get => this.orderFlowTableValues;
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			set
+			{
+				if (value == null || value.Equals(this.orderFlowTableValues))
+					return;
+
+				this.ChangeChildValue(ref this.orderFlowTableValues, value, nameof(this.OrderFlowTableValues));
+				this.OnPropertyChanged(nameof(this.OrderFlowTableValues));
+			}
+		}
 
 		[Resource]
 		private Brush tableBackgroundColor;
@@ -695,6 +704,9 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 
 			if (this.patternUnfinishedBusinessParameters == null)
 				this.PatternUnfinishedBusinessParameters = new PatternUnfinishedBusinessParameters();
+
+			if (this.orderFlowTableValues == null)
+				this.OrderFlowTableValues = new OrderFlowTableValues();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -14,5 +14,12 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         /// Entries are visible unless turned off.
         /// </summary>
         public bool Show { get; set; } = true;
+
+        public OrderFlowTableValue(OrderFlowTableValueType type, bool show)
+        {
+            Type = type;
+            Name = type.GetLabel();
+            Show = show;
+        }
     }
 }

@@ -108,10 +108,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         /// null.
         /// </summary>
         [Display(Name = "Show Asks", Order = 5)]
-        public bool ShowAsks { get { return displayedValues[(int)OrderFlowTableValueType.Ask].Show; } set { if (value != displayedValues[(int)OrderFlowTableValueType.Ask].Show) { displayedValues[(int)OrderFlowTableValueType.Ask].Show = value; OnPropertyChanged("ShowAsks"); } } }
+        public bool ShowAsks { get { return displayedValues[(int)OrderFlowTableValueType.Asks].Show; } set { if (value != displayedValues[(int)OrderFlowTableValueType.Asks].Show) { displayedValues[(int)OrderFlowTableValueType.Asks].Show = value; OnPropertyChanged("ShowAsks"); } } }
 
         [Display(Name = "Show Bids", Order = 6)]
-        public bool ShowBids { get { return displayedValues[(int)OrderFlowTableValueType.Bid].Show; } set { if (value != displayedValues[((int)OrderFlowTableValueType.Bid)].Show) { displayedValues[((int)OrderFlowTableValueType.Bid)].Show = value; OnPropertyChanged("ShowBids"); } } }
+        public bool ShowBids { get { return displayedValues[(int)OrderFlowTableValueType.Bids].Show; } set { if (value != displayedValues[((int)OrderFlowTableValueType.Bids)].Show) { displayedValues[((int)OrderFlowTableValueType.Bids)].Show = value; OnPropertyChanged("ShowBids"); } } }
 
         [Display(Name = "Show Delta", Order = 7)]
         public bool ShowDelta { get { return displayedValues[(int)OrderFlowTableValueType.Delta].Show; } set { if (value != displayedValues[((int)OrderFlowTableValueType.Delta)].Show) { displayedValues[((int)OrderFlowTableValueType.Delta)].Show = value; OnPropertyChanged("ShowDelta"); } } }
@@ -132,7 +132,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         public bool ShowCumulativeDelta { get { return displayedValues[(int)OrderFlowTableValueType.CumulativeDelta].Show; } set { if (value != displayedValues[((int)OrderFlowTableValueType.CumulativeDelta)].Show) { displayedValues[((int)OrderFlowTableValueType.CumulativeDelta)].Show = value; OnPropertyChanged("ShowCumulativeDelta"); } } }
 
         [Display(Name = "Show Cum. delta/Sess. volume ratio (%)", Order = 13)]
-        public bool ShowCumulativeDeltaVolumeRatio { get { return displayedValues[(int)OrderFlowTableValueType.CumulativeDeltaVolumeRatio].Show; } set { if (value != displayedValues[((int)OrderFlowTableValueType.CumulativeDeltaVolumeRatio)].Show) { displayedValues[((int)OrderFlowTableValueType.CumulativeDeltaVolumeRatio)].Show = value; OnPropertyChanged("ShowCumulativeDeltaVolumeRatio"); } } }
+        public bool ShowCumulativeDeltaVolumeRatio { get { return displayedValues[(int)OrderFlowTableValueType.CumulativeDeltaSessionVolumeRatio].Show; } set { if (value != displayedValues[((int)OrderFlowTableValueType.CumulativeDeltaSessionVolumeRatio)].Show) { displayedValues[((int)OrderFlowTableValueType.CumulativeDeltaSessionVolumeRatio)].Show = value; OnPropertyChanged("ShowCumulativeDeltaVolumeRatio"); } } }
 
         [Display(Name = "Show Volume", Order = 14)]
         public bool ShowVolume { get { return displayedValues[(int)OrderFlowTableValueType.Volume].Show; } set { if (value != displayedValues[((int)OrderFlowTableValueType.Volume)].Show) { displayedValues[((int)OrderFlowTableValueType.Volume)].Show = value; OnPropertyChanged("ShowVolume"); } } }

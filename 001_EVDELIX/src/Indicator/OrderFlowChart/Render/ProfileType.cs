@@ -13,6 +13,8 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         [Data("Volume profile")]
         VolumeProfile,
         [Data("Graduated profile")]
-        GraduatedProfile
+        GraduatedProfile,
+        [Data("Graduated bar profile")]
+        GraduatedBarProfile
     }
 }

@@ -15,7 +15,9 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         [Data("Session")]
         Session,
         [Data("Chart")]
-        Chart
+        Chart,
+        [Data("Bar")]
+        Bar
     }
 
 }

@@ -79,6 +79,15 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Classes
 
 		#endregion
 
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public RowTrades(Tick tick)
+		{
+			this.trades = new List<long>();
+			this.price = tick.Price;
+			this.bidAskType = tick.TickPlacement.IsAsk() ? BidAsk.Ask : tick.TickPlacement.IsBid() ? BidAsk.Bid : BidAsk.None;
+			AddTrade(tick.Volume);
+		}
+
 		#region METHODS
 
 		/// <summary>

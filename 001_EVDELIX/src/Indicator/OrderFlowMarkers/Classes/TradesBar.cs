@@ -241,5 +241,10 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Classes
             this._barIndex = barIndex;
 
         }
+
+        public TradesBar(OrderFlowMarkersEngine engine, Tick tick) : this(tick.BarIndex, engine.CurrentSessionValues)
+        {
+            this._time = tick.Time;
+        }
     }
 }

@@ -37,6 +37,20 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Core
 
         #region Settup
 
+        public OrderFlowMarkersEngine(EVDELIX.Core.NinjaScriptBaseSource source, OrderFlowMarkersParameters parameters, Product[] licenseCheckProducts = null)
+            : base(source, parameters, licenseCheckProducts)
+        {
+        }
+
+        protected override bool onStart()
+        {
+            if (!base.onStart())
+                return false;
+            sessionValues = new List<MarkersSessionValues>();
+            tradesBars = new Dictionary<int, TradesBar>();
+            return true;
+        }
+
         internal override void Free()
         {
             EVDELIX.Common.Disposer.FreeCollection(sessionValues);
@@ -110,7 +124,7 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Core
             if (currentTradesBar == null)
                 return;
 
-            (currentTradesBar as TradesBar).ProcessTick(tick, Parameters.MinimalTrade, Parameters.MaximalTradeMode == FilterTradeMode.Low ? Parameters.MaximalTrade : -1);
+            (currentTradesBar as TradesBar).ProcessTick(tick, Parameters.MinimalTrade, Parameters.MaximalTradeMode == FilterTradeMode.CustomValue ? Parameters.MaximalTrade : -1);
         }
 
         protected override long GetTickVolume(Tick tick) => base.GetTickVolume(tick, Parameters.TradePlacementMode, null);

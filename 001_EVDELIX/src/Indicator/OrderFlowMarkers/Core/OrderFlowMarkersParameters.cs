@@ -113,10 +113,10 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Core
 
 
 		/// <summary>
-		/// Forwards the product identifier to the other constructor.
+		/// Passes the product identifier to the base constructor.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public OrderFlowMarkersParameters() : this(Product.OrderFlowMarkers) { }
+		public OrderFlowMarkersParameters() : base(Product.OrderFlowMarkers) { }
 
 		/// <summary>
 		/// default values

@@ -34,6 +34,12 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Render
 		private string marketCaption = null;
 		private bool ctrlPressed = false;
 
+		public OrderFlowMarkersRenderer(OrderFlowMarkersEngine engine, OrderFlowMarkersRendererParameters parameters) : base(engine, parameters)
+		{
+			hitTestTimer = new System.Timers.Timer(250);
+			hitTestTimer.Elapsed += HitTestTimer_Elapsed;
+		}
+
 		#endregion
 
 
@@ -191,7 +197,7 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Render
 			Size2F textSizeTradeVolumePeer = new Size2F(200, tradeVolumneBackgroundHeight);
 			txtFmtTradeVolume.TextAlignment = TextAlignment.Center;
 
-			if (Engine.Parameters.MaximalTradeMode == FilterTradeMode.Fixed)
+			if (Engine.Parameters.MaximalTradeMode == FilterTradeMode.CustomValue)
 			{				
 				// Fixed mode maps the volume range MinimalTrade..MaximalTrade linearly onto the
 				// mark sizes. For example sizes 4..20 and trades 10..50 give 16/40 = 0.4 pixels
@@ -235,7 +241,7 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Render
 								y = Helper.GetYPosMiddle(row.Price);
 
 								// Trade not in range
-								if (row.MaxTradeVolume > 0 && Engine.Parameters.MaximalTradeMode == FilterTradeMode.Fixed && (row.MaxTradeVolume > Engine.Parameters.MaximalTrade || Engine.Parameters.MinimalTrade >= Engine.Parameters.MaximalTrade))
+								if (row.MaxTradeVolume > 0 && Engine.Parameters.MaximalTradeMode == FilterTradeMode.CustomValue && (row.MaxTradeVolume > Engine.Parameters.MaximalTrade || Engine.Parameters.MinimalTrade >= Engine.Parameters.MaximalTrade))
 									continue;
 
 								// The radius grows linearly from MinimalMarkSize at MinimalTrade.

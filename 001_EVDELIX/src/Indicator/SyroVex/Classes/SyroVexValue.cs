@@ -23,6 +23,17 @@ namespace EVDELIX.Indicator.SyroVex.Classes
 
         public bool IsDone { get; set; }
 
+        public SyroVexValue(DateTime startTime, DateTime endTime, BidAsk type, double price, long value)
+        {
+            StartTime = startTime;
+            Type = type;
+            Price = price;
+            Value = value;
+            UpdateEndTime(endTime);
+        }
+
+        public SyroVexValue(OrderBookTick tick) : this(tick.GetTickTime(), tick.GetTickTime(), tick.Type, tick.Price, tick.Value) { }
+
         public void UpdateEndTime(DateTime time)
         {
             while (true)

@@ -43,6 +43,11 @@ namespace EVDELIX.Indicator.SyroVex.Core
         //################################
         #region Methods
 
+        public SyroVexEngine(NinjaScriptBaseSource source, SyroVexParameters parameters, Product[] licenseCheckProducts = null)
+            : base(source, parameters, licenseCheckProducts)
+        {
+        }
+
         internal override void Free()
         {
             Disposer.FreeObject(bbValue);

@@ -17,5 +17,7 @@ namespace EVDELIX.Indicator.SyroVex.Events
 		/// </summary>
 		public SyroVexValue Value { get; private set; }
 		#endregion
+
+		public SyroVexEventArgs(SyroVexValue value) { Value = value; }
 	}
 }

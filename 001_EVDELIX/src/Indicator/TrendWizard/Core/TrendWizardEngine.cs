@@ -27,6 +27,11 @@ namespace EVDELIX.Indicator.TrendWizard.Core
         private int bar4VolumeFilter;
         private int bar3DeltaIncrease;
 
+        public TrendWizardEngine(NinjaScriptBaseSource source, TrendWizardParameters parameters, Product[] licenseCheckProducts = null)
+            : base(source, parameters, licenseCheckProducts)
+        {
+        }
+
         #region Methods
 
         #region Protected Methods
@@ -270,7 +275,7 @@ namespace EVDELIX.Indicator.TrendWizard.Core
             TriggerAlert(
                 message,
                 time,
-                Condition.AlertPriority.Medium,
+                Common.Condition.AlertPriority.Medium,
                 description,
                 Parameters.AlertsSoundFile,
                 Brushes.Blue,

@@ -48,7 +48,7 @@ namespace EVDELIX.Indicator.TrendWizard.Core
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public TrendWizardParameters() : this(Product.TrendWizard)
+        public TrendWizardParameters() : base(Product.TrendWizard)
         {
         }
 

@@ -173,7 +173,7 @@ namespace EVDELIX.Indicator.TrendWizard.Render
             // 24 px right of the bar, clipped to the chart area on both ends.
             var posXEnd = Math.Min(Helper.Area.Right, Helper.GetXPos(barIndex) + (int) Math.Round(Parameters.HighlightWidth * Helper.BarDistance, 0));
 
-            if (Parameters.HighlightType == HighlightType.Rect)
+            if (Parameters.HighlightType == HighlightType.FilledLevel)
             {
                 var tickSize = Engine.InstrumentPrice.TickSize;
                 // HighlightHeight is the total height in ticks, split evenly around the price; 4

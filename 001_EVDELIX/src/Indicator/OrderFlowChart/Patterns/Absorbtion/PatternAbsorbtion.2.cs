@@ -3,6 +3,7 @@ using EVDELIX.Common;
 using EVDELIX.Common.Data;
 using EVDELIX.Drawing;
 using EVDELIX.Indicator.OrderFlowChart.Classes;
+using EVDELIX.Indicator.OrderFlowChart.Core;
 using EVDELIX.Indicator.OrderFlowChart.Render;
 using NinjaTrader.Data;
 
@@ -24,6 +25,20 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.Absorbtion
         public bool Confirmed { get; set; }
         public BidAsk Type { get; set; }
         public int TickSpread { get; private set; }
+
+        /// <summary>
+        /// An ask zone confirms TickSpread ticks below its price and goes TickSpread ticks above
+        /// it; a bid zone the other way round.
+        /// </summary>
+        public TradesAbsorbtion(OrderFlowChartEngine engine, double price, BidAsk type, int tickSpread)
+        {
+            Type = type;
+            TickSpread = tickSpread;
+            Price = engine.InstrumentPrice.ToPriceTickPair(price);
+            int side = type == BidAsk.Ask ? 1 : -1;
+            ConfirmPrice = engine.InstrumentPrice.ToPriceTickPair(Price.Tick - side * tickSpread);
+            RemovePrice = engine.InstrumentPrice.ToPriceTickPair(Price.Tick + side * tickSpread);
+        }
         /// <summary>
         /// Releases the three price pairs and clears the two with private setters; Price is left to
         /// the base or caller.

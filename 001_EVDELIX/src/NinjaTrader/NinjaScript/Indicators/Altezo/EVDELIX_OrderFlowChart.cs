@@ -421,7 +421,7 @@ namespace NinjaTrader.NinjaScript.Indicators.Altezo
                 // The coloring scheme is hidden when the panel is off the chart. PanelPosition
                 // also carries RefreshProperties.All, so switching it updates this row at once.
                 case nameof(ColoringSchemeName):
-                    return PanelPosition != PanelPosition.OffPanel;
+                    return PanelPosition != PanelPosition.None;
             }
 
             return base.onIsPropertyVisible(property);

@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using NinjaTrader.Gui;
 using EVDELIX.Util;
 using EVDELIX.Util.Extensions;
+using Serializer = EVDELIX.Util.Serializer;
 
 namespace NinjaTrader.NinjaScript.Indicators.Altezo
 {
