@@ -15,6 +15,8 @@ namespace EVDELIX.Indicator.DivDelta.Render
 	{
 		private bool reverseNegativeDelta;
 		private bool reverseBidVolume;
+
+		public DivDeltaRendererParameters(DivDeltaParameters parameters) : base(parameters) { }
 		
 		#region shared
 		

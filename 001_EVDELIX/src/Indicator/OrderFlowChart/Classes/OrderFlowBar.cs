@@ -36,7 +36,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
             get { return sync; }
         }
 
-        private SortedPricesList<OrderFlowRow> rows = new SortedPricesList<OrderFlowRow>();
+        private SortedPricesList<OrderFlowRow> rows;
 
         public OrderFlowChartEngine Engine { get; private set; }
         public OrderFlowSessionValues SessionValues { get; private set; }
@@ -53,7 +53,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
         /// Remembers which rows already carry an ask or bid imbalance, so an alert fires only when
         /// a row first turns imbalanced.
         /// </summary>
-        private SortedPricesList<ImbalanceRow> imbalanceRows = new SortedPricesList<ImbalanceRow>();
+        private SortedPricesList<ImbalanceRow> imbalanceRows;
 
         private List<OrderFlowRow> pocs = new List<OrderFlowRow>();
         public List<OrderFlowRow> POCs { get { return pocs; } }
@@ -165,6 +165,18 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
 
         private bool lastIsBid;
         public List<IOrderFlowPattern> Patterns { get { return patterns; } }
+
+        public OrderFlowBar(OrderFlowChartEngine engine, int barIndex)
+        {
+            Engine = engine;
+            BarIndex = barIndex;
+            SessionValues = engine.CurrentSessionValues;
+            rows = new SortedPricesList<OrderFlowRow>(engine);
+            imbalanceRows = new SortedPricesList<ImbalanceRow>(engine);
+            high = double.MinValue;
+            low = double.MaxValue;
+            PatternFactory.CreateAllRegisteredPatterns(patterns, engine);
+        }
 
         #region Public methods
 

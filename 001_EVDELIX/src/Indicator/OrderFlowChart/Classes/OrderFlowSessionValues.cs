@@ -2,6 +2,7 @@
 
 using EVDELIX.Common;
 using EVDELIX.Common.Profile;
+using EVDELIX.Common.Profile.Statistics.MaxSum;
 using EVDELIX.Indicator.OrderFlowChart.Core;
 
 #endregion
@@ -149,6 +150,13 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
         #region Methods
 
         #region Public methods
+
+        public OrderFlowSessionValues(OrderFlowChartEngine engine)
+        {
+            var profile = new VolumeProfile(engine, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo);
+            profile.AddStatistics(new MaxSumStatistics(profile, null), false);
+            this.volumeProfile = profile;
+        }
 
         #endregion
 

@@ -14,6 +14,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns
     [TypeConverter("EVDELIX.Util.Converter.ConfigurableObjectConverter")]
     public abstract class OrderFlowPatternParametersBase : ConfigurableCopyableDrawingObjectBase, IOrderFlowPatternParameters
     {
+        protected OrderFlowPatternParametersBase() { }
+
+        protected OrderFlowPatternParametersBase(object other) : base(other) { }
+
         #region IsActive
 
         /// <summary>

@@ -63,6 +63,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns
         #endregion
 
 
+        public PatternAbsorbtionParameters() { }
+
+        public PatternAbsorbtionParameters(PatternAbsorbtionParameters other) : base(other) { }
+
         #region | Properties |
 
 

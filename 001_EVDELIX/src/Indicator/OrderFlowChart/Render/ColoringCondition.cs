@@ -36,7 +36,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 
         public ColoringCondition() { }
 
-        public ColoringCondition(ColoringCondition other) { CopyFrom(other); }
+        public ColoringCondition(ColoringCondition other) : base(other) { }
 
         /// <summary>
         /// 背景色を適用する場所。

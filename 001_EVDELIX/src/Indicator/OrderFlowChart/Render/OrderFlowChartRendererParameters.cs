@@ -30,6 +30,8 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 	/// </summary>
 	internal class OrderFlowChartRendererParameters : RendererParametersBase<OrderFlowChartParameters, OrderFlowChartEngine>
 	{
+		public OrderFlowChartRendererParameters(OrderFlowChartParameters parameters) : base(parameters) { }
+
 		#region Colors
 
 		[Resource]

@@ -228,22 +228,15 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Classes
         /// <summary>
         /// Bar object containing trade information per tick
         /// </summary>
-        /// <param name="barIndex">Index of the bar</param>
-        /// <param name="sessionValues"></param>
-        public TradesBar(int barIndex, MarkersSessionValues sessionValues)
+        /// <param name="engine">Engine whose instrument keys the price lists and whose current session values the bar takes</param>
+        /// <param name="tick">First tick of the bar</param>
+        public TradesBar(OrderFlowMarkersEngine engine, Tick tick)
         {
-            // The ask list is built with true and the bid list with false, so the two sides use
-            // different settings of SortedPricesList.
-            this._rowAskTrades = new SortedPricesList<RowTrades>(true);
-            this._rowBidTrades = new SortedPricesList<RowTrades>(false);
+            this._rowAskTrades = new SortedPricesList<RowTrades>(engine);
+            this._rowBidTrades = new SortedPricesList<RowTrades>(engine);
             this._renderingOrderTrades = new List<RowTrades>();
-            this._sessionValues = sessionValues;
-            this._barIndex = barIndex;
-
-        }
-
-        public TradesBar(OrderFlowMarkersEngine engine, Tick tick) : this(tick.BarIndex, engine.CurrentSessionValues)
-        {
+            this._sessionValues = engine.CurrentSessionValues;
+            this._barIndex = tick.BarIndex;
             this._time = tick.Time;
         }
     }

@@ -24,6 +24,8 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Render
     {
         private int minimalMarkSize;
         private int maximalMarkSize;
+
+        public OrderFlowMarkersRendererParameters(OrderFlowMarkersParameters parameters) : base(parameters) { }
         #region resources
         [Resource]
         private Brush askTradesColor;

@@ -12,5 +12,6 @@ namespace EVDELIX.Indicator.SyroVex.Render
 	/// </summary>
 	internal class SyroVexRendererParameters : RendererParametersBase<SyroVexParameters, SyroVexEngine>
 	{
+		public SyroVexRendererParameters(SyroVexParameters parameters) : base(parameters) { }
 	}
 }

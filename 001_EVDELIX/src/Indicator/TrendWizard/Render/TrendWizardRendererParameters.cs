@@ -14,6 +14,8 @@ namespace EVDELIX.Indicator.TrendWizard.Render
 {
     internal class TrendWizardRendererParameters : RendererParametersBase<TrendWizardParameters, TrendWizardEngine>
     {
+        public TrendWizardRendererParameters(TrendWizardParameters parameters) : base(parameters) { }
+
         #region Fields
         private bool showMarkOutline;
         private bool showPriceHighlight;

@@ -11,6 +11,7 @@ using EVDELIX.Core;
 using EVDELIX.Indicator.OrderFlowChart.Classes;
 using EVDELIX.Indicator.OrderFlowChart.Core;
 using EVDELIX.Indicator.OrderFlowChart.Render;
+using NinjaTrader.NinjaScript.Indicators.Altezo;
 using Rectangle = EVDELIX.Drawing.Rectangle;
 
 namespace EVDELIX.Indicator.OrderFlowChart.Patterns.Absorbtion
@@ -34,6 +35,16 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.Absorbtion
 		public bool IsVisible => ((OrderFlowPatternParametersBase)parameters).IsVisible;
 
 		public PatternAbsorbtionParameters Parameters => (PatternAbsorbtionParameters)parameters;
+
+		public PatternAbsorbtion(object engine)
+		{
+			sync = new object();
+			this.engine = engine;
+			var chartEngine = (OrderFlowChartEngine)engine;
+			parameters = ((EVDELIX_OrderFlowChart)chartEngine.Source.SourceObject).PatternAbsorbtionParameters;
+			imbalanceRows = new SortedPricesList<ImbalanceRow>(chartEngine);
+			absorbtions = new SortedPricesList<TradesAbsorbtion>(chartEngine);
+		}
 
 		internal override void Free()
 		{

@@ -3,6 +3,7 @@ using EVDELIX.Common.Data;
 using EVDELIX.Drawing;
 using EVDELIX.Indicator.OrderFlowChart.Classes;
 using EVDELIX.Indicator.OrderFlowChart.Render;
+using NinjaTrader.NinjaScript.Indicators.Altezo;
 using SharpDX.Direct2D1;
 
 namespace EVDELIX.Indicator.OrderFlowChart.Patterns.UnfinishedBusiness
@@ -14,6 +15,12 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.UnfinishedBusiness
         public static string PatternName { get { return "UnfinishedBusiness"; } }
         public bool IsActive => ((OrderFlowPatternParametersBase)parameters).IsActive;
         public bool IsVisible => ((OrderFlowPatternParametersBase)parameters).IsVisible;
+
+        public PatternUnfinishedBusiness(object engine)
+        {
+            this.engine = engine;
+            parameters = ((EVDELIX_OrderFlowChart)((EVDELIX.Indicator.OrderFlowChart.Core.OrderFlowChartEngine)engine).Source.SourceObject).PatternUnfinishedBusinessParameters;
+        }
         internal override void Free()
         {
             engine = null;

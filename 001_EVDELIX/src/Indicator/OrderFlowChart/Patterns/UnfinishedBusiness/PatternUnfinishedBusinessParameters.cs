@@ -161,6 +161,8 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.UnfinishedBusiness
 		{
 		}
 
+		public PatternUnfinishedBusinessParameters(PatternUnfinishedBusinessParameters other) : base(other) { }
+
 		protected override bool onCopyFrom(object other)
 		{
 			// The cast below relies on the base copy returning false when other is not a matching
