@@ -36,7 +36,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
             get { return sync; }
         }
 
-        private SortedPricesList<OrderFlowRow> rows = new SortedPricesList<OrderFlowRow>();
+        private SortedPricesList<OrderFlowRow> rows;
 
         public OrderFlowChartEngine Engine { get; private set; }
         public OrderFlowSessionValues SessionValues { get; private set; }
@@ -53,7 +53,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
         /// Remembers which rows already carry an ask or bid imbalance, so an alert fires only when
         /// a row first turns imbalanced.
         /// </summary>
-        private SortedPricesList<ImbalanceRow> imbalanceRows = new SortedPricesList<ImbalanceRow>();
+        private SortedPricesList<ImbalanceRow> imbalanceRows;
 
         private List<OrderFlowRow> pocs = new List<OrderFlowRow>();
         public List<OrderFlowRow> POCs { get { return pocs; } }
@@ -166,6 +166,18 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
         private bool lastIsBid;
         public List<IOrderFlowPattern> Patterns { get { return patterns; } }
 
+        public OrderFlowBar(OrderFlowChartEngine engine, int barIndex)
+        {
+            Engine = engine;
+            BarIndex = barIndex;
+            SessionValues = engine.CurrentSessionValues;
+            rows = new SortedPricesList<OrderFlowRow>(engine);
+            imbalanceRows = new SortedPricesList<ImbalanceRow>(engine);
+            high = double.MinValue;
+            low = double.MaxValue;
+            PatternFactory.CreateAllRegisteredPatterns(patterns, engine);
+        }
+
         #region Public methods
 
         /// <summary>
@@ -256,7 +268,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
                 // A side change resets the run. A tick with no side does not reset it, but it
                 // still sets lastIsBid to false afterwards. Example: bid 5 and bid 3 give a run of
                 // 8; a following ask of 4 starts a new run of 4.
-                if (tick.TickPlacement != TickPlacement.None && 
+                if (tick.TickPlacement != TickPlacement.Unknown && 
                     tick.TickPlacement.IsBid() != lastIsBid)
                     currentMomentum = 0;
                 currentMomentum += tick.Volume;
