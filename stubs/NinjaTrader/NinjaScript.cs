@@ -12,7 +12,7 @@ using NinjaTrader.Gui;
 namespace NinjaTrader.NinjaScript
 {
 	public enum State { SetDefaults, Configure, Active, DataLoaded, Historical, Transition, Realtime, Terminated, Finalized }
-	public enum Calculate { OnEachTick }
+	public enum Calculate { OnEachTick, OnBarClose }
 	public enum PrintTo { OutputTab1, OutputTab2 }
 	public enum Priority { High, Low, Medium }
 	public enum MaximumBarsLookBack { Infinite }

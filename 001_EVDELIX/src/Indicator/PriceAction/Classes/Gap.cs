@@ -34,6 +34,25 @@ class Gap : BasicObjectBase
 	/// </summary>
 	public bool                     CompletelyClosed         { get { return ((Parent  ?? this).LastChild ?? this).Done; } }
 
+	public bool IsPositive => HighEdge > LowEdge;
+	public bool IsFinished => Created;
+	public bool IsMerged { get; set; }
+	public Gap ClosingGap { get; set; }
+	public int BaseParentStartedAt { get; set; } = -1;
+
+	public Gap(Direction type, int startBar)
+	{
+		Type = type;
+		StartBar = startBar;
+		EndBar = -1;
+		SessionEndBar = -1;
+	}
+
+	/// <summary>
+	/// Called on each new bar: a gap that outlived the bar it formed in is finished.
+	/// </summary>
+	public void UpdateHeight() => Created = true;
+
 	////////////////////////////////////////////////////////////////////////////////////////////////
 	internal override void Free()
 	{

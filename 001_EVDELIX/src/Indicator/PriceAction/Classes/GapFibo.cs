@@ -58,6 +58,8 @@ class GapFibo : BasicObjectBase
 		fiboDict = new FiboIbCore(ibLevels, low, high, engine);
 	}
 
+	public GapFibo(ICollection<int> ibLevels, Gap gap, IEngine engine = null) : this(ibLevels, gap, gap.Low, gap.High, engine) { }
+
 	////////////////////////////////////////////////////////////////////////////////////////////////
 	internal override void Free()
 	{

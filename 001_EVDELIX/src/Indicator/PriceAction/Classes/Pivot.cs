@@ -32,5 +32,14 @@ namespace EVDELIX.Indicator.PriceAction.Classes
 
 
         public bool Created { get; set; }
+
+        public Pivot(PivotType type, double price, int startBar)
+        {
+            Type = type;
+            Price = price;
+            StartBar = startBar;
+            EndBar = -1;
+            SessionEndBar = -1;
+        }
     }
 }

@@ -11,6 +11,7 @@ using EVDELIX.Common;
 using EVDELIX.Common.Data;
 using static EVDELIX.Common.Features;
 using EVDELIX.Common.Profile;
+using EVDELIX.Common.Profile.Statistics;
 using EVDELIX.Common.Profile.Statistics.PocVa;
 using EVDELIX.Core;
 using EVDELIX.Core.Session;
@@ -27,6 +28,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public Dictionary<Direction, GapFibo> ActiveGap2Fibo => currentGap2Fibo;
         public Dictionary<Direction, PivotFibo> ActivePivotFibo => currentPivotFibo;
         public VolumeProfile Volumes => (VolumeProfile)volumeProfile;
+        private bool UpdateProfileOnTick => Parameters.PocVaSettings.RecalculationSource == VolumeProfileStatisticsRecalculationSource.EachTick;
 
         #endregion
         #region Methods
@@ -48,7 +50,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             Disposer.FreeCollection<KeyValuePair<Direction, GapFibo>>(currentGap2Fibo, null);
             Disposer.FreeCollection<KeyValuePair<Direction, PivotFibo>>(currentPivotFibo, null);
 
-            Disposer.FreeObject<VolumeProfile>((VolumeProfile)volumeProfile, ReleaseVolumeProfile);
+            Disposer.FreeObject<VolumeProfile>((VolumeProfile)volumeProfile, detachVolumeProfile);
 
             allGaps = null;
             allIbs = null;
@@ -90,11 +92,11 @@ namespace EVDELIX.Indicator.PriceAction.Core
             if (this.volumeProfile == null)
             {
                 VolumeProfile profile = new VolumeProfile(this, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo);
-                profile.IsActive = true;
-                profile.UpdateOnTick = Settings.UpdateProfileOnTick;
+                profile.IsLive = true;
+                profile.CanCalculateStatistics = UpdateProfileOnTick;
                 this.volumeProfile = profile;
 
-                ((VolumeProfile)this.volumeProfile).AddStatistics(new PocVaStatistics((VolumeProfile)this.volumeProfile, Parameters.StatisticsSettings, VolumeProfileDataType.Total), false);
+                ((VolumeProfile)this.volumeProfile).AddStatistics(new PocVaStatistics((VolumeProfile)this.volumeProfile, Parameters.PocVaSettings, VolumeProfileDataType.Total), false);
                 ((VolumeProfile)this.volumeProfile).Recalculated += this.OnVolumeProfileRecalculatedHandler;
             }
 
@@ -117,9 +119,9 @@ namespace EVDELIX.Indicator.PriceAction.Core
             base.onStateTransition();
 
             // After the state transition the profile always recalculates on every tick, overriding
-            // Settings.UpdateProfileOnTick chosen at start.
+            // UpdateProfileOnTick chosen at start.
             if (volumeProfile != null)
-                ((VolumeProfile)volumeProfile).UpdateOnTick = true;
+                ((VolumeProfile)volumeProfile).CanCalculateStatistics = true;
         }
 
         /// <summary>
@@ -154,7 +156,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             Disposer.FreeCollection<Pivot>(closedPivots, null);
 
             if (volumeProfile != null)
-                ((VolumeProfile)volumeProfile).Reset();
+                ((VolumeProfile)volumeProfile).Clear();
         }
 
         protected override void onProcessTick(Tick tick)
@@ -163,11 +165,9 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             DistributeTick(tick);
 
-            // Detection reads LastTick after DistributeTick has run, so the order of these calls
-            // must stay.
-            CheckForGap(LastTick);
-            CheckForIb(LastTick);
-            CheckForPivot(LastTick);
+            CheckForGap(IsBarInSession);
+            CheckForIb(IsBarInSession);
+            CheckForPivot(IsBarInSession);
         }
 
         protected override void onNewSession(Tick tick, SessionTimes sessionData)
@@ -181,24 +181,24 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // The previous session's initial balance is marked completed before its reference is
             // dropped below.
             if (currentIb != null)
-                ((InitialBalance)currentIb).IsCompleted = true;
+                ((InitialBalance)currentIb).Done = true;
 
-            // Only entries still open (EndBar below zero) are closed, at their last bar, so
-            // entries already ended keep their own end bar.
+            // Only entries with no session end yet (SessionEndBar below zero) get one, at their
+            // end bar, so entries already ended with a session keep their own.
             for (Int32 i = activeGaps.Count - 1; i >= 0; i--)
             {
-                if (activeGaps[i].EndBar >= 0)
+                if (activeGaps[i].SessionEndBar >= 0)
                     continue;
 
-                activeGaps[i].EndBar = activeGaps[i].LastBar;
+                activeGaps[i].SessionEndBar = activeGaps[i].EndBar;
             }
 
             for (Int32 i = activePivots.Count - 1; i >= 0; i--)
             {
-                if (activePivots[i].EndBar >= 0)
+                if (activePivots[i].SessionEndBar >= 0)
                     continue;
 
-                activePivots[i].EndBar = activePivots[i].LastBar;
+                activePivots[i].SessionEndBar = activePivots[i].EndBar;
             }
 
             currentGap = null;
@@ -221,7 +221,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // The profile is restarted at the session's start time before the initial balance
             // times are computed for the new session.
             if (volumeProfile != null)
-                ((VolumeProfile)volumeProfile).SessionStart(sessionData.Start);
+                ((VolumeProfile)volumeProfile).StartTime = sessionData.Start;
 
             CalculateIbTimes(sessionData);
 
@@ -234,12 +234,12 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             _WriteDebugAndPrint((String)Glib.Constants.LoadStrings.GetString(Glib.Constants.LoadStrings.Type.Engine_Calculating), FeatureDetail.EnterExit, PrintTo.OutputTab1);
 
-            // Flipping UpdateOnTick to true and straight back makes the profile recalculate once
-            // at session close, then keeps the configured per-tick setting for the next session.
-            if (Settings.UpdateProfileOnSessionClose && volumeProfile != null)
+            // Flipping CanCalculateStatistics to true and straight back makes the profile
+            // recalculate once at session close, then keeps the configured per-tick setting.
+            if (!UpdateProfileOnTick && volumeProfile != null)
             {
-                ((VolumeProfile)volumeProfile).UpdateOnTick = true;
-                ((VolumeProfile)volumeProfile).UpdateOnTick = Settings.UpdateProfileOnTick;
+                ((VolumeProfile)volumeProfile).CanCalculateStatistics = true;
+                ((VolumeProfile)volumeProfile).CanCalculateStatistics = UpdateProfileOnTick;
             }
 
             _WriteDebugAndPrint((String)Glib.Constants.LoadStrings.GetString(Glib.Constants.LoadStrings.Type.Engine_Totalities), FeatureDetail.EnterExit, PrintTo.OutputTab1);
@@ -254,9 +254,9 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // Current pivots are completed on the new bar, so a pivot only grows within the bar
             // that created it.
             if (currentPivotL != null)
-                ((Pivot)currentPivotL).IsCompleted = true;
+                ((Pivot)currentPivotL).Created = true;
             if (currentPivotH != null)
-                ((Pivot)currentPivotH).IsCompleted = true;
+                ((Pivot)currentPivotH).Created = true;
 
             // Pivots closed during the finished bar are reported together, then the list is
             // emptied so each is reported only once.

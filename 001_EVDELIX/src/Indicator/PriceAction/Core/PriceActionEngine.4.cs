@@ -21,15 +21,15 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		void CheckForGap(bool isInSession) {
 			// Gap tracking is skipped entirely, including touch checks on older gaps, when gaps
 			// are turned off.
-			if (!Parameters.ShowGaps)
+			if (!Parameters.CalculateGap)
 				return;
 			// A new gap is only detected in session, but existing gaps keep being tested against
 			// every tick.
 			if (isInSession)
 				DetectGapForCurrentBar();
 			lock (activeGaps) {
-				var endIndex = TicksData.Count;
-				var tick = TicksData.Current;
+				var endIndex = CurrentBarIndex;
+				var tick = Bars.CurrentBar;
 				// Walks backwards because closed gaps are removed and split parts are appended
 				// during the loop; appended parts are not visited in this pass.
 				for (int i = activeGaps.Count - 1; i >= 0; i--) {
@@ -39,14 +39,14 @@ namespace EVDELIX.Indicator.PriceAction.Core
 					if (activeGap == null || activeGap == currentGap) {
 						continue;
 					}
-					activeGap.OpenedAt = endIndex;
+					activeGap.EndBar = endIndex;
 					// A down gap is touched when price trades above its low; an up gap when price
 					// trades below its high.
-					if ((activeGap.Direction == Direction.Down && tick.High > activeGap.Low) ||
-						(activeGap.Direction == Direction.Up && tick.Low < activeGap.High)) {
-						// Without FilledOnly any touch closes the gap and moves it to allGaps.
-						if (!Parameters.FilledOnly) {
-							activeGap.Closed();
+					if ((activeGap.Type == Direction.Down && tick.High > activeGap.LowEdge) ||
+						(activeGap.Type == Direction.Up && tick.Low < activeGap.HighEdge)) {
+						// Without GapPreservePartial any touch closes the gap and moves it to allGaps.
+						if (!Parameters.GapPreservePartial) {
+							activeGap.Done = true;
 							activeGaps.Remove(activeGap);
 							lock (allGaps)
 								allGaps.Add(activeGap);
@@ -55,72 +55,72 @@ namespace EVDELIX.Indicator.PriceAction.Core
 							var needToClose=true;
 							// A positive gap shrinks in place: the side price reached moves to the
 							// tick's far edge, and the gap stays open.
-							if (activeGap.IsPositive && !activeGap.IsNegative) {
+							if (activeGap.IsPositive && !activeGap.Partial) {
 								// Tick covers the low edge and ends inside, e.g. gap 10-14 with
 								// tick 9-12 leaves 12-14.
-								if (tick.Low <= activeGap.Low && tick.High > activeGap.Low && tick.High < activeGap.High) {
-									activeGap.Low = tick.High;
+								if (tick.Low <= activeGap.LowEdge && tick.High > activeGap.LowEdge && tick.High < activeGap.HighEdge) {
+									activeGap.LowEdge = tick.High;
 									needToClose = false;
 									UpdateGapFiboRange(activeGap.Parent ?? activeGap);
-								} else if (tick.High >= activeGap.High && tick.Low > activeGap.Low && tick.Low < activeGap.High) {
-									activeGap.High = tick.Low;
+								} else if (tick.High >= activeGap.HighEdge && tick.Low > activeGap.LowEdge && tick.Low < activeGap.HighEdge) {
+									activeGap.HighEdge = tick.Low;
 									needToClose = false;
 									UpdateGapFiboRange(activeGap.Parent ?? activeGap);
 								}
-							} else if(activeGap.IsNegative && activeGap.Child==null) {
-								if (tick.Low <= activeGap.Low && tick.High > activeGap.Low && tick.High < activeGap.High) {
+							} else if(activeGap.Partial && activeGap.Next==null) {
+								if (tick.Low <= activeGap.LowEdge && tick.High > activeGap.LowEdge && tick.High < activeGap.HighEdge) {
 									// Skips the split when the forming gap already spans the same
 									// range, which avoids a duplicate part.
-									if (currentGap == null || !InstrumentPrice.IsEqual(currentGap.Low, tick.High) ||
-										!InstrumentPrice.IsEqual(currentGap.High, activeGap.High)) {
-										Gap ngap = new Gap(activeGap.Direction, activeGap.OpenedAt);
-										ngap.Low = tick.High;
-										ngap.High = activeGap.High;
-										ngap.IsNegative = true;
+									if (currentGap == null || !InstrumentPrice.EqualPrices(currentGap.LowEdge, tick.High) ||
+										!InstrumentPrice.EqualPrices(currentGap.HighEdge, activeGap.HighEdge)) {
+										Gap ngap = new Gap(activeGap.Type, activeGap.EndBar);
+										ngap.LowEdge = tick.High;
+										ngap.HighEdge = activeGap.HighEdge;
+										ngap.Partial = true;
 										// Every part points at the root gap, so retracement levels
 										// always follow the root.
 										ngap.Parent = activeGap.Parent ?? activeGap;
-										ngap.GapToBaseParent = activeGap;
-										ngap.GapToBaseLow = activeGap.GapToBaseLow;
-										ngap.GapToBaseHigh = activeGap.GapToBaseHigh;
-										ngap.OpenedAt = activeGap.OpenedAt;
-										ngap.BaseParentStartedAt = activeGap.BaseParentStartedAt >= 0 ? activeGap.BaseParentStartedAt : -1;
-										activeGap.Child = ngap;
-										(ngap.Parent ?? ngap).NewChild = ngap;
-										activeGaps.Add(ngap);
-										UpdateGapFiboRange(ngap.Parent ?? ngap);
-									}
-								} else if (tick.High >= activeGap.High && tick.Low > activeGap.Low && tick.Low < activeGap.High ) {
-									if (currentGap == null || !InstrumentPrice.IsEqual(currentGap.Low, activeGap.Low) ||
-										!InstrumentPrice.IsEqual(currentGap.High, tick.Low)) {
-										Gap ngap = new Gap(activeGap.Direction, activeGap.OpenedAt);
+										ngap.Previous = activeGap;
 										ngap.Low = activeGap.Low;
-										ngap.High = tick.Low;
-										ngap.IsNegative = true;
-										ngap.Parent = activeGap.Parent ?? activeGap;
-										ngap.GapToBaseParent = activeGap;
-										ngap.GapToBaseLow = activeGap.GapToBaseLow;
-										ngap.GapToBaseHigh = activeGap.GapToBaseHigh;
-										ngap.OpenedAt = activeGap.OpenedAt;
+										ngap.High = activeGap.High;
+										ngap.EndBar = activeGap.EndBar;
 										ngap.BaseParentStartedAt = activeGap.BaseParentStartedAt >= 0 ? activeGap.BaseParentStartedAt : -1;
-										activeGap.Child = ngap;
-										(ngap.Parent ?? ngap).NewChild = ngap;
+										activeGap.Next = ngap;
+										(ngap.Parent ?? ngap).LastChild = ngap;
 										activeGaps.Add(ngap);
 										UpdateGapFiboRange(ngap.Parent ?? ngap);
 									}
-								}  else if(tick.Low > activeGap.Low && tick.High < activeGap.High && tick.Low < activeGap.High && tick.High > activeGap.Low) {
-									var ngap = new Gap(activeGap.Direction, activeGap.OpenedAt);
-									ngap.Low = activeGap.Direction == Direction.Up ? activeGap.Low : tick.Low;
-									ngap.High = activeGap.Direction == Direction.Up ? tick.High : activeGap.High;
-									ngap.IsNegative = true;
+								} else if (tick.High >= activeGap.HighEdge && tick.Low > activeGap.LowEdge && tick.Low < activeGap.HighEdge ) {
+									if (currentGap == null || !InstrumentPrice.EqualPrices(currentGap.LowEdge, activeGap.LowEdge) ||
+										!InstrumentPrice.EqualPrices(currentGap.HighEdge, tick.Low)) {
+										Gap ngap = new Gap(activeGap.Type, activeGap.EndBar);
+										ngap.LowEdge = activeGap.LowEdge;
+										ngap.HighEdge = tick.Low;
+										ngap.Partial = true;
+										ngap.Parent = activeGap.Parent ?? activeGap;
+										ngap.Previous = activeGap;
+										ngap.Low = activeGap.Low;
+										ngap.High = activeGap.High;
+										ngap.EndBar = activeGap.EndBar;
+										ngap.BaseParentStartedAt = activeGap.BaseParentStartedAt >= 0 ? activeGap.BaseParentStartedAt : -1;
+										activeGap.Next = ngap;
+										(ngap.Parent ?? ngap).LastChild = ngap;
+										activeGaps.Add(ngap);
+										UpdateGapFiboRange(ngap.Parent ?? ngap);
+									}
+								}  else if(tick.Low > activeGap.LowEdge && tick.High < activeGap.HighEdge && tick.Low < activeGap.HighEdge && tick.High > activeGap.LowEdge) {
+									var ngap = new Gap(activeGap.Type, activeGap.EndBar);
+									ngap.LowEdge = activeGap.Type == Direction.Up ? activeGap.LowEdge : tick.Low;
+									ngap.HighEdge = activeGap.Type == Direction.Up ? tick.High : activeGap.HighEdge;
+									ngap.Partial = true;
 									ngap.Parent = activeGap.Parent ?? activeGap;
-									ngap.GapToBaseParent = activeGap;
-									ngap.GapToBaseLow = activeGap.GapToBaseLow;
-									ngap.GapToBaseHigh = activeGap.GapToBaseHigh;
-									ngap.OpenedAt = activeGap.OpenedAt;
+									ngap.Previous = activeGap;
+									ngap.Low = activeGap.Low;
+									ngap.High = activeGap.High;
+									ngap.EndBar = activeGap.EndBar;
 									ngap.BaseParentStartedAt = activeGap.BaseParentStartedAt >= 0 ? activeGap.BaseParentStartedAt : -1;
-									activeGap.Child = ngap;
-									(ngap.Parent ?? ngap).NewChild = ngap;
+									activeGap.Next = ngap;
+									(ngap.Parent ?? ngap).LastChild = ngap;
 									activeGaps.Add(ngap);
 									UpdateGapFiboRange(ngap.Parent ?? ngap);
 								}
@@ -154,10 +154,10 @@ namespace EVDELIX.Indicator.PriceAction.Core
 				var low = start.Low;
 				var end_high = end.High;
 				var end_low = end.Low;
-				if (end_low > high && Math.Abs(InstrumentPrice.Substract(end_low, high)) >= Parameters.MinGapSize)
+				if (end_low > high && Math.Abs(InstrumentPrice.Distance(end_low, high)) >= Parameters.GapMinPipsCount)
 				{
 					return true;
-				} else if (end_high < low && Math.Abs(InstrumentPrice.Substract(end_high, low)) >= Parameters.MinGapSize)
+				} else if (end_high < low && Math.Abs(InstrumentPrice.Distance(end_high, low)) >= Parameters.GapMinPipsCount)
 				{
 					return true;
 				}
@@ -168,13 +168,13 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
 		void DetectGapForCurrentBar()
 		{
-			if (!Parameters.ShowGaps)
+			if (!Parameters.CalculateGap)
 				return;
-			// Needs at least three bars (or ticks in per-tick mode) for the indices below.
-			if (!((Parameters.CalculatePerTick && TicksCount >= 2) || CurrentBar >= 2))
+			// Needs at least three bars for the indices below.
+			if (CurrentBarIndex < 2)
 				return;
 
-			var endIndex = TicksCount;
+			var endIndex = CurrentBarIndex;
 			Tick startTick, previousTick, currentTick;
 			double high, low;
 			Direction direction;
@@ -182,9 +182,9 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
 			// Compares the bar two back with the current bar; the middle bar only seeds the second
 			// retracement.
-			startTick = TicksData[endIndex - 2];
-			previousTick = TicksData[endIndex - 1];
-			currentTick = TicksData.Current;
+			startTick = Bars[endIndex - 2];
+			previousTick = Bars[endIndex - 1];
+			currentTick = Bars.CurrentBar;
 
 			if (currentGap == null && ExistsGap(startTick, currentTick)) {
 				// Low and high are the inner edges, e.g. bars 10-12 and 15-17 make a gap from 12
@@ -194,19 +194,19 @@ namespace EVDELIX.Indicator.PriceAction.Core
 				direction = currentTick.Low > startTick.High ? Direction.Up : Direction.Down;
 				startIndex = endIndex - 1;
 
-				currentGap = new Gap(direction, startIndex) { Low = low, High = high, OpenedAt = endIndex, GapToBaseLow = Math.Min(currentTick.Low, startTick.Low), GapToBaseHigh = Math.Max(currentTick.High, startTick.High) };
+				currentGap = new Gap(direction, startIndex) { LowEdge = low, HighEdge = high, EndBar = endIndex, Low = Math.Min(currentTick.Low, startTick.Low), High = Math.Max(currentTick.High, startTick.High) };
 
 				lock(activeGaps)
 					activeGaps.Add(currentGap);
 
-				if (Settings.Instance.Debug.IsEnabled)
+				if (Features.Instance.DebugLog.IsEnabled)
 					_WriteDebugAndPrint(string.Format("Gap Direction: {0}, StartIndex: {1}, High: {2}, Low: {3}", direction, startIndex, currentTick.Time, InstrumentPrice.FormatPrice(low, true), InstrumentPrice.FormatPrice(high, true)), FeatureDetail.None, PrintTo.OutputTab1);
 
-				currentGapFibo[currentGap.Direction] = new GapFibo(Parameters.IbLevelsKeys, currentGap, this);
-				currentGap2Fibo[currentGap.Direction] = new GapFibo(Parameters.IbLevelsKeys, currentGap, previousTick.Low, previousTick.High, this);
+				currentGapFibo[currentGap.Type] = new GapFibo(Parameters.IbLevelsKeys, currentGap, this);
+				currentGap2Fibo[currentGap.Type] = new GapFibo(Parameters.IbLevelsKeys, currentGap, previousTick.Low, previousTick.High, this);
 				callGapOpenedEvent(currentGap);
-				callGapFiboChangedEvent(currentGapFibo[currentGap.Direction]);
-				callGap2FiboChangedEvent(currentGap2Fibo[currentGap.Direction]);
+				callGapFiboChangedEvent(currentGapFibo[currentGap.Type]);
+				callGap2FiboChangedEvent(currentGap2Fibo[currentGap.Type]);
 			}
 
 			if (currentGap == null)
@@ -215,14 +215,14 @@ namespace EVDELIX.Indicator.PriceAction.Core
 			// While the gap is forming its edges follow the current bar; once the bars overlap it
 			// ends and stops being the forming gap.
 			if (ExistsGap(startTick, currentTick)) {
-				currentGap.Low = Math.Min(currentTick.High, startTick.High);
-				currentGap.High = Math.Max(currentTick.Low, startTick.Low);
-				currentGap.GapToBaseLow = Math.Min(currentTick.Low, startTick.Low);
-				currentGap.GapToBaseHigh = Math.Max(currentTick.High, startTick.High);
+				currentGap.LowEdge = Math.Min(currentTick.High, startTick.High);
+				currentGap.HighEdge = Math.Max(currentTick.Low, startTick.Low);
+				currentGap.Low = Math.Min(currentTick.Low, startTick.Low);
+				currentGap.High = Math.Max(currentTick.High, startTick.High);
 				foreach (var gapFibo in currentGapFibo.Values) {
 					if (gapFibo == null || gapFibo.Gap != currentGap)
 						continue;
-					gapFibo.Fibo.Update(currentGap.GapToBaseLow, currentGap.GapToBaseHigh);
+					gapFibo.Fibo.Update(currentGap.Low, currentGap.High);
 					callGapFiboChangedEvent(gapFibo);
 				}
 			} else {

@@ -38,13 +38,13 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 // closed event is raised for the child rather than the merged gap itself.
                 if (gap.ClosingGap == null)
                 {
-                    gap.IsClosed = true;
+                    gap.Done = true;
                     if (gap.IsMerged)
                     {
-                        if (gap.ChildGap != null)
+                        if (gap.Next != null)
                         {
-                            gap.ChildGap.IsClosed = true;
-                            callGapClosedEvent(gap.ChildGap);
+                            gap.Next.Done = true;
+                            callGapClosedEvent(gap.Next);
                         }
                     }
                     else
@@ -54,26 +54,26 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 }
                 else if (gap.IsMerged)
                 {
-                    gap.IsClosed = true;
+                    gap.Done = true;
                 }
                 return;
             }
 
             // Detach the gap from the gaps connected to it
-            if (gap.ParentGap != null)
-                gap.ParentGap.ChildGap = null;
-            if (gap.ChildGap != null)
-                gap.ChildGap.ParentGap = gap.ParentGap;
+            if (gap.Previous != null)
+                gap.Previous.Next = null;
+            if (gap.Next != null)
+                gap.Next.Previous = gap.Previous;
 
             callGapEndedEvent(gap);
             allGaps.Remove(gap);
 
             // The child is read after relinking, so it is still this gap's child and gets closed
             // here.
-            if (gap.ChildGap != null)
+            if (gap.Next != null)
             {
-                gap.ChildGap.IsClosed = true;
-                callGapClosedEvent(gap.ChildGap);
+                gap.Next.Done = true;
+                callGapClosedEvent(gap.Next);
             }
         }
 
@@ -86,13 +86,13 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
                 // A fibo drawn on a gap follows its child when one exists, so the range is rebuilt
                 // from the last gap of the chain.
-                if ((gapFibo != null) && ((gapFibo.Gap.ChildGap ?? gapFibo.Gap) == gap))
+                if ((gapFibo != null) && ((gapFibo.Gap.Next ?? gapFibo.Gap) == gap))
                 {
-                    Classes.Gap gap2 = gap.LastGap ?? gap;
-                    // Levels keep the previous keys; the end value and bar offset come from the
-                    // last gap, or from this gap if it has none.
-                    currentGapFibo[dir] = new GapFibo(gapFibo.Levels.Keys, gap, gap2.EndValue, gap2.BarOffset, this);
-                    callGapFiboChangedEvent(gapFibo);
+                    Classes.Gap gap2 = gap.LastChild ?? gap;
+                    // Levels keep the previous keys; the range comes from the last gap, or from
+                    // this gap if it has none.
+                    currentGapFibo[dir] = new GapFibo(gapFibo.Fibo.FiboLevelsKeys, gap, gap2.Low, gap2.High, this);
+                    callGapFiboChangedEvent(currentGapFibo[dir]);
                 }
 
             }
@@ -106,14 +106,14 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 GapFibo gapFibo = currentGapFibo[dir];
                 // A fibo ends when the gap it finished on, its last gap or else its own gap, is
                 // the one passed in; both fibo sets are checked each direction.
-                if ((gapFibo != null) && ((gapFibo.Gap.LastGap ?? gapFibo.Gap) == gap))
+                if ((gapFibo != null) && ((gapFibo.Gap.LastChild ?? gapFibo.Gap) == gap))
                 {
                     currentGapFibo[dir] = null;
                     callGapFiboEndedEvent(gapFibo);
                     Disposer.FreeObject<GapFibo>(gapFibo);
                 }
                 gapFibo = currentGap2Fibo[dir];
-                if ((gapFibo != null) && ((gapFibo.Gap.LastGap ?? gapFibo.Gap) == gap))
+                if ((gapFibo != null) && ((gapFibo.Gap.LastChild ?? gapFibo.Gap) == gap))
                 {
                     currentGap2Fibo[dir] = null;
                     callGap2FiboEndedEvent(gapFibo);
@@ -131,21 +131,21 @@ namespace EVDELIX.Indicator.PriceAction.Core
             {
                 GapFibo gapFibo = currentGapFibo[dir];
 
-                if ((gapFibo != null) && (gapFibo.IsClosed == false))
+                if ((gapFibo != null) && (gapFibo.Closed == false))
                 {
                     // An up fibo closes when price trades above its end, a down fibo when price
                     // trades below its start; ClosePrice then stays fixed because closed fibos are
                     // skipped.
-                    if((dir == Direction.Up) && (lastTick.Price > gapFibo.EndValue))
+                    if((dir == Direction.Up) && (lastTick.Price > gapFibo.High))
                     {
                         // Close Fibo
-                        gapFibo.ClosePrice = lastTick.Price;
+                        gapFibo.Close = lastTick.Price;
                         callGapFiboChangedEvent(gapFibo);
                     }
-                    if ((dir == Direction.Down) && (lastTick.Price < gapFibo.StartValue))
+                    if ((dir == Direction.Down) && (lastTick.Price < gapFibo.Low))
                     {
                         // Close Fibo
-                        gapFibo.ClosePrice = lastTick.Price;
+                        gapFibo.Close = lastTick.Price;
                         callGapFiboChangedEvent(gapFibo);
                     }
                 }
@@ -155,15 +155,15 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CheckForIb(bool isInSession)
         {
-            if (Parameters.IbEnabled == false)
+            if (Parameters.CalculateIb == false)
                 return;
 
-            Tick lastTick = Bars.LastTick;
+            Tick lastTick = Bars.CurrentBar;
 
             // Tick-based bars accept a tick at exactly the start time, while time-based bars need
             // a tick strictly after it, since a bar stamped at the start time belongs to the
             // earlier period.
-            if (Bars.BarsPeriod.Type == PeriodType.Tick)
+            if (Bars.Period.Type == PeriodType.Tick)
             {
                 if (lastTick.Time < ibStartTime)
                     return;
@@ -178,7 +178,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             {
                 InitialBalance newIb = new InitialBalance(Parameters.IbLevelsKeys, this)
                 {
-                    StartBar = sessionStartBar
+                    SessionStartBar = sessionStartBar
                 };
                 currentIb = newIb;
                 newIb.Started += callIbStartedEvent;
@@ -195,29 +195,29 @@ namespace EVDELIX.Indicator.PriceAction.Core
             if (ib == null)
                 return;
 
-            if (ib.FirstBar < 0)
-                ib.FirstBar = lastTick.BarIndex;
-            ib.LastBar = lastTick.BarIndex;
+            if (ib.StartBar < 0)
+                ib.StartBar = lastTick.BarIndex;
+            ib.EndBar = lastTick.BarIndex;
 
-            if (ib.IsFinalized)
+            if (ib.Done)
                 return;
 
             // Until the end time passes, the bar keeps being extended; once a tick arrives after
-            // the end time, the balance is finalized and later ticks only move LastBar.
+            // the end time, the balance is finalized and later ticks only move EndBar.
             if (lastTick.Time <= ibEndTime)
             {
-                ib.EndBar = ib.LastBar;
-                ib.Low = lastTick.Ask;
-                ib.High = lastTick.Bid;
+                ib.CalculationEndBar = ib.EndBar;
+                ib.Low = lastTick.Low;
+                ib.High = lastTick.High;
                 return;
             }
 
             // The previous balance, second from last in allIbs, loses its current flag only when
             // this one finalizes, so at most the newest finalized one is marked current.
             if (allIbs.Count > 1)
-                allIbs[allIbs.Count - 2].IsCurrent = false;
-            ib.IsCurrent = true;
-            ib.IsFinalized = true;
+                allIbs[allIbs.Count - 2].Active = false;
+            ib.Active = true;
+            ib.Done = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -227,24 +227,24 @@ namespace EVDELIX.Indicator.PriceAction.Core
             if(sessionTimes == null)
                 return;
 
-            sTime = sessionTimes.SessionStart;
-            eTime = sessionTimes.SessionEnd;
+            sTime = sessionTimes.Start;
+            eTime = sessionTimes.End;
             TimeSpan timeDiff = eTime.Date - sTime.Date;
 
             // With IbFromFirstBar, the start becomes midnight of the current session's first bar
             // date.
-            if (Parameters.IbFromFirstBar && (SessionCount >= 1))
-                sTime = Bars.GetStartTime(SessionCount).Date;
+            if (Parameters.IbCalculateFromFirstBar && (SessionManager.Sessions.Length >= 1))
+                sTime = Bars.GetStartTime(sessionStartBar).Date;
 
             ibStartTime = sTime;
 
-            if (Parameters.Session.SessionType == SessionType.Session)
+            if (Parameters.Session.Type == SessionType.Minute)
             {
-                ibEndTime = ibStartTime.Add(Parameters.IbEndTimeOfDay);
+                ibEndTime = ibStartTime.Add(Parameters.IbEndTime);
             }
-            else if ((Parameters.Session.SessionType == SessionType.Day) || (Parameters.Session.SessionType == SessionType.Week))
+            else if ((Parameters.Session.Type == SessionType.Day) || (Parameters.Session.Type == SessionType.Week))
             {
-                TimeSpan endTimeOfDay = Parameters.IbEndTimeOfDay;
+                TimeSpan endTimeOfDay = Parameters.IbEndTime;
                 // A zero end time of day means the balance runs a full day from the start.
                 if (endTimeOfDay.TotalMinutes == 0d)
                 {
@@ -259,23 +259,23 @@ namespace EVDELIX.Indicator.PriceAction.Core
                     ibEndTime = ibStartTime.Date.AddDays(1).Add(endTimeOfDay);
                 }
                 // IbCalculationDays extends the end by whole days; a value of 1 adds nothing.
-                ibEndTime = ibEndTime.AddDays(Parameters.IbCalculationDays - 1);
+                ibEndTime = ibEndTime.AddDays(Parameters.IbEndDay - 1);
 
-                if (Parameters.IbUseStartTime)
+                if (Parameters.IbCustomStartTime)
                 {
-                    if (ibStartTime.Hour <= Parameters.IbStartTimeOfDay.Hours)
-                        ibStartTime = ibStartTime.Date.Add(Parameters.IbStartTimeOfDay);
+                    if (ibStartTime.Hour <= Parameters.IbStartTime.Hours)
+                        ibStartTime = ibStartTime.Date.Add(Parameters.IbStartTime);
                     else
-                        ibStartTime = ibStartTime.Date.AddDays(1).Add(Parameters.IbStartTimeOfDay);
+                        ibStartTime = ibStartTime.Date.AddDays(1).Add(Parameters.IbStartTime);
                 }
             }
-            else if ((Parameters.Session.SessionType == SessionType.Month) || (Parameters.Session.SessionType == SessionType.Year))
+            else if ((Parameters.Session.Type == SessionType.Month) || (Parameters.Session.Type == SessionType.Year))
             {
                 // For month and year periods, a session that spans midnight moves the start to the
                 // next day.
-                if ((sTime.Hour > eTime.Hour) && (timeDiff.Days > Parameters.Session.SessionDays - 1))
+                if ((sTime.Hour > eTime.Hour) && (timeDiff.Days > Parameters.Session.GetMaxDaysCount() - 1))
                     ibStartTime = ibStartTime.AddDays(1);
-                ibEndTime = ibStartTime.AddDays(Parameters.IbCalculationDays);
+                ibEndTime = ibStartTime.AddDays(Parameters.IbEndDay);
             }
             _WriteDebug($"Session-Start:{sTime} Session-End:{eTime} IB-Start:{this.ibStartTime} IB-End:{this.ibEndTime}");
         }

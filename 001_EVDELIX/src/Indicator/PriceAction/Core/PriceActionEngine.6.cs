@@ -22,14 +22,14 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CheckForPivot(bool isInSession)
         {
-            if (Parameters.ShowPivots == false) return;
+            if (Parameters.CalculatePivot == false) return;
 
             // Detection runs only inside the session, but closing of existing pivots is checked on
             // every bar.
             if (isInSession == true)
                 DetectPivotForCurrentBar();
 
-            Tick current = Bars.CurrentBarTick;
+            Tick current = Bars.CurrentBar;
 
             // Iterates backward because closed pivots are removed by index inside the loop.
             for (int i = activePivots.Count - 1; i >= 0; i--)
@@ -37,13 +37,13 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 Pivot currentPivot = activePivots[i];
                 // Every still-open pivot is extended to the current bar before the close test, so
                 // a pivot closed here ends on this bar.
-                currentPivot.SetIndexEnd(CurrentBar);
+                currentPivot.EndBar = CurrentBarIndex;
 
                 // A pivot closes when the current bar's range touches its price, with both ends
                 // inclusive.
                 if (currentPivot.Price >= current.Low && currentPivot.Price <= current.High)
                 {
-                    currentPivot.IsClosed = true;
+                    currentPivot.Done = true;
 
                     // The list lock is taken around each mutation so readers on other threads
                     // never see a partial change.
@@ -64,16 +64,16 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DetectPivotForCurrentBar()
         {
-            if (Parameters.ShowPivots == false) return;
+            if (Parameters.CalculatePivot == false) return;
 
             // With calculate-on-bar-close the current bar is complete, so two earlier bars
             // suffice; otherwise three bars must exist because the current bar is still forming
             // and only bars before it can confirm a turn.
-            bool hasEnoughBars = (Parameters.CalculateOnBarClose == true && CurrentBar >= 2) || Count >= 3;
+            bool hasEnoughBars = (Source.Calculate == Calculate.OnBarClose && CurrentBarIndex >= 2) || Bars.Count >= 3;
             if (hasEnoughBars == false) return;
 
-            Tick previousTick = Bars.GetBarTick(CurrentBar - 1);
-            Tick currentTick = Bars.CurrentBarTick;
+            Tick previousTick = Bars.GetBar(CurrentBarIndex - 1);
+            Tick currentTick = Bars.CurrentBar;
 
             double previousLow = previousTick.Low;
             double previousHigh = previousTick.High;
@@ -85,20 +85,20 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 int indexLow = -2;
                 // Walks back over bars whose low equals the candidate low, so a flat bottom is
                 // anchored at the bar just before the flat run, not at its last bar.
-                while (PriceComparer.AreEqual(previousLow, Bars.GetLow(indexLow)) == true)
+                while (InstrumentPrice.EqualPrices(previousLow, Bars.GetLow(indexLow)) == true)
                 {
-                    if (Parameters.CalculateOnBarClose == true)
+                    if (Source.Calculate == Calculate.OnBarClose)
                     {
                         // Stops before the walk-back reaches index zero or below, so the search
                         // never reads before the first bar.
-                        if (CurrentBar + indexLow <= 0) break;
+                        if (CurrentBarIndex + indexLow <= 0) break;
                     }
-                    else if (Count + indexLow == 1) break;
+                    else if (Bars.Count + indexLow == 1) break;
 
                     indexLow--;
                 }
 
-                int barIndex = CurrentBar + indexLow;
+                int barIndex = CurrentBarIndex + indexLow;
                 // A low pivot needs the bar after the current one to rise and the first bar before
                 // any flat run to be strictly higher as well; a tie leaves no pivot.
                 if (previousLow < Bars.GetLow(barIndex))
@@ -106,15 +106,15 @@ namespace EVDELIX.Indicator.PriceAction.Core
                     // The pivot price is the previous bar's low, and the pivot is stamped with
                     // that bar index, while the origin and end indices are the bar on which it was
                     // confirmed.
-                    Pivot pivot = new Pivot(PivotType.Low, previousLow, CurrentBar - 1);
-                    pivot.SetIndex(barIndex);
-                    pivot.SetIndexOrigin(CurrentBar);
-                    pivot.SetIndexEnd(CurrentBar);
+                    Pivot pivot = new Pivot(PivotType.Low, previousLow, CurrentBarIndex - 1);
+                    pivot.LeftBar = barIndex;
+                    pivot.RightBar = CurrentBarIndex;
+                    pivot.EndBar = CurrentBarIndex;
                     currentPivotL = pivot;
 
                     lock (activePivots) activePivots.Add(currentPivotL);
-                    if (GlobalSettings.Instance.Debug.IsEnabled == true)
-                        _WriteDebugAndPrint(string.Format("2 - CreatePivotLow 2 => {0}", CurrentBar), Features.FeatureDetail.None, PrintTo.OutputTab1);
+                    if (Features.Instance.DebugLog.IsEnabled == true)
+                        _WriteDebugAndPrint(string.Format("2 - CreatePivotLow 2 => {0}", CurrentBarIndex), Features.FeatureDetail.None, PrintTo.OutputTab1);
 
                     foreach (Direction direction in Enum.GetValues(typeof(Direction)))
                         currentPivotFibo[direction].AddPivot(currentPivotL);
@@ -126,29 +126,29 @@ namespace EVDELIX.Indicator.PriceAction.Core
             if (currentPivotH == null && previousHigh > currentTick.High)
             {
                 int indexHigh = -2;
-                while (PriceComparer.AreEqual(previousHigh, Bars.GetHigh(indexHigh)) == true)
+                while (InstrumentPrice.EqualPrices(previousHigh, Bars.GetHigh(indexHigh)) == true)
                 {
-                    if (Parameters.CalculateOnBarClose == true)
+                    if (Source.Calculate == Calculate.OnBarClose)
                     {
-                        if (CurrentBar + indexHigh <= 0) break;
+                        if (CurrentBarIndex + indexHigh <= 0) break;
                     }
-                    else if (Count + indexHigh == 1) break;
+                    else if (Bars.Count + indexHigh == 1) break;
 
                     indexHigh--;
                 }
 
-                int barIndex = CurrentBar + indexHigh;
+                int barIndex = CurrentBarIndex + indexHigh;
                 if (previousHigh > Bars.GetHigh(barIndex))
                 {
-                    Pivot pivot = new Pivot(PivotType.High, previousHigh, CurrentBar - 1);
-                    pivot.SetIndex(barIndex);
-                    pivot.SetIndexOrigin(CurrentBar);
-                    pivot.SetIndexEnd(CurrentBar);
+                    Pivot pivot = new Pivot(PivotType.High, previousHigh, CurrentBarIndex - 1);
+                    pivot.LeftBar = barIndex;
+                    pivot.RightBar = CurrentBarIndex;
+                    pivot.EndBar = CurrentBarIndex;
                     currentPivotH = pivot;
 
                     lock (activePivots) activePivots.Add(currentPivotH);
-                    if (GlobalSettings.Instance.Debug.IsEnabled == true)
-                        _WriteDebugAndPrint(string.Format("2 - CreatePivotHight 2 => {0}", CurrentBar), Features.FeatureDetail.None, PrintTo.OutputTab1);
+                    if (Features.Instance.DebugLog.IsEnabled == true)
+                        _WriteDebugAndPrint(string.Format("2 - CreatePivotHight 2 => {0}", CurrentBarIndex), Features.FeatureDetail.None, PrintTo.OutputTab1);
 
                     foreach (Direction direction in Enum.GetValues(typeof(Direction)))
                         currentPivotFibo[direction].AddPivot(currentPivotH);
@@ -159,7 +159,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             // Open pivots are invalidated only on realtime ticks; on historical bars they stay
             // open until CheckForPivot closes them.
-            if (MarketState.IsRealtime == false) return;
+            if (Source.IsProcessingRealtimeData == false) return;
 
             // A low pivot ends once price trades at or below it, so it is dropped from the
             // retracement sets and from the active list before listeners are told.
@@ -190,13 +190,13 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DistributeTick(Tick tick)
         {
-            if (Parameters.IsDayProfile == false) return;
+            if (Parameters.CalculateVolumeProfile == false) return;
 
             if (volumeProfile == null) return;
 
-            // Ticks outside the profile's current price range are dropped, not added.
-            if (volumeProfile.ContainsPrice(tick.Price) == true)
-                volumeProfile.AddTickToNode(tick);
+            // Ticks outside the profile's time range are dropped, not added.
+            if (volumeProfile.ContainsTime(tick.Time) == true)
+                volumeProfile.Distribute(tick);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -214,7 +214,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         {
             // The delegate is copied to a local first so an unsubscribe between the null check and
             // the call cannot cause a null invocation.
-            GapOpenEventHandler eventHandler = jp;
+            GapOpenEventHandler eventHandler = GapOpened;
             if (gap != null && eventHandler != null)
                 eventHandler(new GapEventArgs(gap));
         }
@@ -222,7 +222,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void callGapClosedEvent(Gap gap)
         {
-            GapCloseEventHandler eventHandler = jq;
+            GapCloseEventHandler eventHandler = GapClosed;
             if (gap != null && eventHandler != null)
                 eventHandler(new GapCloseEventArgs(gap));
         }
@@ -230,7 +230,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void callGapEndedEvent(Gap gap)
         {
-            GapEndEventHandler eventHandler = jr;
+            GapEndEventHandler eventHandler = GapEnded;
             if (gap != null && eventHandler != null)
                 eventHandler(new GapEventArgs(gap));
         }

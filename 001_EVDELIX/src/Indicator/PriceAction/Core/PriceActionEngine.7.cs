@@ -27,7 +27,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 // Copying the delegate to a local before the null check means a listener
                 // unsubscribing between the check and the call cannot cause a
                 // NullReferenceException.
-                handler = js;
+                handler = PivotOpened;
                 if (handler != null)
                 {
                     // A new PivotEventArgs is built per call, so each raise hands listeners their
@@ -44,9 +44,9 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             if (pivot != null)
             {
-                // Closed pivots go to jt, separate from the opened handler js, so listeners can
+                // Closed pivots go to PivotClosed, separate from PivotOpened, so listeners can
                 // subscribe to either transition alone.
-                handler = jt;
+                handler = PivotClosed;
                 if (handler != null)
                 {
                     handler(new PivotEventArgs(pivot));
@@ -61,7 +61,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             // Unlike the single-pivot raisers, the array is not null-checked here, so listeners
             // may receive args built from a null array.
-            handler = ju;
+            handler = PivotsClosed;
             if (handler != null)
             {
                 handler(new PivotsCloseEventArgs(pivots));
@@ -76,7 +76,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // Ended is a separate event from closed; a null pivot is skipped the same way.
             if (pivot != null)
             {
-                handler = jv;
+                handler = PivotEnded;
                 if (handler != null)
                 {
                     handler(new PivotEventArgs(pivot));
@@ -93,7 +93,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // pass the args through even when null.
             if (ib != null)
             {
-                handler = jw;
+                handler = IbStarted;
                 if (handler != null)
                 {
                     handler(ib);

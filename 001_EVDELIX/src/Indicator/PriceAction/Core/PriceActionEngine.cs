@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using EVDELIX.Core;
 using EVDELIX.Common;
+using EVDELIX.Common.Profile;
 using EVDELIX.Indicator.PriceAction.Events;
 using EVDELIX.Indicator.PriceAction.Classes;
 
@@ -27,26 +28,51 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		private List<Gap> activeGaps;
 		private List<Pivot> activePivots;
 		private LinkedList<Pivot> closedPivots;
-		/// <summary>
-		/// These current-item fields are typed as object, so using them needs a cast to the
-		/// concrete type.
-		/// </summary>
-		private object currentGap;
-		private object currentIb;
-		private object currentPivotL;
-		private object currentPivotH;
+		private Gap currentGap;
+		private InitialBalance currentIb;
+		private Pivot currentPivotL;
+		private Pivot currentPivotH;
 		/// <summary>
 		/// Keyed by Direction, so each direction holds at most one Fibonacci set at a time.
 		/// </summary>
 		private Dictionary<Direction, GapFibo> currentGapFibo;
 		private Dictionary<Direction, GapFibo> currentGap2Fibo;
 		private Dictionary<Direction, PivotFibo> currentPivotFibo;
-		private object volumeProfile;
+		private VolumeProfile volumeProfile;
 		private int sessionStartBar;
 		private DateTime ibStartTime;
 		private DateTime ibEndTime;
 		private bool endSameRangeGap;
+		// Backing fields of the custom-accessor events in PriceActionEngine.2.cs
+		private InitialBalanceChangeEventHandler jx;
+		private InitialBalanceStopEventHandler jy;
+		private VolumeProfileRecalculatedEventHandler jz;
+		private GapFiboChangeEventHandler ka;
+		private GapFiboEndEventHandler kb;
+		private GapFiboChangeEventHandler kc;
+		private GapFiboEndEventHandler kd;
+		private PivotFiboChangeEventHandler ke;
+		private PivotFiboChangeEventHandler kf;
 #endregion
+
+		public PriceActionEngine(NinjaScriptBaseSource source, PriceActionParameters parameters, Product[] licenseCheckProducts = null) : base(source, parameters, licenseCheckProducts)
+		{
+			allGaps = new List<Gap>();
+			allIbs = new List<InitialBalance>();
+			allPivots = new List<Pivot>();
+			activeGaps = new List<Gap>();
+			activePivots = new List<Pivot>();
+			closedPivots = new LinkedList<Pivot>();
+			currentGapFibo = new Dictionary<Direction, GapFibo>();
+			currentGap2Fibo = new Dictionary<Direction, GapFibo>();
+			currentPivotFibo = new Dictionary<Direction, PivotFibo>();
+			foreach (Direction key in Enum.GetValues(typeof(Direction)))
+			{
+				currentGapFibo[key] = null;
+				currentGap2Fibo[key] = null;
+				currentPivotFibo[key] = null;
+			}
+		}
 
 #region Feature events
 		/// <summary>

@@ -59,7 +59,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
 		private IbMode																ibMode						= IbMode.RomanDvorak;
 		private object																ibLevels					= Constants.IbLevels_RomanDvorak;
-		private List<int>															ibLevelsKeys				= null;
+		private List<int>															ibLevelsKeys				= new List<int>();
 
 		// PocVa statistics parameters
 		private object																pocVaSettings				= null;
@@ -499,6 +499,11 @@ namespace EVDELIX.Indicator.PriceAction.Core
 			get
 			{
 				return (PocVaStatisticsSettings)pocVaSettings;
+			}
+			set
+			{
+				pocVaSettings = value;
+				OnPropertyChanged(nameof(PocVaSettings));
 			}
 		}
 		#endregion

@@ -12,5 +12,12 @@ namespace EVDELIX.Indicator.PriceAction.Events
         public Gap Source { get; private set; }
         public Direction Type { get; private set; }
         public Boolean Complete { get; private set; }
+
+        public GapCloseEventArgs(Gap gap)
+        {
+            Source = gap;
+            Type = gap.Type;
+            Complete = gap.CompletelyClosed;
+        }
     }
 }

@@ -19,5 +19,7 @@ namespace EVDELIX.Indicator.PriceAction.Events
         public Direction Type { get { return Gap.Type; } }
         public double LowEdge { get { return Gap.LowEdge; } }
         public double HighEdge { get { return Gap.HighEdge; } }
+
+        public GapEventArgs(Gap gap) { Gap = gap; }
     }
 }

@@ -28,5 +28,18 @@ namespace EVDELIX.Indicator.PriceAction.Events
         public double LowEdge { get; private set; }
         public double HighEdge { get; private set; }
         public double Close { get; private set; }
+
+        public GapFiboEventArgs(GapFibo fibo)
+        {
+            Source = fibo;
+            Type = fibo.Type;
+            Fibo = fibo.Fibo;
+            Closed = fibo.Closed;
+            Low = fibo.Low;
+            High = fibo.High;
+            LowEdge = fibo.Gap.LowEdge;
+            HighEdge = fibo.Gap.HighEdge;
+            Close = fibo.Close;
+        }
     }
 }

@@ -9,5 +9,7 @@ namespace EVDELIX.Indicator.PriceAction.Events
     internal class InitialBalanceEventArgs : TimeStampedEventArgs
     {
         public InitialBalance Source { get; private set; }
+
+        public InitialBalanceEventArgs(InitialBalance source) { Source = source; }
     }
 }

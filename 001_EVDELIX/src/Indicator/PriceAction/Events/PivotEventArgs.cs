@@ -14,5 +14,12 @@ namespace EVDELIX.Indicator.PriceAction.Events
         public Pivot Source { get; private set; }
         public PivotType Type { get; private set; }
         public double Price { get; private set; }
+
+        public PivotEventArgs(Pivot pivot)
+        {
+            Source = pivot;
+            Type = pivot.Type;
+            Price = pivot.Price;
+        }
     }
 }

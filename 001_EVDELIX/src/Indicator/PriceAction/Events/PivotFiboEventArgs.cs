@@ -19,5 +19,13 @@ namespace EVDELIX.Indicator.PriceAction.Events
         /// </summary>
         public Boolean Calculated { get; private set; }
 
+        public PivotFiboEventArgs(PivotFibo fibo)
+        {
+            Source = fibo;
+            Direction = fibo.Direction;
+            Fibo = fibo.Fibo;
+            Calculated = fibo.Calculated;
+        }
+
     }
 }

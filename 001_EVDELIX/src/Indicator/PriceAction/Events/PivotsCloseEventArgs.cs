@@ -14,5 +14,7 @@ namespace EVDELIX.Indicator.PriceAction.Events
         /// Array of every pivot this event closes; handlers should allow for an empty array.
         /// </summary>
         public Pivot[] Pivots { get; private set; }
+
+        public PivotsCloseEventArgs(Pivot[] pivots) { Pivots = pivots; }
     }
 }

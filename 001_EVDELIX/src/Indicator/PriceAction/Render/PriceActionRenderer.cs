@@ -38,6 +38,14 @@ namespace EVDELIX.Indicator.PriceAction.Render
         private ICollection<Gap> gapsUnderCursor;
         private ICollection<Pivot> pivotsUnderCursor;
 
+        public PriceActionRenderer(PriceActionEngine engine, PriceActionRendererParameters parameters) : base(engine, parameters)
+        {
+            visibleGaps = new LinkedList<Gap>();
+            visiblePivots = new LinkedList<Pivot>();
+            gapsUnderCursor = new List<Gap>();
+            pivotsUnderCursor = new List<Pivot>();
+        }
+
         #region - Resources -
 
         [Resource]

@@ -37,6 +37,11 @@ namespace EVDELIX.Indicator.PriceAction.Render
         {
         }
 
+        public PriceActionRendererParameters(PriceActionParameters engineParameters) : base(engineParameters)
+        {
+            ibVisibility = new Dictionary<int, bool>();
+        }
+
         #region Main
 
         private bool showGap;

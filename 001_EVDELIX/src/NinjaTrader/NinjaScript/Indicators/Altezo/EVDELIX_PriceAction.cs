@@ -426,9 +426,9 @@ namespace NinjaTrader.NinjaScript.Indicators.Altezo
                 case 1197753225:
                 case 3820005426: return CalculateIb && IbMode == IbMode.Custom;
 
-                case 1372247960: return CalculateIb && IbMode == IbMode.Automatic && Session.GetMaxDaysCount() > 1;
+                case 1372247960: return CalculateIb && IbMode != IbMode.Custom && Session.GetMaxDaysCount() > 1;
 
-                case 2725943499: return CalculateIb && IbMode == IbMode.Automatic && IbCustomStartTime && Session.Type != SessionType.TwentyFourHour;
+                case 2725943499: return CalculateIb && IbMode != IbMode.Custom && IbCustomStartTime && Session.Type != SessionType.Day;
 
                 case 1873427675: return CalculateIb && Session.GetMaxDaysCount() > 1;
                 default: return base.onIsPropertyEnabled(property);

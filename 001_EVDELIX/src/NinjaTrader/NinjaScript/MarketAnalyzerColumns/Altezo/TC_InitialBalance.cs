@@ -310,9 +310,8 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
 
         protected override bool onIsPropertyVisible(string property)
         {
-            // This name does not match the property MultiPricePerLevelForDistance, so the
-            // visibility rule here is keyed only to the string "MultiPricePerLevel".
-            if (property == "MultiPricePerLevel")
+            // The multiplier only matters for the distance value.
+            if (property == nameof(MultiPricePerLevelForDistance))
             {
                 return ValueType == ColumnValueType.Distance;
             }

@@ -6,6 +6,7 @@ using NinjaTrader.Gui.NinjaScript;
 using EVDELIX.Indicator.PriceAction.Core;
 using EVDELIX.Common;
 using EVDELIX.Indicator.PriceAction.Events;
+using EVDELIX.Indicator.PriceAction.Classes;
 using System.ComponentModel.DataAnnotations;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Core;

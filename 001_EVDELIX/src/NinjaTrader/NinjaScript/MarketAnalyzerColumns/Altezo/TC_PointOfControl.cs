@@ -12,6 +12,7 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
 	using EVDELIX.Indicator.PriceAction.Core;
 	using EVDELIX.Util.Extensions;
 	using NinjaTrader.Cbi;
+	using NinjaTrader.Data;
 	using System;
 	using System.ComponentModel;
 	using System.ComponentModel.DataAnnotations;
