@@ -69,7 +69,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // With calculate-on-bar-close the current bar is complete, so two earlier bars
             // suffice; otherwise three bars must exist because the current bar is still forming
             // and only bars before it can confirm a turn.
-            bool hasEnoughBars = (Source.Calculate == Calculate.OnBarClose && CurrentBarIndex >= 2) || Bars.Count >= 3;
+            bool hasEnoughBars = (Source.Calculate == Calculate.OnBarClose && CurrentBarIndex >= 2) || Count >= 3;
             if (hasEnoughBars == false) return;
 
             Tick previousTick = Bars.GetBar(CurrentBarIndex - 1);
@@ -93,7 +93,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
                         // never reads before the first bar.
                         if (CurrentBarIndex + indexLow <= 0) break;
                     }
-                    else if (Bars.Count + indexLow == 1) break;
+                    else if (Count + indexLow == 1) break;
 
                     indexLow--;
                 }
@@ -132,7 +132,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
                     {
                         if (CurrentBarIndex + indexHigh <= 0) break;
                     }
-                    else if (Bars.Count + indexHigh == 1) break;
+                    else if (Count + indexHigh == 1) break;
 
                     indexHigh--;
                 }

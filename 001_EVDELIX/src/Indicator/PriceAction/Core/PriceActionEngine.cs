@@ -55,6 +55,9 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		private PivotFiboChangeEventHandler kf;
 #endregion
 
+		// The number of bars the engine has processed so far.
+		private int Count => CurrentBarIndex + 1;
+
 		public PriceActionEngine(NinjaScriptBaseSource source, PriceActionParameters parameters, Product[] licenseCheckProducts = null) : base(source, parameters, licenseCheckProducts)
 		{
 			allGaps = new List<Gap>();
