@@ -197,6 +197,8 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
         {
             return new PriceActionParameters()
             {
+                // Levels and day-session times are taken only in custom mode.
+                IbMode = IbMode.Custom,
                 HistoricalDataSource = HistoricalDataSource.IndicatorBars,
                 CalculateVolumeProfile = false,
                 CalculateGap = false,

@@ -176,6 +176,8 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
             // pivots span sessions.
             var result = new PriceActionParameters()
             {
+                // Levels and day-session times are taken only in custom mode.
+                IbMode = IbMode.Custom,
                 HistoricalDataSource = HistoricalDataSource.IndicatorBars,
                 CalculateVolumeProfile = false,
                 CalculateGap = false,
