@@ -194,8 +194,8 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             if (volumeProfile == null) return;
 
-            // Ticks outside the profile's time range are dropped, not added.
-            if (volumeProfile.ContainsTime(tick.Time) == true)
+            // Ticks outside the profile's bars are dropped, not added.
+            if (volumeProfile.ContainsBar(tick.BarIndex) == true)
                 volumeProfile.Distribute(tick);
         }
 
