@@ -6,6 +6,7 @@ using NinjaTrader.Gui.NinjaScript;
 using EVDELIX.Indicator.PriceAction.Core;
 using EVDELIX.Common;
 using EVDELIX.Indicator.PriceAction.Events;
+using EVDELIX.Indicator.PriceAction.Classes;
 using System.ComponentModel.DataAnnotations;
 using EVDELIX.Common.ComponentModel;
 using EVDELIX.Core;
@@ -175,6 +176,8 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
             // pivots span sessions.
             var result = new PriceActionParameters()
             {
+                // Levels and day-session times are taken only in custom mode.
+                IbMode = IbMode.Custom,
                 HistoricalDataSource = HistoricalDataSource.IndicatorBars,
                 CalculateVolumeProfile = false,
                 CalculateGap = false,
