@@ -14,7 +14,7 @@ namespace EVDELIX.Common.Profile
     {
         #region Fields and Properties
 
-        protected SortedList<int, TValue> prices;
+        protected SortedList<int, TValue> prices = new SortedList<int, TValue>();
 
         public IEngine Engine { get; private set; }
 
@@ -101,6 +101,8 @@ namespace EVDELIX.Common.Profile
         }
 
         #endregion
+
+        public SortedPricesList(IEngine engine = null) { Engine = engine; }
 
         public SortedPricesList(SortedPricesList<TValue> other) : base(other) { }
 

@@ -206,6 +206,43 @@ namespace EVDELIX.Common.Profile
 
         #endregion
 
+        #region Constructors
+
+        public VolumeProfile(IEngine engine, VolumeProfileDataType dataType, VolumeType volumeType) : base(engine)
+        {
+            sync                   = new object();
+            this.dataType          = dataType;
+            this.volumeType        = volumeType;
+            endBarIndex            = -1;
+            canProcessChanges      = true;
+            canCalculateStatistics = true;
+            statistics             = new List<IVolumeProfileStatistics>();
+
+            AddStatistics(new Statistics.MaxSum.MaxSumStatistics(this, null, dataType));
+        }
+
+        public VolumeProfile(IEngine engine, int startBarIndex, int endBarIndex, VolumeProfileDataType dataType, VolumeType volumeType)
+            : this(engine, dataType, volumeType)
+        {
+            this.startBarIndex = startBarIndex;
+            this.endBarIndex   = endBarIndex;
+            startTime          = GetTimeFromBarIndex(startBarIndex, true);
+            endTime            = GetTimeFromBarIndex(endBarIndex, false);
+        }
+
+        public VolumeProfile(IEngine engine, DateTime startTime, DateTime endTime, bool includeEndTime, VolumeProfileDataType dataType, VolumeType volumeType)
+            : this(engine, dataType, volumeType)
+        {
+            createdByTime       = true;
+            this.includeEndTime = includeEndTime;
+            this.startTime      = startTime;
+            this.endTime        = endTime;
+            startBarIndex       = GetBarIndexFromTime(startTime, true);
+            endBarIndex         = GetBarIndexFromTime(endTime, false);
+        }
+
+        #endregion
+
         #region Methods
 
         internal override void Free()

@@ -23,6 +23,19 @@ namespace EVDELIX.Common.Profile
         /// <value>The parent.</value>
         public VolumeProfile Parent { get; private set; }
 
+        public VolumeProfileRow(VolumeProfile parent, double price) : this(parent, parent.Engine.InstrumentPrice.ToTicks(price)) { }
+
+        public VolumeProfileRow(VolumeProfile parent, int tick) : this(parent, PriceTickPair.CreateFromTick(tick, parent.Engine)) { }
+
+        private VolumeProfileRow(VolumeProfile parent, PriceTickPair pair)
+        {
+            Parent = parent;
+            priceTick = pair;
+            if (parent.HasTotal) Total = new VolumeCountValue();
+            if (parent.HasAsk) Ask = new VolumeCountValue();
+            if (parent.HasBid) Bid = new VolumeCountValue();
+        }
+
         /// <summary>
         /// Gets the price.
         /// </summary>

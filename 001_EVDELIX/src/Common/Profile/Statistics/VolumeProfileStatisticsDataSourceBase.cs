@@ -102,6 +102,25 @@ namespace EVDELIX.Common.Profile.Statistics
         #endregion
 
         #region Methods 
+        public VolumeProfileStatisticsDataSourceBase(VolumeProfile parent, bool deepCopy)
+        {
+            Parent = parent;
+            IsDeepCopy = deepCopy;
+            if (!deepCopy) { Profile = parent; return; }
+
+            lock (parent.Sync)
+            {
+                sync = new object();
+                Profile = new SortedPricesList<VolumeProfileRow>(parent);
+                if (parent.Count > 0)
+                {
+                    lowestPrice = parent.LowestPrice; highestPrice = parent.HighestPrice;
+                    lowestKey = parent.LowestKey; highestKey = parent.HighestKey;
+                }
+                startBarIndex = parent.StartBarIndex; endBarIndex = parent.EndBarIndex; currentEndBarIndex = parent.CurrentEndBarIndex;
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override void Free()
         {

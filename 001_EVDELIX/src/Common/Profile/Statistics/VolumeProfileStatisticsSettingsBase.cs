@@ -98,6 +98,8 @@ namespace EVDELIX.Common.Profile.Statistics
 
         #region Methods
 
+        protected VolumeProfileStatisticsSettingsBase() { SetDefaultValues(); }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override bool onCopyFrom(object other)
         {

@@ -421,7 +421,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         {
             if (Parameters.CalculateCumulativeProfile)
             {
-                if (Parameters.CumulativeProfileCalculationMode == CumulativeProfileCalculationMode.AllBars)
+                if (Parameters.CumulativeProfileCalculationMode == CumulativeProfileCalculationMode.OverAllData)
                 {
                     return true;
                 }

@@ -23,7 +23,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
     {
         #region Fields
 
-        private readonly object pocVaExcluded;
+        private readonly object pocVaExcluded = new[] { "IsStatisticsEnabled", "CalculatedFigures" };
 
         private bool calculatePeriodicalProfiles;
 
@@ -54,13 +54,14 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         #region Constructors and destructors
 
         /// <summary>
-        /// Hides "IsStatisticsEnabled" and "CalculatedFigures" from the configurable object in
-        /// pocVaExcluded, so those two properties are left out of its configuration.
+        /// Hides the names in pocVaExcluded ("IsStatisticsEnabled" and "CalculatedFigures") from
+        /// the three POC/VA settings, so those two properties are left out of their configuration.
         /// </summary>
         public VolumeProfilesParameters()
             : base(Product.VolumeProfiles)
         {
-            ((ConfigurableObjectBase)pocVaExcluded).ExcludedProperties = new[] { "IsStatisticsEnabled", "CalculatedFigures" };
+            foreach (var settings in new ConfigurableObjectBase[] { ManualProfilePocVaSettings, PeriodicalProfilePocVaSettings, CumulativeProfilePocVaSettings })
+                settings.ExcludedProperties = (string[])pocVaExcluded;
         }
 
         #endregion
@@ -225,7 +226,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                 return (PocVaStatisticsSettings)this.pocVaManual;
             }
 
-            private set
+            set
             {
                 this.pocVaManual = value;
             }
@@ -238,7 +239,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                 return (PocVaStatisticsSettings)this.pocVaPeriodical;
             }
 
-            private set
+            set
             {
                 this.pocVaPeriodical = value;
             }
@@ -251,7 +252,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                 return (PocVaStatisticsSettings)this.pocVaCumulative;
             }
 
-            private set
+            set
             {
                 this.pocVaCumulative = value;
             }
@@ -264,7 +265,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                 return (VolumeNodesStatisticsSettings)this.vnCumulative;
             }
 
-            private set
+            set
             {
                 this.vnCumulative = value;
             }

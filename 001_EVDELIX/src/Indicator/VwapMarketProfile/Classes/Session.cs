@@ -44,6 +44,18 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Classes
 
         public bool IsDone { get; set; }
 
+        public Session(VwapMarketProfileEngine engine, int index, SessionTimes sessionTimes)
+        {
+            Engine = engine;
+            Index = index;
+            StartTime = sessionTimes.Start;
+            EndTime = sessionTimes.EndTime;
+            StartBar = EndBar = -1;
+            Low = High = -1;
+            Volumes = new VolumeProfile(engine, VolumeProfileDataType.Total, VolumeType.VolumeWeightedTpo) { CanCalculateStatistics = engine.Source.HasHistoricalDataLoaded };
+            Volumes.AddStatistics(new Common.Profile.Statistics.PocVa.PocVaStatistics(Volumes, engine.Parameters.PocVaSettings, VolumeProfileDataType.Total));
+        }
+
         internal override void Free()
         {
             Engine = null;

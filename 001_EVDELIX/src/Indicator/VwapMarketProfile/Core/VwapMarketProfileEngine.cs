@@ -8,6 +8,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
     using EVDELIX.Common.Profile;
     using EVDELIX.Common.Profile.Statistics;
     using EVDELIX.Common.Profile.Statistics.PocVa;
+    using EVDELIX.Core;
     using EVDELIX.Core.Session;
     using EVDELIX.Indicator.VwapMarketProfile.Classes;
     using EVDELIX.Util;
@@ -36,6 +37,9 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
 
         #endregion
 
+
+        public VwapMarketProfileEngine(NinjaScriptBaseSource source, VwapMarketProfileParameters parameters, Product[] licenseCheckProducts = null)
+            : base(source, parameters, licenseCheckProducts) { }
 
         #region Event methods
 

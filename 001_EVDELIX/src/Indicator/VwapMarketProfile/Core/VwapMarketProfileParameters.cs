@@ -101,14 +101,16 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
       // The cast throws if the field holds anything other than PocVaStatisticsSettings, and it
       // returns null before the defaults have been set.
       get => (PocVaStatisticsSettings)this.pocVaSettings;
-      private set => this.pocVaSettings = value;
+      set => this.pocVaSettings = value;
     }
 
     public PocVaStatisticsSettings CumulativePocVaSettings
     {
       get => (PocVaStatisticsSettings)this.cumulativePocVaSettings;
-      private set => this.cumulativePocVaSettings = value;
+      set => this.cumulativePocVaSettings = value;
     }
+
+    public string[] ExcludedProperties { get; set; }
 
     #endregion
 

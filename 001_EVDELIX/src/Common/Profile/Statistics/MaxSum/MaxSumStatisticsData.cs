@@ -22,6 +22,21 @@ namespace EVDELIX.Common.Profile.Statistics.MaxSum
         #endregion
 
 
+        public MaxSumStatisticsData(VolumeProfileDataType dataType)
+        {
+            this.dataType = dataType;
+            if (HasTotal) Total = new VolumeCountValue();
+            if (HasBid) Bid = new VolumeCountValue();
+            if (HasAsk) Ask = new VolumeCountValue();
+        }
+
+        internal void Add(MaxSumStatisticsData other)
+        {
+            Total?.Add(other.Total);
+            Bid?.Add(other.Bid);
+            Ask?.Add(other.Ask);
+        }
+
         #region "Free"
         /// <summary>
         /// Values are freed and then nulled before the base Free, so a later Clear finds nulls and

@@ -8,6 +8,22 @@ namespace EVDELIX.Common.Profile.Statistics.MaxSum
 	/// </summary>
 	class MaxSumStatisticsResult : BasicObjectBase, IProfileStatisticsResult
 	{
+		public MaxSumStatisticsResult(VolumeProfileDataType dataType)
+		{
+			this.dataType = dataType;
+			Max = new MaxSumStatisticsData(dataType);
+			Sum = new MaxSumStatisticsData(dataType);
+		}
+
+		internal static MaxSumStatisticsResult CreateFrom(MaxSumStatisticsResult other)
+		{
+			if (other == null) return null;
+			var result = new MaxSumStatisticsResult(other.dataType);
+			result.Max.Add(other.Max);
+			result.Sum.Add(other.Sum);
+			return result;
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal override void Free()
 		{

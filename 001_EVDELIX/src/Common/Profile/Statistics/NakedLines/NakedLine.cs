@@ -30,6 +30,15 @@ namespace EVDELIX.Common.Profile.Statistics.NakedLines
         /// </summary>
         public bool IsClosed => EndBarIndex >= 0;
 
+        public NakedLine(IEngine engine, NakedLineType type, double price, int startBarIndex)
+        {
+            this.engine = engine;
+            this.type = type;
+            this.startBarIndex = startBarIndex;
+            endBarIndex = -1;
+            priceTick = PriceTickPair.CreateFromPrice(price, engine);
+        }
+
         internal override void Free()
         {
             // The price and tick pair is freed before the references are dropped.

@@ -10,7 +10,10 @@ namespace EVDELIX.Common.Profile.Statistics.NakedLines {
     /// same parent profile and tracked for hits on later bars.
     /// </summary>
     internal class NakedLinesStatistics : VolumeProfileStatisticsBase<NakedLinesStatisticsSettings, NakedLinesStatisticsResult> {
-        private Dictionary<NakedLineType, NakedLine> nakedLines;
+        private Dictionary<NakedLineType, NakedLine> nakedLines = new Dictionary<NakedLineType, NakedLine>();
+
+        public NakedLinesStatistics(VolumeProfile parent, NakedLinesStatisticsSettings settings, VolumeProfileDataType dataType = VolumeProfileDataType.Total)
+            : base(parent, settings, dataType) { }
 
         public override VolumeProfileStatisticsType Type {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -48,6 +48,8 @@ namespace EVDELIX.Common.Profile.Statistics.NakedLines {
             }
         }
 
+        public NakedLinesStatisticsDataSource(VolumeProfile parent, bool deepCopy) : base(parent, deepCopy) { }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override void Free() {
             pocVaResult = null;

@@ -48,6 +48,7 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
         Mean = 1 << 4,
         VaMean = 1 << 8,
         Va1 = 1 << 12,
-        Va2 = 1 << 16
+        Va2 = 1 << 16,
+        Period = 1 << 20
     }
 }

@@ -50,6 +50,11 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
 
         #region Methods
 
+        public PocVaStatisticsDataSource(VolumeProfile parent, bool deepCopy) : base(parent, deepCopy)
+        {
+            if (deepCopy) { lock (parent.Sync) maxSumResult = MaxSumStatisticsResult.CreateFrom(((MaxSumStatistics)parent.GetStatistics(VolumeProfileStatisticsType.MaxSum))?.Result); }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override void Free()
         {

@@ -266,6 +266,13 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
             }
         }
 
+        protected override void onSetDefaultValues()
+        {
+            base.onSetDefaultValues();
+            this.Va2Size = 95;
+            this.Va1Size = 70;
+        }
+
         protected override bool onCopyFrom(object other)
         {
             var profileSettings = other as PocVaStatisticsSettings;

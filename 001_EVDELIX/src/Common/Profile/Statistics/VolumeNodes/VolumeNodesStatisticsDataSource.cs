@@ -69,6 +69,11 @@ namespace EVDELIX.Common.Profile.Statistics.VolumeNodes
 
         /*------------------Методы------------------*/
 
+        public VolumeNodesStatisticsDataSource(VolumeProfile parent, bool deepCopy) : base(parent, deepCopy)
+        {
+            if (deepCopy) { lock (parent.Sync) maxSumResult = MaxSumStatisticsResult.CreateFrom(((MaxSumStatistics)parent.GetStatistics(VolumeProfileStatisticsType.MaxSum))?.Result); }
+        }
+
         /// <summary>
         /// Высвобождение неуправляемых ресурсов.
         /// </summary>
