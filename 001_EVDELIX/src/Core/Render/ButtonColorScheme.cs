@@ -446,5 +446,12 @@ namespace EVDELIX.Core.Render
         }
 
         #endregion
-    }
+    
+        public ButtonColorScheme(Brush text, Brush background, Brush upperEdgeOuter, Brush upperEdgeInner, Brush leftEdgeOuter, Brush leftEdgeInner,
+            Brush rightEdgeInner, Brush rightEdgeOuter, Brush lowerEdgeInner, Brush lowerEdgeOuter)
+        {
+            Text = text; Background = background; UpperEdgeOuter = upperEdgeOuter; UpperEdgeInner = upperEdgeInner; LeftEdgeOuter = leftEdgeOuter;
+            LeftEdgeInner = leftEdgeInner; RightEdgeInner = rightEdgeInner; RightEdgeOuter = rightEdgeOuter; LowerEdgeInner = lowerEdgeInner; LowerEdgeOuter = lowerEdgeOuter;
+        }
+}
 }

@@ -61,7 +61,7 @@ namespace EVDELIX.Core.Render
                 if (value == capabilities)
                     return;
                 capabilities = value;
-                OnPropertyChanged(() => Capabilities);
+                OnPropertyChanged(nameof(Capabilities));
             }
         }
 
@@ -75,7 +75,7 @@ namespace EVDELIX.Core.Render
                 if (value == display)
                     return;
                 display = value;
-                OnPropertyChanged(() => Display);
+                OnPropertyChanged(nameof(Display));
             }
         }
 
@@ -95,7 +95,7 @@ namespace EVDELIX.Core.Render
                 // The frozen brush is stored, not the caller's instance, so later changes to the
                 // passed brush do not reach these settings.
                 colorStandard = value.GetFrozenBrush();
-                OnPropertyChanged(() => ColorStandard);
+                OnPropertyChanged(nameof(ColorStandard));
             }
         }
 
@@ -123,7 +123,7 @@ namespace EVDELIX.Core.Render
                 if (value == usePositiveNegativeColors)
                     return;
                 usePositiveNegativeColors = value;
-                OnPropertyChanged(() => UsePositiveNegativeColors);
+                OnPropertyChanged(nameof(UsePositiveNegativeColors));
             }
         }
 
@@ -137,7 +137,7 @@ namespace EVDELIX.Core.Render
                 if (value == null || value.Equals(colorNegative))
                     return;
                 colorNegative = value.GetFrozenBrush();
-                OnPropertyChanged(() => ColorNegative);
+                OnPropertyChanged(nameof(ColorNegative));
             }
         }
 
@@ -161,7 +161,7 @@ namespace EVDELIX.Core.Render
                 if (value == showOHLCCandles)
                     return;
                 showOHLCCandles = value;
-                OnPropertyChanged(() => ShowOHLCCandles);
+                OnPropertyChanged(nameof(ShowOHLCCandles));
             }
         }
 
@@ -175,7 +175,7 @@ namespace EVDELIX.Core.Render
                 if (value == style)
                     return;
                 style = value;
-                OnPropertyChanged(() => Style);
+                OnPropertyChanged(nameof(Style));
             }
         }
 
@@ -189,7 +189,7 @@ namespace EVDELIX.Core.Render
                 if (value == dashStyle)
                     return;
                 dashStyle = value;
-                OnPropertyChanged(() => DashStyle);
+                OnPropertyChanged(nameof(DashStyle));
             }
         }
 
@@ -205,7 +205,7 @@ namespace EVDELIX.Core.Render
                 if (value == width)
                     return;
                 width = value;
-                OnPropertyChanged(() => Width);
+                OnPropertyChanged(nameof(Width));
             }
         }
 
@@ -218,7 +218,7 @@ namespace EVDELIX.Core.Render
                 if (value == isSmooth)
                     return;
                 isSmooth = value;
-                OnPropertyChanged(() => IsSmooth);
+                OnPropertyChanged(nameof(IsSmooth));
             }
         }
 
@@ -231,7 +231,7 @@ namespace EVDELIX.Core.Render
                 if (value == valueMode)
                     return;
                 valueMode = value;
-                OnPropertyChanged(() => ValueMode);
+                OnPropertyChanged(nameof(ValueMode));
             }
         }
 

@@ -31,7 +31,8 @@ namespace EVDELIX.Core.Render
             /// </summary>
             PocMeanVa = 16,
             NakedLines = 256,
-            VolumeNodes = 4096
+            VolumeNodes = 4096,
+            All = EvoValues | PocMeanVa | NakedLines | VolumeNodes
         }
     }
 }

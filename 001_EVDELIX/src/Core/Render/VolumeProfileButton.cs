@@ -216,6 +216,8 @@ namespace EVDELIX.Core.Render
             // colours from the initial state.
             SendRefresh();
         }
+
+        public VolumeProfileButton(VolumeProfileButton other) { CopyFrom(other); }
         #endregion
 
         #region Free

@@ -119,10 +119,10 @@ namespace EVDELIX.Core.Render
             base.onCreateResources();
 
             if (fontValue == null)
-                fontValue = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Elements.FontFamilyCalibri, 9);
+                fontValue = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Constants.FontFamilyName, 9);
 
             if (fontButton == null)
-                fontButton = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Elements.FontFamilyCalibri, 9);
+                fontButton = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Constants.FontFamilyName, 9);
 
             if (buttonStyles == null)
                 buttonStyles = new VolumeProfileButtonStyles();
@@ -222,6 +222,11 @@ namespace EVDELIX.Core.Render
 
             // The plus 1 makes the width inclusive of both positions.
             RenderFromPositionWithWidth(helper, settings, profile, left, right - left + 1);
+        }
+
+        private void RenderFromPositionWithWidth(RendererHelper helper, VolumeProfileRendererSettings settings, VolumeProfile profile, float left, float width)
+        {
+            Render(helper, settings, profile, new Rectangle((int)left, (int)(left + width - 1), helper.GetYPosTop(profile.HighestPrice), helper.GetYPosBottom(profile.LowestPrice)));
         }
 
         public void Render(RendererHelper helper, VolumeProfileRendererSettings settings, VolumeProfile profile, Rectangle area, float? maxWidth = null)
@@ -333,7 +338,7 @@ namespace EVDELIX.Core.Render
 
             if (!maxWidth.HasValue)
             {
-                maxWidth = settings.MaxSize;
+                maxWidth = (float)settings.MaxSize;
 
                 // MaxSize is read as pixels by default. In Percent mode, 50 on a 200 px profile
                 // gives 100 px. In BarsCount mode, 3 bars at 8 px spacing give 24 px.
@@ -561,7 +566,7 @@ namespace EVDELIX.Core.Render
                             if (helper.TickHeight >= 9)
                             {
                                 float fontSize = Math.Min(helper.TickHeight - 1, 15);
-                                textFormat = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Elements.FontFamilyCalibri, fontSize);
+                                textFormat = new TextFormat(NinjaTrader.Core.Globals.DirectWriteFactory, Constants.FontFamilyName, fontSize);
                             }
                             isFirstText = true;
                         }

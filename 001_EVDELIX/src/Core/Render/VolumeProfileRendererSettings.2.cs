@@ -1,3 +1,4 @@
+using EVDELIX.Util.Serializer;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
@@ -54,7 +55,7 @@ namespace EVDELIX.Core.Render
 			{
 				// Serialisation reads through the property getter, so the text written is whatever
 				// brush is currently stored.
-				return ColorVa2Inside.ToXml();
+				return BrushSerializer.ToString(ColorVa2Inside);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
@@ -62,7 +63,7 @@ namespace EVDELIX.Core.Render
 				// Deserialisation goes through the ColorVa2Inside setter. A null result from
 				// ToBrush leaves the default colour in place, and it raises a change notification
 				// like a user edit does.
-				ColorVa2Inside = (Brush)value.ToBrush();
+				ColorVa2Inside = BrushSerializer.FromString(value);
 			}
 		}
 
@@ -144,12 +145,12 @@ namespace EVDELIX.Core.Render
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return ColorPoc.ToXml();
+				return BrushSerializer.ToString(ColorPoc);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				ColorPoc = (Brush)value.ToBrush();
+				ColorPoc = BrushSerializer.FromString(value);
 			}
 		}
 
@@ -203,12 +204,12 @@ namespace EVDELIX.Core.Render
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return ColorMean.ToXml();
+				return BrushSerializer.ToString(ColorMean);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				ColorMean = (Brush)value.ToBrush();
+				ColorMean = BrushSerializer.FromString(value);
 			}
 		}
 
@@ -262,12 +263,12 @@ namespace EVDELIX.Core.Render
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return ColorVaMean.ToXml();
+				return BrushSerializer.ToString(ColorVaMean);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				ColorVaMean = (Brush)value.ToBrush();
+				ColorVaMean = BrushSerializer.FromString(value);
 			}
 		}
 
@@ -320,12 +321,12 @@ namespace EVDELIX.Core.Render
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return ColorVa1Low.ToXml();
+				return BrushSerializer.ToString(ColorVa1Low);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				ColorVa1Low = (Brush)value.ToBrush();
+				ColorVa1Low = BrushSerializer.FromString(value);
 			}
 		}
 
@@ -358,12 +359,12 @@ namespace EVDELIX.Core.Render
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return ColorVa1High.ToXml();
+				return BrushSerializer.ToString(ColorVa1High);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				ColorVa1High = (Brush)value.ToBrush();
+				ColorVa1High = BrushSerializer.FromString(value);
 			}
 		}
 
@@ -417,12 +418,12 @@ namespace EVDELIX.Core.Render
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return ColorVa2Low.ToXml();
+				return BrushSerializer.ToString(ColorVa2Low);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				ColorVa2Low = (Brush)value.ToBrush();
+				ColorVa2Low = BrushSerializer.FromString(value);
 			}
 		}
 
@@ -455,12 +456,12 @@ namespace EVDELIX.Core.Render
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return ColorVa2High.ToXml();
+				return BrushSerializer.ToString(ColorVa2High);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				ColorVa2High = (Brush)value.ToBrush();
+				ColorVa2High = BrushSerializer.FromString(value);
 			}
 		}
 

@@ -172,33 +172,33 @@ namespace EVDELIX.Core.Render
         /// assigns them.
         /// </summary>
         [DxResource]
-        internal Brush DxBrushStandard { get { return afj; } private set { afj = value; } }
+        internal Brush DxBrushStandard { get { return brushStandard; } private set { brushStandard = value; } }
 
         [DxResource]
-        internal Brush DxBrushVa1Inside { get { return afk; } private set { afk = value; } }
+        internal Brush DxBrushVa1Inside { get { return brushVa1Inside; } private set { brushVa1Inside = value; } }
         [DxResource]
-        internal Brush DxBrushVa2Inside { get { return afl; } private set { afl = value; } }
+        internal Brush DxBrushVa2Inside { get { return brushVa2Inside; } private set { brushVa2Inside = value; } }
 
         [DxResource]
-        internal Brush DxBrushVa1Low { get { return afm; } private set { afm = value; } }
+        internal Brush DxBrushVa1Low { get { return brushVa1Low; } private set { brushVa1Low = value; } }
         [DxResource]
-        internal Brush DxBrushVa1High { get { return afn; } private set { afn = value; } }
+        internal Brush DxBrushVa1High { get { return brushVa1High; } private set { brushVa1High = value; } }
         [DxResource]
-        internal Brush DxBrushVa2Low { get { return afo; } private set { afo = value; } }
+        internal Brush DxBrushVa2Low { get { return brushVa2Low; } private set { brushVa2Low = value; } }
         [DxResource]
-        internal Brush DxBrushVa2High { get { return afp; } private set { afp = value; } }
+        internal Brush DxBrushVa2High { get { return brushVa2High; } private set { brushVa2High = value; } }
 
         [DxResource]
-        internal Brush DxBrushPoc { get { return afq; } private set { afq = value; } }
+        internal Brush DxBrushPoc { get { return brushPoc; } private set { brushPoc = value; } }
 
         [DxResource]
-        internal Brush DxBrushMean { get { return afr; } private set { afr = value; } }
+        internal Brush DxBrushMean { get { return brushMean; } private set { brushMean = value; } }
         [DxResource]
-        internal Brush DxBrushVaMean { get { return afs; } private set { afs = value; } }
+        internal Brush DxBrushVaMean { get { return brushVaMean; } private set { brushVaMean = value; } }
         [DxResource]
-        internal Brush DxBrushBarEdge { get { return aft; } private set { aft = value; } }
+        internal Brush DxBrushBarEdge { get { return brushBarEdge; } private set { brushBarEdge = value; } }
         [DxResource]
-        internal Brush DxBrushBack { get { return afu; } private set { afu = value; } }
+        internal Brush DxBrushBack { get; private set; }
 
         #endregion Settings
 

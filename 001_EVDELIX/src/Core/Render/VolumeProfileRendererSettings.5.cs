@@ -108,13 +108,13 @@ namespace EVDELIX.Core.Render
 
             // Each default fills only an unset value, so colours copied in or chosen by the user
             // survive a call to recreate resources.
-            if (ColorStandard == null) ColorStandard = DrawingUtil.ToBrush(DefaultColors.StandardBrushArgb);
-            if (ColorVa1Inside == null) ColorVa1Inside = DrawingUtil.ToBrush(DefaultColors.Va1InsideBrushArgb);
+            if (ColorStandard == null) ColorStandard = DrawingUtil.FromString(DefaultColors.StandardBrushArgb);
+            if (ColorVa1Inside == null) ColorVa1Inside = DrawingUtil.FromString(DefaultColors.Va1InsideBrushArgb);
             // High and low share the same default brush at the same strength of 30, so the two
             // value-area edges look alike until the user changes one.
             if (ColorVa1High == null) ColorVa1High = DrawingUtil.GetFrozenBrush(DefaultColors.Va1LowBrush, 30);
             if (ColorVa1Low == null) ColorVa1Low = DrawingUtil.GetFrozenBrush(DefaultColors.Va1LowBrush, 30);
-            if (ColorVa2Inside == null) ColorVa2Inside = DrawingUtil.ToBrush(DefaultColors.Va2InsideBrushArgb);
+            if (ColorVa2Inside == null) ColorVa2Inside = DrawingUtil.FromString(DefaultColors.Va2InsideBrushArgb);
             if (ColorVa2High == null) ColorVa2High = DrawingUtil.GetFrozenBrush(DefaultColors.Va2HighBrush, 30);
             // Va2 High and Va2 Low both default to the Va2 high brush, unlike Va1, whose edges
             // both default to the Va1 low brush.

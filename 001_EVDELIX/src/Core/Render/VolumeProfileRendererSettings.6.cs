@@ -222,6 +222,8 @@ namespace EVDELIX.Core.Render
             ColorVa1Inside = Brushes.ForestGreen;
         }
 
+        public VolumeProfileRendererSettings(VolumeProfileRendererSettings other) : base(other) { }
+
         #endregion
     }
 

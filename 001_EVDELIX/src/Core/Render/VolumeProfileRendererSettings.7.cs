@@ -48,7 +48,11 @@ namespace EVDELIX.Core.Render
             private bool show;
             private bool autoHide;
             [Resource]
-            private List<VolumeProfileButton> buttons;
+            private List<VolumeProfileButton> buttons = new List<VolumeProfileButton>();
+
+            public ButtonsSettings() { }
+
+            public ButtonsSettings(ButtonsSettings other) : base(other) { }
 
             [XmlElement("Show")]
             [Display(Name = "Show buttons", Order = 1)]
@@ -204,6 +208,10 @@ namespace EVDELIX.Core.Render
             private VolumeProfileDataMode dataMode;
             private bool useOppositeSides;
 
+            public DataSettings() { }
+
+            public DataSettings(DataSettings other) : base(other) { }
+
             [Display(Name = "Data mode", Order = 1)]
             public VolumeProfileDataMode DataMode
             {
@@ -249,5 +257,34 @@ namespace EVDELIX.Core.Render
                 return true;
             }
         }
-    }
+    
+        internal bool ShowProfileButtons => HasButtonsSettings && Buttons.Show;
+
+        internal void RemoveButtons()
+        {
+            if (HasButtonsSettings)
+                foreach (var button in Buttons.Buttons.ToArray()) Buttons.RemoveButton(button);
+        }
+
+        internal bool ExtendVolumeArea { get; set; }
+        internal bool ExtendPoc { get; set; }
+        internal bool ExtendVolumeNodes { get; set; }
+        internal bool ShowVolumeNodesLabels { get; set; }
+        internal bool ShowHighVolumeNodes { get; set; }
+        internal bool ShowLowVolumeNodes { get; set; }
+        internal bool ShowStatistics { get; set; }
+        internal bool ShowPriceLabels { get; set; }
+        internal bool ShowSessionRange { get; set; }
+        internal bool Freeze { get; set; }
+        internal bool ShowBarsCount { get; set; }
+        internal bool DrawNakedLines { get; set; }
+        internal bool UseHeatMapForHistogramPlot { get; set; }
+        internal bool DrawTpo { get; set; }
+        internal bool IsSelected { get; set; }
+        internal bool StopAtPoc { get; set; }
+        internal bool ShowLastProfile { get; set; }
+        internal string ProfileTextFormat { get; set; }
+        internal int DisplayMaxLevels { get; set; }
+        internal int NbTicksPerBar { get; set; }
+}
 }

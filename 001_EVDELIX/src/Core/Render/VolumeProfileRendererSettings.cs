@@ -10,6 +10,7 @@ using EVDELIX.Common.Profile;
 using EVDELIX.Common.Profile.Statistics.PocVa;
 using EVDELIX.Drawing;
 using EVDELIX.Util;
+using EVDELIX.Util.Serializer;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Media;
 using Colors = System.Windows.Media.Colors;
@@ -186,10 +187,10 @@ namespace EVDELIX.Core.Render
 		{
 			// WPF brushes are not XML-serializable, so the colour is written through this hidden
 			// string property while ColorStandard itself is excluded with XmlIgnore.
-			get { return WpfXmlSerialization.SerializeBrush(ColorStandard); }
+			get { return BrushSerializer.ToString(ColorStandard); }
 			// Deserializing goes through the ColorStandard setter, so a loaded colour is frozen
 			// and notified the same way as one set from the property grid.
-			set { ColorStandard = WpfXmlSerialization.DeserializeBrush(value); }
+			set { ColorStandard = BrushSerializer.FromString(value); }
 		}
 
 		[Display(Name = "Bar edge color", Order = 10)]
@@ -215,8 +216,8 @@ namespace EVDELIX.Core.Render
 		{
 			// Same XML round trip as XmlColorStandard: the string form is persisted and loading
 			// passes through the brush setter.
-			get { return WpfXmlSerialization.SerializeBrush(ColorBarEdge); }
-			set { ColorBarEdge = WpfXmlSerialization.DeserializeBrush(value); }
+			get { return BrushSerializer.ToString(ColorBarEdge); }
+			set { ColorBarEdge = BrushSerializer.FromString(value); }
 		}
 
 		[Display(Name = "VA#1 inside color", Order = 11)]
@@ -242,8 +243,8 @@ namespace EVDELIX.Core.Render
 		{
 			// Same XML round trip as XmlColorStandard: the string form is persisted and loading
 			// passes through the brush setter.
-			get { return WpfXmlSerialization.SerializeBrush(ColorVa1Inside); }
-			set { ColorVa1Inside = WpfXmlSerialization.DeserializeBrush(value); }
+			get { return BrushSerializer.ToString(ColorVa1Inside); }
+			set { ColorVa1Inside = BrushSerializer.FromString(value); }
 		}
 
 		internal StatisticsCapability StatisticsCapabilities
@@ -311,9 +312,9 @@ namespace EVDELIX.Core.Render
 
 		internal bool IsVisble
 		{
-			// Only the Hide display mode makes the profile invisible; every other mode counts as
+			// Only the None display mode makes the profile invisible; every other mode counts as
 			// visible.
-			get { return DisplayMode != VolumeProfileDisplayMode.Hide; }
+			get { return DisplayMode != VolumeProfileDisplayMode.None; }
 		}
 
 		internal bool HasBackgroundSettings

@@ -8,7 +8,9 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 {
     internal class PeriodicalVolumeProfileRenderer : VolumeProfileRenderer
     {
-        public bool ProportionalSize { get; set; }
+        public VolumeProfilesRendererParameters RenderersContainer { get; set; }
+
+        public bool ProportionalSize { get { return RenderersContainer != null && RenderersContainer.PeriodicalProfileProportionalSize; } }
 
         public PeriodicalVolumeProfileRenderer()
         {

@@ -50,7 +50,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                         // collection itself is not changed until after the loop.
                         foreach (var profile in Engine.ManualProfiles)
                         {
-                            profile.Dispose();
+                            Disposer.FreeObject(profile);
                         }
 
                         Engine.ManualProfiles.Clear();
@@ -60,12 +60,12 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // Checkable items pass their new checked state straight through, so the
                         // menu and the parameter stay in step.
-                        Parameters.ShowSessionProfiles = sender.IsChecked;
+                        Parameters.ShowPeriodicalProfiles = sender.IsChecked;
                         break;
                     }
                 case "ShowCompositeProfiles":
                     {
-                        Parameters.ShowCompositeProfiles = sender.IsChecked;
+                        Parameters.ShowCumulativeProfile = sender.IsChecked;
                         break;
                     }
                 case "ShowManualProfiles":
@@ -87,18 +87,18 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // Extended is only written while the volume area is shown. If the area is
                         // hidden, the click changes nothing on the shared settings.
-                        if (Parameters.ProfileSettings.ShowVolumeArea)
-                            Parameters.ProfileSettings.VolumeArea.Extended = sender.IsChecked;
+                        if (Parameters.ManualProfileDisplaySettings.HighlightVa1)
+                            Parameters.ManualProfileDisplaySettings.ExtendVolumeArea = sender.IsChecked;
 
                         // Manual profiles keep their own settings, so the same menu toggle is
                         // pushed to each of them. A profile whose volume area is hidden is skipped
                         // and keeps its previous Extended value.
                         foreach (var profile in manualProfileSettings.Values)
                         {
-                            if (!profile.ShowVolumeArea)
+                            if (!profile.HighlightVa1)
                                 continue;
 
-                            profile.VolumeArea.Extended = sender.IsChecked;
+                            profile.ExtendVolumeArea = sender.IsChecked;
                         }
                         break;
                     }
@@ -106,15 +106,15 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // Same rule as the volume area: the shared POC and each manual profile's
                         // POC only follow the toggle where the POC is shown.
-                        if (Parameters.ProfileSettings.ShowPoc)
-                            Parameters.ProfileSettings.Poc.Extended = sender.IsChecked;
+                        if (Parameters.ManualProfileDisplaySettings.HighlightPoc)
+                            Parameters.ManualProfileDisplaySettings.ExtendPoc = sender.IsChecked;
 
                         foreach (var profile in manualProfileSettings.Values)
                         {
-                            if (!profile.ShowPoc)
+                            if (!profile.HighlightPoc)
                                 continue;
 
-                            profile.Poc.Extended = sender.IsChecked;
+                            profile.ExtendPoc = sender.IsChecked;
                         }
                         break;
                     }
@@ -122,15 +122,15 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // Volume nodes follow the same rule. Hidden nodes keep their previous
                         // Extended value.
-                        if (Parameters.ProfileSettings.ShowVolumeNodes)
-                            Parameters.ProfileSettings.VolumeNodes.Extended = sender.IsChecked;
+                        if (Parameters.ManualProfileDisplaySettings.VolumeNodesDisplayMode != VolumeNodesDisplayMode.None)
+                            Parameters.ManualProfileDisplaySettings.ExtendVolumeNodes = sender.IsChecked;
 
                         foreach (var profile in manualProfileSettings.Values)
                         {
-                            if (!profile.ShowVolumeNodes)
+                            if (profile.VolumeNodesDisplayMode == VolumeNodesDisplayMode.None)
                                 continue;
 
-                            profile.VolumeNodes.Extended = sender.IsChecked;
+                            profile.ExtendVolumeNodes = sender.IsChecked;
                         }
                         break;
                     }
@@ -138,58 +138,58 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // Labels are only switched while volume nodes are shown. Otherwise the
                         // click leaves ShowLabels unchanged.
-                        if (Parameters.ProfileSettings.ShowVolumeNodes)
-                            Parameters.ProfileSettings.VolumeNodes.ShowLabels = sender.IsChecked;
+                        if (Parameters.ManualProfileDisplaySettings.VolumeNodesDisplayMode != VolumeNodesDisplayMode.None)
+                            Parameters.ManualProfileDisplaySettings.ShowVolumeNodesLabels = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowPoc":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowPoc = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.HighlightPoc = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowValueArea":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowValueArea = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.HighlightVa1 = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowVwap":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowVwap = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.HighlightMean = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowNakedPoc":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowNakedPoc = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.ShowNakedPoc = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowHighVolumeNodes":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowHighVolumeNodes = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.ShowHighVolumeNodes = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowLowVolumeNodes":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowLowVolumeNodes = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.ShowLowVolumeNodes = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowStatistics":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowStatistics = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.ShowStatistics = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowPriceLabels":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowPriceLabels = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.ShowPriceLabels = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowVolumeLabels":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowVolumeLabels = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.ShowValues = sender.IsChecked;
                         break;
                     }
                 case "PVCS_ShowSessionRange":
                     {
-                        Parameters.PriceVolumeChartsSettings.ShowSessionRange = sender.IsChecked;
+                        Parameters.PeriodicalProfileDisplaySettings.ShowSessionRange = sender.IsChecked;
                         break;
                     }
             }
@@ -203,21 +203,21 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             {
                 int displayMode = int.Parse(menuItemTag.Replace("PVDM_", ""));
 
-                Parameters.PriceVolumeChartsSettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
+                Parameters.PeriodicalProfileDisplaySettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
             }
 
             if (menuItemTag.StartsWith("PVHP_DisplayMode_"))
             {
                 int displayMode = int.Parse(menuItemTag.Replace("PVHP_DisplayMode_", ""));
 
-                Parameters.StrategyDevelopingProfileSettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
+                Parameters.CumulativeProfileDisplaySettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
             }
 
             if (menuItemTag.StartsWith("NLI_"))
             {
                 int displayMode = int.Parse(menuItemTag.Replace("NLI_DisplayMode_", ""));
 
-                Parameters.PriceVolumeChartsSettings.NakedLinesDisplayMode
+                Parameters.PeriodicalProfileDisplaySettings.NakedLinesDisplayMode
                     = (NakedLinesDisplayMode)displayMode;
             }
 
@@ -225,7 +225,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             {
                 int displayMode = int.Parse(menuItemTag.Replace("VNDM_DisplayMode_", ""));
 
-                Parameters.StrategyDevelopingProfileSettings
+                Parameters.CumulativeProfileDisplaySettings
                     .VolumeNodesDisplayMode = (VolumeNodesDisplayMode)displayMode;
             }
         }
@@ -236,11 +236,11 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             // Registers the base hotkeys first, then binds the manual profile hotkey to the same
             // "ManualProfileCreate" tag that onMenuClicked handles, so the hotkey and the menu
             // item start the same action.
-            hotKeyRegister();
+            base.onRegisterAllHotKeys();
 
             HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this,
                 "ManualProfileCreate", "ConfigSettings_PVProfilesPage_CreateProfileManually",
-                Parameters.ManualProfileHotKeyToolTip, null);
+                Parameters.ManualAddProfileHotKey, null);
         }
 
         #endregion

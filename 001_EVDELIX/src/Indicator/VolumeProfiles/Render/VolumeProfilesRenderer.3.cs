@@ -19,6 +19,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Brush = SharpDX.Direct2D1.Brush;
+using EVDELIX.Drawing;
+using EVDELIX.Common.Profile.Statistics.PocVa;
 
 namespace EVDELIX.Indicator.VolumeProfiles.Render
 {
@@ -44,7 +46,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 					.AddOrUpdateHotKeyMenuAction(this
 							, @"Operations/Profile/VolumeProfileHistoricCreationMode"
 							, @"Operations/Profile/VolumeProfileHistoricCreationModeHotKey"
-							, this.Parameters.VolumeProfileHistoricCreationModeHotKey
+							, this.Parameters.ManualAddProfileHotKey
 							, null
 					);
 				return;
@@ -58,7 +60,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			// untouched.
 			if( IsProperty(propertyName,@"^Render/Cursor",TextComparator.RegExp) )
 			{
-				periodicalVolumeRenderer?.Restyle(Parameters.Render);
+				CallForcedRefresh();
 				return;
 			}
 
@@ -86,11 +88,11 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 				// Replacement settings take the current zone parameters but keep the profile's own
 				// text format, level count, ticks per bar and display mode, so a zone option
 				// change does not undo per-profile choices.
-				var newSettings = new VolumeProfileRendererSettings(Parameters.Zones);
+				var newSettings = new VolumeProfileRendererSettings(Parameters.ManualProfileDisplaySettings);
 				newSettings.ProfileTextFormat = curSettings.ProfileTextFormat;
 				newSettings.DisplayMaxLevels = curSettings.DisplayMaxLevels;
 				newSettings.NbTicksPerBar = curSettings.NbTicksPerBar;
-				newSettings.ProfileDisplayMode = curSettings.ProfileDisplayMode;
+				newSettings.DisplayMode = curSettings.DisplayMode;
 				AddManualProfileButtons(profile, newSettings);
 				manualProfileSettings[profile] = newSettings;
 				// The new buttons are attached before the old ones are removed and the old
@@ -119,95 +121,92 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 		#region private methods
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void PrepareDrawing()
+		{
+			// The display settings follow the engine's POC/VA settings, which the indicator may have replaced.
+			Parameters.ManualProfileDisplaySettings.PocVaSettings = Engine.Parameters.ManualProfilePocVaSettings;
+			Parameters.PeriodicalProfileDisplaySettings.PocVaSettings = Engine.Parameters.PeriodicalProfilePocVaSettings;
+			Parameters.CumulativeProfileDisplaySettings.PocVaSettings = Engine.Parameters.CumulativeProfilePocVaSettings;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void DrawManualProfileCreationMode()
+		{
+			if( manualProfileMode != ManualProfileMode.Create || Helper.Area == null )
+				return;
+			foreach( var barIndex in new[] { selectedFirstBar, Helper.BarIndexUnderCursor } )
+				if( barIndex >= 0 )
+					Helper.DrawLine(Helper.GetXPos(barIndex), Helper.Area.Top, Helper.GetXPos(barIndex), Helper.Area.Bottom, Parameters.DxBrushManualProfileEdge, 2, LineDashStyle.Dash);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DrawEvoValues(VolumeProfileWithEvo profile, VolumeProfileRendererSettings settings)
 		{
-			if( profile == null || settings == null || settings.Evo == null )
+			if( profile == null || settings == null || settings.ProfileArea == null )
 				return;
-			if( !settings.Evo.Active || settings.ProfileDisplayMode == ProfileDisplayModeEnum.None )
+			if( settings.EvoValuesDisplay == PocVaStatisticsMode.None || settings.DisplayMode == VolumeProfileDisplayMode.None )
 				return;
 			// Only bars both inside the profile and on screen are walked; if they do not overlap
 			// the loop does not run.
-			var firstIndex = Math.Max(Helper.FromIndex, profile.FromIndex);
-			var lastIndex = Math.Min(Helper.ToIndex, profile.ToIndex);
+			var firstIndex = Math.Max(Helper.FirstVisibleBar, profile.StartBarIndex);
+			var lastIndex = Math.Min(Helper.LastVisibleBar, profile.CurrentEndBarIndex);
 			for( var i = firstIndex; i <= lastIndex; ++i )
 			{
-				// Each evo segment spans one bar width centred on the bar, clipped to the evo
+				// Each evo segment spans one bar width centred on the bar, clipped to the profile
 				// area; e.g. with x=100 and BarWidth=8 the segment runs from 96 to 104 unless Left
 				// or Right cut it.
-				var lowerBoundXValue = Math.Max(settings.Evo.Left, Helper.GetX(i)-Helper.BarWidth*0.5f);
-				var upperBoundXValue = Math.Min(settings.Evo.Right, lowerBoundXValue+Helper.BarWidth);
-				var evo = profile.At(i);
+				var lowerBoundXValue = Math.Max(settings.ProfileArea.Left, Helper.GetXPos(i)-Helper.BarWidth*0.5f);
+				var upperBoundXValue = Math.Min(settings.ProfileArea.Right, lowerBoundXValue+Helper.BarWidth);
+				var evo = profile.GetEvoValue(i);
 				if( evo == null )
 					continue;
-
-				#region Mean value
-				if( settings.ShowMean && evo.Mean.HasValue )
+				if( settings.ShowEvoMean && evo.Mean.HasValue )
+					DrawEvoLine(lowerBoundXValue, upperBoundXValue, evo.Mean.Value, settings.LineEvoMean);
+				if( settings.ShowEvoVaMean && evo.VaMean.HasValue )
+					DrawEvoLine(lowerBoundXValue, upperBoundXValue, evo.VaMean.Value, settings.LineEvoVaMean);
+				foreach( var va in new[] { settings.ShowEvoVa1 ? evo.Va1 : null, settings.ShowEvoVa2 ? evo.Va2 : null } )
 				{
-					var yValue = Helper.GetY(evo.Mean.Value);
-					Helper.DrawLine(lowerBoundXValue,yValue,upperBoundXValue,yValue,settings.MeanLine);
+					if( va == null )
+						continue;
+					DrawEvoLine(lowerBoundXValue, upperBoundXValue, va.High, va == evo.Va1 ? settings.LineEvoVa1 : settings.LineEvoVa2);
+					DrawEvoLine(lowerBoundXValue, upperBoundXValue, va.Low, va == evo.Va1 ? settings.LineEvoVa1 : settings.LineEvoVa2);
 				}
-				#endregion
-				#region Va mean value
-				if( settings.ShowVaMean && evo.VaMean.HasValue )
-				{
-					var yValue = Helper.GetY(evo.VaMean.Value);
-					Helper.DrawLine(lowerBoundXValue,yValue,upperBoundXValue,yValue,settings.VaMeanLine);
-				}
-				#endregion
-				#region Va
-				if( settings.ShowVa && evo.Va != null )
-				{
-					var maxYValue = Helper.GetY(evo.Va.Max);
-					var minYValue = Helper.GetY(evo.Va.Min);
-					Helper.DrawLine(lowerBoundXValue,maxYValue,upperBoundXValue,maxYValue,settings.VaLine);
-					Helper.DrawLine(lowerBoundXValue,minYValue,upperBoundXValue,minYValue,settings.VaLine);
-				}
-				#endregion
-				#region MinMax
-				if( settings.ShowMinMax && evo.MinMax != null )
-				{
-					var maxYValue = Helper.GetY(evo.MinMax.Max);
-					var minYValue = Helper.GetY(evo.MinMax.Min);
-					Helper.DrawLine(lowerBoundXValue,maxYValue,upperBoundXValue,maxYValue,settings.MinMaxLine);
-					Helper.DrawLine(lowerBoundXValue,minYValue,upperBoundXValue,minYValue,settings.MinMaxLine);
-				}
-				#endregion
-				#region Poc value
-				if( settings.ShowPoc && evo.Poc.HasValue )
-				{
-					// Poc line
-					var yValue = Helper.GetY(evo.Poc.Value);
-					Helper.DrawLine(lowerBoundXValue,yValue,upperBoundXValue,yValue,settings.PocLine);
-				}
-				#endregion
+				if( settings.ShowEvoPoc && evo.Poc.HasValue )
+					DrawEvoLine(lowerBoundXValue, upperBoundXValue, evo.Poc.Value, settings.LineEvoPoc);
 			}
+		}
+
+		private void DrawEvoLine(float left, float right, double price, LineSettings line)
+		{
+			var y = Helper.GetYPos(price);
+			Helper.DrawLine(left, y, right, y, line);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DrawPeriodicalVolumeProfiles()
 		{
-			if( !Engine.Parameters.PeriodicalProfilesActive || !Parameters.PeriodicalActive )
+			if( !Engine.Parameters.CalculatePeriodicalProfiles || !Parameters.ShowPeriodicalProfiles )
 				return;
 			foreach( var profile in Engine.PeriodicalProfiles )
 			{
 				// Only the last period, when it starts left of the visible range and extension is
 				// on, is drawn through its base VolumeProfile type, which selects a different
 				// Render overload than the evo profile.
-				if( Parameters.ExtendLastPeriod
+				if( Parameters.PeriodicalProfileStickLastOnLeft
 					&& ReferenceEquals(profile, Engine.PeriodicalProfiles.LastItem())
-					&& profile.FromIndex < Helper.FromIndex )
-					periodicalVolumeRenderer.Render(Helper, Parameters.Periodical, (VolumeProfile)profile);
+					&& profile.StartBarIndex < Helper.FirstVisibleBar )
+					periodicalVolumeRenderer.Render(Helper, Parameters.PeriodicalProfileDisplaySettings, (VolumeProfile)profile);
 				else
-					periodicalVolumeRenderer.Render(Helper, Parameters.Periodical, profile);
-				DrawEvoValues(profile, Parameters.Periodical);
+					periodicalVolumeRenderer.Render(Helper, Parameters.PeriodicalProfileDisplaySettings, profile);
+				DrawEvoValues(profile, Parameters.PeriodicalProfileDisplaySettings);
 			}
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DrawCumulativeVolumeProfile()
 		{
-			if( Engine.Parameters.CumulativeProfilesActive && Parameters.CumulativeActive )
-				volumeRenderer.Render(Helper, Parameters.Cumulative, Engine.CumulativeProfile);
+			if( Engine.Parameters.CalculateCumulativeProfile && Parameters.ShowCumulativeProfile )
+				volumeRenderer.Render(Helper, Parameters.CumulativeProfileDisplaySettings, Engine.CumulativeProfile);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -216,7 +215,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			// The visible list is cleared first so it stays empty whenever manual profiles are
 			// switched off.
 			visibleManualProfiles.Clear();
-			if( !Engine.Parameters.ManualProfilesActive || !Parameters.ZonesActive )
+			if( !Engine.Parameters.CanCreateManualProfiles || !Parameters.ShowManualProfiles )
 				return;
 
 			var profilesChanged = false;
@@ -225,7 +224,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			{
 				if( manualProfileSettings.ContainsKey(profile) )
 					continue;
-				var newSettings = new VolumeProfileRendererSettings(Parameters.Zones);
+				var newSettings = new VolumeProfileRendererSettings(Parameters.ManualProfileDisplaySettings);
 				AddManualProfileButtons(profile,newSettings);
 				manualProfileSettings.Add(profile,newSettings);
 				profilesChanged = true;
@@ -248,7 +247,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			// so the next pass renders with the updated buttons.
 			if( profilesChanged )
 			{
-				ForceRefresh();
+				CallForcedRefresh();
 				return;
 			}
 

@@ -15,10 +15,10 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 	{
 		private void DrawManualVolumeProfileEdgeUnderCursor()
 		{
-			if(!Engine.Parameters.IsTimeMode)
+			if(!Engine.Parameters.CanCreateManualProfiles)
 				return;
 
-			if(!Parameters.AreControlsVisible)
+			if(!Parameters.ManualProfileDisplaySettings.ShowProfileButtons)
 				return;
 			
 			// Edge highlighting is shown only while idle; during create or edit the dragged edge
@@ -39,19 +39,18 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
 			if(profile != null)
 			{
-				int xBar = RendererHelper.GetXByBar(RendererHelper.RendererIndex);
+				int xBar = Helper.GetXPos(Helper.BarIndexUnderCursor);
 
-				int yStart = manualProfileSettings[profile].Rect.Top;
-				int yEnd = manualProfileSettings[profile].Rect.Bottom;
+				int yStart = manualProfileSettings[profile].ProfileArea.Top;
+				int yEnd = manualProfileSettings[profile].ProfileArea.Bottom;
 
-				using(var brush = GetColor(LineColor).ToDxBrush(RendererHelper.GetRenderTarget()))
-			        RendererHelper.DrawLine(xBar, yStart, xBar, yEnd, brush, (int)Math.Max(2d, RendererHelper.GetInstrumentTickSizeInPixels() / 2d), LineDashStyle.Dash);
+				Helper.DrawLine(xBar, yStart, xBar, yEnd, Parameters.DxBrushManualProfileEdge, (int)Math.Max(2d, Helper.InstrumentTickHeight / 2d), LineDashStyle.Dash);
 			}
 		}
 		
 		protected override void onMouseLeftButtonDown(MouseButtonEventArgs args)
 		{
-			if(!Engine.Parameters.IsTimeMode)
+			if(!Engine.Parameters.CanCreateManualProfiles)
 				return;
 			
 			if(manualProfileMode == ManualProfileMode.Create)
@@ -59,11 +58,11 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 				// First click stores the anchor bar; the second click creates the profile from the
 				// anchor to the current bar.
 				if(selectedFirstBar < 0)
-					selectedFirstBar = RendererHelper.RendererIndex;
+					selectedFirstBar = Helper.BarIndexUnderCursor;
 				else
-					CreateManualVolumeProfile(selectedFirstBar, RendererHelper.RendererIndex);
+					CreateManualVolumeProfile(selectedFirstBar, Helper.BarIndexUnderCursor);
 				
-				MarkDirty();
+				CallRefresh();
 				return;
 			}
 			
@@ -108,7 +107,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 						return;
 					}
 
-					if(Parameters.VisualizationSettings.IsVisible && Parameters.VisualizationSettings.Selection.IsEnabled)
+					if(Parameters.ShowManualProfiles)
 					{
 						foreach(var profileUnderCursor in manualProfilesUnderCursor)
 						{
@@ -116,28 +115,28 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 							
 							// Selection toggles only for visible profiles whose rectangle contains
 							// the mouse, since the cursor list can be wider than the rectangle.
-							if(!IsInsideRectangle(Profileset.Rect, RendererHelper.GetMousePosition()))
+							if(Profileset.ProfileArea == null || !Profileset.ProfileArea.Contains(Helper.MousePosition))
 								continue;
 
-							if(!Profileset.IsVisible)
+							if(!Profileset.IsVisble)
 								continue;
 
-							Profileset.Selection.IsSelected = !Profileset.Selection.IsSelected;
+							Profileset.IsSelected = !Profileset.IsSelected;
 						}
 					}
 				}
 			}
-			MarkDirty();
+			CallRefresh();
 		}
 
 		protected override void onMouseMove(MouseEventArgs args)
 		{
-			if(!Engine.Parameters.IsTimeMode)
+			if(!Engine.Parameters.CanCreateManualProfiles)
 				return;
 
 			if(manualProfileMode == ManualProfileMode.Create)
 			{
-				MarkDirty();
+				CallRefresh();
 				return;
 			}
 
@@ -145,20 +144,20 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			{
 				// The start edge may only move to a bar strictly before the end bar; otherwise the
 				// last valid position is kept, so a profile never becomes empty or inverted.
-				if(RendererHelper.RendererIndex < ((VolumeProfileWithEvo)editedProfile).EndBarIndex)
-					newEdgeBarIndex = RendererHelper.RendererIndex;
+				if(Helper.BarIndexUnderCursor < ((VolumeProfileWithEvo)editedProfile).EndBarIndex)
+					newEdgeBarIndex = Helper.BarIndexUnderCursor;
 				
-				MarkDirty();
+				CallRefresh();
 				return;
 			}
 
 			if(manualProfileMode == ManualProfileMode.EditEnd)
 			{
 				// Mirror of the start rule: the end edge must stay strictly after the start bar.
-				if(RendererHelper.RendererIndex > ((VolumeProfileWithEvo)editedProfile).StartBarIndex)
-					newEdgeBarIndex = RendererHelper.RendererIndex;
+				if(Helper.BarIndexUnderCursor > ((VolumeProfileWithEvo)editedProfile).StartBarIndex)
+					newEdgeBarIndex = Helper.BarIndexUnderCursor;
 				
-				MarkDirty();
+				CallRefresh();
 				return;
 			}
 
@@ -177,7 +176,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			{
 				// The first match wins, and a start edge is checked before an end edge, so where
 				// edges of several profiles coincide only one is highlighted.
-				if(RendererHelper.RendererIndex == profileWithEvo.StartBarIndex)
+				if(Helper.BarIndexUnderCursor == profileWithEvo.StartBarIndex)
 				{
 					startEdgeProfileUnderMouse = profileWithEvo;
 					break;
@@ -185,7 +184,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
 				// A developing profile has no fixed end, so its end edge is never offered for
 				// dragging.
-				if(RendererHelper.RendererIndex == profileWithEvo.EndBarIndex && !profileWithEvo.IsDeveloping)
+				if(Helper.BarIndexUnderCursor == profileWithEvo.EndBarIndex && !profileWithEvo.IsLive)
 				{
 					endEdgeProfileUnderMouse = profileWithEvo;
 					break;
@@ -195,12 +194,12 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			// Reference comparison; repaint only when the hovered edge profile actually changed,
 			// so idle mouse movement over the same edge does not trigger redraws.
 			if(startEdgeProfileUnderMouse != (object)previousStartEdgeProfile || endEdgeProfileUnderMouse != (object)previousEndEdgeProfile)
-				MarkDirty();
+				CallRefresh();
 		}
 
 		protected override void onKeyUp(KeyEventArgs args)
 		{
-			if(!Engine.Parameters.IsTimeMode)
+			if(!Engine.Parameters.CanCreateManualProfiles)
 				return;
 
 			// Escape abandons any create or edit without applying the pending edge index.

@@ -39,7 +39,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             // position before each group restarts the slot count.
             Int32 position = 1;
             // Buttons on the top, to the right
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "ToggleManualProfileDisplay",
@@ -50,7 +50,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 OnManualProfileButtonRefreshHandler,
                 null,
                 VolumeProfileButton.ButtonType.Toggle1));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "TogglePOC",
@@ -61,7 +61,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 OnManualProfileButtonRefreshHandler,
                 null,
                 VolumeProfileButton.ButtonType.Toggle1));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "ToggleVA",
@@ -72,7 +72,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 OnManualProfileButtonRefreshHandler,
                 null,
                 VolumeProfileButton.ButtonType.Toggle1));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "ToggleStopAtPOC",
@@ -83,7 +83,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 OnManualProfileButtonRefreshHandler,
                 null,
                 VolumeProfileButton.ButtonType.Toggle1));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "ToggleLastManualProfileDisplayed",
@@ -99,7 +99,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             position = -1;
             // The left-side buttons each list the other two as their group, so they act as a
             // three-way choice; the names here must match the names in those arrays.
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "Last",
@@ -111,7 +111,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 new String[] {"Before last", "Cancel"},
                 VolumeProfileButton.ButtonType.Toggle2,
                 18));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "Before last",
@@ -123,7 +123,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 new String[] {"Last", "Cancel"},
                 VolumeProfileButton.ButtonType.Toggle2,
                 10));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "Cancel",
@@ -139,7 +139,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             // Buttons on the bottom, to the right
             position = 1;
             // One Vs Two driving side
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "Toggle1Vs2Side",
@@ -151,7 +151,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 null,
                 VolumeProfileButton.ButtonType.Toggle1,
                 50));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "ShowManualProfileContextMenu",
@@ -163,7 +163,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 null,
                 VolumeProfileButton.ButtonType.Enum,
                 45));
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "ShowManualProfileOptions",
@@ -178,7 +178,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
             // Button bottom-left : Delete profile
             position = -1;
-            settings.ProfileButtons.Add(new VolumeProfileButton(
+            settings.Buttons.AddButton(new VolumeProfileButton(
                 profile,
                 settings,
                 "DeleteProfile",
@@ -212,11 +212,11 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             // The names looked up here must match the names given in AddManualProfileButtons; only
             // the Toggle1 top-right buttons are synced from settings, the others keep the state
             // their handlers give them.
-            settings.ProfileButtons.GetButton("ToggleManualProfileDisplay").IsChecked = settings.ManualProfileSettings.ShowProfile;
-            settings.ProfileButtons.GetButton("TogglePOC").IsChecked = settings.ManualProfileSettings.ShowPOC;
-            settings.ProfileButtons.GetButton("ToggleVA").IsChecked = settings.ManualProfileSettings.ShowVA;
-            settings.ProfileButtons.GetButton("ToggleStopAtPOC").IsChecked = settings.ManualProfileSettings.StopAtPOC;
-            settings.ProfileButtons.GetButton("ToggleLastManualProfileDisplayed").IsChecked = settings.ManualProfileSettings.ShowLastProfile;
+            settings.Buttons.GetButton("ToggleManualProfileDisplay").Status = settings.IsVisble ? 1 : 0;
+            settings.Buttons.GetButton("TogglePOC").Status = settings.HighlightPoc ? 1 : 0;
+            settings.Buttons.GetButton("ToggleVA").Status = settings.HighlightVa1 ? 1 : 0;
+            settings.Buttons.GetButton("ToggleStopAtPOC").Status = settings.StopAtPoc ? 1 : 0;
+            settings.Buttons.GetButton("ToggleLastManualProfileDisplayed").Status = settings.ShowLastProfile ? 1 : 0;
         }
 
         #endregion
@@ -233,7 +233,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
         {
             foreach (VolumeProfileWithEvo profile in manualProfilesUnderCursor)
             {
-                if (profile.StartIndex != ChartBars.CurrentBar)
+                if (profile.StartBarIndex != Helper.BarIndexUnderCursor)
                 {
                     continue;
                 }
@@ -252,12 +252,12 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             {
                 // An ongoing profile has no fixed end, so its end edge cannot be picked at the
                 // cursor bar and it is skipped.
-                if (profile.IsOngoing)
+                if (profile.IsLive)
                 {
                     continue;
                 }
                 
-                if (profile.EndIndex != ChartBars.CurrentBar)
+                if (profile.EndBarIndex != Helper.BarIndexUnderCursor)
                 {
                     continue;
                 }
@@ -276,7 +276,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             {
                 return;
             }
-            Engine.CreateManualProfile(startBarIndex, endBarIndex);
+            Engine.CreateNewManualProfile(startBarIndex, endBarIndex);
             // Going back to None ends the create step, which also clears the selection and reloads
             // the profiles under the cursor.
             ChangeManualProfileMode(ManualProfileMode.None);
@@ -291,7 +291,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             }
             Engine.RemoveManualProfile(profile);
             // The chart is marked dirty so the removed profile disappears on the next render.
-            SetChartDirty();
+            CallRefresh();
         }
         #endregion
 
@@ -322,7 +322,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     selectedFirstBar = -1;
                     // The edited edge starts at the bar under the cursor; editedProfile is kept
                     // because it names the profile whose edge is moved.
-                    newEdgeBarIndex = ChartBars.CurrentBar;
+                    newEdgeBarIndex = Helper.BarIndexUnderCursor;
                     break;
                 // The context menu keeps the current selection and edited profile, so the menu can
                 // act on them.
@@ -339,7 +339,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             }
             // Every real mode change redraws, since the buttons and edges shown depend on the
             // mode.
-            SetChartDirty();
+            CallRefresh();
         }
         #endregion
     }

@@ -29,7 +29,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             // than keeping the last frame's hits.
             manualProfilesUnderCursor.Clear();
 
-            if (!Engine.Parameters.ManualProfilesEnabled)
+            if (!Engine.Parameters.CanCreateManualProfiles)
                 return;
 
             if (!Parameters.ShowManualProfiles)
@@ -40,10 +40,11 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 // Inclusive on all four bounds, so a cursor exactly on an edge bar or on the High
                 // or Low price counts as inside. Overlapping profiles are all collected, not just
                 // the topmost.
-                if ((Helper.CursorBarIndex >= profile.StartBarIndex) &&
-                    (Helper.CursorBarIndex <= profile.CurrentEndBarIndex) &&
-                    (Helper.CursorPrice >= profile.Low) &&
-                    (Helper.CursorPrice <= profile.High))
+                if ((profile.Count > 0) &&
+                    (Helper.BarIndexUnderCursor >= profile.StartBarIndex) &&
+                    (Helper.BarIndexUnderCursor <= profile.CurrentEndBarIndex) &&
+                    (Helper.PriceUnderCursor >= profile.LowestPrice) &&
+                    (Helper.PriceUnderCursor <= profile.HighestPrice))
                     manualProfilesUnderCursor.Add(profile);
             }
         }
@@ -79,15 +80,15 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 if (!maxSumStatistics.IsValid)
                     continue;
 
-                var volume = maxSumStatistics.Result[VolumeProfileStatisticsDataType.TotalVolume];
+                var volume = maxSumStatistics.Result.GetSumValue(VolumeProfileStatisticsDataType.TotalVolume);
 
                 // Starts the text box half a bar left of the bar center and makes it one bar wide,
                 // so centered text sits over the bar. Example: center 100, BarSize 10 gives x 95,
                 // width 10.
-                var xc = Helper.BarGetCenter(barIndex) - Helper.BarSize / 2;
-                var y = Helper.ChartPanel.H - 31;
+                var xc = Helper.GetXPos(barIndex) - Helper.BarWidth / 2;
+                var y = Helper.Area.Bottom - 31;
 
-                Helper.DrawText(new SharpDX.Vector2(xc, y), volume.ToString(), fontDebug, new SharpDX.Size2F(Helper.BarSize, 11f), dxBrushInverse, null);
+                Helper.DrawText(new SharpDX.Vector2(xc, y), volume.ToString(), fontDebug, new SharpDX.Size2F(Helper.BarWidth, 11f), dxBrushInverse, null);
             }
 
             fontDebug.TextAlignment = bkp;

@@ -29,9 +29,9 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
             // The click handler needs a VolumeProfileWithEvo, while the refresh handler below only
             // needs a VolumeProfile. A DataContext of any other type makes this cast throw.
-            manualVolumeProfile = (VolumeProfileWithEvo)button.DataContext;
+            manualVolumeProfile = (VolumeProfileWithEvo)button.Profile;
             settings = (VolumeProfileRendererSettings)button.Settings;
-            tag = (string)button.Tag;
+            tag = (string)button.Id;
 
             // Tags are matched exactly, so a renamed tag must be changed here and in the refresh
             // handler together.
@@ -43,21 +43,21 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // Pixel sizes shrink in steps of 10 and never go below 10. State 0 marks
                         // the floor so the button shows it cannot shrink further.
-                        settings.Size = Math.Max(10d, settings.Size - 10d);
-                        button.State = settings.Size == 10d ? 0 : 1;
+                        settings.MaxSize = Math.Max(10d, settings.MaxSize - 10d);
+                        button.Status = settings.MaxSize == 10d ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.BarsCount)
                     {
                         // Bar counts shrink one bar at a time, down to a single bar.
-                        settings.Size = Math.Max(1d, settings.Size - 1d);
-                        button.State = settings.Size == 1d ? 0 : 1;
+                        settings.MaxSize = Math.Max(1d, settings.MaxSize - 1d);
+                        button.Status = settings.MaxSize == 1d ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.Percent)
                     {
                         // In Percent mode the step is 2 but the floor is 1. For example, 5 goes to
                         // 3, then to 1, and stays at 1.
-                        settings.Size = Math.Max(1d, settings.Size - 2d);
-                        button.State = settings.Size == 1d ? 0 : 1;
+                        settings.MaxSize = Math.Max(1d, settings.MaxSize - 2d);
+                        button.Status = settings.MaxSize == 1d ? 0 : 1;
                     }
 
                     break;
@@ -67,23 +67,23 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     if (settings.SizeMode == VolumeProfileSizeMode.Pixels)
                     {
                         // Pixel size is capped one pixel below the chart panel width.
-                        settings.Size = Math.Min(settings.ChartPanel.W - 1, settings.Size + 10d);
-                        button.State = settings.Size == settings.ChartPanel.W ? 0 : 1;
+                        settings.MaxSize = Math.Min(Helper.Area.Width - 1, settings.MaxSize + 10d);
+                        button.Status = settings.MaxSize == Helper.Area.Width ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.BarsCount)
                     {
                         // The bar span is inclusive of both ends. For example, start 100 and end
                         // 109 give 10 bars, which caps Size in BarsCount mode.
                         maxBarsCount = manualVolumeProfile.EndBarIndex - manualVolumeProfile.StartBarIndex + 1;
-                        settings.Size = Math.Min(maxBarsCount, settings.Size + 1d);
-                        button.State = settings.Size == maxBarsCount ? 0 : 1;
+                        settings.MaxSize = Math.Min(maxBarsCount, settings.MaxSize + 1d);
+                        button.Status = settings.MaxSize == maxBarsCount ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.Percent)
                     {
                         // Percent grows in steps of 2 and is capped at 100. For example, 99 goes
                         // to 100.
-                        settings.Size = Math.Min(100d, settings.Size + 2d);
-                        button.State = settings.Size == 100d ? 0 : 1;
+                        settings.MaxSize = Math.Min(100d, settings.MaxSize + 2d);
+                        button.Status = settings.MaxSize == 100d ? 0 : 1;
                     }
 
                     break;
@@ -93,9 +93,9 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     // State is above 0 only when the refresh handler found Size different from the
                     // default manual profile size. Clicking while the size already matches the
                     // default therefore does nothing.
-                    if (button.State > 0)
+                    if (button.Status > 0)
                     {
-                        settings.Size = Parameters.ManualProfileSettings.Size;
+                        settings.MaxSize = Parameters.ManualProfileDisplaySettings.MaxSize;
                     }
 
                     break;
@@ -106,7 +106,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     // values. For example, with six styles, State 5 wraps to 0. This relies on the
                     // refresh handler having set State to (int)DisplayMode. It also relies on the
                     // enum values running from 0 without gaps.
-                    settings.DisplayMode = (VolumeProfileDisplayMode)((button.State + 1) % typeof(VolumeProfileDisplayMode).GetEnumValues().Length);
+                    settings.DisplayMode = (VolumeProfileDisplayMode)((button.Status + 1) % typeof(VolumeProfileDisplayMode).GetEnumValues().Length);
 
                     break;
 
@@ -127,7 +127,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
                     // Toggles whether this profile keeps updating with new data. This is separate
                     // from the Freeze setting on the renderer settings.
-                    manualVolumeProfile.AllowUpdate = !manualVolumeProfile.AllowUpdate;
+                    manualVolumeProfile.IsLive = !manualVolumeProfile.IsLive;
 
                     break;
 
@@ -147,7 +147,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
                     // Same wrap-around as the volume bar style. State must hold
                     // (int)NakedLinesDisplayMode, so with four modes, State 3 goes back to 0.
-                    settings.NakedLinesDisplayMode = (NakedLinesDisplayMode)((button.State + 1) % typeof(NakedLinesDisplayMode).GetEnumValues().Length);
+                    settings.NakedLinesDisplayMode = (NakedLinesDisplayMode)((button.Status + 1) % typeof(NakedLinesDisplayMode).GetEnumValues().Length);
 
                     break;
 
@@ -183,52 +183,52 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
             // Only the bar indexes and AllowUpdate are read here, so the base profile type is
             // enough.
-            manualVolumeProfile = (VolumeProfile)button.DataContext;
+            manualVolumeProfile = (VolumeProfile)button.Profile;
             settings = (VolumeProfileRendererSettings)button.Settings;
-            tag = (string)button.Tag;
+            tag = (string)button.Id;
 
             switch (tag)
             {
                 case "[VPM/BTN] Naked Lines State":
 
-                    button.State = settings.DrawNakedLines ? 1 : 0;
+                    button.Status = settings.DrawNakedLines ? 1 : 0;
                     break;
 
                 case "[VPM/BTN] Cycle Freeze Mode":
 
-                    button.State = settings.Freeze ? 1 : 0;
+                    button.Status = settings.Freeze ? 1 : 0;
                     break;
 
                 case "[VPM/BTN] Cycle Volume Bar Style":
 
                     // Stores the numeric mode so the next click can advance from it. The caption
                     // is picked separately below.
-                    button.State = (int)settings.DisplayMode;
+                    button.Status = (int)settings.DisplayMode;
 
                     switch (settings.DisplayMode)
                     {
                         case VolumeProfileDisplayMode.None:
-                            button.Content = "Off";
+                            button.Text = "Off";
                             break;
 
                         case VolumeProfileDisplayMode.Histogram:
-                            button.Content = "Histogram";
+                            button.Text = "Histogram";
                             break;
 
                         case VolumeProfileDisplayMode.Hologram:
-                            button.Content = "Hologram";
+                            button.Text = "Hologram";
                             break;
 
                         case VolumeProfileDisplayMode.FilledHologram:
-                            button.Content = "Filled Hologram";
+                            button.Text = "Filled Hologram";
                             break;
 
                         case VolumeProfileDisplayMode.Bars:
-                            button.Content = "Bars";
+                            button.Text = "Bars";
                             break;
 
                         case VolumeProfileDisplayMode.BarsWithEdge:
-                            button.Content = "Bars With Edge";
+                            button.Text = "Bars With Edge";
                             break;
                     }
 
@@ -236,24 +236,24 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
                 case "[VPM/BTN] Naked Lines Extend":
 
-                    button.State = (int)settings.NakedLinesDisplayMode;
+                    button.Status = (int)settings.NakedLinesDisplayMode;
 
                     switch (settings.NakedLinesDisplayMode)
                     {
                         case NakedLinesDisplayMode.None:
-                            button.Content = "Off";
+                            button.Text = "Off";
                             break;
 
                         case NakedLinesDisplayMode.ProfileEnd:
-                            button.Content = "Profile End";
+                            button.Text = "Profile End";
                             break;
 
                         case NakedLinesDisplayMode.UntilTraded:
-                            button.Content = "Until Traded";
+                            button.Text = "Until Traded";
                             break;
 
                         case NakedLinesDisplayMode.Endless:
-                            button.Content = "Endless";
+                            button.Text = "Endless";
                             break;
                     }
 
@@ -261,17 +261,17 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
                 case "[VPM/BTN] TPO State":
 
-                    button.State = settings.DrawTpo ? 1 : 0;
+                    button.Status = settings.DrawTpo ? 1 : 0;
                     break;
 
                 case "[VPM/BTN] Heat Map State":
 
-                    button.State = settings.UseHeatMapForHistogramPlot ? 1 : 0;
+                    button.Status = settings.UseHeatMapForHistogramPlot ? 1 : 0;
                     break;
 
                 case "[VPM/BTN] Lower bars count":
 
-                    button.State = settings.ShowBarsCount ? 1 : 0;
+                    button.Status = settings.ShowBarsCount ? 1 : 0;
                     break;
 
                 case "[VPM/BTN] Increase TPO Height":
@@ -281,16 +281,16 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // A missing chart panel leaves the button enabled. The limit matches the W
                         // - 1 cap used on click.
-                        button.State = settings.ChartPanel != null && settings.Size >= settings.ChartPanel.W - 1 ? 0 : 1;
+                        button.Status = Helper.Area != null && settings.MaxSize >= Helper.Area.Width - 1 ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.BarsCount)
                     {
                         // Uses the same inclusive bar span as the click handler.
-                        button.State = settings.Size >= manualVolumeProfile.EndBarIndex - manualVolumeProfile.StartBarIndex + 1 ? 0 : 1;
+                        button.Status = settings.MaxSize >= manualVolumeProfile.EndBarIndex - manualVolumeProfile.StartBarIndex + 1 ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.Percent)
                     {
-                        button.State = settings.Size >= 100d ? 0 : 1;
+                        button.Status = settings.MaxSize >= 100d ? 0 : 1;
                     }
 
                     break;
@@ -301,15 +301,15 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                     {
                         // These thresholds mirror the click floors: 10 pixels, 1 bar, or 1
                         // percent.
-                        button.State = settings.Size <= 10d ? 0 : 1;
+                        button.Status = settings.MaxSize <= 10d ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.BarsCount)
                     {
-                        button.State = settings.Size <= 1d ? 0 : 1;
+                        button.Status = settings.MaxSize <= 1d ? 0 : 1;
                     }
                     else if (settings.SizeMode == VolumeProfileSizeMode.Percent)
                     {
-                        button.State = settings.Size <= 1d ? 0 : 1;
+                        button.Status = settings.MaxSize <= 1d ? 0 : 1;
                     }
 
                     break;
@@ -317,20 +317,20 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                 case "[VPM/BTN] TPO Height":
 
                     // ReSharper disable once CompareOfFloatsByEqualityOperator
-                    button.State = settings.Size == Parameters.ManualProfileSettings.Size ? 0 : 1;
+                    button.Status = settings.MaxSize == Parameters.ManualProfileDisplaySettings.MaxSize ? 0 : 1;
                     break;
 
                 case "[VPM/BTN] Update State":
 
-                    button.State = manualVolumeProfile.AllowUpdate ? 1 : 0;
+                    button.Status = manualVolumeProfile.IsLive ? 1 : 0;
                     // Shows "[]" while the profile is updating and "[!]" while updates are off.
-                    button.Content = manualVolumeProfile.AllowUpdate ? "[]" : "[!]";
+                    button.Text = manualVolumeProfile.IsLive ? "[]" : "[!]";
                     break;
 
                 case "[VPM/BTN] State":
 
                     // The remove button always shows as active.
-                    button.State = 1;
+                    button.Status = 1;
                     break;
 
                 default:

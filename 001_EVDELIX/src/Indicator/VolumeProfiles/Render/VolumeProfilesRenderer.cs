@@ -33,6 +33,12 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 		[Resource]
 		private Dictionary<VolumeProfileWithEvo,VolumeProfileRendererSettings>	manualProfileSettings;
 		
+		public VolumeProfilesRenderer(VolumeProfilesEngine engine, VolumeProfilesRendererParameters parameters) : base(engine, parameters)
+		{
+			manualProfilesUnderCursor = new List<VolumeProfileWithEvo>();
+			visibleManualProfiles = new List<VolumeProfileWithEvo>();
+		}
+
 		//-------------------------------------------------------------
 		internal override void Free()
 		{
@@ -221,7 +227,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 			}
 			
 			foreach (NakedLinesDisplayMode mode in Enum.GetValues(typeof(NakedLinesDisplayMode)))
-				values.Add($"{nameof(VolumeProfileWithEvo.NakedLinesDisplayMode)}{(int)mode}", this.Parameters.PeriodicalProfileDisplaySettings.NakedLinesDisplayMode == mode);
+				values.Add($"{nameof(NakedLinesDisplayMode)}{(int)mode}", this.Parameters.PeriodicalProfileDisplaySettings.NakedLinesDisplayMode == mode);
 			
 			foreach (VolumeNodesDisplayMode mode in Enum.GetValues(typeof(VolumeNodesDisplayMode)))
 				values.Add($"{nameof(Resources.LblCumulativeProfileDisplayVolumeNodesMode)}{(int)mode}", this.Parameters.CumulativeProfileDisplaySettings.VolumeNodesDisplayMode == mode);

@@ -61,7 +61,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
         /// The cumulative profile gets only UpDownDeltas, while manual and periodic profiles get
         /// All.
         /// </summary>
-        private readonly VolumeProfileRendererSettings.StatisticsCapability cumulativeProfileStatsCap = VolumeProfileRendererSettings.StatisticsCapability.UpDownDeltas;
+        private readonly VolumeProfileRendererSettings.StatisticsCapability cumulativeProfileStatsCap = VolumeProfileRendererSettings.StatisticsCapability.PocMeanVa | VolumeProfileRendererSettings.StatisticsCapability.VolumeNodes;
 
         private bool showManualProfiles;
         private bool showCumulativeProfile;
@@ -328,6 +328,12 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             : this(null)
         {
         }
+
+        public VolumeProfilesRendererParameters(VolumeProfilesParameters engineParameters) : base(engineParameters) { }
+
+        internal bool ShowDevelopingProfile { get; set; }
+
+        internal bool ShowProfileToolbar { get; set; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void onCreateResources()

@@ -35,6 +35,10 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render {
         private readonly VolumeProfileRendererSettings.StatisticsCapability cumulativeStatsCap;
         private bool vapLastRight;
         
+        public VwapMarketProfileRendererParameters(VwapMarketProfileParameters engineParameters) : base(engineParameters) {
+            vapStatsCap = cumulativeStatsCap = VolumeProfileRendererSettings.StatisticsCapability.PocMeanVa;
+        }
+
         public override bool SupportsVisualSettings => true;
         
         public bool FillVa1 {
