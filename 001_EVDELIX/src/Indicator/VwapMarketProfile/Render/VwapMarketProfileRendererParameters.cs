@@ -189,9 +189,9 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render {
                     DisplayMode = VolumeProfileDisplayMode.BarsWithEdge,
                     SizeMode = VolumeProfileSizeMode.BarsCount,
                     MaxSize = 10,
-                    ColorVa1Inside = Brushes.Green.GetFrozenBrush(alpha: 40),
-                    ColorVa2Inside = Brushes.Blue.GetFrozenBrush(alpha: 40),
-                    ColorStandard = Brushes.Red.GetFrozenBrush(alpha: 40),
+                    ColorVa1Inside = Brushes.Green.GetFrozenBrush(transparency: 60),
+                    ColorVa2Inside = Brushes.Blue.GetFrozenBrush(transparency: 60),
+                    ColorStandard = Brushes.Red.GetFrozenBrush(transparency: 60),
                 };
             }
 
@@ -203,7 +203,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render {
                     DisplayMode = VolumeProfileDisplayMode.Hologram,
                     SizeMode = VolumeProfileSizeMode.Pixels,
                     MaxSize = 150,
-                    ColorStandard = Brushes.Gray.GetFrozenBrush(alpha: 40),
+                    ColorStandard = Brushes.Gray.GetFrozenBrush(transparency: 60),
                     LineWidth = 2,
                 };
             }
