@@ -32,6 +32,7 @@ namespace EVDELIX.Core.Render
             PocMeanVa = 16,
             NakedLines = 256,
             VolumeNodes = 4096,
+            All = EvoValues | PocMeanVa | NakedLines | VolumeNodes,
             NotAll = PocMeanVa | NakedLines | VolumeNodes
         }
     }
