@@ -44,7 +44,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns
 
         LineDashStyle dashStyle = LineDashStyle.Solid;
 
-        PatternAbsorbtionAlertMode patternAbsorbtionAlertMode = PatternAbsorbtionAlertMode.Zone;
+        PatternAbsorbtionAlertMode patternAbsorbtionAlertMode = PatternAbsorbtionAlertMode.Realtime;
         bool alertAskAbsorbtion = false;
         bool alertBidAbsorbtion = false;
         
@@ -62,6 +62,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns
         Brush bidAbsorbtionColor;
         #endregion
 
+
+        public PatternAbsorbtionParameters() { }
+
+        public PatternAbsorbtionParameters(PatternAbsorbtionParameters other) : base(other) { }
 
         #region | Properties |
 

@@ -197,6 +197,8 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
         {
             return new PriceActionParameters()
             {
+                // Levels and day-session times are taken only in custom mode.
+                IbMode = IbMode.Custom,
                 HistoricalDataSource = HistoricalDataSource.IndicatorBars,
                 CalculateVolumeProfile = false,
                 CalculateGap = false,
@@ -310,9 +312,8 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
 
         protected override bool onIsPropertyVisible(string property)
         {
-            // This name does not match the property MultiPricePerLevelForDistance, so the
-            // visibility rule here is keyed only to the string "MultiPricePerLevel".
-            if (property == "MultiPricePerLevel")
+            // The multiplier only matters for the distance value.
+            if (property == nameof(MultiPricePerLevelForDistance))
             {
                 return ValueType == ColumnValueType.Distance;
             }
