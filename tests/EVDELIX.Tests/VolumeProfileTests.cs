@@ -32,6 +32,19 @@ namespace EVDELIX.Tests
         static VolumeProfile Profile(VolumeProfileDataType type = VolumeProfileDataType.Total) =>
             new VolumeProfile(LargeBarEngine.Value, type, VolumeType.VolumeWeightedTpo);
 
+        // Without a licence the engine holds no sessions, so the export stops after its header.
+        [Fact]
+        public void The_vwap_export_writes_its_header_under_the_user_data_folder()
+        {
+            var script = (EVDELIX_VwapMarketProfile)TestHost.Run("indicator", "VwapMarketProfile", new HostRun.Options { Terminate = false }).Script;
+            var folder = Path.Combine(TestHost.UserDataDir, "SyroVex", "Export");
+            var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+            script.Engine.ExportToCsvFile();
+
+            var file = Assert.Single(Directory.GetFiles(folder, "MarketProfile Vwap_*.csv").Except(before));
+            Assert.StartsWith("Session;Open Time;Close Time;Open Bar;Close Bar;Open;High;Low;", File.ReadAllLines(file).Single());
+        }
+
         // (price, volume, trades): each trade adds volume / trades.
         static VolumeProfile Profile(params (double price, long volume, int trades)[] rows)
         {
