@@ -1,6 +1,7 @@
 // The `indicator` and `column` verbs: the host's part for one script of the EVDELIX assembly. Steps its
 // State through SetDefaults, (bars), Configure, DataLoaded, Historical (one bar update per bar and series),
-// Transition, Realtime, a few ticks from the last rows of the file, Terminated; prints what the host shows.
+// Transition, Realtime, a few ticks from the last rows of the file (and a depth update each, for scripts that take
+// market depth), Terminated; prints what the host shows.
 using System.ComponentModel;
 using System.Globalization;
 using EVDELIX.Core;
@@ -99,6 +100,13 @@ public static class HostRun
             var e = new MarketDataEventArgs { MarketDataType = MarketDataType.Last, Time = bars.GetTime(i), Price = bars.GetClose(i), Volume = 1, Bid = bars.GetClose(i), Ask = bars.GetClose(i) };
             w.WriteLine($"tick {e.Time:yyyy-MM-dd HH:mm} Last {e.Price.ToString(CultureInfo.InvariantCulture)}");
             Step(w, State.Realtime, () => script.ProcessTick(e));
+            // Market depth, for scripts that take it: the row's volume resting on the bid at its low.
+            if (((script as MarketProfitPackIndicatorBase)?.Parameters ?? (script as MarketProfitPackMarketAnalyzerColumnBase)?.Parameters)?.SupportsMarketDepthData == true)
+            {
+                var d = new MarketDepthEventArgs { MarketDataType = MarketDataType.Bid, Operation = Operation.Add, Time = e.Time, Price = bars.GetLow(i), Volume = bars.GetVolume(i) };
+                w.WriteLine($"depth {d.Time:yyyy-MM-dd HH:mm} Bid {d.Price.ToString(CultureInfo.InvariantCulture)} x {d.Volume}");
+                Step(w, State.Realtime, () => script.ProcessMarketDepth(d));
+            }
             PrintUpdate(w, script, e.Time);
         }
         PrintEngine(w, script);
