@@ -1,5 +1,10 @@
 using System.Runtime.CompilerServices;
 using NinjaTrader.NinjaScript;
+using Xunit;
+
+// The jobs share the host's and the package's static state (globals, settings, the licence client, the
+// output window), so test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace EVDELIX.Tests;
 
@@ -10,7 +15,12 @@ public static class TestHost
     public static readonly string UserDataDir = Path.Combine(Path.GetTempPath(), "evdelix-tests-" + Guid.NewGuid().ToString("N"));
 
     [ModuleInitializer]
-    internal static void Init() => Environment.SetEnvironmentVariable("NT_USERDATADIR", UserDataDir);
+    internal static void Init()
+    {
+        Environment.SetEnvironmentVariable("NT_USERDATADIR", UserDataDir);
+        // The licence API address: this machine, where no licence server listens.
+        Environment.SetEnvironmentVariable("EVDELIX_API_URL", "http://127.0.0.1:9/api");
+    }
 
     public static string Root
     {
