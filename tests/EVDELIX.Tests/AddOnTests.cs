@@ -1,6 +1,7 @@
 using System.Reflection;
 using EVDELIX.Common;
 using EVDELIX.Core.License;
+using EVDELIX.Util;
 using NinjaTrader.NinjaScript;
 using Xunit;
 
@@ -109,6 +110,98 @@ public class AddOnTests
         Assert.Equal(reader.Encode(text), rest);
         Assert.Equal("DFIL", new Security(0, 0, 0, 26).Encode("1B2G"));
         Assert.Equal("1B2G", new Security(0, 0, 0, 26).Decode("DFIL"));
+    }
+
+    // Encoded indexes such as 30 or 40 hold a '0' that decoding must keep.
+    [Theory]
+    [InlineData(6, 2, 9, 57, "Thf4Fn7YJBoTdmUU49Gg0G0JW2QUo6")]
+    [InlineData(24, 21, 15, 16, "0Y9nFhT0a5pG787odQkhWVl3ka50X7")]
+    public void Security_DecodeGivesBackTheEncodedText(int m1, int m2, int m3, int m4, string text)
+    {
+        var security = new Security(m1, m2, m3, m4);
+        Assert.Equal(text, security.Decode(security.Encode(text)));
+    }
+
+    // The first load writes the defaults and tells no one; a load of the saved file brings its values back
+    // into the same instance and raises Loaded.
+    [Fact]
+    public void Settings_AreSavedToTheirFileAndLoadedBack()
+    {
+        var settings = Settings.Instance;
+        var file = VariousUtil.GetPath(Constants.Path_Settings, Constants.Settings_FileName);
+        File.Delete(file);
+        int loaded = 0;
+        SettingsLoaded count = () => loaded++;
+        settings.Loaded += count;
+        try
+        {
+            settings.LoadFromXml();
+            Assert.True(File.Exists(file));
+            Assert.Equal(0, loaded);
+            (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message) = (15, "Level", 4, "crossed");
+            settings.SaveToXml();
+            (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message) = (0, "", 0, "");
+            settings.LoadFromXml();
+            Assert.Equal((15, "Level", 4, "crossed", 1), (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message, loaded));
+        }
+        finally
+        {
+            settings.Loaded -= count;
+            (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message) = (0, null, 0, null);
+            File.Delete(file);
+        }
+    }
+
+    // A feature is on while its file lies in the features folder; the lines of the file switch on the details
+    // the feature allows (trimmed, any case), a feature that allows none has them all.
+    [Fact]
+    public void Features_FollowTheirFilesAndTheDetailsNamedInThem()
+    {
+        var features = Features.Instance;
+        var dir = (string)typeof(Features).GetField("FeaturesDir", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        void Update() => typeof(Features).GetMethod("UpdateStatus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(features, null);
+        Directory.CreateDirectory(dir);
+        try
+        {
+            File.WriteAllLines(Path.Combine(dir, "Log"), new[] { "  REALTIME", "session", "nonsense" });
+            File.WriteAllLines(Path.Combine(dir, "Chart"), new[] { "info", "realtime" });
+            File.WriteAllText(Path.Combine(dir, "SyroVex"), "");
+            Update();
+            Assert.Equal((true, true, false, true), (features.Log.HasDetail(Features.FeatureDetail.Realtime), features.Log.HasDetail(Features.FeatureDetail.Session), features.Log.HasDetail(Features.FeatureDetail.Mail), Logger.Instance.Realtime));
+            Assert.Equal((true, false), (features.Chart.HasDetail(Features.FeatureDetail.Info), features.Chart.HasDetail(Features.FeatureDetail.Realtime)));
+            Assert.Equal((true, false), (features.SyroVex.HasDetail(Features.FeatureDetail.Mail), features.DivDelta.HasDetail(Features.FeatureDetail.None)));
+            File.Delete(Path.Combine(dir, "Log"));
+            Update();
+            Assert.Equal((false, false), (features.Log.HasDetail(Features.FeatureDetail.None), Logger.Instance.Realtime));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+            Update();
+        }
+    }
+
+    // The licence server's "vrs" variable against this build's number (yyMMddHHmm of its link time).
+    [Theory]
+    [InlineData(null, false)]
+    [InlineData(2101011201, true)]
+    [InlineData(2101011200, false)]
+    [InlineData(2012311200, false)]
+    public void NewVersion_IsReportedWhenTheServersVersionIsNewerThanTheBuild(int? served, bool expected)
+    {
+        var build = typeof(EVDELIX.Common.Version).GetField("buildNumber", BindingFlags.NonPublic | BindingFlags.Static);
+        build.SetValue(null, 2101011200L);
+        if (served != null)
+            EvdelixVariables.Instance.Variables["vrs"] = served.Value;
+        try
+        {
+            Assert.Equal(expected, VariousUtil.IsNewVersionAvailable());
+        }
+        finally
+        {
+            EvdelixVariables.Instance.Variables.TryRemove("vrs", out _);
+            build.SetValue(null, 0L);
+        }
     }
 
     [Fact]

@@ -99,6 +99,20 @@ public class CoreTests
     }
 
     [Theory]
+    [InlineData(0.25, 2, 5000.3, "5000.25")]
+    [InlineData(0.5, 1, 5000.3, "5000.5")]
+    [InlineData(0.0001, 4, 1.23456, "1.2346")]
+    [InlineData(1, 0, 5000.3, "5000")]
+    public void InstrumentPrice_CountsTheTickSizesDecimals_AndFormatsPricesWithThem(double tickSize, int decimals, double price, string text)
+    {
+        var p = new InstrumentPrice(new Instrument("TEST " + tickSize, new MasterInstrument(tickSize)), 1);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        try { Assert.Equal((decimals, text), (p.DecimalsCount, p.FormatPriceNumber(price))); }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Theory]
     [InlineData("61.8, 38.2;min max", "1000,618,382,0")]
     [InlineData("50;50.04;x;-23.6", "500,-236")]
     [InlineData("", "")]
@@ -195,6 +209,24 @@ public class CoreTests
         Assert.False(engine.Start());
         Assert.Equal((false, false, -1), (engine.IsLicensed, engine.IsActive, engine.CurrentBarIndex));
         Assert.Contains(engine.Notifications, n => n.Message == Resources.Notification_LicenseVerificationFailed);
+    }
+
+    // Without a licence the column's engine holds no bars; the column still passes through its states without an error.
+    // Its engine is set as Configure sets it (Configure itself draws with WPF brushes).
+    [Fact]
+    public void Column_WithoutLicence_PassesTheTransitionWithoutError()
+    {
+        var column = new TC_LargeBar();
+        column.SetState(State.SetDefaults);
+        column.SetBars(TestHost.Run("column", "LargeBar").Script.Bars);
+        typeof(MarketProfitPackMarketAnalyzerColumnBase).GetField("engine", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(column, column.onCreateEngine());
+        string Log() => string.Concat(Directory.GetFiles(Constants.Path_Log).OrderBy(f => f).Select(File.ReadAllText));
+        var before = Log().Length;
+        foreach (var state in new[] { State.DataLoaded, State.Historical, State.Transition })
+            column.SetState(state);
+        var logged = Log().Substring(before);
+        Assert.Contains("The engine is not licensed.", logged);
+        Assert.DoesNotContain("StackTrace", logged);
     }
 
     // The cell condition's brushes cannot be made here (no WPF): the condition is built without its

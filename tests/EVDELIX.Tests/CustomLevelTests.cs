@@ -129,9 +129,34 @@ public class CustomLevelTests
         Assert.Equal(matches, level.Filter(instrument, id, workspace));
     }
 
+    // The level files cannot be read here (the serializer cannot reflect the levels' WPF line): the load logs that
+    // and ends, and the manager reports its reload and the changes after it.
+    [Fact]
+    public void Manager_AfterALoadThatFails_ReportsTheReloadAndLaterChanges()
+    {
+        var manager = CustomLevelManager.Instance;
+        var statuses = new List<CustomLevelChangeStatus>();
+        CustomLevelsChangedEventHandler record = statuses.Add;
+        manager.Changed += record;
+        try
+        {
+            manager.LoadAllLevelsFromXml();
+            var level = Level(5000);
+            level.FileName = "test";
+            manager.LevelChanged(level);
+            Assert.Equal(new[] { CustomLevelChangeStatus.NeedsReload, CustomLevelChangeStatus.NeedsReload }, statuses);
+        }
+        finally
+        {
+            manager.Changed -= record;
+            manager.UnregisterChangedFile("test");
+        }
+    }
+
     [Fact]
     public void DownloadService_WithTheLicenceServerRefusing_DownloadsNothing()
     {
+        Assert.False(new CustomLevelsServices().CheckCustomLevelsServer());
         Environment.SetEnvironmentVariable("EVDELIX_API_URL", "http://127.0.0.1:9/api");
         var services = CustomLevelsServices.Instance;
         services.Start();

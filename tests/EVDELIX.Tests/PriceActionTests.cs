@@ -80,6 +80,7 @@ public class PriceActionTests
             Engine.GapOpened += e => Events.Add($"opened {e.Type} {e.LowEdge}-{e.HighEdge}");
             Engine.GapClosed += e => Events.Add($"closed {e.Type} {e.Source.LowEdge}-{e.Source.HighEdge} complete {e.Complete}");
             Engine.GapEnded += e => Events.Add($"ended {e.Type}");
+            Engine.GapFiboChanged += e => { if (e.Closed) Events.Add($"gap fibo closed {e.Type} at {e.Close}"); };
             Engine.PivotOpened += e => Events.Add($"pivot opened {P(e.Source)}");
             Engine.PivotClosed += e => Events.Add($"pivot closed {P(e.Source)} at {e.Source.EndBar}");
             Engine.PivotsClosed += e => { if (e.Pivots.Length > 0) Events.Add($"pivots closed {string.Join(",", e.Pivots.Select(P))}"); };
@@ -200,6 +201,27 @@ public class PriceActionTests
         Assert.DoesNotContain(run.Events, e => e.StartsWith("opened"));
         run = new Steps(p => { p.CalculateGap = true; p.GapMinPipsCount = 12; }, (100, 102), (102, 104), (105, 107));
         Assert.Contains("opened Up 102-105", run.Events);
+    }
+
+    // The gap's fibo spans bars 0-2 (100-107); bar 3 stays above the gap and ends at 110, above the fibo, which
+    // closes there. Its debug line names each value it shows.
+    [Fact]
+    public void GapFibo_ClosesOnTheBarThatLeavesIt()
+    {
+        var dir = (string)typeof(Features).GetField("FeaturesDir", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        void Update() => typeof(Features).GetMethod("UpdateStatus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Features.Instance, null);
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "DebugLog"), "");
+        File.WriteAllText(Path.Combine(dir, "DebugPrint"), "");
+        Update();
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        Steps run;
+        try { run = new Steps(p => { p.CalculateGap = true; p.GapMinPipsCount = 12; }, (100, 102), (102, 104), (105, 107), (106, 110), (108, 112)); }
+        finally { Console.SetOut(console); Directory.Delete(dir, true); Update(); }
+        Assert.Equal("bar 2|opened Up 102-105|bar 3|gap fibo closed Up at 110|bar 4", string.Join("|", run.Events.SkipWhile(e => e != "bar 2")));
+        Assert.Matches(@"Gap Direction: Up, StartIndex: 1, Time: .*, Low: .*102.*, High: .*105", output.ToString());
     }
 
     // Bar 1's low (98) is a low pivot once bar 2 rises above it, bar 3's high (106) a high pivot once bar 4

@@ -6,6 +6,11 @@ using EVDELIX.Common.Profile.Statistics.MaxSum;
 using EVDELIX.Common.Profile.Statistics.PocVa;
 using EVDELIX.Common.Profile.Statistics.VolumeNodes;
 using EVDELIX.Core;
+using EVDELIX.Core.Session;
+using EVDELIX.Indicator.VwapMarketProfile.Classes;
+using EVDELIX.Indicator.VwapMarketProfile.Core;
+using System.Globalization;
+using System.Reflection;
 using EVDELIX.Common.Profile.Statistics.NakedLines;
 using NinjaTrader.NinjaScript.Indicators.Altezo;
 using Xunit;
@@ -32,17 +37,30 @@ namespace EVDELIX.Tests
         static VolumeProfile Profile(VolumeProfileDataType type = VolumeProfileDataType.Total) =>
             new VolumeProfile(LargeBarEngine.Value, type, VolumeType.VolumeWeightedTpo);
 
-        // Without a licence the engine holds no sessions, so the export stops after its header.
+        // Each session row fills the header's columns in its order (a session without value areas leaves theirs
+        // empty), its bars' rows the last seven. Without a licence the engine holds no bars or sessions: it is handed them.
         [Fact]
-        public void The_vwap_export_writes_its_header_under_the_user_data_folder()
+        public void The_vwap_export_writes_each_session_and_its_bars_under_the_header()
         {
             var script = (EVDELIX_VwapMarketProfile)TestHost.Run("indicator", "VwapMarketProfile", new HostRun.Options { Terminate = false }).Script;
+            typeof(EngineBase<VwapMarketProfileParameters>).GetField("engineBars", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(script.Engine, new EngineBars(script.Engine, 0));
+            var session = new Session(script.Engine, 0, new SessionTimes(new DateTime(2026, 3, 2, 9, 0, 0), new DateTime(2026, 3, 2, 16, 0, 0), true, true))
+                { Open = 5000, High = 5002, Low = 4999, Poc = 5001, Mean = 5000.5, VaMean = 5000.75, OpenRange = new LowHighRange(4999.5, 5001) };
+            session.UpdateStartBar(2);
+            session.UpdateEndBar(3);
+            typeof(VwapMarketProfileEngine).GetField("allSessions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(script.Engine, new List<Session> { session });
             var folder = Path.Combine(TestHost.UserDataDir, "SyroVex", "Export");
             var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
-            script.Engine.ExportToCsvFile();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try { script.Engine.ExportToCsvFile(); }
+            finally { CultureInfo.CurrentCulture = culture; }
 
-            var file = Assert.Single(Directory.GetFiles(folder, "MarketProfile Vwap_*.csv").Except(before));
-            Assert.StartsWith("Session;Open Time;Close Time;Open Bar;Close Bar;Open;High;Low;", File.ReadAllLines(file).Single());
+            var lines = File.ReadAllLines(Assert.Single(Directory.GetFiles(folder, "MarketProfile Vwap_*.csv").Except(before)));
+            Assert.StartsWith("Session;Open Time;Close Time;Open Bar;Close Bar;Open;High;Low;", lines[0]);
+            Assert.Equal("0;2026-03-02 09:00:00;2026-03-02 16:00:00;2;3;5000;5002;4999;;;;;4999.5;5001;5001;5000.5;5000.75", lines[1]);
+            Assert.Equal(new[] { "2", "3" }, lines.Skip(2).Select(l => l.Split(';')[0]));
+            Assert.All(lines.Skip(2).Prepend(lines[0]), l => Assert.Equal(21, l.Split(';').Length));
         }
 
         // (price, volume, trades): each trade adds volume / trades.

@@ -87,9 +87,9 @@ namespace EVDELIX.Common
 
             var trim = InstrumentTickSize.ToString("", CultureInfo.InvariantCulture).TrimEnd(new[] { '0' });
 
-            DecimalsCount = trim.Substring(trim.IndexOf("") + 1).Length;
+            DecimalsCount = trim.IndexOf(".") < 0 ? 0 : trim.Length - trim.IndexOf(".") - 1;
 
-            PriceFormat = DecimalsCount == 0 ? "0" : string.Format("F{0}", "0".Repeat(DecimalsCount));
+            PriceFormat = DecimalsCount == 0 ? "0" : string.Format("0.{0}", "0".Repeat(DecimalsCount));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -306,7 +306,7 @@ namespace EVDELIX.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string FormatPriceNumber(double price, bool round = true)
         {
-            return string.Format("{" + PriceFormat + "}", round ? Round(price) : price);
+            return string.Format("{0:" + PriceFormat + "}", round ? Round(price) : price);
         }
     }
 }

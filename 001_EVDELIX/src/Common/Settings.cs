@@ -82,6 +82,8 @@ namespace EVDELIX.Common
 
             #region Constructor
 
+            public Settings_Alert() : this(null) { }
+
             public Settings_Alert(Settings_Alert other)
                 : base(other)
             {
@@ -181,6 +183,8 @@ namespace EVDELIX.Common
             
 
             #region Constructor
+
+            public Settings_CustomLevels() : this(null) { }
 
             public Settings_CustomLevels(Settings_CustomLevels other)
                 : base(other)
@@ -364,6 +368,8 @@ namespace EVDELIX.Common
 
 
                 #region Constructor
+
+                public Settings_CustomLevels_Alert() : this(null) { }
 
                 public Settings_CustomLevels_Alert(Settings_CustomLevels_Alert other)
                     : base(other)

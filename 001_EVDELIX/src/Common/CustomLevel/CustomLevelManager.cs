@@ -623,12 +623,12 @@ namespace EVDELIX.Common.CustomLevel
                 {
                     // Levels added by code but not yet saved are lost here.
                     customLevels.Clear();
-                    var serializer = new XmlSerializer(typeof(CustomLevelBase[]));
                     int loadedFilesCount = 0;
                     List<string> failedToLoadFiles = new List<string>();
 
                     try
                     {
+                        var serializer = new XmlSerializer(typeof(CustomLevelBase[]));
                         // Subfolders are searched too; LoadFile turns the relative path into the
                         // level's file name, so names can contain folder separators.
                         foreach (var filePath in Directory.GetFiles(VariousUtil.GetPath(Constants.Path_CustomLevels, ""), "*.xml",

@@ -417,7 +417,7 @@ namespace EVDELIX.Common.CustomLevel {
             string[] tmpURI;
 
             // An empty URL means no server was reported, so no ping is tried.
-            if (this.URL.Length == 0) {
+            if (String.IsNullOrEmpty(this.URL)) {
                 return false;
             }
 

@@ -293,7 +293,7 @@ namespace EVDELIX.Core.License
                 {
                     license = (License)License.FromString(strLicense);
 
-                    if (Error)
+                    if (license.Error)
                         continue;
 
                     if (licensesList.ContainsKey(license.Product))

@@ -302,7 +302,7 @@ namespace EVDELIX.Core.License
         public string Decode(string data)
         {
             string key = this.MAGICALKEY;
-            data = data.Replace("0", "");
+            data = data.Replace("\0", "");
             int shift = 0;
             int startIndex = 0;
             string str = "";

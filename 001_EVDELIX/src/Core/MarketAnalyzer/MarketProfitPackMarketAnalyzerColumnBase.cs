@@ -933,7 +933,7 @@ public abstract class MarketProfitPackMarketAnalyzerColumnBase : MarketAnalyzerC
 
     private void StateTransitionHandler()
     {
-        if (engine == null)
+        if (engine == null || !engine.IsValid)
         {
             return;
         }

@@ -28,11 +28,10 @@ namespace EVDELIX.Gui.CustomLevel
             templateWindow.ShowDialog();
             if (templateWindow.DialogResult == true)
             {
-                CustomLevelManager.Instance.LoadTemplate(currentLevel, templateWindow.TemplateFilename);
-                // Copies the form fields into the level after the template is applied, and only
-                // then reloads the form from the level. Reordering these would push stale form
-                // values into the freshly loaded template or show the old values.
+                // The form fields are stored first, so the template's values win over them, and
+                // the form is then reloaded from the level.
                 StoreFormDataToCustomLevel();
+                CustomLevelManager.Instance.LoadTemplate(currentLevel, templateWindow.TemplateFilename);
                 LoadCurrentLevel(currentLevel);
                 callPropertyChanged();
             }

@@ -50,8 +50,8 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 			};
 
 			// Add items
-			string[] collection = Directory.GetFiles(Constants.Path_Templates_OrderFlowChart_ColoringScheme, "*.json");
-			// One dropdown entry per .json file in the coloring-scheme template folder, shown by
+			string[] collection = Directory.GetFiles(Constants.Path_Templates_OrderFlowChart_ColoringScheme, "*.xml");
+			// One dropdown entry per .xml file in the coloring-scheme template folder, shown by
 			// file name without extension; an empty folder gives an empty list.
 			for (int ind = 0; ind < collection.Length; ind++)
 			{

@@ -993,7 +993,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         /// </summary>
         private static void CreateAllColoringSchemes()
         {
-            string path = VariousUtil.GetPath(EVDELIX.Common.Constants.Path_Templates_OrderFlowChart_ColoringScheme, "OrderFlowChartWindow.xml");
+            string path = VariousUtil.GetPath(EVDELIX.Common.Constants.Path_Templates_OrderFlowChart_ColoringScheme, "White.xml");
 
             // An existing scheme file is left as is, so a saved user scheme is never overwritten.
             if (File.Exists(path))

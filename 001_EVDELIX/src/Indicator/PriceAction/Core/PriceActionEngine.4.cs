@@ -200,7 +200,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 					activeGaps.Add(currentGap);
 
 				if (Features.Instance.DebugLog.IsEnabled)
-					_WriteDebugAndPrint(string.Format("Gap Direction: {0}, StartIndex: {1}, High: {2}, Low: {3}", direction, startIndex, currentTick.Time, InstrumentPrice.FormatPrice(low, true), InstrumentPrice.FormatPrice(high, true)), FeatureDetail.None, PrintTo.OutputTab1);
+					_WriteDebugAndPrint(string.Format("Gap Direction: {0}, StartIndex: {1}, Time: {2}, Low: {3}, High: {4}", direction, startIndex, currentTick.Time, InstrumentPrice.FormatPrice(low, true), InstrumentPrice.FormatPrice(high, true)), FeatureDetail.None, PrintTo.OutputTab1);
 
 				currentGapFibo[currentGap.Type] = new GapFibo(Parameters.IbLevelsKeys, currentGap, this);
 				currentGap2Fibo[currentGap.Type] = new GapFibo(Parameters.IbLevelsKeys, currentGap, previousTick.Low, previousTick.High, this);

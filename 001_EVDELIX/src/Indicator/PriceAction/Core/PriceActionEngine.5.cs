@@ -93,6 +93,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
                     // this gap if it has none.
                     currentGapFibo[dir] = new GapFibo(gapFibo.Fibo.FiboLevelsKeys, gap, gap2.Low, gap2.High, this);
                     callGapFiboChangedEvent(currentGapFibo[dir]);
+                    Disposer.FreeObject<GapFibo>(gapFibo);
                 }
 
             }
@@ -126,7 +127,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CheckForGapFiboClose()
         {
-            Tick lastTick = Bars[-1];
+            Tick lastTick = Bars.CurrentBar;
             foreach (Direction dir in Enum.GetValues(typeof(Direction)))
             {
                 GapFibo gapFibo = currentGapFibo[dir];

@@ -35,14 +35,14 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 
             switch (menuItemTag)
             {
-                case "ManualProfileCreate":
+                case nameof(Resources.LblManualProfilesNew):
                     {
                         // This only switches into create mode. The profile itself is drawn by
                         // later chart input.
                         ChangeManualProfileMode(ManualProfileMode.Create);
                         break;
                     }
-                case "ManualProfileDelete":
+                case nameof(Resources.LblManualProfilesRemoveAll):
                     {
                         // Each manual profile is disposed before the list is cleared, because the
                         // list holds the only references this method can reach. Clearing first
@@ -56,19 +56,19 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                         Engine.ManualProfiles.Clear();
                         break;
                     }
-                case "ShowSessionProfiles":
+                case nameof(Resources.LblPlotPeriodicalProfiles):
                     {
                         // Checkable items pass their new checked state straight through, so the
                         // menu and the parameter stay in step.
                         Parameters.ShowPeriodicalProfiles = sender.IsChecked;
                         break;
                     }
-                case "ShowCompositeProfiles":
+                case nameof(Resources.LblPlotCumulativeProfile):
                     {
                         Parameters.ShowCumulativeProfile = sender.IsChecked;
                         break;
                     }
-                case "ShowManualProfiles":
+                case nameof(Resources.LblPlotManualProfiles):
                     {
                         Parameters.ShowManualProfiles = sender.IsChecked;
                         break;
@@ -157,7 +157,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
                         Parameters.PeriodicalProfileDisplaySettings.HighlightMean = sender.IsChecked;
                         break;
                     }
-                case "PVCS_ShowNakedPoc":
+                case nameof(Resources.LblNakedLevelsShowUntestedPoc):
                     {
                         Parameters.PeriodicalProfileDisplaySettings.ShowNakedPoc = sender.IsChecked;
                         break;
@@ -197,33 +197,33 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
             // The prefix checks run after the switch and are independent of it. None of the switch
             // tags carries one of these prefixes, so one click sets at most one value. The rest of
             // the tag after the prefix must be an integer: int.Parse throws on anything else, for
-            // example "PVDM_3" gives display mode 3. The integer is cast to the enum without a
-            // range check, so an unlisted number is stored as is.
-            if (menuItemTag.StartsWith("PVDM_"))
+            // example "LblPeriodicalProfileDisplay.Id3" gives display mode 3. The integer is cast to
+            // the enum without a range check, so an unlisted number is stored as is.
+            if (menuItemTag.StartsWith("LblPeriodicalProfileDisplay.Id"))
             {
-                int displayMode = int.Parse(menuItemTag.Replace("PVDM_", ""));
+                int displayMode = int.Parse(menuItemTag.Replace("LblPeriodicalProfileDisplay.Id", ""));
 
                 Parameters.PeriodicalProfileDisplaySettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
             }
 
-            if (menuItemTag.StartsWith("PVHP_DisplayMode_"))
+            if (menuItemTag.StartsWith("LblCumulativeProfileDisplay.Id"))
             {
-                int displayMode = int.Parse(menuItemTag.Replace("PVHP_DisplayMode_", ""));
+                int displayMode = int.Parse(menuItemTag.Replace("LblCumulativeProfileDisplay.Id", ""));
 
                 Parameters.CumulativeProfileDisplaySettings.DisplayMode = (VolumeProfileDisplayMode)displayMode;
             }
 
-            if (menuItemTag.StartsWith("NLI_"))
+            if (menuItemTag.StartsWith("LblNakedLinesDisplayMode.Id"))
             {
-                int displayMode = int.Parse(menuItemTag.Replace("NLI_DisplayMode_", ""));
+                int displayMode = int.Parse(menuItemTag.Replace("LblNakedLinesDisplayMode.Id", ""));
 
                 Parameters.PeriodicalProfileDisplaySettings.NakedLinesDisplayMode
                     = (NakedLinesDisplayMode)displayMode;
             }
 
-            if (menuItemTag.StartsWith("VNDM_DisplayMode_"))
+            if (menuItemTag.StartsWith("LblCumulativeProfileDisplayVolumeNodes.Id"))
             {
-                int displayMode = int.Parse(menuItemTag.Replace("VNDM_DisplayMode_", ""));
+                int displayMode = int.Parse(menuItemTag.Replace("LblCumulativeProfileDisplayVolumeNodes.Id", ""));
 
                 Parameters.CumulativeProfileDisplaySettings
                     .VolumeNodesDisplayMode = (VolumeNodesDisplayMode)displayMode;
@@ -234,12 +234,12 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
         protected override void onRegisterAllHotKeys()
         {
             // Registers the base hotkeys first, then binds the manual profile hotkey to the same
-            // "ManualProfileCreate" tag that onMenuClicked handles, so the hotkey and the menu
+            // "New profile" item tag that onMenuClicked handles, so the hotkey and the menu
             // item start the same action.
             base.onRegisterAllHotKeys();
 
             HotKeyBindingManager.Instance.AddOrUpdateHotKeyMenuAction(this,
-                "ManualProfileCreate", "ConfigSettings_PVProfilesPage_CreateProfileManually",
+                nameof(Resources.LblManualProfilesNew), "ConfigSettings_PVProfilesPage_CreateProfileManually",
                 Parameters.ManualAddProfileHotKey, null);
         }
 

@@ -222,15 +222,15 @@ namespace EVDELIX.Indicator.VolumeProfiles.Render
 				// Each key joins the label name with the mode's numeric value, so every enum
 				// member gets its own check entry. Only the member equal to the current setting is
 				// true. Both profile kinds share one enum, so one loop fills both menus.
-				values.Add($"{nameof(Resources.LblPeriodicalProfileDisplayMode)}{(int)mode}", this.Parameters.PeriodicalProfileDisplaySettings.DisplayMode == mode);
-				values.Add($"{nameof(Resources.LblCumulativeProfileDisplayMode)}{(int)mode}", this.Parameters.CumulativeProfileDisplaySettings.DisplayMode == mode);
+				values.Add($"{nameof(Resources.LblPeriodicalProfileDisplay)}.Id{(int)mode}", this.Parameters.PeriodicalProfileDisplaySettings.DisplayMode == mode);
+				values.Add($"{nameof(Resources.LblCumulativeProfileDisplay)}.Id{(int)mode}", this.Parameters.CumulativeProfileDisplaySettings.DisplayMode == mode);
 			}
 			
 			foreach (NakedLinesDisplayMode mode in Enum.GetValues(typeof(NakedLinesDisplayMode)))
-				values.Add($"{nameof(NakedLinesDisplayMode)}{(int)mode}", this.Parameters.PeriodicalProfileDisplaySettings.NakedLinesDisplayMode == mode);
+				values.Add($"{nameof(Resources.LblNakedLinesDisplayMode)}.Id{(int)mode}", this.Parameters.PeriodicalProfileDisplaySettings.NakedLinesDisplayMode == mode);
 			
 			foreach (VolumeNodesDisplayMode mode in Enum.GetValues(typeof(VolumeNodesDisplayMode)))
-				values.Add($"{nameof(Resources.LblCumulativeProfileDisplayVolumeNodesMode)}{(int)mode}", this.Parameters.CumulativeProfileDisplaySettings.VolumeNodesDisplayMode == mode);
+				values.Add($"{nameof(Resources.LblCumulativeProfileDisplayVolumeNodes)}.Id{(int)mode}", this.Parameters.CumulativeProfileDisplaySettings.VolumeNodesDisplayMode == mode);
 		}
 		
 		//-------------------------------------------------------------

@@ -396,15 +396,15 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
                     {
                         foreach (var session in Sessions)
                         {
-                            writer.WriteLine("{0:yyyy-MM-dd HH:mm:ss};{1:yyyy-MM-dd HH:mm:ss};{2};{3};{4};{5};{6};{7};{8};{9};{10};{11};{12};{13};{14};{15};{16}",
-                                             session.StartTime, session.EndTime, session.StartBar, session.EndBar, session.Open, session.Low, session.High,
-                                             session.OpenRange.Low, session.OpenRange.High, "",
-                                             session.Poc, session.Mean, session.VaMean, session.Va1.Low, session.Va1.High, session.Va2.Low, session.Va2.High);
+                            writer.WriteLine("{0};{1:yyyy-MM-dd HH:mm:ss};{2:yyyy-MM-dd HH:mm:ss};{3};{4};{5};{6};{7};{8};{9};{10};{11};{12};{13};{14};{15};{16}",
+                                             session.Index, session.StartTime, session.EndTime, session.StartBar, session.EndBar, session.Open, session.High, session.Low,
+                                             session.Va1?.Low, session.Va1?.High, session.Va2?.Low, session.Va2?.High,
+                                             session.OpenRange.Low, session.OpenRange.High, session.Poc, session.Mean, session.VaMean);
                             // For each session, every bar from StartBar through EndBar gets a row
                             // with its POC, mean and value area series values.
                             for (int i = session.StartBar; i <= session.EndBar; i++)
                             {
-                                writer.WriteLine("{0};;;;;;;;;;;;;;;;;;;{1};{2};{3};{4};{5};{6};{7}",
+                                writer.WriteLine("{0};;;;;;;;;;;;;;{1};{2};{3};{4};{5};{6};{7}",
                                                  i, GetDsValueAt(DataSeriesType.Poc, i), GetDsValueAt(DataSeriesType.Mean, i), GetDsValueAt(DataSeriesType.VaMean, i),
                                                  GetDsValueAt(DataSeriesType.Va1Low, i), GetDsValueAt(DataSeriesType.Va1High, i),
                                                  GetDsValueAt(DataSeriesType.Va2Low, i), GetDsValueAt(DataSeriesType.Va2High, i));

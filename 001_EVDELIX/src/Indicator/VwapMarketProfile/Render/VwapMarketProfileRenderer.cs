@@ -66,9 +66,9 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render
                                      new MenuItemDef("Fill VA 2", "Fill VA 2"));
             itemAppearance.Items.AddValues(new MenuItemDef("VAP at last right", "VAP at last right"),
                                            new MenuItemDef(),
-                                           MenuUtil.CreateItemWithEnum("Individual volume profile", "VapDisplayMode_",
+                                           MenuUtil.CreateItemWithEnum("VapDisplayMode", "Individual volume profile",
                                                                        typeof(VolumeProfileDisplayMode), useRadioButtons : true),
-                                           MenuUtil.CreateItemWithEnum("Cumulative volume profile", "CapDisplayMode_",
+                                           MenuUtil.CreateItemWithEnum("CapDisplayMode", "Cumulative volume profile",
                                                                        typeof(VolumeProfileDisplayMode), useRadioButtons :
                                                                                                          true));
             return new[]
@@ -87,8 +87,8 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render
             {
                 // Tags carry the enum's integer value after a prefix; onMenuClicked parses that
                 // same number back, so the prefixes must match those given in onCreateMenuItems.
-                values.Add("VapDisplayMode_" + (int)mode, Parameters.VapSettings.DisplayMode == mode);
-                values.Add("CapDisplayMode_" + (int)mode, Parameters.CumulativeProfileSettings.DisplayMode == mode);
+                values.Add("VapDisplayMode.Id" + (int)mode, Parameters.VapSettings.DisplayMode == mode);
+                values.Add("CapDisplayMode.Id" + (int)mode, Parameters.CumulativeProfileSettings.DisplayMode == mode);
             }
         }
 
@@ -96,7 +96,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render
         {
             // The cumulative display-mode submenu is enabled only when the engine computes the
             // cumulative profile.
-            values.Add("Cumulative volume profile", Engine.Parameters.CalculateCumulativeProfile);
+            values.Add("CapDisplayMode", Engine.Parameters.CalculateCumulativeProfile);
         }
 
         protected override void onMenuOpenedVisible(NTMenuItem sender, Dictionary<string, bool> values)
@@ -142,16 +142,16 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render
                     Parameters.VapLastRight = sender.IsChecked;
                     break;
                 default:
-                    if (header.StartsWith("VapDisplayMode_"))
+                    if (header.StartsWith("VapDisplayMode.Id"))
                     {
                         // The tag tail is the integer written by onMenuOpenedChecked; a tag with
                         // this prefix but a non-numeric tail makes int.Parse throw.
-                        int mode = int.Parse(header.Replace("VapDisplayMode_", ""));
+                        int mode = int.Parse(header.Replace("VapDisplayMode.Id", ""));
                         Parameters.VapSettings.DisplayMode = (VolumeProfileDisplayMode)mode;
                     }
-                    if (header.StartsWith("CapDisplayMode_"))
+                    if (header.StartsWith("CapDisplayMode.Id"))
                     {
-                        int mode = int.Parse(header.Replace("CapDisplayMode_", ""));
+                        int mode = int.Parse(header.Replace("CapDisplayMode.Id", ""));
                         Parameters.CumulativeProfileSettings.DisplayMode = (VolumeProfileDisplayMode)mode;
                     }
                     break;
