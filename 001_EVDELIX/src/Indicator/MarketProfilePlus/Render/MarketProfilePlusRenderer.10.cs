@@ -31,7 +31,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 		/// </summary>
 		internal static void RenderVolumeProfileWithWidth(object renderer, object helper, object settings, object profile, float left, float width)
 		{
-			((VolumeProfileRenderer)renderer).RenderFromPositionWithWidth((RendererHelper)helper, (VolumeProfileRendererSettings)settings, (VolumeProfile)profile, left, width);
+			((VolumeProfileRenderer)renderer).RenderBetweenPositions((RendererHelper)helper, (VolumeProfileRendererSettings)settings, (VolumeProfile)profile, left, left + width - 1);
 		}
 
 		internal static SinglesMode GetSinglesMode(object parameters)
