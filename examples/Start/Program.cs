@@ -10,6 +10,9 @@ static class Program
         switch (args[0])
         {
             case "setup": return Setup(args);
+            case "indicator":
+            case "column": return HostRun.Run(args);
+            case "addon": return AddOnRun.Run(args);
             default: return Usage();
         }
     }
@@ -18,6 +21,7 @@ static class Program
     {
         Console.Error.WriteLine("usage: Start setup add|remove <ntVersion> <folder> <indicator>");
         Console.Error.WriteLine("       Start setup running <processName>");
+        Console.Error.WriteLine("       Start indicator|column <Name> <bars.csv> [options]");
         return 2;
     }
 

@@ -15,6 +15,7 @@ using EVDELIX.Util.Extensions;
 
 namespace EVDELIX.Common.CustomLevel
 {
+	[XmlInclude(typeof(CustomLevelBase))]
 	public abstract class BasicCustomLevel:CopyableObjectBase
 	{
 		private bool processChanges;
@@ -25,11 +26,14 @@ namespace EVDELIX.Common.CustomLevel
 		private int zoneRangeLower;
 		private int zoneRangeUpper;
 		private CustomLevelCaption caption;
-		private List<CustomLevelAlert> alerts;
+		private List<CustomLevelAlert> alerts = new List<CustomLevelAlert>();
 		[Resource]
 		private LineSettings line;
 
 		private BasicCustomLevel parent;
+
+		protected BasicCustomLevel() { }
+		protected BasicCustomLevel(BasicCustomLevel other) : base(other) { }
 
 		/// <summary>
 		/// The setter compares against the raw field, but the getter goes through the virtual
