@@ -68,8 +68,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					if (slot == null)
 						continue;
 
-					// Split sessions place each slot by its index offset from the session's first
-					// slot, so a price with no print in a period leaves a gap; unsplit sessions
+					// Unwrapped sessions place each slot by its index offset from the session's first
+					// slot, so a price with no print in a period leaves a gap; other sessions
 					// pack the slots at this price left to right.
 					int column = session.IsUnwrapped ? tpo - session.StartTpoSlotIndex : i;
 					if (column < firstVisibleColumn)
@@ -79,7 +79,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					if (x > Helper.Area.Right)
 						break;
 
-					// With a border, one pixel is taken off the height as a gap between rows, but
+					// With space between TPOs, one pixel is taken off the height as a gap between rows, but
 					// the block is never less than one pixel high.
 					Rectangle rect = Rectangle.CreateFromPositionAndSize(x, y, tpoWidth, Math.Max(1f, tpoHeight - (Parameters.ShowSpaceBetweenTpos ? 1 : 0)));
 
@@ -198,7 +198,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			if (!Parameters.ShowCumulativeSession)
 				return;
 
-			// With session breaks on, the combined profile is not drawn here.
+			// In overlay mode (bars shown) the combined profile is not drawn here.
 			if (Parameters.ShowBars)
 				return;
 

@@ -66,7 +66,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			else
 			{
 				// Colours restart at the first TPO of each session, so slot 0 of every session
-				// gets the first brush unless colour per range applies.
+				// gets the first brush unless colours follow the letters by time.
 				colorIndex = tpo.TpoIndex - session.StartTpoSlotIndex;
 			}
 			// Guards against a TPO index below the session start, which would give a negative
@@ -134,7 +134,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				if (sp != null)
 				{
 					sp.SessionIndex = i;
-					// In time mode each session is placed at its own end time, so x is not carried
+					// In overlay mode (bars shown) each session is placed at its own end time, so x is not carried
 					// from one session to the next.
 					if (Parameters.ShowBars)
 					{

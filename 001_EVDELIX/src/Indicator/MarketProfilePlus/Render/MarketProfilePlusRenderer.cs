@@ -52,10 +52,11 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
         public MarketProfilePlusRenderer(MarketProfilePlusEngine engine, MarketProfilePlusRendererParameters parameters) : base(engine, parameters)
         {
+            UpdateVisibleSessions();
         }
 
         /// <summary>
-        /// Creates the session lists on the first draw and again after Free has dropped them.
+        /// Creates the session lists when missing: at construction and after Free has dropped them.
         /// </summary>
         private void UpdateVisibleSessions()
         {
