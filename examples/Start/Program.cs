@@ -22,6 +22,7 @@ static class Program
         Console.Error.WriteLine("usage: Start setup add|remove <ntVersion> <folder> <indicator>");
         Console.Error.WriteLine("       Start setup running <processName>");
         Console.Error.WriteLine("       Start indicator|column <Name> <bars.csv> [options]");
+        Console.Error.WriteLine("       Start addon [ticks]");
         return 2;
     }
 
