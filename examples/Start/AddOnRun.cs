@@ -34,7 +34,7 @@ static class AddOnRun
         Thread.Sleep(ticks * 1000 + 500);
         var manager = EvdelixLicenseManager.Instance;
         var request = manager.API?.CurrentRequest;
-        Console.WriteLine($"licence request: {request?.Command} -> " + (request == null ? "not sent" : request.Response.HasError ? $"error level {request.Response.Error.Level}: {request.Response.Error.Message}" : "answered"));
+        Console.WriteLine($"licence request: {request?.Command} -> " + (request == null ? "not sent" : request.Response.HasError ? $"error level {request.Response.Error.Level}: {request.Response.Error.Message}" : request.Response.HasData ? "answered" : "no answer (nothing was posted)"));
         Console.WriteLine($"licences: {manager.Licenses?.Count}, licence file: {File.Exists(Constants.License_File)}");
         foreach (Product product in Enum.GetValues(typeof(Product)))
             if (product.IsLicensed())
