@@ -113,6 +113,20 @@ public class MarketProfilePlusTests
     }
 
     [Fact]
+    public void Split_sessions_are_saved_as_the_template_that_the_next_start_loads()
+    {
+        var (_, engine) = SlotsOfFirstDay();
+        engine.Sessions.Add(new Session(engine, T(2, 9, 30), T(2, 12, 30)));
+        engine.Sessions.Add(new Session(engine, T(2, 12, 30), T(2, 15, 30)));
+        // The refused engine stops its split and merge paths at IsValid, so the step they end with is called itself.
+        typeof(MarketProfilePlusEngine).GetMethod("CheckCustomSessionSplit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(engine, null);
+
+        var loaded = new CustomSessionSplitList();
+        loaded.LoadFromFile((string)typeof(MarketProfilePlusEngine).GetMethod("GetCustomSplitsDefaultFileName", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(engine, null));
+        Assert.Equal(new[] { (T(2, 9, 30), T(2, 12, 30)), (T(2, 12, 30), T(2, 15, 30)) }, loaded.Select(s => (s.Start, s.End)));
+    }
+
+    [Fact]
     public void A_virgin_line_stays_virgin_until_a_later_session_trades_its_price()
     {
         var line = new MarketProfilePlusRenderer.VirginLine(5003.00, MarketProfilePlusRenderer.VirginLine.VirginLineType.Poc, null, 100f, 900f);

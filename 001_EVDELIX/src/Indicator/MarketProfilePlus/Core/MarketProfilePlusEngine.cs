@@ -355,6 +355,15 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 
 		private void CheckCustomSessionSplit()
 		{
+			customSessionSplitList.Clear();
+
+			lock (Sessions)
+			{
+				foreach (Session session in Sessions)
+					customSessionSplitList.AddSplit(session.StartTime, session.EndTime);
+			}
+
+			customSessionSplitList.SaveToFile(GetCustomSplitsDefaultFileName());
 		}
 
 		/// <summary>
