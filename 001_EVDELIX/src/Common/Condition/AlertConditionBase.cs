@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Threading;
 using System.Xml.Serialization;
 
 namespace EVDELIX.Common.Condition
@@ -271,8 +272,7 @@ namespace EVDELIX.Common.Condition
         {
             base.onSetDefaultValues();
 
-            // Ids come from DateTime.Now.Ticks, so two alerts created within the same clock tick
-            // can get the same Id.
+            // Ids come from DateTime.Now.Ticks, bumped when needed so that every Id is unique.
             Id = GetNewAlertId();
             IsInActiveZone = false;
 
@@ -296,11 +296,11 @@ namespace EVDELIX.Common.Condition
             Id = GetNewAlertId();
 
             IsInActiveZone = c.IsInActiveZone;
-            CanBeTriggered = c.CanBeTriggered;
 
             Priority = c.Priority;
 
             IsEnabled = c.IsEnabled;
+            CanBeTriggered = c.CanBeTriggered;
             DelayInMs = c.DelayInMs;
 
             ResetType = c.ResetType;
@@ -477,9 +477,26 @@ namespace EVDELIX.Common.Condition
         }
 
         /// <summary>
-        /// Ticks-based id; see the collision note on default values.
+        /// Ticks-based id, kept strictly increasing so that ids stay unique.
         /// </summary>
-        internal static string GetNewAlertId() => "Alert_" + DateTime.Now.Ticks;
+        internal static string GetNewAlertId() => "Alert_" + GetNewAlertTicks();
+
+        /// <summary>
+        /// The clock's ticks, raised past the last value handed out when needed.
+        /// </summary>
+        internal static long GetNewAlertTicks()
+        {
+            long last, next;
+            do
+            {
+                last = Interlocked.Read(ref lastAlertIdTicks);
+                next = Math.Max(last + 1, DateTime.Now.Ticks);
+            }
+            while (Interlocked.CompareExchange(ref lastAlertIdTicks, next, last) != last);
+
+            return next;
+        }
+        private static long lastAlertIdTicks;
 
         #endregion Public Functions
 
