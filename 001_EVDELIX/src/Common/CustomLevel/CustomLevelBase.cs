@@ -29,7 +29,15 @@ namespace EVDELIX.Common.CustomLevel {
 				return false;
 
 			var otherLevel = other as CustomLevelBase;
-			instrument  = otherLevel.instrument;
+			if (instrument != otherLevel.instrument) {
+				instrument = otherLevel.instrument;
+				InstrumentPrice = null;
+
+				var instr = string.IsNullOrEmpty(instrument) ? null : NinjaTrader.Cbi.Instrument.GetInstrument(instrument, false);
+				if (instr != null)
+					InstrumentPrice = new InstrumentPrice(instr, 1);
+				OnPropertyChanged("TickSize");
+			}
 			fileName    = otherLevel.fileName;
 			startTime   = otherLevel.startTime;
 			endTime = otherLevel.endTime;
@@ -46,7 +54,7 @@ namespace EVDELIX.Common.CustomLevel {
 			// A zero or negative price never matches. The instrument must equal exactly, so an
 			// empty instrument argument matches only levels whose instrument is also empty. An
 			// empty levelId skips the level check.
-			if (Price <= 0 || !Instrument.Equals(instrument) || !string.IsNullOrEmpty(levelId) && !LevelId.Equals(levelId))
+			if (Price <= 0 || !string.Equals(Instrument ?? "", instrument) || !string.IsNullOrEmpty(levelId) && !LevelId.Equals(levelId))
 				return false;
 
 			return onFilter(instrument, levelId, workspace);
@@ -115,9 +123,9 @@ namespace EVDELIX.Common.CustomLevel {
 				if (value != startTime) {
 					startTime = value;
 
-					// MaxValue marks an open end, so the clamp only applies against a real end
-					// time.
-					if (endTime != DateTime.MaxValue && startTime > endTime)
+					// MaxValue marks an open end and MinValue an end not yet set, so the clamp
+					// only applies against a real end time.
+					if (endTime != DateTime.MaxValue && endTime != DateTime.MinValue && startTime > endTime)
 						startTime = endTime;
 
 					OnPropertyChanged("StartTime");
