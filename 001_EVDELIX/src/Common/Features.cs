@@ -24,7 +24,8 @@ namespace EVDELIX.Common
 			{
 				checkInterval = value;
 				// Seconds are stored, but the timer takes milliseconds, so 60 becomes 60000.
-				timer.Interval = checkInterval * 1000; // interval is milliseconds
+				if( timer != null )
+					timer.Interval = checkInterval * 1000; // interval is milliseconds
 			}
 		}
 		private int checkInterval;
