@@ -125,6 +125,9 @@ namespace EVDELIX.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void Start()
         {
+            if (logQueue == null)
+                logQueue = new ConcurrentQueue<LogMessage>();
+
             UpdateTimer();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -469,7 +472,7 @@ namespace EVDELIX.Common
                         sMessage = string.Format(string.Concat("{0}{1}", newLine, "-------------------------------- StackTrace{2}{3}{4}{5}"),
                                                         string.IsNullOrEmpty(sMessage) ? "" : sMessage + newLine,
                                                         Exception.Message,
-                                                        Exception.StackTrace.ToString(),
+                                                        Exception.StackTrace,
                                                         errors.Length > 0 ? string.Concat(newLine, "-------------------------------------- Data", newLine, errors.ToString()) : "",
                                                         Exception.InnerException != null ? string.Concat(newLine, "-------------------------------------- INNER", newLine, Exception.InnerException) : "",
                                                         string.IsNullOrEmpty(DebugData) ? "" : string.Concat(newLine, "-------------------------------------- DEBUG DATA", DebugData));
