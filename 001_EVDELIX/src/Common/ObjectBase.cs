@@ -57,12 +57,12 @@ namespace EVDELIX.Common
             this.UnregisterChildObject(child);
 
             // Registering happens before the old child is freed; if the same instance is passed
-            // again it is unregistered and re-registered, then disposed and freed below.
+            // again it is unregistered and re-registered, and kept alive below.
             if (newChild != null)
                 this.RegisterChildObject(newChild, propertyName);
 
 
-            if (child != null)
+            if (child != null && !ReferenceEquals(child, newChild))
             {
                 if (child is IDisposable)
                     ((IDisposable)child).Dispose();
