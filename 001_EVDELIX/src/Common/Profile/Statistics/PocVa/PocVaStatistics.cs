@@ -175,7 +175,8 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
 
                 // This is an activity-weighted mean price. For example, 1 at 10 and 3 at 12 give
                 // (10 + 36) / 4 = 11.5.
-                Result.Poc = volume / tpo;
+                if (tpo != 0)
+                    Result.Poc = volume / tpo;
             }
             else
             {
