@@ -226,12 +226,11 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
             }
             set
             {
-                value = Math.Max(1, value);
                 // Keeps Va1Size strictly below Va2Size; the Range(1, 100) attribute alone does not
-                // enforce this. With Va2Size at 40, setting 60 stores 39. If Va2Size is 1 or less,
-                // this runs after the lower bound of 1 and wins, so the stored value can drop
-                // below 1.
+                // enforce this. With Va2Size at 40, setting 60 stores 39. The lower bound of 1 is
+                // applied last, so the stored value never drops below 1.
                 value = Math.Min(this.Va2Size - 1, value);
+                value = Math.Max(1, value);
 
                 if (value != this.va1Size)
                 {
@@ -291,8 +290,12 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
 
                 // Va1Size is clamped against the current Va2Size, so this order matters. A source
                 // with 20/30 copied over a target holding 70/80 gives 20, then 30. A source with
-                // 70/80 copied over a target holding 20/30 clamps Va1Size to 29 first, leaving
-                // 29/80.
+                // 70/80 copied over a target holding 20/30 sets Va2Size first, giving 80, then 70.
+                if (profileSettings.Va1Size >= this.Va2Size)
+                {
+                    this.Va2Size = profileSettings.Va2Size;
+                }
+
                 this.Va1Size = profileSettings.Va1Size;
                 this.Va2Size = profileSettings.Va2Size;
 
