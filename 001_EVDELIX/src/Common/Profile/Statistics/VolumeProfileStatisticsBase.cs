@@ -108,10 +108,11 @@ namespace EVDELIX.Common.Profile.Statistics
             this.dataType = (dataType == VolumeProfileDataType.None ? parent.DataType : dataType & parent.DataType);
             
             // onCreateSettings decides whether the given settings are used or replaced, and it may
-            // set createdNewSettings. SetSettings then creates the result and recalculates, which
-            // makes the CreateResult call below a second one.
+            // set createdNewSettings. SetSettings then creates the result and recalculates, so the
+            // CreateResult call below runs only when no result was created there.
             SetSettings(onCreateSettings(settings));
-            CreateResult();
+            if (Result == null)
+                CreateResult();
         }
 
         /// <summary>
@@ -180,6 +181,7 @@ namespace EVDELIX.Common.Profile.Statistics
                         Disposer.FreeObject(Settings);
 
                     Settings = null;
+                    createdNewSettings = false;
                 }
 
                 if (settings != null)
@@ -311,8 +313,12 @@ namespace EVDELIX.Common.Profile.Statistics
         /// <param name="force"></param>
         public void Recalculate(bool force = false)
         {
-            // The result is cleared before any check, so an invalid instance, an empty profile or
+            // A pass already in progress is left to finish. Otherwise the result is cleared before
+            // any other check, so an invalid instance, an empty profile or
             // a skipped unforced pass all leave an empty result.
+            if (IsRecalculating)
+                return;
+
             Clear();
 
             if (!IsValid || IsRecalculating)
@@ -377,6 +383,9 @@ namespace EVDELIX.Common.Profile.Statistics
 
         private void RecalculateInTimer(object sync)
         {
+            if (Result == null || IsRecalculating)
+                return;
+
             Clear();
 
             if (!IsValid || IsRecalculating)
