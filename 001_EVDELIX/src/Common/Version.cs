@@ -24,7 +24,7 @@ namespace EVDELIX.Common
 
         static public System.Reflection.Assembly Assembly { get { return System.Reflection.Assembly.GetAssembly(typeof(Version)); } }
         static public System.Diagnostics.FileVersionInfo FileVersion { get { return System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.Location); } }
-        static public string AssemblyVersion { get { return string.Format("{0}.{1}", Assembly, FileVersion); } }
+        static public string AssemblyVersion { get { return string.Format("{0}.{1}", Assembly.GetName().Version.Major, Assembly.GetName().Version.Minor); } }
 
         static private DateTime GetLinkerTimestamp()
         {
