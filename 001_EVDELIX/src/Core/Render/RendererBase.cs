@@ -359,9 +359,9 @@ namespace EVDELIX.Core.Render
             MenuItemDef itemSettings = new MenuItemDef(Engine.Source.Name, false, new MenuItemDef[0]);
             MenuItemDef itemShow = new MenuItemDef("Show", "ShowItem", false);
 
-            // The two lists tag their items with "Render" and "OHLCRender" plus an index; the
-            // click and open handlers read that index back into the matching supported-types
-            // array.
+            // The two lists tag their items "DataSeriesItem.Id" and "OHLCDataSeriesItem.Id" plus an
+            // index; the click and open handlers read that index back into the matching
+            // supported-types array.
             itemShow.Items.AddValues(
                 MenuUtil.CreateItemWithCollection<DataSeriesType>("DataSeriesItem", "Render",
                     Engine.SupportedDataSeriesTypes,
@@ -512,9 +512,9 @@ namespace EVDELIX.Core.Render
                 {
                     if (Parameters.DataSeriesSettings.ContainsKey(Engine.SupportedDataSeriesTypes[i]))
                     {
-                        // These keys must match the menu item tags, for example "Render2" for the
-                        // third supported series.
-                        checkedValues.Add("Render" + i, Parameters.DataSeriesSettings[Engine.SupportedDataSeriesTypes[i]].Display);
+                        // These keys must match the menu item tags, for example
+                        // "DataSeriesItem.Id2" for the third supported series.
+                        checkedValues.Add("DataSeriesItem.Id" + i, Parameters.DataSeriesSettings[Engine.SupportedDataSeriesTypes[i]].Display);
                     }
                 }
 
@@ -522,7 +522,7 @@ namespace EVDELIX.Core.Render
                 {
                     if (Parameters.DataSeriesSettings.ContainsKey(Engine.SupportedOHLCDataSeriesTypes[i]))
                     {
-                        checkedValues.Add("OHLCRender" + i, Parameters.DataSeriesSettings[Engine.SupportedOHLCDataSeriesTypes[i]].ShowOHLCCandles);
+                        checkedValues.Add("OHLCDataSeriesItem.Id" + i, Parameters.DataSeriesSettings[Engine.SupportedOHLCDataSeriesTypes[i]].ShowOHLCCandles);
                     }
                 }
 
@@ -572,13 +572,13 @@ namespace EVDELIX.Core.Render
                     }
                 }
 
-                // "OHLCRender..." does not start with "Render", so the two branches below never
-                // both run for one tag.
-                if (tag.StartsWith("Render"))
+                // "OHLCDataSeriesItem..." does not start with "DataSeriesItem", so the two branches
+                // below never both run for one tag.
+                if (tag.StartsWith("DataSeriesItem.Id"))
                 {
                     // The index comes from the tag and selects from the same supported-types array
                     // the menu was built from.
-                    int dataSeriesIndex = int.Parse(tag.Replace("Render", ""));
+                    int dataSeriesIndex = int.Parse(tag.Replace("DataSeriesItem.Id", ""));
 
                     // Both the live series and its saved setting are updated, so the display stays
                     // the same after a reload.
@@ -587,9 +587,9 @@ namespace EVDELIX.Core.Render
                     Parameters.DataSeriesSettings[Engine.SupportedDataSeriesTypes[dataSeriesIndex]].Display = ((NTMenuItem)sender).IsChecked;
                 }
 
-                if (tag.StartsWith("OHLCRender"))
+                if (tag.StartsWith("OHLCDataSeriesItem.Id"))
                 {
-                    int dataSeriesIndex = int.Parse(tag.Replace("OHLCRender", ""));
+                    int dataSeriesIndex = int.Parse(tag.Replace("OHLCDataSeriesItem.Id", ""));
                     
                     Parameters.DataSeriesSettings[Engine.SupportedOHLCDataSeriesTypes[dataSeriesIndex]].ShowOHLCCandles = ((NTMenuItem)sender).IsChecked;
                 }
@@ -688,6 +688,9 @@ namespace EVDELIX.Core.Render
             if (IsRunning) return true;
 
             if (!IsValid) return false;
+
+            RenderTimer.Instance.Elapsed -= OnRenderTimerElapsedEventHandler;
+            RenderTimer.Instance.Elapsed += OnRenderTimerElapsedEventHandler;
 
             // Menu, hotkeys, context-menu handlers and bar hiding are set up only when the engine
             // is valid; onStart runs either way.
