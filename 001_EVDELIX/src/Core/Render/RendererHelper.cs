@@ -61,9 +61,8 @@ namespace EVDELIX.Core.Render
                     mousePosition = value;
                     // The index is clamped to the visible bar range, so a cursor in the right
                     // margin or past either end still reports a real visible bar. When
-                    // ChartControl is unset, GetBarIndex gives -1 and the clamp pulls that up to
-                    // FirstVisibleBar.
-                    BarIndexUnderCursor = Math.Max(FirstVisibleBar, Math.Min(LastVisibleBar, GetBarIndex(MousePosition.X)));
+                    // ChartControl is unset, the index is -1.
+                    BarIndexUnderCursor = (ChartControl == null) ? -1 : Math.Max(FirstVisibleBar, Math.Min(LastVisibleBar, GetBarIndex(MousePosition.X)));
                     PriceUnderCursor = GetPrice(MousePosition.Y);
                 }
             }
