@@ -427,7 +427,7 @@ namespace EVDELIX.Core.Render
                         // Keeps merging while the next tick maps to the same Y. The comparison is
                         // exact on floats, so a row is only drawn once the next tick lands on a
                         // different pixel or the profile top is passed.
-                        if (iterator.Tick <= profile.HighestKey && helper.GetYPosMiddle(price + helper.Engine.InstrumentPrice.TickSize) == rowYPos)
+                        if (iterator.Tick < profile.HighestKey && helper.GetYPosMiddle(price + helper.Engine.InstrumentPrice.TickSize) == rowYPos)
                             continue;
                     }
                     else
