@@ -63,8 +63,8 @@ namespace EVDELIX.Core.Render
                         return;
                     }
 
-                    ChangeChildValue(ref line, new LineSettings(value), "Border");
-                    OnPropertyChanged("Border");
+                    ChangeChildValue(ref line, new LineSettings(value), "Line");
+                    OnPropertyChanged("Line");
                 }
             }
 
