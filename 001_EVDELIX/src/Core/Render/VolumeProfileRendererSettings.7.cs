@@ -222,7 +222,7 @@ namespace EVDELIX.Core.Render
 
                     dataMode = value;
 
-                    OnPropertyChanged("PriceMode");
+                    OnPropertyChanged("DataMode");
                     OnPropertyChanged("IsSplitted");
                 }
             }
