@@ -116,7 +116,6 @@ namespace EVDELIX.Core.Session
             get { return useCustomTimes; }
             set
             {
-                useCustomTimes = false;
                 if (value == useCustomTimes)
                     return;
                 useCustomTimes = value;
