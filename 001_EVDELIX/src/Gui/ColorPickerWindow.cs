@@ -45,6 +45,8 @@ namespace EVDELIX.Gui
 		private Color saturation0Color;
 		private float hue, saturation, brightness;
 		private object MouseDownObject;
+		private bool checkingColor;
+		private bool colorError;
 		#endregion
 		
 		#region Properties
@@ -243,12 +245,18 @@ namespace EVDELIX.Gui
 			int green = 0;
 			int blue = 0;
 
+			if(checkingColor)
+				return;
+			checkingColor = true;
+			colorError = false;
+
 			try
 			{
 				// Only RRGGBB or AARRGGBB are accepted after every '#' is removed; six digits mean
 				// fully opaque.
 				if(value.Length != 6 && value.Length != 8)
 				{
+					colorError = true;
 					NinjaTrader.Gui.NTMessageBox.Show(this, message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 					// The text box is rewritten from the current colour so the bad entry is
 					// discarded.
@@ -283,10 +291,15 @@ namespace EVDELIX.Gui
 			}
 			catch (Exception) 
 			{
+				colorError = true;
 				NinjaTrader.Gui.NTMessageBox.Show(this, message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 				UpdateValues();
 				tb.SelectAll();
 				tb.Focus();
+			}
+			finally
+			{
+				checkingColor = false;
 			}
 		}
 
@@ -302,7 +315,10 @@ namespace EVDELIX.Gui
 		/// </summary>
 		private void ColorLostFocus(object sender, KeyboardFocusChangedEventArgs e)
 		{
+			if(checkingColor)
+				return;
 			CheckColor();
+			e.Handled = colorError;
 		}
 
 		/// <summary>
