@@ -30,6 +30,7 @@ namespace EVDELIX.Gui.CustomLevel
         private Brush borderBrush, defaultCaptionColor, defaultCaptionBorderColor;
         private Brush fontBrush;
         private bool changing;
+        private bool storeFailed;
         private Brush disabledControlBrush;
 
         private CustomLevelCaptionPosition captionPosition;
@@ -388,6 +389,7 @@ namespace EVDELIX.Gui.CustomLevel
                 linkedLevel.Line.Width = Convert.ToInt32(tbLineWidth.Text);
             } catch (Exception ex)
             {
+                storeFailed = true;
                 MessageBox.Show(ex.Message);
             }
         }
@@ -511,7 +513,10 @@ namespace EVDELIX.Gui.CustomLevel
 
         private void ButtonOKClick(object sender, RoutedEventArgs e)
         {
+            storeFailed = false;
             StoreFormDataToLinkedLevel();
+            if (storeFailed)
+                return;
 
             DialogResult = true;
             Close();
@@ -560,11 +565,11 @@ namespace EVDELIX.Gui.CustomLevel
 
         private void AlertCheckBoxClick(object sender, RoutedEventArgs e)
         {
-            // Uses the first selected row rather than the row that owns the clicked box. Without a
-            // selection, nothing is written.
-            if (dgAlerts.SelectedItems.Count > 0)
+            // Uses the row that owns the clicked box. Without a row, nothing is written.
+            var row = (sender as CheckBox).DataContext as System.Data.DataRowView;
+            if (row != null)
             {
-                CustomLevelAlert alert = (CustomLevelAlert)(((System.Data.DataRowView)dgAlerts.SelectedItems[0]).Row["All"]);
+                CustomLevelAlert alert = (CustomLevelAlert)(row.Row["All"]);
 
                 alert.IsEnabled = (sender as CheckBox).IsChecked.Value;
             }
@@ -807,7 +812,9 @@ namespace EVDELIX.Gui.CustomLevel
         /// <param name="e"></param>
         private void SIntValueCheck(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = !isTextSIntValue((string)e.Text);
+            TextBox tb = sender as TextBox;
+            string newText = tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text);
+            e.Handled = newText != "-" && !isTextSIntValue(newText);
         }
 
         /// <summary>
