@@ -161,7 +161,7 @@ namespace EVDELIX.Gui
                     }
                     break;
                 case DialogType.Warning:
-                    Caption = "No backup detected.";
+                    Caption = "Warning";
                     if (lblType != null)
                     {
                         ((Label)lblType).FontFamily = new FontFamily("Wingdings");
@@ -172,8 +172,7 @@ namespace EVDELIX.Gui
 
                     break;
                 case DialogType.Error:
-                    Caption = "The version of the AddOn is not compatible with this NinjaTrader " +
-                        "installation.\nPlease update NinjaTrader.";
+                    Caption = "Error";
                     if (lblType != null)
                     {
                         ((Label)lblType).FontFamily = new System.Windows.Media.FontFamily("Wingdings");
