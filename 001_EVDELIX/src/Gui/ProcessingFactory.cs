@@ -32,6 +32,7 @@ namespace EVDELIX.Gui
 		/// </summary>
 		private static DockPanel GetProcessingDock(object parent, bool createNew = true)
 		{
+			lock(sync) {
 			if (chartProcessingDocks.ContainsKey((ChartPanel)parent)) {
 				return chartProcessingDocks[(ChartPanel)parent];
 			} else {
@@ -54,6 +55,7 @@ namespace EVDELIX.Gui
 					return null;
 				}
 			}
+			}
 		}
 		
 		private static void TryRemoveProcessingDock(object indicator)
@@ -73,14 +75,12 @@ namespace EVDELIX.Gui
 			if (ind.UserControlCollection == null) {
 				return;
 			}
-			if (!chartProcessingDocks.ContainsKey((ChartPanel)ind.ChartPanel)) {
-				return;
-			}
-			
 			lock(sync) {
 				DockPanel processingDock;
 				
-				processingDock = chartProcessingDocks[(ChartPanel)ind.ChartPanel];
+				if (!chartProcessingDocks.TryGetValue((ChartPanel)ind.ChartPanel, out processingDock)) {
+					return;
+				}
 				// A panel is dropped only after its last progress bar has left it.
 				if (processingDock.Children.Count == 0) {
 					// The panel leaves the chart later on the UI thread, but the dictionary entry
