@@ -171,7 +171,14 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 			openFileDialog.Title = "Please select a *.csv file";
 			// With an empty box no starting folder is given; for "C:\data\a.csv" the dialog opens
 			// in "C:\data".
-			openFileDialog.InitialDirectory = textBox.Text.Length > 0 ? Path.GetDirectoryName(textBox.Text) : "";
+			try
+			{
+				openFileDialog.InitialDirectory = textBox.Text.Length > 0 ? Path.GetDirectoryName(textBox.Text) : "";
+			}
+			catch (System.ArgumentException)
+			{
+				openFileDialog.InitialDirectory = "";
+			}
 
 			if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
