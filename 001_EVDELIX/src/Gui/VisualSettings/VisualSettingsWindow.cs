@@ -431,7 +431,7 @@ namespace EVDELIX.Gui.VisualSettings
 
 				if (visualProperty.DisplayName == "DataMode")
 				{
-					MessageBox.Show("DataMode");
+					System.Diagnostics.Debug.WriteLine("DataMode");
 				}
 				
 				AddProperty(propertyGrid, visualProperty, iteration);
@@ -447,7 +447,7 @@ namespace EVDELIX.Gui.VisualSettings
 		{
 			// Nesting is capped at five levels so that properties whose class refers back to
 			// itself cannot recurse without end.
-			if (iteration >= 5)
+			if ((iteration >= 5) || (source == null))
 			{
 				return;
 			}
