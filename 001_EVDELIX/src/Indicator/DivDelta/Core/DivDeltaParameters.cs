@@ -79,7 +79,6 @@ namespace EVDELIX.Indicator.DivDelta.Core
                         alerts.Add(alert);
                         RegisterChildObject(alert, nameof(Alerts));
                     });
-                else alerts = value;
 
                 #region OnPropertyChanged
                 OnPropertyChanged(nameof(Alerts));
