@@ -81,11 +81,13 @@ namespace EVDELIX.Indicator.LargeBar.Core
 		{
 			base.onPropertyChangedHandler(propertyName);
 			
-			// The fibo levels are rebuilt only once bars exist; this rebuild spans the bar read by
-			// the no-argument Bars.GetLow and Bars.GetHigh, not the kept large bar.
+			// The fibo levels are rebuilt only once bars exist; this rebuild spans the kept large bar,
+			// or the bar read by the no-argument Bars.GetLow and Bars.GetHigh when none is kept.
 			if (IsProperty(propertyName, Resource.FiboLevelsKeys, TextComparator.RegExp) && CurrentBarIndex >= 0)
 			{
-				fibo = new FiboIbCore(Parameters.FiboLevelsKeys, Bars.GetLow(), Bars.GetHigh(), this);
+				fibo = largeBar != null
+					? new FiboIbCore(Parameters.FiboLevelsKeys, ((Tick)largeBar).Low, ((Tick)largeBar).High, this)
+					: new FiboIbCore(Parameters.FiboLevelsKeys, Bars.GetLow(), Bars.GetHigh(), this);
 			}
 		}
 		
