@@ -166,9 +166,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
       // Close is always replaced by the latest tick, so it ends as the close of the last bar
       // added.
       close = PriceTickPair.CreateFromPrice(tick.Close, Engine);
-      if (tick.Low < Low.Price)
+      if (Low == null || tick.Low < Low.Price)
         low = PriceTickPair.CreateFromPrice(tick.Low, Engine);
-      if (tick.High > High.Price)
+      if (High == null || tick.High > High.Price)
         high = PriceTickPair.CreateFromPrice(tick.High, Engine);
       // The end index follows the last tick added, so ticks are expected in bar order.
       endBarIndex = tick.BarIndex;
