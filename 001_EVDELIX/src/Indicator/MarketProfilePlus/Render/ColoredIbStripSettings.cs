@@ -57,9 +57,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 					return;
 
 				// Clamped into [1.1, ValueIBx2 - 0.1] so the multiples stay strictly ascending.
-				// While ValueIBx2 is still 0, the upper bound is -0.1 and Max makes the result
-				// 1.1.
-				valueIBx1 = Math.Max(1.1, Math.Min(value, valueIBx2 - 0.1));
+				// While ValueIBx2 is still 0, only the lower bound applies.
+				valueIBx1 = valueIBx2 == 0 ? Math.Max(1.1, value) : Math.Max(1.1, Math.Min(value, valueIBx2 - 0.1));
 				OnPropertyChanged("ValueIBx1");
 			}
 		}
@@ -73,9 +72,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				if (value == valueIBx2)
 					return;
 
-				// Kept at least 0.1 above ValueIBx1 and 0.1 below ValueIBx3. The lower bound wins
+				// Kept at least 0.1 above ValueIBx1 and 0.1 below ValueIBx3 once that is set. The lower bound wins
 				// on conflict: with x1 = 2.0 and x3 = 2.05, the result is 2.1.
-				valueIBx2 = Math.Max(valueIBx1 + 0.1, Math.Min(value, valueIBx3 - 0.1));
+				valueIBx2 = Math.Max(valueIBx1 + 0.1, valueIBx3 == 0 ? value : Math.Min(value, valueIBx3 - 0.1));
 				OnPropertyChanged("ValueIBx2");
 			}
 		}
@@ -330,9 +329,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
 			var settings = other as ColoredIbStripSettings;
 
-			// The setters clamp against the current neighbour values, so the order of assignment
-			// matters. A target with x2 = 1.5 receiving x1 = 2 keeps x1 at 1.4 until x2 and x3 are
-			// raised.
+			// The setters clamp against the current neighbour values, so the multiples are cleared
+			// first and the old values of this instance do not limit the copied ones.
+			valueIBx1 = valueIBx2 = valueIBx3 = 0;
 			ValueIBx1 = settings.ValueIBx1;
 			ValueIBx2 = settings.ValueIBx2;
 			ValueIBx3 = settings.ValueIBx3;
