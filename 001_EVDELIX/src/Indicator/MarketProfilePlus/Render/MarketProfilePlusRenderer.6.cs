@@ -73,7 +73,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                     virginLine.Reach(previousSession.Low.Price, previousSession.High.Price, sessionPositions[i].EndX);
 
                 // new StartPosition
-                if (i < Engine.Sessions.Count - 1)
+                if (i < sessionPositions.Count - 1)
                     firstDataPosition = sessionPositions[i + 1].EndX;
                 else
                     firstDataPosition = sessionPositions[i].StartX;
