@@ -252,7 +252,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
             // Draw the session positions points and text on the chart
             var pen = new Pen(properties.AxisPen.Brush, properties.AxisPen.Width);
-            for (int i = 0; i < sessionPositions.Count; i++)
+            for (int i = 0; i < sessionPositions.Count && i < Engine.Sessions.Count; i++)
                 if (sessionPositions[i] != null)
                 {
                     // Marks are drawn one device pixel left of the stored position, and the result
