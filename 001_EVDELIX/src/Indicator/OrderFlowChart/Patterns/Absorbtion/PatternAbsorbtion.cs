@@ -174,9 +174,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.Absorbtion
 				}
 				else
 				{
-					// Losing the imbalance at a price drops its zone whether it was ask or bid and
-					// whether it was confirmed.
-					absorbtions.Remove(row.Price);
+					// Losing the imbalance at a price drops its zone of the same side, whether it
+					// was confirmed or not.
+					if (absorbtions.ContainsKey(row.Price) && absorbtions[row.Price].Type == imbalanceType)
+						absorbtions.Remove(row.Price);
 				}
 			}
 		}
