@@ -528,7 +528,14 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 
             int lastIndex = Math.Min(this.Engine.Bars.LastBarIndex, this.Helper.LastVisibleBar);
             // The panel uses the session profile of the last drawn bar.
-            VolumeProfile profile = this.Engine.OrderFlowBars[lastIndex].SessionValues.VolumeProfile;
+            OrderFlowBar lastBar = this.Engine.OrderFlowBars[lastIndex];
+
+            if (lastBar == null || lastBar.SessionValues == null)
+            {
+                return;
+            }
+
+            VolumeProfile profile = lastBar.SessionValues.VolumeProfile;
 
             if (profile == null)
             {
@@ -732,6 +739,11 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
                     float cellLeft = this.Helper.GetXPos(i);
                     float cellRight = this.Helper.GetXPos(i) + (int)this.Helper.BarDistance - 1;
                     OrderFlowBar obj = this.Engine.OrderFlowBars[i];
+
+                    if (obj == null || obj.SessionValues == null)
+                    {
+                        continue;
+                    }
 
                     rowY = tableTop;
 
