@@ -230,8 +230,9 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Render
 							if (Engine.Parameters.MaximalTradeMode == FilterTradeMode.SessionBiggestTrade && generalValues != tradesBar.SessionValues)
 							{
 								generalValues = (MarkersSessionValues) tradesBar.SessionValues;
-								dynamicRadius = (Parameters.MaximalMarkSize - Parameters.MinimalMarkSize) / (float)(tradesBar.SessionValues.MaxTradeVolume - Engine.Parameters.MinimalTrade);
-								dynamicMinTrade = 0.7f / (tradesBar.SessionValues.MaxTradeVolume - Engine.Parameters.MinimalTrade);
+								var sessionSpan = tradesBar.SessionValues.MaxTradeVolume - Engine.Parameters.MinimalTrade;
+								dynamicRadius = sessionSpan != 0 ? (Parameters.MaximalMarkSize - Parameters.MinimalMarkSize) / (float)sessionSpan : 0f;
+								dynamicMinTrade = sessionSpan != 0 ? 0.7f / sessionSpan : 0f;
 							}							
 
 							int x = Helper.GetXPos(barIndex);
