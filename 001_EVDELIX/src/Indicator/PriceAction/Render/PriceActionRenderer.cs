@@ -627,7 +627,10 @@ namespace EVDELIX.Indicator.PriceAction.Render
                     // Unless drawing from the session start, levels appear only once the IB is
                     // done.
                     if (!Parameters.IbDrawFromSessionStart && !ib.Done)
+                    {
+                        colorLine?.Dispose();
                         continue;
+                    }
 
                     int right = Parameters.IbUseFullChartWidth ? Helper.TotalAreaRight : Helper.Area.Right;
                     int[] keys = ib.Ib.FiboLevelsKeys;
@@ -655,6 +658,7 @@ namespace EVDELIX.Indicator.PriceAction.Render
                         int textY = key < 50 ? y + 2 : (int)(y - size.Height - 2f);
                         Helper.DrawText(new Vector2(x, textY), text, fontIb, colorLine);
                     }
+                    colorLine?.Dispose();
                 }
             }
         }
