@@ -454,9 +454,10 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                      barTime;
             bool created;
 
-            // The list is rebuilt from scratch on every call. The running maximum is not reset
-            // here, so it can only grow.
+            // The list is rebuilt from scratch on every call. The running maximum is reset
+            // here as well.
             PeriodicalProfiles.Clear();
+            maxPeriodicalProfileValue = 0;
 
             if (!Parameters.CalculatePeriodicalProfiles)
             {
@@ -744,6 +745,10 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                 periodicalProfile = new VolumeProfileWithEvo(this, startTime, endTime,
                                                              true, VolumeProfileDataType.Total);
                 periodicalProfile.UpdateEndWithNewData = updateEndWithNewData;
+                if (periodicity == PeriodicityType.BarsCount)
+                {
+                    periodicalProfile.StartBarIndex = tick.BarIndex;
+                }
                 // A profile created before historical data has loaded does not calculate
                 // statistics yet.
                 periodicalProfile.CanCalculateStatistics = Source.HasHistoricalDataLoaded;
