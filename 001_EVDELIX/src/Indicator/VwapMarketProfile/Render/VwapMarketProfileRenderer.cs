@@ -311,6 +311,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render
             // Same scaling as the mirrored session: the last session's peak over the cumulative
             // peak times the cumulative MaxSize, so the grey outline is drawn in proportion to the
             // cumulative profile it overlays.
+            lastCumulativeRightSettings.SizeMode = Parameters.CumulativeProfileSettings.SizeMode;
             lastCumulativeRightSettings.MaxSize = Parameters.CumulativeProfileSettings.MaxSize
                                                   * ((double)((MaxSumStatistics)lastSession.Volumes.GetStatistics(VolumeProfileStatisticsType.MaxSum)).Result.GetMaxValue(Engine.Parameters.PocVaSettings.DataType)
                                                      / ((MaxSumStatistics)Engine.CumulativeVolumeProfile.GetStatistics(VolumeProfileStatisticsType.MaxSum)).Result.GetMaxValue(Engine.Parameters.PocVaSettings.DataType));
