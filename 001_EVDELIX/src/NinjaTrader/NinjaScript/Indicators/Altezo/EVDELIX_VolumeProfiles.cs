@@ -362,14 +362,13 @@ namespace NinjaTrader.NinjaScript.Indicators.Altezo
 			switch (property)
 			{
 				case "ShowPeriodicalProfiles":
-				case "CalculateCumulativeProfile":
 				case "PeriodicalProfilePeriodicity":
 				case "PeriodicalProfilePocVaSettings":
 					// These entries follow the periodical-profiles switch. Turning it off hides
 					// them without resetting their values, so they are still serialized.
 					return CalculatePeriodicalProfiles;
-				case "PricePerLevelMultiplicator":
-					// The price-per-level multiplicator is offered only when periodical profiles
+				case "PeriodicalProfileBarsCount":
+					// The periodicity bar count is offered only when periodical profiles
 					// are calculated and the period is a bar count. For session periodicity it
 					// stays hidden but keeps its stored value.
 					return CalculatePeriodicalProfiles && PeriodicalProfilePeriodicity == PeriodicityType.BarsCount;
@@ -377,13 +376,13 @@ namespace NinjaTrader.NinjaScript.Indicators.Altezo
 				case "CumulativeProfilePocVaSettings":
 				case "CumulativeProfileVolumeNodesSettings":
 				case "CumulativeProfileDisplaySettings":
+				case "CumulativeProfileCalculationMode":
 					return CalculateCumulativeProfile;
 				case "ShowManualProfiles":
 				case "SaveManualProfile":
 				case "ManualProfilePocVaSettings":
 				case "XmlColorManualProfileEdge":
 				case "ColorManualProfileSnapEdge":
-				case "CumulativeProfileCalculationMode":
 				case "ManualAddProfileHotKey":
 					// These entries follow the manual-profiles switch. Hidden values are kept and
 					// still saved with the workspace.
