@@ -31,6 +31,7 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
         private BasicCustomLevel currentLevel;
         private bool hasInactiveLevel;
         private DateTime inactiveLevelTime;
+        private DateTime activeLevelEndTime = DateTime.MaxValue;
 
         #region PROPERTIES
 
@@ -144,6 +145,7 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
             currentLevel = null;
             hasInactiveLevel = false;
             inactiveLevelTime = DateTime.MaxValue;
+            activeLevelEndTime = DateTime.MaxValue;
         }
 
         protected override void onStateRealtime()
@@ -156,9 +158,9 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
 
         protected override void onSetCurrentValue()
         {
-            // A level that was in the future when the list was built has now started, so the list
-            // must be rebuilt to include it.
-            if (hasInactiveLevel && Engine.CurrentTime >= inactiveLevelTime)
+            // A level that was in the future when the list was built has now started, or a listed
+            // level has ended, so the list must be rebuilt.
+            if ((hasInactiveLevel && Engine.CurrentTime >= inactiveLevelTime) || Engine.CurrentTime > activeLevelEndTime)
                 CreateLevelsList();
 
             // Ranking by distance only changes when the price moves, so it is skipped on unchanged
@@ -247,6 +249,8 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
                     // counted above before being skipped.
                     if (Engine.CurrentTime < levelTime || Engine.CurrentTime > level.GetEndTime())
                         continue;
+                    if (level.GetEndTime() < activeLevelEndTime)
+                        activeLevelEndTime = level.GetEndTime();
                     // Major levels are added only when enabled; linked levels are reached only
                     // through their chart level.
                     if (level.Type == LevelType.SyroVex)
@@ -319,7 +323,7 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
             {
                 foreach (double levelPrice in levels.Keys)
                 {
-                    var order = Engine.InstrumentPrice.Distance(levelPrice, Engine.CurrentPrice, MultiPricePerLevelForDistance);
+                    var order = Engine.InstrumentPrice.Distance(GetLevelClosestPrice(levels[levelPrice], Engine.CurrentPrice), Engine.CurrentPrice, MultiPricePerLevelForDistance);
                     // Levels at the same absolute distance collapse to one entry, so a level above
                     // and one below the price at equal distance count as a single rank; only one
                     // of them is kept.
