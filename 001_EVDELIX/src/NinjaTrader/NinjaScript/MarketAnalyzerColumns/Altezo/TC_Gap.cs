@@ -341,6 +341,13 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
             if (IsRealtime && !CloseOut)
             {
                 opened = newOpened;
+
+                if (newGap != null && newGap != activeGap)
+                {
+                    Disposer.FreeObject<LowHighRange>(gapRange, null);
+                    gapRange = new LowHighRange(newGap.LowEdge, newGap.HighEdge);
+                }
+
                 activeGap = newGap;
 
                 if (activeGap == null)
