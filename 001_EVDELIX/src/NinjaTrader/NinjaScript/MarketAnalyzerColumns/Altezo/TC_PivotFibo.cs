@@ -377,8 +377,9 @@ namespace NinjaTrader.NinjaScript.MarketAnalyzerColumns.Altezo
             if (TypeFiltering && args.Direction != Direction)
                 return;
 
-            // Clear() runs onClear, which restores the staged values, so this shows the last
-            // staged state again rather than leaving the cell empty.
+            // The staged state is reset first, so Clear() (which runs onClear and restores the
+            // staged values) leaves the cell empty instead of showing the ended level.
+            newCalculated = false;
             Clear();
         }
 
