@@ -20,8 +20,8 @@ namespace EVDELIX.Util
             var brush = c.ToBrush();
             if (brush != null)
             {
-                // Opacity mirrors alpha, so alpha 191 gives opacity 0.75.
-                brush.Opacity = c.A / 255d;
+                // Opacity stays at full, since the color's alpha already carries the transparency.
+                brush.Opacity = 1d;
                 // A frozen brush cannot be changed afterwards and can be shared across threads,
                 // including the render thread.
                 if (brush.CanFreeze && !brush.IsFrozen) brush.Freeze();
