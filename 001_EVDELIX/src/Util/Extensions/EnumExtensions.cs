@@ -30,6 +30,7 @@ namespace EVDELIX.Util.Extensions
 			// Looks up the field by the value's name, so a combined flags value or an undefined
 			// number yields no field and fi is null.
 			var fi = enumValue.GetType().GetField(enumValue.ToString());
+			if (fi == null) return null;
 			var da = (Common.ComponentModel.DataAttribute[])fi.GetCustomAttributes(typeof(Common.ComponentModel.DataAttribute), false);
 
 			return da.Length > 0 ? da[0] : null;
