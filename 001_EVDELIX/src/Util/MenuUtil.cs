@@ -11,20 +11,21 @@ namespace EVDELIX.Util
 {
     internal class MenuUtil
     {
-        private static object MenuItemPrefix = "MenuItem!";
+        private static object MenuItemPrefix = "MenuItem_";
     
 
         /// <summary>
         /// Every control built for one menu gets this same name, made from the IndicatorId, so
         /// RemoveIndicatorMenu can later find all of them in a shared menu. A null or empty id
-        /// gives the prefix plus "Container"; any other id is lowercased first.
+        /// gives the prefix plus "Container"; any other id is lowercased after the substrings are stripped.
         /// </summary>
         private static String CreateName(Object name)
         {
-            return (string)MenuItemPrefix + (String.IsNullOrEmpty(name as string) ? "Container" : name.ToString().ToLower()
+            return (string)MenuItemPrefix + (String.IsNullOrEmpty(name as string) ? "Container" : name.ToString()
                 .Replace("ActIndP&L", "")
                 .Replace("Allmycharts", "")
                 .Replace("Ma", "")
+                .ToLower()
             );
         }
 
