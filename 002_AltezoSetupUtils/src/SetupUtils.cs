@@ -29,6 +29,11 @@ namespace Altezo.SetupUtils
 				case 8: customIncludes = xml.SelectSingleNode("/NinjaTrader/References/ArrayOfString"); break;
 			}
 
+			if (customIncludes == null)
+			{
+				return -1;
+			}
+
 			bool include = false;
 			foreach (XmlNode item in customIncludes.ChildNodes)
 			{
@@ -77,6 +82,11 @@ namespace Altezo.SetupUtils
 			{
 				case 7: customIncludes = xml.SelectSingleNode("/NinjaTrader/Options/References/ArrayOfString"); break;
 				case 8: customIncludes = xml.SelectSingleNode("/NinjaTrader/References/ArrayOfString"); break;
+			}
+
+			if (customIncludes == null)
+			{
+				return -1;
 			}
 
 			// ChildNodes is live, so a removal shifts the next node into slot i; the index only
