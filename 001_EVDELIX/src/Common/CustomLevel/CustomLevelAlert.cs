@@ -533,11 +533,11 @@ namespace EVDELIX.Common.CustomLevel
         #region Static methods
 
         /// <summary>
-        /// Based on the clock's ticks, so two alerts created within the same tick get the same id.
+        /// Based on the clock's ticks, raised when needed so that every id is unique.
         /// </summary>
         internal static string GetNewAlertId()
         {
-            return "alert-" + DateTime.Now.Ticks;
+            return "alert-" + AlertConditionBase.GetNewAlertTicks();
         }
 
         #endregion
