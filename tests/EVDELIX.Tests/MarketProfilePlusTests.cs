@@ -57,6 +57,12 @@ public class MarketProfilePlusTests
         slot.IsDone = true;
         slot.Add(new Tick(TickType.Bar, 6) { Time = T(2, 12, 30), Open = 5005.00, High = 5010.00, Low = 4990.00, Close = 5009.00, Volume = 100 });
         Assert.Equal((5007.50, 4999.50, 5005.00), (slot.High.Price, slot.Low.Price, slot.Close.Price));
+
+        // A cleared slot takes its range from the next bar.
+        slot.IsDone = false;
+        slot.Clear();
+        slot.Add(new Tick(TickType.Bar, 6) { Time = T(2, 12, 30), Open = 5005.00, High = 5006.00, Low = 5004.00, Close = 5005.50, Volume = 100 });
+        Assert.Equal((5006.00, 5004.00, 5005.50), (slot.High.Price, slot.Low.Price, slot.Close.Price));
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public class SetupUtilsTests : IDisposable
 
     public void Dispose()
     {
-        foreach (int v in new[] { 7, 8 })
+        foreach (int v in new[] { 7, 8, 9 })
             File.Delete(ConfigFile(v));
     }
 
@@ -62,6 +62,13 @@ public class SetupUtilsTests : IDisposable
     {
         Assert.Equal(-1, SetupUtils.UpdateConfigXML(8, folder, "EVDELIX.dll"));
         Assert.Equal(-1, SetupUtils.RemoveFromConfigXML(8, folder, "EVDELIX.dll"));
+
+        // A config without the list of references, or read as a version the library does not know.
+        File.WriteAllText(ConfigFile(8), "<NinjaTrader><Options/></NinjaTrader>");
+        Assert.Equal(-1, SetupUtils.UpdateConfigXML(8, folder, "EVDELIX.dll"));
+        Assert.Equal(-1, SetupUtils.RemoveFromConfigXML(8, folder, "EVDELIX.dll"));
+        File.Copy(ConfigFile(8), ConfigFile(9));
+        Assert.Equal(-1, SetupUtils.UpdateConfigXML(9, folder, "EVDELIX.dll"));
     }
 
     [Fact]

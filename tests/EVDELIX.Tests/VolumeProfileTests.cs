@@ -154,6 +154,25 @@ namespace EVDELIX.Tests
                 result.GetMaxVolumeValue(VolumeProfileStatisticsDataType.TotalVolume), result.GetMaxVolumeValue(VolumeProfileStatisticsDataType.AskVolume)));
         }
 
+        [Fact]
+        public void Statistics_made_over_a_filled_profile_hold_their_result_at_once()
+        {
+            var stats = new MaxSumStatistics(Profile((100.00, 10, 1), (100.25, 20, 1)), null);
+
+            Assert.Equal(20L, stats.Result.GetMaxVolumeValue(VolumeProfileStatisticsDataType.TotalVolume));
+        }
+
+        [Fact]
+        public void Copied_value_area_sizes_equal_the_sources_whatever_the_target_held()
+        {
+            var source = new PocVaStatisticsSettings { Va2Size = 80, Va1Size = 70 };
+            var target = new PocVaStatisticsSettings { Va1Size = 20, Va2Size = 30 };
+
+            target.CopyFrom(source);
+
+            Assert.Equal((70, 80), (target.Va1Size, target.Va2Size));
+        }
+
         [Theory]
         [InlineData(1, new[] { 101.00, 101.50 })]
         [InlineData(2, new[] { 101.00 })]
