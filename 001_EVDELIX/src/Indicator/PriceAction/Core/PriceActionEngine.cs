@@ -43,7 +43,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		private DateTime ibStartTime;
 		private DateTime ibEndTime;
 		private bool endSameRangeGap;
-		// Backing fields of the custom-accessor events in PriceActionEngine.2.cs
+		// Backing fields of the custom-accessor events in PriceActionEngine.EventsAndProperties.cs
 		private InitialBalanceChangeEventHandler jx;
 		private InitialBalanceStopEventHandler jy;
 		private VolumeProfileRecalculatedEventHandler jz;
