@@ -106,7 +106,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         {
             InitialBalanceChangeEventHandler handler;
 
-            handler = jx;
+            handler = ibChanged;
             if (handler != null)
             {
                 handler(ib);
@@ -118,7 +118,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         {
             InitialBalanceStopEventHandler handler;
 
-            handler = jy;
+            handler = ibStopped;
             if (handler != null)
             {
                 handler(ib);
@@ -132,7 +132,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             // The profile is forwarded without a null check, so listeners must accept a null
             // profile.
-            handler = jz;
+            handler = volumeProfileRecalculated;
             if (handler != null)
             {
                 handler(profile);
@@ -146,7 +146,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             if (fibo != null)
             {
-                handler = ka;
+                handler = gapFiboChanged;
                 if (handler != null)
                 {
                     handler(new GapFiboEventArgs(fibo));
@@ -159,11 +159,12 @@ namespace EVDELIX.Indicator.PriceAction.Core
         {
             GapFiboEndEventHandler handler;
 
-            // The first gap and the second gap each have their own changed and ended handlers (ka,
-            // kb and kc, kd), so listeners on one gap are not called for the other.
+            // The first gap and the second gap each have their own changed and ended handlers
+            // (gapFiboChanged, gapFiboEnded and gap2FiboChanged, gap2FiboEnded), so listeners on
+            // one gap are not called for the other.
             if (fibo != null)
             {
-                handler = kb;
+                handler = gapFiboEnded;
                 if (handler != null)
                 {
                     handler(new GapFiboEventArgs(fibo));
@@ -178,7 +179,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             if (fibo != null)
             {
-                handler = kc;
+                handler = gap2FiboChanged;
                 if (handler != null)
                 {
                     handler(new GapFiboEventArgs(fibo));
@@ -193,7 +194,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
             if (fibo != null)
             {
-                handler = kd;
+                handler = gap2FiboEnded;
                 if (handler != null)
                 {
                     handler(new GapFiboEventArgs(fibo));
@@ -206,7 +207,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         {
             PivotFiboChangeEventHandler handler;
 
-            handler = ke;
+            handler = pivotFiboChanged;
             if (handler != null)
             {
                 handler(fibo);
@@ -216,11 +217,11 @@ namespace EVDELIX.Indicator.PriceAction.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void callPivotFiboEndedEvent(PivotFiboEventArgs fibo)
         {
-            // The ended raiser uses the change handler type but reads kf, not ke, so ended and
-            // changed notifications reach different listener lists.
+            // The ended raiser uses the change handler type but reads pivotFiboEnded, not
+            // pivotFiboChanged, so ended and changed notifications reach different listener lists.
             PivotFiboChangeEventHandler handler;
 
-            handler = kf;
+            handler = pivotFiboEnded;
             if (handler != null)
             {
                 handler(fibo);

@@ -18,7 +18,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             add {
                 // The same compare-and-swap pattern repeats for every event below, each on its own
                 // field, so adding or removing a handler never takes a lock.
-                InitialBalanceChangeEventHandler current = jx;
+                InitialBalanceChangeEventHandler current = ibChanged;
                 InitialBalanceChangeEventHandler previous;
                 // Delegates are immutable, so Combine builds a new list each pass and the old one
                 // is never mutated. A handler that is already subscribed is added again and will
@@ -26,23 +26,23 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 do {
                     previous = current;
                     InitialBalanceChangeEventHandler combined = (InitialBalanceChangeEventHandler)Delegate.Combine(previous, value);
-                    // Lock-free subscribe: CompareExchange only stores the combined list if jx
+                    // Lock-free subscribe: CompareExchange only stores the combined list if ibChanged
                     // still holds the list read at the start of this pass. If another thread
-                    // changed jx in between, the returned value differs from previous, so the loop
+                    // changed ibChanged in between, the returned value differs from previous, so the loop
                     // retries with the newer list and no concurrent subscription is lost.
-                    current = Interlocked.CompareExchange(ref jx, combined, previous);
+                    current = Interlocked.CompareExchange(ref ibChanged, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                InitialBalanceChangeEventHandler current = jx;
+                InitialBalanceChangeEventHandler current = ibChanged;
                 InitialBalanceChangeEventHandler previous;
                 do {
                     previous = current;
                     InitialBalanceChangeEventHandler reduced = (InitialBalanceChangeEventHandler)Delegate.Remove(previous, value);
                     // Same retry loop as add. Delegate.Remove drops only the last matching
                     // occurrence. Removing a handler that was never added leaves the list
-                    // unchanged, and removing the last one sets jx to null.
-                    current = Interlocked.CompareExchange(ref jx, reduced, previous);
+                    // unchanged, and removing the last one sets ibChanged to null.
+                    current = Interlocked.CompareExchange(ref ibChanged, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -54,21 +54,21 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public event InitialBalanceStopEventHandler IbStopped
         {
             add {
-                InitialBalanceStopEventHandler current = jy;
+                InitialBalanceStopEventHandler current = ibStopped;
                 InitialBalanceStopEventHandler previous;
                 do {
                     previous = current;
                     InitialBalanceStopEventHandler combined = (InitialBalanceStopEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref jy, combined, previous);
+                    current = Interlocked.CompareExchange(ref ibStopped, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                InitialBalanceStopEventHandler current = jy;
+                InitialBalanceStopEventHandler current = ibStopped;
                 InitialBalanceStopEventHandler previous;
                 do {
                     previous = current;
                     InitialBalanceStopEventHandler reduced = (InitialBalanceStopEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref jy, reduced, previous);
+                    current = Interlocked.CompareExchange(ref ibStopped, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -76,21 +76,21 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public event VolumeProfileRecalculatedEventHandler VolumeProfileRecalculated
         {
             add {
-                VolumeProfileRecalculatedEventHandler current = jz;
+                VolumeProfileRecalculatedEventHandler current = volumeProfileRecalculated;
                 VolumeProfileRecalculatedEventHandler previous;
                 do {
                     previous = current;
                     VolumeProfileRecalculatedEventHandler combined = (VolumeProfileRecalculatedEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref jz, combined, previous);
+                    current = Interlocked.CompareExchange(ref volumeProfileRecalculated, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                VolumeProfileRecalculatedEventHandler current = jz;
+                VolumeProfileRecalculatedEventHandler current = volumeProfileRecalculated;
                 VolumeProfileRecalculatedEventHandler previous;
                 do {
                     previous = current;
                     VolumeProfileRecalculatedEventHandler reduced = (VolumeProfileRecalculatedEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref jz, reduced, previous);
+                    current = Interlocked.CompareExchange(ref volumeProfileRecalculated, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -98,21 +98,21 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public event GapFiboChangeEventHandler GapFiboChanged
         {
             add {
-                GapFiboChangeEventHandler current = ka;
+                GapFiboChangeEventHandler current = gapFiboChanged;
                 GapFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     GapFiboChangeEventHandler combined = (GapFiboChangeEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref ka, combined, previous);
+                    current = Interlocked.CompareExchange(ref gapFiboChanged, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                GapFiboChangeEventHandler current = ka;
+                GapFiboChangeEventHandler current = gapFiboChanged;
                 GapFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     GapFiboChangeEventHandler reduced = (GapFiboChangeEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref ka, reduced, previous);
+                    current = Interlocked.CompareExchange(ref gapFiboChanged, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -120,47 +120,48 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public event GapFiboEndEventHandler GapFiboEnded
         {
             add {
-                GapFiboEndEventHandler current = kb;
+                GapFiboEndEventHandler current = gapFiboEnded;
                 GapFiboEndEventHandler previous;
                 do {
                     previous = current;
                     GapFiboEndEventHandler combined = (GapFiboEndEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref kb, combined, previous);
+                    current = Interlocked.CompareExchange(ref gapFiboEnded, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                GapFiboEndEventHandler current = kb;
+                GapFiboEndEventHandler current = gapFiboEnded;
                 GapFiboEndEventHandler previous;
                 do {
                     previous = current;
                     GapFiboEndEventHandler reduced = (GapFiboEndEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref kb, reduced, previous);
+                    current = Interlocked.CompareExchange(ref gapFiboEnded, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Shares the delegate types of the first gap events but uses its own fields, kc and kd.
+        /// Shares the delegate types of the first gap events but uses its own fields,
+        /// gap2FiboChanged and gap2FiboEnded.
         /// Handlers on GapFiboChanged are not called for this one, and the reverse holds too.
         /// </summary>
         public event GapFiboChangeEventHandler Gap2FiboChanged
         {
             add {
-                GapFiboChangeEventHandler current = kc;
+                GapFiboChangeEventHandler current = gap2FiboChanged;
                 GapFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     GapFiboChangeEventHandler combined = (GapFiboChangeEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref kc, combined, previous);
+                    current = Interlocked.CompareExchange(ref gap2FiboChanged, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                GapFiboChangeEventHandler current = kc;
+                GapFiboChangeEventHandler current = gap2FiboChanged;
                 GapFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     GapFiboChangeEventHandler reduced = (GapFiboChangeEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref kc, reduced, previous);
+                    current = Interlocked.CompareExchange(ref gap2FiboChanged, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -168,21 +169,21 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public event GapFiboEndEventHandler Gap2FiboEnded
         {
             add {
-                GapFiboEndEventHandler current = kd;
+                GapFiboEndEventHandler current = gap2FiboEnded;
                 GapFiboEndEventHandler previous;
                 do {
                     previous = current;
                     GapFiboEndEventHandler combined = (GapFiboEndEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref kd, combined, previous);
+                    current = Interlocked.CompareExchange(ref gap2FiboEnded, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                GapFiboEndEventHandler current = kd;
+                GapFiboEndEventHandler current = gap2FiboEnded;
                 GapFiboEndEventHandler previous;
                 do {
                     previous = current;
                     GapFiboEndEventHandler reduced = (GapFiboEndEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref kd, reduced, previous);
+                    current = Interlocked.CompareExchange(ref gap2FiboEnded, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -190,21 +191,21 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public event PivotFiboChangeEventHandler PivotFiboChanged
         {
             add {
-                PivotFiboChangeEventHandler current = ke;
+                PivotFiboChangeEventHandler current = pivotFiboChanged;
                 PivotFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     PivotFiboChangeEventHandler combined = (PivotFiboChangeEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref ke, combined, previous);
+                    current = Interlocked.CompareExchange(ref pivotFiboChanged, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                PivotFiboChangeEventHandler current = ke;
+                PivotFiboChangeEventHandler current = pivotFiboChanged;
                 PivotFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     PivotFiboChangeEventHandler reduced = (PivotFiboChangeEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref ke, reduced, previous);
+                    current = Interlocked.CompareExchange(ref pivotFiboChanged, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -216,21 +217,21 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public event PivotFiboChangeEventHandler PivotFiboEnded
         {
             add {
-                PivotFiboChangeEventHandler current = kf;
+                PivotFiboChangeEventHandler current = pivotFiboEnded;
                 PivotFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     PivotFiboChangeEventHandler combined = (PivotFiboChangeEventHandler)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref kf, combined, previous);
+                    current = Interlocked.CompareExchange(ref pivotFiboEnded, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                PivotFiboChangeEventHandler current = kf;
+                PivotFiboChangeEventHandler current = pivotFiboEnded;
                 PivotFiboChangeEventHandler previous;
                 do {
                     previous = current;
                     PivotFiboChangeEventHandler reduced = (PivotFiboChangeEventHandler)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref kf, reduced, previous);
+                    current = Interlocked.CompareExchange(ref pivotFiboEnded, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }

@@ -44,15 +44,15 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		private DateTime ibEndTime;
 		private bool endSameRangeGap;
 		// Backing fields of the custom-accessor events in PriceActionEngine.EventsAndProperties.cs
-		private InitialBalanceChangeEventHandler jx;
-		private InitialBalanceStopEventHandler jy;
-		private VolumeProfileRecalculatedEventHandler jz;
-		private GapFiboChangeEventHandler ka;
-		private GapFiboEndEventHandler kb;
-		private GapFiboChangeEventHandler kc;
-		private GapFiboEndEventHandler kd;
-		private PivotFiboChangeEventHandler ke;
-		private PivotFiboChangeEventHandler kf;
+		private InitialBalanceChangeEventHandler ibChanged;
+		private InitialBalanceStopEventHandler ibStopped;
+		private VolumeProfileRecalculatedEventHandler volumeProfileRecalculated;
+		private GapFiboChangeEventHandler gapFiboChanged;
+		private GapFiboEndEventHandler gapFiboEnded;
+		private GapFiboChangeEventHandler gap2FiboChanged;
+		private GapFiboEndEventHandler gap2FiboEnded;
+		private PivotFiboChangeEventHandler pivotFiboChanged;
+		private PivotFiboChangeEventHandler pivotFiboEnded;
 #endregion
 
 		// The number of bars the engine has processed so far.
