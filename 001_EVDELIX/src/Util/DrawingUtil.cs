@@ -51,8 +51,8 @@ namespace EVDELIX.Util
             // so callers cannot assume the result is always a new brush.
             if (amount <= 0) return (SharpDX.Direct2D1.Brush)startBrush;
             if (amount >= 1) return (SharpDX.Direct2D1.Brush)endBrush;
-            var dxStartColor = ((SharpDX.Direct2D1.Brush)startBrush).ars();
-            var dxEndColor = ((SharpDX.Direct2D1.Brush)endBrush).ars();
+            var dxStartColor = ((SharpDX.Direct2D1.Brush)startBrush).GetDxColor();
+            var dxEndColor = ((SharpDX.Direct2D1.Brush)endBrush).GetDxColor();
             var dxColor = dxStartColor;
             // At amount 0.5, red 0 and 200 blend to 100; the cast truncates.
             dxColor.R = (byte)SharpDX.MathUtil.Lerp(dxStartColor.R, dxEndColor.R, amount);
@@ -65,7 +65,7 @@ namespace EVDELIX.Util
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static float PerceivedBrightness(object brush)
         {
-            var dxColor = ((SharpDX.Direct2D1.Brush)brush).ars();
+            var dxColor = ((SharpDX.Direct2D1.Brush)brush).GetDxColor();
             // Weights 0.299, 0.587 and 0.114 are applied to squared channels; pure white gives
             // 255, so the result ranges from 0 to 255.
             return (float)Math.Sqrt(dxColor.R * dxColor.R * .299f + dxColor.G * dxColor.G * .587f + dxColor.B * dxColor.B * .114f);

@@ -61,7 +61,7 @@ namespace EVDELIX.Util.Extensions
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static SharpDX.Color ars(this object dxBrush)
+        public static SharpDX.Color GetDxColor(this object dxBrush)
         {
             // Reads the Color4 of a Direct2D SolidColorBrush and converts it to byte channels; any
             // other brush type throws on the cast.
@@ -74,7 +74,7 @@ namespace EVDELIX.Util.Extensions
         {
             // Goes through a WPF brush so the inversion rules of Inverse(object) apply, then
             // builds a new GPU brush that the caller must dispose.
-            return ((Brush)brush.ars().ToBrush().Inverse()).ToDxBrush(renderTarget, 0);
+            return ((Brush)brush.GetDxColor().ToBrush().Inverse()).ToDxBrush(renderTarget, 0);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

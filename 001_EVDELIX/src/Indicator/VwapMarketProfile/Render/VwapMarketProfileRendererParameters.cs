@@ -26,8 +26,8 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render {
         private VolumeProfileRendererSettings vapSettings;
         [Resource]
         private VolumeProfileRendererSettings cumulativeProfileSettings;
-        private BrushDx gy;
-        private BrushDx gz;
+        private BrushDx dxBrushFillVa1;
+        private BrushDx dxBrushFillVa2;
         
         private readonly String[] vapSettingsExcluded;
         private readonly String[] cumulativeSettingsExcluded;
@@ -153,14 +153,14 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Render {
         /// </summary>
         [DxResource]
         internal BrushDx DxBrushFillVa1 {
-            get => gy;
-            private set => gy = value;
+            get => dxBrushFillVa1;
+            private set => dxBrushFillVa1 = value;
         }
 
         [DxResource]
         internal BrushDx DxBrushFillVa2 {
-            get => gz;
-            private set => gz = value;
+            get => dxBrushFillVa2;
+            private set => dxBrushFillVa2 = value;
         }
 
         /// <summary>

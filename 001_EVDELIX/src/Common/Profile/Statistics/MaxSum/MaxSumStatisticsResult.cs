@@ -39,17 +39,17 @@ namespace EVDELIX.Common.Profile.Statistics.MaxSum
 		public MaxSumStatisticsData Max
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			get { return ams; }
+			get { return max; }
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			private set { ams = value; }
+			private set { max = value; }
 		}
 
 		public MaxSumStatisticsData Sum
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			get { return amt; }
+			get { return sum; }
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			private set { amt = value; }
+			private set { sum = value; }
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -244,7 +244,7 @@ namespace EVDELIX.Common.Profile.Statistics.MaxSum
 		}
 
 		private VolumeProfileDataType dataType;
-		private MaxSumStatisticsData ams;
-		private MaxSumStatisticsData amt;
+		private MaxSumStatisticsData max;
+		private MaxSumStatisticsData sum;
 	}
 }
