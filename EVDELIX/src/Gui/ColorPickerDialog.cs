@@ -7,7 +7,7 @@ namespace EVDELIX.Gui
     /// </summary>
     internal class ColorPickerDialog
     {
-        private object colorPickerWindow;
+        private ColorPickerWindow colorPickerWindow;
 
         public Color SelectedColor
         {
@@ -15,19 +15,19 @@ namespace EVDELIX.Gui
             {
                 // Black is returned whenever no window exists.
                 if (colorPickerWindow == null) return Colors.Black;
-                return ((ColorPickerWindow)colorPickerWindow).SelectedColor;
+                return colorPickerWindow.SelectedColor;
             }
         }
 
         public Color InitialColor
         {
             // Ignored when there is no window.
-            set { if (colorPickerWindow != null) ((ColorPickerWindow)colorPickerWindow).InitialColor = value; }
+            set { if (colorPickerWindow != null) colorPickerWindow.InitialColor = value; }
         }
 
         public Brush ChartColor
         {
-            set { if (colorPickerWindow != null) ((ColorPickerWindow)colorPickerWindow).ChartColor = value; }
+            set { if (colorPickerWindow != null) colorPickerWindow.ChartColor = value; }
         }
 
         public bool? DialogResult { get; set; }
@@ -46,10 +46,10 @@ namespace EVDELIX.Gui
                     break;
                 }
 
-                ((ColorPickerWindow)colorPickerWindow).Show();
+                colorPickerWindow.Show();
 
                 // Copied from the window after Show returns, so callers read it here.
-                DialogResult = ((ColorPickerWindow)colorPickerWindow).DialogResult;
+                DialogResult = colorPickerWindow.DialogResult;
                 return;
             }
         }

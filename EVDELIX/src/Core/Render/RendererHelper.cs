@@ -29,8 +29,8 @@ namespace EVDELIX.Core.Render
     /// </summary>
     internal class RendererHelper : BasicObjectBase
     {
-        private object engine;
-        private object renderer;
+        private IEngine engine;
+        private IRenderer renderer;
         private Point mousePosition;
         private bool contextMenuOpened;
 
@@ -42,8 +42,8 @@ namespace EVDELIX.Core.Render
             this.engine = engine;
         }
 
-        public IEngine Engine { get { return (IEngine)engine; } }
-        public IRenderer Renderer { get { return (IRenderer)renderer; } }
+        public IEngine Engine { get { return engine; } }
+        public IRenderer Renderer { get { return renderer; } }
 
         public ChartPanel ChartPanel { get; set; }
         public ChartControl ChartControl { get; set; }

@@ -19,10 +19,10 @@ namespace EVDELIX.Indicator.LargeBar.Core
 	/// <see cref="EVDELIX.Core.EngineBase"/>
 	internal class LargeBarEngine : EngineBase<LargeBarParameters>
 	{
-		object largeBar;
+		Tick largeBar;
 		double largeBarRange;
 		double largeBarRequiredRange;
-		object fibo;
+		FiboIbCore fibo;
 
 		/// <summary>
 		/// Occurs when new large bar is found. 
@@ -32,7 +32,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
 		/// <value>Returns found large bar</value>
 		public Tick LargeBar
 		{
-			get { return (Tick)largeBar; }
+			get { return largeBar; }
 		}
 		
 		/// <value>Returns found large bar range</value>
@@ -44,7 +44,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
 		/// <value>Returns fibo object</value>
 		public FiboIbCore Fibo
 		{
-			get { return (FiboIbCore)fibo; }
+			get { return fibo; }
 		}
 		
 		/// <summary>
@@ -63,10 +63,10 @@ namespace EVDELIX.Indicator.LargeBar.Core
 		/// </summary>
 		internal override void Free()
 		{
-			Disposer.FreeObject((Tick)largeBar);
+			Disposer.FreeObject(largeBar);
 			largeBar = null;
 			
-			Disposer.FreeObject((FiboIbCore)fibo);
+			Disposer.FreeObject(fibo);
 			fibo = null;
 			
 			base.Free();
@@ -86,7 +86,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
 			if (IsProperty(propertyName, Resource.FiboLevelsKeys, TextComparator.RegExp) && CurrentBarIndex >= 0)
 			{
 				fibo = largeBar != null
-					? new FiboIbCore(Parameters.FiboLevelsKeys, ((Tick)largeBar).Low, ((Tick)largeBar).High, this)
+					? new FiboIbCore(Parameters.FiboLevelsKeys, largeBar.Low, largeBar.High, this)
 					: new FiboIbCore(Parameters.FiboLevelsKeys, Bars.GetLow(), Bars.GetHigh(), this);
 			}
 		}
@@ -98,9 +98,9 @@ namespace EVDELIX.Indicator.LargeBar.Core
 		{
 			largeBarRange = 0D;
 			largeBarRequiredRange = 0D;
-			Disposer.FreeObject((Tick)largeBar);
+			Disposer.FreeObject(largeBar);
 			largeBar = null;		
-			Disposer.FreeObject((FiboIbCore)fibo);
+			Disposer.FreeObject(fibo);
 			fibo = null;
 			// Listeners are told of the reset with a null bar and fibo and a zero range.
 			callNewLargeBarEvent();
@@ -232,8 +232,8 @@ namespace EVDELIX.Indicator.LargeBar.Core
 			fibo = new FiboIbCore(Parameters.FiboLevelsKeys, currentBar.Low, currentBar.High, this);
 
 			largeBarRange = InstrumentPrice.Range(currentBar.Low, currentBar.High);
-			((FiboIbCore)fibo).Low = currentBar.Low;
-			((FiboIbCore)fibo).High = currentBar.High;
+			fibo.Low = currentBar.Low;
+			fibo.High = currentBar.High;
 
 			callNewLargeBarEvent();
 		}
@@ -245,7 +245,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
 		{
 			LargeBarNewEventHandler newLargeBar = NewLargeBar;
 			if (newLargeBar != null)
-				newLargeBar(new LargeBarEventArgs((Tick)largeBar, (FiboIbCore)fibo, InstrumentPrice.Distance(largeBarRange)));
+				newLargeBar(new LargeBarEventArgs(largeBar, fibo, InstrumentPrice.Distance(largeBarRange)));
 		}
 	}
 }

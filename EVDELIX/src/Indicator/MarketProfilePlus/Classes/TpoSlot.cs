@@ -14,18 +14,18 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
   {
     #region Fields
 
-    private object engine;
+    private MarketProfilePlusEngine engine;
     private int tpoIndex;
     private bool isInitialized;
     private int startBarIndex;
     private int endBarIndex;
     private DateTime startTime;
     private DateTime endTime;
-    private object open;
-    private object close;
-    private object low;
-    private object high;
-    private object profile;
+    private PriceTickPair open;
+    private PriceTickPair close;
+    private PriceTickPair low;
+    private PriceTickPair high;
+    private VolumeProfile profile;
     private bool isDone;
 
     #endregion
@@ -42,7 +42,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 
     #region Properties
 
-    internal MarketProfilePlusEngine Engine => (MarketProfilePlusEngine)engine;
+    internal MarketProfilePlusEngine Engine => engine;
 
     /// <summary>
     /// A slot is valid only once a first tick has set low and high and the low tick does not lie
@@ -58,25 +58,24 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
 
     public int EndBarIndex => endBarIndex;
 
-    public VolumeProfile Profile => (VolumeProfile)profile;
+    public VolumeProfile Profile => profile;
 
     public DateTime StartTime => startTime;
     public DateTime EndTime => endTime;
 
-    public PriceTickPair Open => (PriceTickPair)open;
+    public PriceTickPair Open => open;
 
-    public PriceTickPair Close => (PriceTickPair)close;
+    public PriceTickPair Close => close;
 
-    public PriceTickPair Low => (PriceTickPair)low;
+    public PriceTickPair Low => low;
 
-    public PriceTickPair High => (PriceTickPair)high;
+    public PriceTickPair High => high;
 
     internal long MaxVolume
     {
       get
       {
-        MaxSumStatistics statistics = null;
-        statistics = (MaxSumStatistics)Profile.GetStatistics(VolumeProfileStatisticsType.MaxSum);
+        var statistics = (MaxSumStatistics)Profile.GetStatistics(VolumeProfileStatisticsType.MaxSum);
 
         // All three statistics fall back to zero when the profile has no valid max/sum result,
         // such as before any tick is distributed.
@@ -88,8 +87,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
     {
       get
       {
-        MaxSumStatistics statistics = null;
-        statistics = (MaxSumStatistics)Profile.GetStatistics(VolumeProfileStatisticsType.MaxSum);
+        var statistics = (MaxSumStatistics)Profile.GetStatistics(VolumeProfileStatisticsType.MaxSum);
 
         return statistics == null || !statistics.IsValid ? 0L : statistics.Result.GetSumValue(VolumeProfileStatisticsDataType.TotalVolume);
       }
@@ -99,8 +97,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
     {
       get
       {
-        MaxSumStatistics statistics = null;
-        statistics = (MaxSumStatistics)Profile.GetStatistics(VolumeProfileStatisticsType.MaxSum);
+        var statistics = (MaxSumStatistics)Profile.GetStatistics(VolumeProfileStatisticsType.MaxSum);
 
         return statistics == null || !statistics.IsValid ? 0L : statistics.Result.GetSumValue(VolumeProfileStatisticsDataType.TotalCount);
       }
