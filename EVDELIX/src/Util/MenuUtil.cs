@@ -11,7 +11,7 @@ namespace EVDELIX.Util
 {
     internal class MenuUtil
     {
-        private static object MenuItemPrefix = "MenuItem_";
+        private static string MenuItemPrefix = "MenuItem_";
     
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace EVDELIX.Util
         /// </summary>
         private static String CreateName(Object name)
         {
-            return (string)MenuItemPrefix + (String.IsNullOrEmpty(name as string) ? "Container" : name.ToString()
+            return MenuItemPrefix + (String.IsNullOrEmpty(name as string) ? "Container" : name.ToString()
                 .Replace("ActIndP&L", "")
                 .Replace("Allmycharts", "")
                 .Replace("Ma", "")
