@@ -31,12 +31,7 @@ namespace EVDELIX.Common.CustomLevel {
 			var otherLevel = other as CustomLevelBase;
 			if (instrument != otherLevel.instrument) {
 				instrument = otherLevel.instrument;
-				InstrumentPrice = null;
-
-				var instr = string.IsNullOrEmpty(instrument) ? null : NinjaTrader.Cbi.Instrument.GetInstrument(instrument, false);
-				if (instr != null)
-					InstrumentPrice = new InstrumentPrice(instr, 1);
-				OnPropertyChanged("TickSize");
+				UpdateInstrumentPrice();
 			}
 			fileName    = otherLevel.fileName;
 			startTime   = otherLevel.startTime;
@@ -104,16 +99,20 @@ namespace EVDELIX.Common.CustomLevel {
 					return;
 
 				instrument = value;
-				// Cleared before the lookup so an unknown instrument leaves no stale price object.
-				InstrumentPrice = null;
-
-				var instr = NinjaTrader.Cbi.Instrument.GetInstrument(instrument, false);
-				if (instr != null)
-					InstrumentPrice = new InstrumentPrice(instr, 1);
-				OnPropertyChanged("TickSize");
+				UpdateInstrumentPrice();
 
 				callChangedEvent(CustomLevelChangeStatus.NeedsReload);
 			}
+		}
+
+		private void UpdateInstrumentPrice() {
+			// Cleared before the lookup so an unknown instrument leaves no stale price object.
+			InstrumentPrice = null;
+
+			var instr = string.IsNullOrEmpty(instrument) ? null : NinjaTrader.Cbi.Instrument.GetInstrument(instrument, false);
+			if (instr != null)
+				InstrumentPrice = new InstrumentPrice(instr, 1);
+			OnPropertyChanged("TickSize");
 		}
 
 		[XmlIgnore]
