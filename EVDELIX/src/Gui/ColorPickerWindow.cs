@@ -245,8 +245,6 @@ namespace EVDELIX.Gui
 			int green = 0;
 			int blue = 0;
 
-			if(checkingColor)
-				return;
 			checkingColor = true;
 			colorError = false;
 
