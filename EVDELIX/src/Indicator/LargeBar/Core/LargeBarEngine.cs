@@ -85,9 +85,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
 			// or the bar read by the no-argument Bars.GetLow and Bars.GetHigh when none is kept.
 			if (IsProperty(propertyName, Resource.FiboLevelsKeys, TextComparator.RegExp) && CurrentBarIndex >= 0)
 			{
-				fibo = largeBar != null
-					? new FiboIbCore(Parameters.FiboLevelsKeys, largeBar.Low, largeBar.High, this)
-					: new FiboIbCore(Parameters.FiboLevelsKeys, Bars.GetLow(), Bars.GetHigh(), this);
+				fibo = new FiboIbCore(Parameters.FiboLevelsKeys, largeBar?.Low ?? Bars.GetLow(), largeBar?.High ?? Bars.GetHigh(), this);
 			}
 		}
 		
