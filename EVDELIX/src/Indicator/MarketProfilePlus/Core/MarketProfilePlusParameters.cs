@@ -11,10 +11,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 	internal partial class MarketProfilePlusParameters : EngineParametersBase<MarketProfilePlusEngine>
 	{
 		/// <summary>
-		/// Stored as object but always read back as a string array, which becomes the
-		/// ExcludedProperties of the POC/VA settings created in onDefaultValues.
+		/// Becomes the ExcludedProperties of the POC/VA settings created in onDefaultValues.
 		/// </summary>
-		private readonly object pocVaExcluded = new[] { nameof(PocVaStatisticsSettings.CalculationMode) };
+		private readonly string[] pocVaExcluded = new[] { nameof(PocVaStatisticsSettings.CalculationMode) };
 		private int openRangeLength;
 
 		[System.ComponentModel.DataAnnotations.Range(1, int.MaxValue)]
@@ -94,18 +93,18 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 			}
 		}
 
-		private object templatesDirectory;
+		private string templatesDirectory;
 
 		public string TemplatesDirectory
 		{
-			get => (string)templatesDirectory;
+			get => templatesDirectory;
 			// Null or empty input is ignored, so once set the folder can never be cleared through
 			// this setter.
 			set
 			{
 				if (string.IsNullOrEmpty(value))
 					return;
-				if (!string.Equals(value, (string)templatesDirectory))
+				if (!string.Equals(value, templatesDirectory))
 				{
 					templatesDirectory = value;
 					OnPropertyChanged(nameof(TemplatesDirectory));
@@ -113,16 +112,16 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 			}
 		}
 
-		private object sessionSplitMergeTemplate;
+		private string sessionSplitMergeTemplate;
 
 		public string SessionSplitMergeTemplate
 		{
-			get => (string)sessionSplitMergeTemplate;
+			get => sessionSplitMergeTemplate;
 			set
 			{
 				if (string.IsNullOrEmpty(value))
 					return;
-				if (!string.Equals(value, (string)sessionSplitMergeTemplate))
+				if (!string.Equals(value, sessionSplitMergeTemplate))
 				{
 					sessionSplitMergeTemplate = value;
 					OnPropertyChanged(nameof(SessionSplitMergeTemplate));
@@ -130,12 +129,12 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 			}
 		}
 
-		private object autoSplitTimes;
-		private object autoSplitTimesString;
+		private TimeSpan[] autoSplitTimes;
+		private string autoSplitTimesString;
 
 		public TimeSpan[] AutoSplitTimes
 		{
-			get => (TimeSpan[])autoSplitTimes;
+			get => autoSplitTimes;
 			set
 			{
 				// Equals on an array compares references, so a new array with the same times still
@@ -148,7 +147,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 				autoSplitTimes = value;
 				// The text form is rebuilt here so that the array and the string always describe
 				// the same times.
-				autoSplitTimesString = GenerateAutoSplitTimesString((TimeSpan[])autoSplitTimes);
+				autoSplitTimesString = GenerateAutoSplitTimesString(autoSplitTimes);
 				OnPropertyChanged(nameof(AutoSplitTimes));
 				OnPropertyChanged(nameof(AutoSplitTimesString));
 			}
@@ -156,28 +155,28 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 
 		public string AutoSplitTimesString
 		{
-			get => (string)autoSplitTimesString;
+			get => autoSplitTimesString;
 			// A null value is treated as empty text.
 			set
 			{
 				value = value ?? "";
-				if (string.Equals(value, (string)autoSplitTimesString))
+				if (string.Equals(value, autoSplitTimesString))
 					return;
 
 				autoSplitTimesString = value;
 				// After parsing, the text is rebuilt from the result, so the stored string is the
 				// normalized form of what was parsed, not the raw input.
-				autoSplitTimes = ParseAutoSplitTimesString((string)autoSplitTimesString);
-				autoSplitTimesString = GenerateAutoSplitTimesString((TimeSpan[])autoSplitTimes);
+				autoSplitTimes = ParseAutoSplitTimesString(autoSplitTimesString);
+				autoSplitTimesString = GenerateAutoSplitTimesString(autoSplitTimes);
 
 				OnPropertyChanged(nameof(AutoSplitTimesString));
 				OnPropertyChanged(nameof(AutoSplitTimes));
 			}
 		}
 
-		private object pocVaSettings;
+		private PocVaStatisticsSettings pocVaSettings;
 
-		public PocVaStatisticsSettings PocVaSettings { get => (PocVaStatisticsSettings)pocVaSettings; set { if (value == null || ReferenceEquals(value, pocVaSettings)) return; pocVaSettings = value; OnPropertyChanged(nameof(PocVaSettings)); } }
+		public PocVaStatisticsSettings PocVaSettings { get => pocVaSettings; set { if (value == null || ReferenceEquals(value, pocVaSettings)) return; pocVaSettings = value; OnPropertyChanged(nameof(PocVaSettings)); } }
 
 		public MarketProfilePlusParameters() : base(Product.MarketProfilePlus)
 		{
@@ -189,7 +188,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		/// </summary>
 		internal override void Free()
 		{
-			Disposer.FreeObject<PocVaStatisticsSettings>((PocVaStatisticsSettings)pocVaSettings, null);
+			Disposer.FreeObject<PocVaStatisticsSettings>(pocVaSettings, null);
 			pocVaSettings = null;
 			autoSplitTimes = null;
 			base.Free();
@@ -206,7 +205,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 			this.AutoSplitTimesString = "";
 			this.pocVaSettings = new PocVaStatisticsSettings()
 			{
-				ExcludedProperties = (string[])pocVaExcluded,
+				ExcludedProperties = pocVaExcluded,
 				CalculationMode =
 					PocVaStatisticsMode.Poc
 					| PocVaStatisticsMode.Mean

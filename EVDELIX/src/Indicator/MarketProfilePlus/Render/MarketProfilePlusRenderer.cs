@@ -34,7 +34,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
     {
         private readonly float minTpoWidth = 2;
 
-        private object cumulativePositions;
+        private SessionPositions cumulativePositions;
         [Resource] private VolumeProfileRenderer volumeProfileRenderer;
         private List<SessionPositions> sessionPositions;
         private List<int> visibleSessions;
@@ -78,7 +78,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // null instead of freed contents.
             visibleSessions?.Clear(); visibleSessions = null;
             // Free cumulative positions and session positions.
-            Disposer.FreeObject<SessionPositions>((SessionPositions)cumulativePositions, null); cumulativePositions = null;
+            Disposer.FreeObject<SessionPositions>(cumulativePositions, null); cumulativePositions = null;
             // This line has no null-conditional, unlike the neighbouring frees, so
             // sessionPositions is expected to be set when Free runs.
             Disposer.FreeCollection(sessionPositions); sessionPositions = null;
@@ -276,7 +276,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             // Draw the cumulative session mark and text on the chart
             if (Parameters.ShowCumulativeSession && cumulativePositions != null)
             {
-                var x = (((SessionPositions)cumulativePositions).StartX - 1f) / zoom;
+                var x = (cumulativePositions.StartX - 1f) / zoom;
                 if (x >= xL && x <= xR)
                     drawingContext.DrawLine(pen, new Point(x, y), new Point(x, y + 5d / zoom));
 

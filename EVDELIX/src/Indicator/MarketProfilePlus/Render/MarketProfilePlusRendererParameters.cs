@@ -25,7 +25,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
     /// </summary>
     internal class MarketProfilePlusRendererParameters : RendererParametersBase<MarketProfilePlusParameters, MarketProfilePlusEngine>
     {
-        private readonly object volumeProfileSettingsExcluded;
+        private readonly string[] volumeProfileSettingsExcluded;
 
         #region Fields
 
@@ -168,7 +168,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         /// list. Values the caller set for these four are overwritten, so changing any of them has
         /// to happen here. A null or the same reference is ignored.
         /// </summary>
-        [NotifyParentProperty(true)] public VolumeProfileRendererSettings VolumeProfileSettings { get => volumeProfileSettings; set { if (value == null || ReferenceEquals(value, volumeProfileSettings)) { return; } ChangeChildValue(ref volumeProfileSettings, new VolumeProfileRendererSettings(value) { ExcludedProperties = (string[])volumeProfileSettingsExcluded, SizeMode = VolumeProfileSizeMode.Pixels, PocVaSettings = EngineParameters.PocVaSettings, StatisticsCapabilities = VolumeProfileRendererSettings.StatisticsCapability.PocMeanVa }, nameof(VolumeProfileSettings)); OnPropertyChanged(nameof(VolumeProfileSettings)); } }
+        [NotifyParentProperty(true)] public VolumeProfileRendererSettings VolumeProfileSettings { get => volumeProfileSettings; set { if (value == null || ReferenceEquals(value, volumeProfileSettings)) { return; } ChangeChildValue(ref volumeProfileSettings, new VolumeProfileRendererSettings(value) { ExcludedProperties = volumeProfileSettingsExcluded, SizeMode = VolumeProfileSizeMode.Pixels, PocVaSettings = EngineParameters.PocVaSettings, StatisticsCapabilities = VolumeProfileRendererSettings.StatisticsCapability.PocMeanVa }, nameof(VolumeProfileSettings)); OnPropertyChanged(nameof(VolumeProfileSettings)); } }
 
         /// <summary>
         /// This works the same way as the other line settings: a null or the same reference is

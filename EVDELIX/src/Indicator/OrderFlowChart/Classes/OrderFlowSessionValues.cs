@@ -128,9 +128,9 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
         {
             get
             {
-                // The cast from object returns null while no profile has been assigned, so callers
-                // must handle a missing profile.
-                return (VolumeProfile) this.volumeProfile;
+                // Null while no profile has been assigned, so callers must handle a missing
+                // profile.
+                return this.volumeProfile;
             }
         }
         #endregion
@@ -140,7 +140,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
         #region Private properties
 
         #region volumeProfile
-        private object volumeProfile = null;
+        private VolumeProfile volumeProfile = null;
         #endregion
 
         #endregion
@@ -172,7 +172,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Classes
             // The profile is freed before the field is cleared and before the base class frees its
             // own resources. Resetting the field afterwards means the getter returns null rather
             // than a disposed profile.
-            Disposer.FreeObject<VolumeProfile>((VolumeProfile) this.volumeProfile, null);
+            Disposer.FreeObject<VolumeProfile>(this.volumeProfile, null);
             this.volumeProfile = null;
             base.Free();
         }

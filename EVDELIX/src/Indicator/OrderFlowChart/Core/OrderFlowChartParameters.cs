@@ -152,15 +152,11 @@ namespace EVDELIX.Indicator.OrderFlowChart.Core
             }
         }
 
-        /// <summary>
-        /// Held as object but always assigned a string here, so the cast in the getter holds for
-        /// values set through this property.
-        /// </summary>
-        private object alertAskImbalanceSoundFile = @"Alert1.wav";
+        private string alertAskImbalanceSoundFile = @"Alert1.wav";
 
         public string AlertAskImbalanceSoundFile
         {
-            get { return (string)alertAskImbalanceSoundFile; }
+            get { return alertAskImbalanceSoundFile; }
             set { alertAskImbalanceSoundFile = value; }
         }
 
@@ -185,11 +181,11 @@ namespace EVDELIX.Indicator.OrderFlowChart.Core
         /// <summary>
         /// Each side has its own sound, so ask and bid alerts can be told apart by ear.
         /// </summary>
-        private object alertBidImbalanceSoundFile = @"Alert2.wav";
+        private string alertBidImbalanceSoundFile = @"Alert2.wav";
 
         public string AlertBidImbalanceSoundFile
         {
-            get { return (string)alertBidImbalanceSoundFile; }
+            get { return alertBidImbalanceSoundFile; }
             set { alertBidImbalanceSoundFile = value; }
         }
 

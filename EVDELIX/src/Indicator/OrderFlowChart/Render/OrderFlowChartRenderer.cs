@@ -34,7 +34,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
         /// <summary>
         /// Area of the order flow table values
         /// </summary>
-        private object tableArea;
+        private DrawingRectangleF? tableArea;
 
         /// <summary>
         /// A yellow brush.

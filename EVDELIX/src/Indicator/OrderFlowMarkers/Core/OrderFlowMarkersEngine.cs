@@ -17,7 +17,7 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Core
 
         // Values per bars
         private Dictionary<int, TradesBar> tradesBars; // Bar index, TradesBar
-        private object currentTradesBar;
+        private TradesBar currentTradesBar;
 
         #region Properites
 
@@ -110,7 +110,7 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Core
                 return;
 
             // Dictionary.Add throws if the same bar index arrives twice.
-            tradesBars.Add(tick.BarIndex, currentTradesBar as TradesBar);
+            tradesBars.Add(tick.BarIndex, currentTradesBar);
         }
 
         protected override void onProcessTick(Tick tick)
@@ -124,7 +124,7 @@ namespace EVDELIX.Indicator.OrderFlowMarkers.Core
             if (currentTradesBar == null)
                 return;
 
-            (currentTradesBar as TradesBar).ProcessTick(tick, Parameters.MinimalTrade, Parameters.MaximalTradeMode == FilterTradeMode.CustomValue ? Parameters.MaximalTrade : -1);
+            currentTradesBar.ProcessTick(tick, Parameters.MinimalTrade, Parameters.MaximalTradeMode == FilterTradeMode.CustomValue ? Parameters.MaximalTrade : -1);
         }
 
         protected override long GetTickVolume(Tick tick) => base.GetTickVolume(tick, Parameters.TradePlacementMode, null);

@@ -20,7 +20,7 @@ namespace EVDELIX.Indicator.PriceAction.Classes
     private Int32 highestBar;
     private Boolean done;
 
-    private object ibDict;
+    private FiboIbCore ibDict;
 
     public event InitialBalanceStartEventHandler Started;
     public event InitialBalanceChangeEventHandler Changed;
@@ -28,17 +28,17 @@ namespace EVDELIX.Indicator.PriceAction.Classes
 
     public Double? Low
     {
-      get { return ((FiboIbCore)ibDict).Low; }
+      get { return ibDict.Low; }
       set
       {
         if (!Done)
         {
-          if (!((FiboIbCore)ibDict).Low.HasValue || value < ((FiboIbCore)ibDict).Low.Value)
+          if (!ibDict.Low.HasValue || value < ibDict.Low.Value)
           {
             // The bar recorded is the current EndBar, so EndBar must be advanced before a new low
             // is assigned. On a tie the earlier bar is kept.
             lowestBar = EndBar;
-            ((FiboIbCore)ibDict).Low = value;
+            ibDict.Low = value;
           }
         }
       }
@@ -46,17 +46,17 @@ namespace EVDELIX.Indicator.PriceAction.Classes
 
     public Double? High
     {
-      get { return ((FiboIbCore)ibDict).High; }
+      get { return ibDict.High; }
       set
       {
         if (!Done)
         {
-          if (!((FiboIbCore)ibDict).High.HasValue || value > ((FiboIbCore)ibDict).High.Value)
+          if (!ibDict.High.HasValue || value > ibDict.High.Value)
           {
             // The bar recorded is the current EndBar, so EndBar must be advanced before a new high
             // is assigned. On a tie the earlier bar is kept.
             highestBar = EndBar;
-            ((FiboIbCore)ibDict).High = value;
+            ibDict.High = value;
           }
         }
       }
@@ -110,12 +110,12 @@ namespace EVDELIX.Indicator.PriceAction.Classes
 
     public Boolean Calculated
     {
-      get { return ((FiboIbCore)ibDict).Calculated; }
+      get { return ibDict.Calculated; }
     }
 
     public FiboIbCore Ib
     {
-      get { return (FiboIbCore)ibDict; }
+      get { return ibDict; }
     }
 
     public InitialBalance(ICollection<Int32> ibLevels, IEngine engine = null)
@@ -132,14 +132,14 @@ namespace EVDELIX.Indicator.PriceAction.Classes
 
       ibDict = new FiboIbCore(ibLevels, engine);
 
-      ((FiboIbCore)ibDict).Changed += new FiboIbCoreChangeEventHandler(onFiboChanged);
+      ibDict.Changed += new FiboIbCoreChangeEventHandler(onFiboChanged);
     }
 
     internal override void Free()
     {
       // The handler is detached before the core is released so that no Changed event reaches this
       // object after Free.
-      Disposer.FreeObject((FiboIbCore)ibDict, o => { o.Changed -= new FiboIbCoreChangeEventHandler(onFiboChanged); });
+      Disposer.FreeObject(ibDict, o => { o.Changed -= new FiboIbCoreChangeEventHandler(onFiboChanged); });
       ibDict = null;
 
       base.Free();

@@ -19,14 +19,14 @@ namespace EVDELIX.Indicator.PriceAction.Classes
         public event PivotFiboChangeEventHandler Changed;
         public event PivotFiboChangeEventHandler Ended;
 
-        private object fiboDict;
+        private FiboIbCore fiboDict;
 
         private LinkedList<Pivot> pivots;
         private Dictionary<PivotType, Pivot> usedPivots;
         public Direction Direction { get; private set; }
 
-        public bool Calculated => ((FiboIbCore)fiboDict).Calculated;
-        public FiboIbCore Fibo => (FiboIbCore)fiboDict;
+        public bool Calculated => fiboDict.Calculated;
+        public FiboIbCore Fibo => fiboDict;
         public Pivot PivotLow
         {
             get { return usedPivots[PivotType.Low]; }
@@ -50,13 +50,13 @@ namespace EVDELIX.Indicator.PriceAction.Classes
             Direction = direction;
 
             fiboDict = new FiboIbCore(ibLevels, engine);
-            ((FiboIbCore)fiboDict).Changed += onFiboChanged;
+            fiboDict.Changed += onFiboChanged;
         }
 
         internal override void Free()
         {
             // Detach the handler so the freed core no longer calls back into this object.
-            Disposer.FreeObject<FiboIbCore>((FiboIbCore)fiboDict, (o) => { o.Changed -= onFiboChanged; });
+            Disposer.FreeObject<FiboIbCore>(fiboDict, (o) => { o.Changed -= onFiboChanged; });
 
             if (pivots != null)
                 pivots.Clear();
@@ -161,7 +161,7 @@ namespace EVDELIX.Indicator.PriceAction.Classes
             // raised from the core's own Changed event.
             if (PivotLow != null && PivotHigh != null)
             {
-                ((FiboIbCore)fiboDict).Update(PivotLow.Price, PivotHigh.Price);
+                fiboDict.Update(PivotLow.Price, PivotHigh.Price);
                 return;
             }
 
@@ -169,7 +169,7 @@ namespace EVDELIX.Indicator.PriceAction.Classes
             // again.
             if (Calculated)
             {
-                ((FiboIbCore)fiboDict).Clear();
+                fiboDict.Clear();
                 callEndedEvent();
                 return;
             }

@@ -29,7 +29,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		#region Private members
 
 		// Excluded (from saving in workspace) parameters
-		private readonly object	pocVaExcluded = new[]
+		private readonly string[]	pocVaExcluded = new[]
 		{
 			string.Format(Constants.RegExpPropertyPatternPattern, nameof(PocVaSettings))
 		};
@@ -58,11 +58,11 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		private bool																pivotIgnoreSession			= false;
 
 		private IbMode																ibMode						= IbMode.RomanDvorak;
-		private object																ibLevels					= Constants.IbLevels_RomanDvorak;
+		private string																ibLevels					= Constants.IbLevels_RomanDvorak;
 		private List<int>															ibLevelsKeys				= new List<int>();
 
 		// PocVa statistics parameters
-		private object																pocVaSettings				= null;
+		private PocVaStatisticsSettings												pocVaSettings				= null;
 		//
 		#endregion
 
@@ -431,8 +431,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		/// </summary>
 		public string											IbLevels
 		{
-			// The backing field is held as object and cast here. It must only ever hold a string.
-			get { return (string)ibLevels; }
+			get { return ibLevels; }
 			set
 			{
 				if (value == IbLevels)
@@ -498,7 +497,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 		{
 			get
 			{
-				return (PocVaStatisticsSettings)pocVaSettings;
+				return pocVaSettings;
 			}
 			set
 			{
@@ -545,7 +544,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 			var settings = new PocVaStatisticsSettings();
 
 			// These patterns stop the PocVa settings from being saved with the workspace.
-			settings.ExcludedProperties	= (string[])pocVaExcluded;
+			settings.ExcludedProperties	= pocVaExcluded;
 
 			settings.DataType			= VolumeProfileStatisticsDataType.TotalVolume;
 			// Both the point of control and the first value area are calculated by default.

@@ -20,11 +20,11 @@ namespace EVDELIX.Indicator.PriceAction.Render
         }
 
         /// <summary>
-        /// Stored as object and cast to string[] in VolumeProfileSettings; every applied settings
+        /// Set in VolumeProfileSettings; every applied settings
         /// copy gets this same array, so these five properties stay hidden from the user and keep
         /// the values fixed in onCreateResources.
         /// </summary>
-        private readonly object volumeProfileExcluded = new[] { "Direction", "DisplayMode", "SizeMode", "MaxSize", "LineWidth" };
+        private readonly string[] volumeProfileExcluded = new[] { "Direction", "DisplayMode", "SizeMode", "MaxSize", "LineWidth" };
         private readonly VolumeProfileRendererSettings.StatisticsCapability volumeProfileStatsCap = VolumeProfileRendererSettings.StatisticsCapability.NotAll;
         private Dictionary<int, bool> ibVisibility;
 
@@ -492,7 +492,7 @@ namespace EVDELIX.Indicator.PriceAction.Render
                 // aliased; the copy then has the exclusions, statistics capability, POC/VA source
                 // and chart margin forced on, overriding whatever the caller set.
                 VolumeProfileRendererSettings settings = new VolumeProfileRendererSettings(value);
-                settings.ExcludedProperties = (string[])volumeProfileExcluded;
+                settings.ExcludedProperties = volumeProfileExcluded;
                 settings.StatisticsCapabilities = volumeProfileStatsCap;
                 // PocVaSettings comes from the engine parameters; with no engine parameters
                 // attached the copy carries null, so settings applied before engine registration

@@ -41,7 +41,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         /// <summary>
         /// Current working cumulative profile
         /// </summary>
-        private object cumulativeProfile;
+        private VolumeProfile cumulativeProfile;
 
         /// <summary>
         /// Max value of all periodical profiles
@@ -76,7 +76,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         public VolumeProfile CumulativeProfile
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return (VolumeProfile)cumulativeProfile; }
+            get { return cumulativeProfile; }
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
             // last, after the profiles that refer to it.
             manualProfiles.FreeCollection();
             periodicalProfiles.FreeCollection();
-            ((VolumeProfile)cumulativeProfile).FreeObject();
+            cumulativeProfile.FreeObject();
 
             manualProfiles = null;
             periodicalProfiles = null;
@@ -173,11 +173,11 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                 CanCalculateStatistics = false
             };
 
-            ((VolumeProfile)cumulativeProfile).AddStatistics(new PocVaStatistics((VolumeProfile)cumulativeProfile,
+            cumulativeProfile.AddStatistics(new PocVaStatistics(cumulativeProfile,
                                                          Parameters.CumulativeProfilePocVaSettings,
                                                          VolumeProfileDataType.Total), false);
 
-            ((VolumeProfile)cumulativeProfile).AddStatistics(new VolumeNodesStatistics((VolumeProfile)cumulativeProfile,
+            cumulativeProfile.AddStatistics(new VolumeNodesStatistics(cumulativeProfile,
                                                          Parameters.CumulativeProfileVolumeNodesSettings,
                                                          VolumeProfileDataType.Total), false);
 
@@ -194,7 +194,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
             // use.
             manualProfiles.FreeCollection();
             periodicalProfiles.FreeCollection();
-            ((VolumeProfile)cumulativeProfile).FreeObject();
+            cumulativeProfile.FreeObject();
 
             manualProfiles = null;
             periodicalProfiles = null;
@@ -277,7 +277,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
                 Parameters.CumulativeProfileCalculationMode == CumulativeProfileCalculationMode.OnlyLastSession)
             {
                 // We need to reset cumulative profile
-                ((VolumeProfile)cumulativeProfile).StartTime = SessionManager.CurrentSession.Start;
+                cumulativeProfile.StartTime = SessionManager.CurrentSession.Start;
             }
         }
 
@@ -349,7 +349,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
             {
                 if (IsInCumulativeProfile(tick, IsBarInSession))
                 {
-                    ((VolumeProfile)cumulativeProfile).Distribute(tick);
+                    cumulativeProfile.Distribute(tick);
                 }
             }
         }

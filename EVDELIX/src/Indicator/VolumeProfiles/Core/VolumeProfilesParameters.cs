@@ -23,7 +23,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
     {
         #region Fields
 
-        private readonly object pocVaExcluded = new[] { "IsStatisticsEnabled", "CalculatedFigures" };
+        private readonly string[] pocVaExcluded = new[] { "IsStatisticsEnabled", "CalculatedFigures" };
 
         private bool calculatePeriodicalProfiles;
 
@@ -39,13 +39,13 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
 
         private CumulativeProfileCalculationMode cumulativeMode;
 
-        private object pocVaManual;
+        private PocVaStatisticsSettings pocVaManual;
 
-        private object pocVaPeriodical;
+        private PocVaStatisticsSettings pocVaPeriodical;
 
-        private object pocVaCumulative;
+        private PocVaStatisticsSettings pocVaCumulative;
 
-        private object vnCumulative;
+        private VolumeNodesStatisticsSettings vnCumulative;
 
         private bool smoothEvoValues;
 
@@ -61,7 +61,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
             : base(Product.VolumeProfiles)
         {
             foreach (var settings in new ConfigurableObjectBase[] { ManualProfilePocVaSettings, PeriodicalProfilePocVaSettings, CumulativeProfilePocVaSettings })
-                settings.ExcludedProperties = (string[])pocVaExcluded;
+                settings.ExcludedProperties = pocVaExcluded;
         }
 
         #endregion
@@ -215,15 +215,15 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         }
 
         /// <summary>
-        /// The four statistics properties keep their values in object fields and cast on read.
-        /// Their setters are private, so only this class can replace them, and the setters raise no
+        /// The four statistics properties have private setters, so only this class can replace
+        /// them, and the setters raise no
         /// change notice.
         /// </summary>
         public PocVaStatisticsSettings ManualProfilePocVaSettings
         {
             get
             {
-                return (PocVaStatisticsSettings)this.pocVaManual;
+                return this.pocVaManual;
             }
 
             set
@@ -236,7 +236,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         {
             get
             {
-                return (PocVaStatisticsSettings)this.pocVaPeriodical;
+                return this.pocVaPeriodical;
             }
 
             set
@@ -249,7 +249,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         {
             get
             {
-                return (PocVaStatisticsSettings)this.pocVaCumulative;
+                return this.pocVaCumulative;
             }
 
             set
@@ -262,7 +262,7 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         {
             get
             {
-                return (VolumeNodesStatisticsSettings)this.vnCumulative;
+                return this.vnCumulative;
             }
 
             set
@@ -305,10 +305,10 @@ namespace EVDELIX.Indicator.VolumeProfiles.Core
         /// </summary>
         internal override void Free()
         {
-            Disposer.FreeObject((PocVaStatisticsSettings)this.pocVaManual);
-            Disposer.FreeObject((PocVaStatisticsSettings)this.pocVaPeriodical);
-            Disposer.FreeObject((PocVaStatisticsSettings)this.pocVaCumulative);
-            Disposer.FreeObject((VolumeNodesStatisticsSettings)this.vnCumulative);
+            Disposer.FreeObject(this.pocVaManual);
+            Disposer.FreeObject(this.pocVaPeriodical);
+            Disposer.FreeObject(this.pocVaCumulative);
+            Disposer.FreeObject(this.vnCumulative);
             this.pocVaManual = null;
             this.pocVaPeriodical = null;
             this.pocVaCumulative = null;

@@ -24,8 +24,8 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
 
         private DateTime openRangeTime;
         private List<Session> allSessions;
-        private object cumulativeProfile;
-        private object currentSession;
+        private VolumeProfile cumulativeProfile;
+        private Session currentSession;
 
         #endregion
 
@@ -33,7 +33,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
         #region Properties
 
         public List<Session> Sessions { get { return allSessions; } }
-        public VolumeProfile CumulativeVolumeProfile { get { return (VolumeProfile)cumulativeProfile; } }
+        public VolumeProfile CumulativeVolumeProfile { get { return cumulativeProfile; } }
 
         #endregion
 
@@ -48,7 +48,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             // Free and onStop release the same resources. Setting the fields to null makes
             // onIsValid report false afterwards.
             Disposer.FreeCollection(allSessions);
-            Disposer.FreeObject((VolumeProfile)cumulativeProfile);
+            Disposer.FreeObject(cumulativeProfile);
 
             allSessions = null;
             cumulativeProfile = null;
@@ -77,7 +77,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
                 CanCalculateStatistics = Source.HasHistoricalDataLoaded
             };
 
-            ((VolumeProfile)cumulativeProfile).AddStatistics(new PocVaStatistics((VolumeProfile)cumulativeProfile, Parameters.CumulativePocVaSettings, VolumeProfileDataType.Total), false);
+            cumulativeProfile.AddStatistics(new PocVaStatistics(cumulativeProfile, Parameters.CumulativePocVaSettings, VolumeProfileDataType.Total), false);
 
             // Clear open range time
             openRangeTime = DateTime.MinValue;
@@ -91,7 +91,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
         protected override void onStop()
         {
             Disposer.FreeCollection(allSessions);
-            Disposer.FreeObject((VolumeProfile)cumulativeProfile);
+            Disposer.FreeObject(cumulativeProfile);
             allSessions = null;
             cumulativeProfile = null;
             currentSession = null;
@@ -107,11 +107,11 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             // current bar is saved. Without this, it would have no values until the next save.
             if (currentSession != null)
             {
-                ((VolumeProfile)((Session)currentSession).Volumes).CanCalculateStatistics = true;
-                SaveBarValues(CurrentBarIndex, (Session)currentSession);
+                currentSession.Volumes.CanCalculateStatistics = true;
+                SaveBarValues(CurrentBarIndex, currentSession);
             }
 
-            ((VolumeProfile)cumulativeProfile).CanCalculateStatistics = true;
+            cumulativeProfile.CanCalculateStatistics = true;
         }
 
         protected override void onNewSession(Tick tick, SessionTimes sessionData)
@@ -122,7 +122,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             // list straight after.
             var session = new Session(this, allSessions.Count, sessionData)
             {
-                PreviousSession = (Session)currentSession
+                PreviousSession = currentSession
             };
             // In realtime the previous session is finished as soon as the new one begins. On
             // historical data this is done later, in ProcessPreviousHistoricalBar, when the last
@@ -130,7 +130,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             if (Source.IsProcessingRealtimeData)
             {
                 if (currentSession != null)
-                    ((Session)currentSession).FinishSession();
+                    currentSession.FinishSession();
             }
             allSessions.Add(session);
             currentSession = session;
@@ -163,7 +163,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             if (currentSession == null)
                 return;
 
-            var session = (Session)currentSession;
+            var session = currentSession;
 
             // Outside of session
             if (!IsBarInSession)
@@ -197,13 +197,13 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
 
             // Add current tick volumes
             if (IsBarInSession && !session.IsDone)
-                ((VolumeProfile)session.Volumes).Distribute(tick);
+                session.Volumes.Distribute(tick);
 
             if (Parameters.CalculateCumulativeProfile)
             {
                 // Cumulative volume profile
-                if (((VolumeProfile)cumulativeProfile).ContainsTime(tick.Time))
-                    ((VolumeProfile)cumulativeProfile).Distribute(tick);
+                if (cumulativeProfile.ContainsTime(tick.Time))
+                    cumulativeProfile.Distribute(tick);
             }
 
             // Realtime bars are saved on every tick. Historical bars are saved once, after they
@@ -225,7 +225,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             if (barIndex < 0)
                 return;
 
-            var session = (Session)currentSession;
+            var session = currentSession;
             // On the first bar of a new session, the bar just completed belongs to the previous
             // session. It is finished and saved once, and IsDone stops a second pass.
             if (IsFirstBarOfSession)
@@ -243,9 +243,9 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             }
             else if (SessionManager.IsInCurrentSession(((EngineBars)Bars).GetBar(barIndex, null, false)))
             {
-                ((VolumeProfile)session.Volumes).CanCalculateStatistics = true;
+                session.Volumes.CanCalculateStatistics = true;
                 SaveBarValues(barIndex, session);
-                ((VolumeProfile)session.Volumes).CanCalculateStatistics = false;
+                session.Volumes.CanCalculateStatistics = false;
                 return;
             }
 
@@ -269,7 +269,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             SetDsValueAt(DataSeriesType.OpenRangeHigh, barIndex, session.OpenRange.High);
 
             // Session statistics
-            PocVaStatistics pocvaStatistics = (PocVaStatistics)((VolumeProfile)session.Volumes).GetStatistics(VolumeProfileStatisticsType.PocMeanVa);
+            PocVaStatistics pocvaStatistics = (PocVaStatistics)session.Volumes.GetStatistics(VolumeProfileStatisticsType.PocMeanVa);
             // If statistics are missing or not yet valid, only the open, high, low and open range
             // are written for this bar.
             if (pocvaStatistics == null || !pocvaStatistics.IsValid)
@@ -347,7 +347,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
             if (currentSession == null)
                 return;
 
-            var session = (Session)currentSession;
+            var session = currentSession;
             if (Parameters.OpenRangeFromFirstBar)
                 openRangeTime = ((Tick)((EngineBars)Bars)[session.StartBar]).Time.AddMinutes(Parameters.OpenRangeLength);
             else
@@ -373,12 +373,12 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
 
             // If no earlier session was scanned, start and end stay at -1 and nothing is trimmed.
             if (start >= 0 && end >= 0)
-                ((VolumeProfile)cumulativeProfile).RemoveOutsideOfRange(start, end);
+                cumulativeProfile.RemoveOutsideOfRange(start, end);
 
             // Continuing the example, the profile of session 2 is subtracted, so the cumulative
             // profile covers only the last three sessions, including the current one.
             if (index >= Parameters.CumulativeProfileSessionsCount)
-                ((VolumeProfile)cumulativeProfile).SubtractProfile((VolumeProfile)allSessions[index - Parameters.CumulativeProfileSessionsCount].Volumes);
+                cumulativeProfile.SubtractProfile(allSessions[index - Parameters.CumulativeProfileSessionsCount].Volumes);
         }
 
         // Export to Csv file
