@@ -16,7 +16,7 @@ namespace EVDELIX.Common
     internal class InstrumentPrice : LoggableObjectBase
     {
         private double tickSize;
-        private object name;
+        private string name;
 
         private Instrument instrument;
 
@@ -28,7 +28,7 @@ namespace EVDELIX.Common
 
         public Instrument Instrument { [MethodImpl(MethodImplOptions.NoInlining)] get { return instrument; } [MethodImpl(MethodImplOptions.NoInlining)] private set { instrument = value; } }
 
-        public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get { return (string)name; } }
+        public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get { return name; } }
 
         [Range(1, 100000)]
         public int Multiplicator { [MethodImpl(MethodImplOptions.NoInlining)] get { return multiplicator; } [MethodImpl(MethodImplOptions.NoInlining)] set { multiplicator = value; } }

@@ -15,7 +15,7 @@ namespace EVDELIX.Common
     internal class Logger
     {
         //Singleton Object
-        private static object instance = null;
+        private static Logger instance = null;
 
         private object msgLocker;
         private static object fileLocker = new object();
@@ -24,7 +24,7 @@ namespace EVDELIX.Common
 
         private int queueSize;
         private int maxLogAge;
-        private object timer;
+        private Timer timer;
         private DateTime lastDate;
 
         public static Logger Instance
@@ -36,7 +36,7 @@ namespace EVDELIX.Common
                 if (instance == null)
                     instance = new Logger();
 
-                return (Logger)instance;
+                return instance;
             }
         }
         public bool Realtime
@@ -135,9 +135,9 @@ namespace EVDELIX.Common
         {
             if (timer != null)
             {
-                (timer as Timer).Elapsed -= OnTimer;
-                (timer as Timer).Stop();
-                (timer as Timer).Dispose();
+                timer.Elapsed -= OnTimer;
+                timer.Stop();
+                timer.Dispose();
             }
 
             // Pending messages are written before the queue is released; the timer is unhooked
@@ -154,8 +154,8 @@ namespace EVDELIX.Common
             {
                 if (timer != null)
                 {
-                    (timer as Timer).Stop();
-                    (timer as Timer).Dispose();
+                    timer.Stop();
+                    timer.Dispose();
                 }
 
                 timer = null;
@@ -169,15 +169,15 @@ namespace EVDELIX.Common
                 // first.
                 timer = new Timer(maxLogAge * 1000);
 
-                (timer as Timer).AutoReset = true;
-                (timer as Timer).Elapsed += OnTimer;
-                (timer as Timer).Start();
+                timer.AutoReset = true;
+                timer.Elapsed += OnTimer;
+                timer.Start();
             }
             else
             {
-                (timer as Timer).Stop();
-                (timer as Timer).Interval = maxLogAge * 1000;
-                (timer as Timer).Start();
+                timer.Stop();
+                timer.Interval = maxLogAge * 1000;
+                timer.Start();
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

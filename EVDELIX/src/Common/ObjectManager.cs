@@ -22,10 +22,10 @@ namespace EVDELIX.Common
         #region Singleton pattern - ensures better performance and keeps code clean when Features.Memory.IsEnabled is disabled
 
         /// <summary>
-        /// Held as object and cast back in Instance. It is created on first access, which is
+        /// Created on first access in Instance, which is
         /// normally the first BasicObjectBase constructor call.
         /// </summary>
-        private static object instance;
+        private static ObjectManager instance;
 
         /// <summary>
         /// Default Singleton Constructor.
@@ -51,7 +51,7 @@ namespace EVDELIX.Common
                 if (instance == null)
                     instance = new ObjectManager();
 
-                return (ObjectManager)instance;
+                return instance;
             }
         }
 

@@ -29,7 +29,7 @@ namespace EVDELIX.Common
         /// <summary>
         /// The timer id
         /// </summary>
-        private object timerId;
+        private string timerId;
 
         /// <summary>
         /// The timer.
@@ -54,7 +54,7 @@ namespace EVDELIX.Common
         /// <summary>
         /// The instance.
         /// </summary>
-        private static object instance;
+        private static OneSecondTimer instance;
 
         /// <summary>
         /// Gets the static instance.
@@ -62,7 +62,7 @@ namespace EVDELIX.Common
         public static OneSecondTimer Instance
         {
             // The lock only guards creation, so two threads calling at once still get one
-            // instance; the cast below reads the field outside the lock.
+            // instance; the return below reads the field outside the lock.
             get
             {
                 lock (instanceLock)
@@ -73,7 +73,7 @@ namespace EVDELIX.Common
                     }
                 }
 
-                return (OneSecondTimer)instance;
+                return instance;
             }
         }
 
@@ -206,7 +206,7 @@ namespace EVDELIX.Common
 
             if (tick != null)
             {
-                tick(new OneSecondTimerEventArgs(time, dataBreak, NTUtil.IsConnectedLiveData(), (string)this.timerId));
+                tick(new OneSecondTimerEventArgs(time, dataBreak, NTUtil.IsConnectedLiveData(), this.timerId));
             }
         }
 

@@ -34,7 +34,7 @@ namespace EVDELIX.Common
 
         #region instance
 
-        private static object instance;
+        private static SourcesToReleaseCollector instance;
 
         public static SourcesToReleaseCollector Instance
         {
@@ -46,7 +46,7 @@ namespace EVDELIX.Common
                 {
                     instance = new SourcesToReleaseCollector();
                 }
-                return (SourcesToReleaseCollector)instance;
+                return instance;
             }
         }
 

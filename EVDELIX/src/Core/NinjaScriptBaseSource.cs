@@ -24,7 +24,7 @@ namespace EVDELIX.Core
     {
         #region global variables
         #region local
-        private object                       sourceObject = null;
+        private NinjaScriptBase              sourceObject = null;
         private bool                         isIndicator = false;
         private bool                         isMarketAnalyzerColumn = false;
         private long                         internalId = -1;
@@ -109,13 +109,13 @@ namespace EVDELIX.Core
 			private set { this.isTerminated = value; } 
         }
         #region TryCreateUnitBarsDataSeries
-        private object                       unitBars = null;
+        private EngineBars                   unitBars = null;
         private int                          unitBarsDataSeriesIndex = -1;
         private bool                         unitBarsCreated = false;
         #endregion
         #region TryCreateUnitTicksDataSeries
         private int                          currentMainBarIndex = -1;
-        private object                       currentMainBar = null;
+        private EVDELIX.Common.Data.Tick     currentMainBar = null;
         #endregion
         private MarketDepth<MarketDepthRow>                 marketDepth = null;
         #endregion
@@ -125,7 +125,7 @@ namespace EVDELIX.Core
         public NinjaScriptBase SourceObject
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return (NinjaScriptBase)this.sourceObject; }
+            get { return this.sourceObject; }
         }
 
         public long InternalId
@@ -300,7 +300,7 @@ namespace EVDELIX.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NinjaScriptBaseSource(object source)
         {
-            this.sourceObject = source;
+            this.sourceObject = (NinjaScriptBase)source;
             this.isIndicator = source is MarketProfitPackIndicatorBase;
             this.isMarketAnalyzerColumn = source is MarketProfitPackMarketAnalyzerColumnBase;
             this.internalId = source is IInternalIdProvider provider ? provider.InternalId : -1;
@@ -375,7 +375,7 @@ namespace EVDELIX.Core
                         // Drops any main bar left over from an earlier load. The OnBarUpdate
                         // unit-bar walk then starts again at index 0, since -1 is incremented on
                         // the first closed bar.
-                        Disposer.FreeObject<EVDELIX.Common.Data.Tick>((EVDELIX.Common.Data.Tick)this.currentMainBar, null);
+                        Disposer.FreeObject<EVDELIX.Common.Data.Tick>(this.currentMainBar, null);
                         this.currentMainBarIndex = -1;
                         this.currentMainBar = null;
                     }
@@ -386,7 +386,7 @@ namespace EVDELIX.Core
                     {
                         // From Realtime on, OnBarUpdate returns early, so the main bar used by the
                         // unit-bar walk is no longer needed.
-                        Disposer.FreeObject<EVDELIX.Common.Data.Tick>((EVDELIX.Common.Data.Tick)this.currentMainBar, null);
+                        Disposer.FreeObject<EVDELIX.Common.Data.Tick>(this.currentMainBar, null);
                         this.currentMainBar = null;
                     }
                     // IsDataProcessed becomes true only once the source reaches Realtime.
@@ -457,7 +457,7 @@ namespace EVDELIX.Core
                 int unitBarIndex = this.CurrentBars[this.unitBarsDataSeriesIndex];
                 // The unit bar is tagged with the current main bar index, which is still -1 before
                 // the first main bar is chosen.
-                EVDELIX.Common.Data.Tick tick = ((EngineBars)this.unitBars).GetBar(unitBarIndex, this.currentMainBarIndex, true);
+                EVDELIX.Common.Data.Tick tick = this.unitBars.GetBar(unitBarIndex, this.currentMainBarIndex, true);
 
                 // Walks the main bars in step with the unit bars. A new main bar is taken when
                 // there is none yet, or when the unit tick passes the current main bar's end. That
@@ -469,11 +469,11 @@ namespace EVDELIX.Core
                 {
                     if (((EngineBars)this.Engine.Bars).Period.IsIntraday)
                     {
-                        barClosed = tick.Time > ((EVDELIX.Common.Data.Tick)this.currentMainBar).Time;
+                        barClosed = tick.Time > this.currentMainBar.Time;
                     }
                     else
                     {
-                        barClosed = tick.TradingDay > ((EVDELIX.Common.Data.Tick)this.currentMainBar).TradingDay;
+                        barClosed = tick.TradingDay > this.currentMainBar.TradingDay;
                     }
                 }
 

@@ -46,10 +46,10 @@ namespace EVDELIX.Drawing
         private bool drawingInProcess = false;
 
         /// <summary>
-        /// Held as object and cast on each read. Creation is not locked, so the instance is only
+        /// Creation is not locked, so the instance is only
         /// guaranteed single when first reached from one thread.
         /// </summary>
-        private static object instance = null;
+        private static ChartDrawing instance = null;
 
         /// <summary>
         /// Get a instance of singleton class
@@ -63,7 +63,7 @@ namespace EVDELIX.Drawing
                     instance = new ChartDrawing();
                 }
 
-                return (ChartDrawing)instance;
+                return instance;
             }
         }
 

@@ -8,14 +8,12 @@ namespace EVDELIX.Common.ComponentModel
     /// </summary>
     class DataAttribute : Attribute
     {
-        private object label;
+        private string label;
         private double? value;
 
         public string Label
         {
-            // The cast back to string succeeds because only strings are ever stored through the
-            // setter and constructor.
-            get { return (string)this.label; }
+            get { return this.label; }
             set { this.label = value; }
         }
 

@@ -10,7 +10,7 @@ namespace EVDELIX.Common.ComponentModel
     class VisualSettingsAttribute : Attribute
     {
         private bool displayProperty;
-        private object tabName;
+        private string tabName;
         private bool slider;
         private bool topSpace;
         private VisualSettingsExtendedType extendedType;
@@ -23,7 +23,7 @@ namespace EVDELIX.Common.ComponentModel
 
         public string TabName
         {
-            get { return (string)this.tabName; }
+            get { return this.tabName; }
             set { this.tabName = value; }
         }
 

@@ -56,11 +56,7 @@ namespace EVDELIX.Common.CustomLevel
         /// </summary>
         private Dictionary<string, List<CustomLevelBase>> customLevels = new Dictionary<string, List<CustomLevelBase>>();
 
-        /// <summary>
-        /// Kept as object and cast to ChartLevel on read; the setter only stores ChartLevel values,
-        /// so the cast holds.
-        /// </summary>
-        private object movingLevel;
+        private ChartLevel movingLevel;
 
         #endregion
 
@@ -81,7 +77,7 @@ namespace EVDELIX.Common.CustomLevel
         /// </summary>
         internal ChartLevel MovingLevel
         {
-            get => (ChartLevel) movingLevel;
+            get => movingLevel;
 
             set
             {
@@ -96,12 +92,12 @@ namespace EVDELIX.Common.CustomLevel
                 if (value != null)
                 {
                     movingLevel = value;
-                    ((ChartLevel)movingLevel).IsMoving = true;
+                    movingLevel.IsMoving = true;
                 }
                 else
                 {
                     if (movingLevel != null)
-                        ((ChartLevel)movingLevel).IsMoving = false;
+                        movingLevel.IsMoving = false;
 
                     movingLevel = null;
                 }
@@ -132,7 +128,7 @@ namespace EVDELIX.Common.CustomLevel
 
         #region Singleton
 
-        private static object instance = null;
+        private static CustomLevelManager instance = null;
 
         /// <summary>
         /// Gets the singleton instance of <see cref="CustomLevelManager"/>.
@@ -148,7 +144,7 @@ namespace EVDELIX.Common.CustomLevel
                     instance = new CustomLevelManager();
                 }
 
-                return (CustomLevelManager)instance;
+                return instance;
             }
         }
 

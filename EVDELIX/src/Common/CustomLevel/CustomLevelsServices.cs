@@ -30,7 +30,7 @@ namespace EVDELIX.Common.CustomLevel {
         /// <summary>
         /// Download timer
         /// </summary>
-        private object downloadTimer;
+        private Timer downloadTimer;
 
         /// <summary>
         /// Location of custom levels XML server
@@ -91,7 +91,7 @@ namespace EVDELIX.Common.CustomLevel {
                     // minute; 5 minutes gives 5 * 1000 * 60 = 300000 ms.
                     this.downloadIntervalInMinutes = Math.Max(1, value);
                     if (this.downloadTimer != null) {
-                        ((Timer)this.downloadTimer).Interval = this.downloadIntervalInMinutes * 1000 * 60;
+                        this.downloadTimer.Interval = this.downloadIntervalInMinutes * 1000 * 60;
                     }
                 }
             }
@@ -131,9 +131,9 @@ namespace EVDELIX.Common.CustomLevel {
             // Timer is built with the interval already loaded before LoadXMLSettings; the property
             // setter then updates it if the saved interval differs.
             this.downloadTimer = new Timer(((double)(this.downloadIntervalInMinutes * 1000 * 60)));
-            ((Timer)this.downloadTimer).Enabled = false;
+            this.downloadTimer.Enabled = false;
 
-            ((Timer)this.downloadTimer).Elapsed += new ElapsedEventHandler(this.DownloadCustomLevelsFilesHandler);
+            this.downloadTimer.Elapsed += new ElapsedEventHandler(this.DownloadCustomLevelsFilesHandler);
 
             // Settings must load after GetCustomLevelsServices, because only files of products
             // already in Services get their saved Active flag.
@@ -151,7 +151,7 @@ namespace EVDELIX.Common.CustomLevel {
             // Stop assumes Start has run; downloadTimer is dereferenced below without a null
             // check.
             this.DownloadingStop();
-            ((Timer)this.downloadTimer).Elapsed -= new ElapsedEventHandler(this.DownloadCustomLevelsFilesHandler);
+            this.downloadTimer.Elapsed -= new ElapsedEventHandler(this.DownloadCustomLevelsFilesHandler);
             ((Logger)Logger.Instance).Log("CustomLevelsServices->Stop");
         }
 
@@ -163,7 +163,7 @@ namespace EVDELIX.Common.CustomLevel {
             {
                 return;
             }
-            ((Timer)this.downloadTimer).Start();
+            this.downloadTimer.Start();
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace EVDELIX.Common.CustomLevel {
             if (this.downloadTimer == null) {
                 return;
             }
-            ((Timer)this.downloadTimer).Stop();
+            this.downloadTimer.Stop();
         }
 
         /// <summary>

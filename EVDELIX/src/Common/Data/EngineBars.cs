@@ -36,12 +36,12 @@ namespace EVDELIX.Common.Data
         /// <summary>
         /// The engine that raised this bars
         /// </summary>
-        private object engine;
+        private IEngine engine;
 
         /// <summary>
         /// Gets the current input period that represents the barsSeriesIndex bars
         /// </summary>
-        private object period;
+        private Period period;
 
         /// <summary>
         /// We keep track of the last referenced bars series idx, to check if the period is must be recalculated
@@ -61,7 +61,7 @@ namespace EVDELIX.Common.Data
         /// <summary>
         /// Gets the engine that raised this bars
         /// </summary>
-        public IEngine Engine => (IEngine)engine;
+        public IEngine Engine => engine;
 
         /// <summary>
         /// Gets the wrapped, internal bars
@@ -71,7 +71,7 @@ namespace EVDELIX.Common.Data
         /// <summary>
         /// Gets the current input period that represents the barsSeriesIndex bars
         /// </summary>
-        public Period Period => (Period)period;
+        public Period Period => period;
 
         /// <summary>
         /// Gets or sets the barsSeriesIndex for this bars
@@ -159,7 +159,7 @@ namespace EVDELIX.Common.Data
 
         public EngineBars(object engine, int barsSeriesIndex)
         {
-            this.engine = engine;
+            this.engine = (IEngine)engine;
             this.barsSeriesIndex = barsSeriesIndex;
 
             if (Bars != null)

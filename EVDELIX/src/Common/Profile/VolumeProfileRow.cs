@@ -12,10 +12,9 @@ namespace EVDELIX.Common.Profile
     internal class VolumeProfileRow : BasicObjectBase
     {
         /// <summary>
-        /// Holds a PriceTickPair; Price and Tick cast it on every read and fail once Free has
-        /// cleared it.
+        /// Price and Tick read it and fail once Free has cleared it.
         /// </summary>
-        private object priceTick;
+        private PriceTickPair priceTick;
 
         /// <summary>
         /// Gets the parent.
@@ -42,7 +41,7 @@ namespace EVDELIX.Common.Profile
         /// <value>The price.</value>
         public double Price
         {
-            get { return ((PriceTickPair) priceTick).Price; }
+            get { return priceTick.Price; }
         }
 
         /// <summary>
@@ -51,7 +50,7 @@ namespace EVDELIX.Common.Profile
         /// <value>The tick.</value>
         public int Tick
         {
-            get { return ((PriceTickPair)priceTick).Tick; }
+            get { return priceTick.Tick; }
         }
 
         /// <summary>
@@ -128,7 +127,7 @@ namespace EVDELIX.Common.Profile
             // Returns the price/tick pair and the three value objects to the disposer before
             // dropping the references; after this the row has no parent, so any lock on
             // Parent.Sync would fail.
-            Disposer.FreeObject((PriceTickPair)priceTick);
+            Disposer.FreeObject(priceTick);
             Disposer.FreeObject(Total);
             Disposer.FreeObject(Ask);
             Disposer.FreeObject(Bid);

@@ -36,7 +36,7 @@ namespace EVDELIX.Core.Render
 		// singleton
 		#region singleton
 
-		private static object instance = null;
+		private static HotKeyBindingManager instance = null;
 		/// <summary>
 		/// Gets MarketProfitPack's HotKeyBindingManager instance for management work with hot keys.
 		/// </summary>
@@ -51,7 +51,7 @@ namespace EVDELIX.Core.Render
 				{
 					instance = new HotKeyBindingManager();
 				}
-				return instance as HotKeyBindingManager;
+				return instance;
 			}
 		}
 
@@ -741,7 +741,7 @@ namespace EVDELIX.Core.Render
 
 		private class ActionCommand : IRendererCommand
 		{
-			private object action = null;
+			private Action action = null;
 			private IRenderer renderer = null;
 			public IRenderer Renderer
 			{
@@ -840,7 +840,7 @@ namespace EVDELIX.Core.Render
 			{
 				if (action != null)
 				{
-					((Action)action)();
+					action();
 				}
 			}
 		}

@@ -30,7 +30,7 @@ namespace EVDELIX.Core.Render
                     instance = new RenderTimer();
                 }
 
-                return (RenderTimer)instance;
+                return instance;
             }
         }
 
@@ -40,7 +40,7 @@ namespace EVDELIX.Core.Render
 
             if (timer != null)
             {
-                ((System.Timers.Timer)timer).Dispose();
+                timer.Dispose();
             }
 
             timer = null;
@@ -52,11 +52,11 @@ namespace EVDELIX.Core.Render
             {
                 // Checking Enabled keeps a second Start from subscribing the handler twice, which
                 // would raise Elapsed twice per tick.
-                if (!((System.Timers.Timer)timer).Enabled)
+                if (!timer.Enabled)
                 {
                     _WriteDebug("Timer was not intantiated yet.", EVDELIX.Common.Features.FeatureDetail.None);
-                    ((System.Timers.Timer)timer).Elapsed += new System.Timers.ElapsedEventHandler(OnTimerElapsedEventHandler);
-                    ((System.Timers.Timer)timer).Start();
+                    timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimerElapsedEventHandler);
+                    timer.Start();
                 }
             }
         }
@@ -65,10 +65,10 @@ namespace EVDELIX.Core.Render
         {
             if (timer != null)
             {
-                if (((System.Timers.Timer)timer).Enabled)
+                if (timer.Enabled)
                 {
-                    ((System.Timers.Timer)timer).Elapsed -= new System.Timers.ElapsedEventHandler(OnTimerElapsedEventHandler);
-                    ((System.Timers.Timer)timer).Stop();
+                    timer.Elapsed -= new System.Timers.ElapsedEventHandler(OnTimerElapsedEventHandler);
+                    timer.Stop();
                     _WriteDebug("Timer was already stopped.", EVDELIX.Common.Features.FeatureDetail.None);
                 }
             }
@@ -91,7 +91,7 @@ namespace EVDELIX.Core.Render
             }
         }
 
-        private object timer;
-        private static object instance;
+        private System.Timers.Timer timer;
+        private static RenderTimer instance;
     }
 }

@@ -47,7 +47,7 @@ namespace EVDELIX.Core.Render
         internal Rectangle Area { get; set; }
         
         public string Id { get; private set; }
-        private object text = "";
+        private string text = "";
         private Action<VolumeProfileButton> onClick;
         private Action<VolumeProfileButton> onRefresh;
         private ButtonType type = ButtonType.Toggle1;
@@ -77,10 +77,10 @@ namespace EVDELIX.Core.Render
 
         public string Text
         {
-            get { return (string)text; }
+            get { return text; }
             set
             {
-                if (value == (string)text)
+                if (value == text)
                     return;
                 text = value;
                 OnPropertyChanged("Text");

@@ -19,7 +19,7 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
     {
         #region Fields
 
-        private object maxSumResult;
+        private MaxSumStatisticsResult maxSumResult;
 
         #endregion
 
@@ -41,7 +41,7 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
                 // a deep copy answers from its own stored field.
                 if (!IsDeepCopy)
                     return ((MaxSum.MaxSumStatistics)Parent.GetStatistics(VolumeProfileStatisticsType.MaxSum)).Result;
-                return (MaxSumStatisticsResult) maxSumResult;
+                return maxSumResult;
             }
         }
 
@@ -60,7 +60,7 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
         {
             // Free releases the stored max-sum result whether or not this is a deep copy, then
             // nulls the field so a second Free passes null rather than the released object.
-            Disposer.FreeObject((MaxSumStatisticsResult) maxSumResult, null);
+            Disposer.FreeObject(maxSumResult, null);
             maxSumResult = null;
             base.Free();
         }
@@ -72,7 +72,7 @@ namespace EVDELIX.Common.Profile.Statistics.PocVa
             // clearing must not free it.
             if (IsDeepCopy)
             {
-                Disposer.FreeObject((MaxSumStatisticsResult) maxSumResult, null);
+                Disposer.FreeObject(maxSumResult, null);
                 maxSumResult = null;
             }
         }

@@ -10,7 +10,7 @@ namespace EVDELIX.Common.Profile.Statistics.VolumeNodes
     {
         /*------------------Поля------------------*/
 
-        private object maxSumResult;
+        private MaxSumStatisticsResult maxSumResult;
 
         /*------------------Свойства------------------*/
 
@@ -53,7 +53,7 @@ namespace EVDELIX.Common.Profile.Statistics.VolumeNodes
                 // copy stays fixed while the parent changes.
                 if (IsDeepCopy)
                 {
-                    return (MaxSumStatisticsResult)maxSumResult;
+                    return maxSumResult;
                 }
 
                 MaxSumStatistics stat = (MaxSumStatistics)Parent.GetStatistics(VolumeProfileStatisticsType.MaxSum);
@@ -85,7 +85,7 @@ namespace EVDELIX.Common.Profile.Statistics.VolumeNodes
                 // while other code holding the same lock uses it.
                 lock (Parent.Sync)
                 {
-                    Disposer.FreeObject((MaxSumStatisticsResult)maxSumResult);
+                    Disposer.FreeObject(maxSumResult);
                     maxSumResult = null;
                 }
             }
@@ -100,7 +100,7 @@ namespace EVDELIX.Common.Profile.Statistics.VolumeNodes
         /// </summary>
         protected override void onClear()
         {
-            Disposer.FreeObject((MaxSumStatisticsResult)maxSumResult);
+            Disposer.FreeObject(maxSumResult);
             maxSumResult = null;
         }
     }
