@@ -12,7 +12,7 @@ namespace EVDELIX.Gui
     /// </summary>
     internal static class Dialogs
     {
-        private static object evdelixMessageWindow;
+        private static EvdelixMessageWindow evdelixMessageWindow;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowDialog(object message, DialogType dialogType, string headline = "", bool writeToLog = true, bool showAsDialog = false)
@@ -41,10 +41,10 @@ namespace EVDELIX.Gui
                 // closed.
                 NinjaTrader.Core.Globals.RandomDispatcher.Invoke(new Action(() => {
                     evdelixMessageWindow = new EvdelixMessageWindow();
-                    ((EvdelixMessageWindow)evdelixMessageWindow).DialogType = dialogType;
-                    ((EvdelixMessageWindow)evdelixMessageWindow).Headline = headline;
-                    ((EvdelixMessageWindow)evdelixMessageWindow).Message = text;
-                    ((EvdelixMessageWindow)evdelixMessageWindow).Show(showAsDialog);
+                    evdelixMessageWindow.DialogType = dialogType;
+                    evdelixMessageWindow.Headline = headline;
+                    evdelixMessageWindow.Message = text;
+                    evdelixMessageWindow.Show(showAsDialog);
                 }));
             }     
             else
@@ -55,10 +55,10 @@ namespace EVDELIX.Gui
                     // Each call replaces the stored window reference, so only the most recent
                     // window is kept.
                     evdelixMessageWindow = new EvdelixMessageWindow();
-                    ((EvdelixMessageWindow)evdelixMessageWindow).DialogType = dialogType;
-                    ((EvdelixMessageWindow)evdelixMessageWindow).Headline = headline;
-                    ((EvdelixMessageWindow)evdelixMessageWindow).Message = text;
-                    ((EvdelixMessageWindow)evdelixMessageWindow).Show(showAsDialog);
+                    evdelixMessageWindow.DialogType = dialogType;
+                    evdelixMessageWindow.Headline = headline;
+                    evdelixMessageWindow.Message = text;
+                    evdelixMessageWindow.Show(showAsDialog);
                 }));
             } 
         }

@@ -17,10 +17,10 @@ namespace EVDELIX.Gui
 
         private DialogType dialogType;      // Specifies the type (kind) of this message box.
 
-        private object lblType;             // Holds the type of dialog.
-        private object lblTitle;            // Holds the Headline of this message box.
-        private object tbText;              // Holds the text for the window.
-        private object btnOk;               // Holds the Button for this window.
+        private Label lblType;              // Holds the type of dialog.
+        private Label lblTitle;             // Holds the Headline of this message box.
+        private TextBlock tbText;           // Holds the text for the window.
+        private Button btnOk;               // Holds the Button for this window.
 
         private object gridMain;            // Holds the grid with the contents of this window.
 
@@ -53,10 +53,10 @@ namespace EVDELIX.Gui
         {
             // Without a message block the message reads as an empty string and assignments are
             // ignored.
-            get { return tbText == null ? "" : (string)((TextBlock)tbText).Text; }
+            get { return tbText == null ? "" : tbText.Text; }
             set
             {
-                if (tbText != null) ((TextBlock)tbText).Text = value;
+                if (tbText != null) tbText.Text = value;
             }
         }
 
@@ -68,10 +68,10 @@ namespace EVDELIX.Gui
         {
             // Without a headline label the headline reads as an empty string and assignments are
             // ignored.
-            get { return lblTitle == null ? "" : ((Label)lblTitle).Content.ToString(); }
+            get { return lblTitle == null ? "" : lblTitle.Content.ToString(); }
             set
             {
-                if (lblTitle != null) ((Label)lblTitle).Content = value;
+                if (lblTitle != null) lblTitle.Content = value;
             }
         }
 
@@ -118,10 +118,10 @@ namespace EVDELIX.Gui
             btnOk = LogicalTreeHelper.FindLogicalNode(content, "ButtonOk") as Button;
             gridMain = LogicalTreeHelper.FindLogicalNode(content, "MainGrid") as Grid;
 
-            if (btnOk != null) ((Button)btnOk).Click += ButtonOkClick;
+            if (btnOk != null) btnOk.Click += ButtonOkClick;
 
-            if (tbText != null) ((TextBlock)tbText).Foreground = textBrush;
-            if (lblTitle != null) ((Label)lblTitle).Foreground = textBrush;
+            if (tbText != null) tbText.Foreground = textBrush;
+            if (lblTitle != null) lblTitle.Foreground = textBrush;
 
             // The OK button is focused only after loading, once it can take keyboard focus.
             Loaded += FormLoaded;
@@ -129,7 +129,7 @@ namespace EVDELIX.Gui
 
         private void FormLoaded(object sender, RoutedEventArgs e)
         {
-            if (btnOk != null) ((Button)btnOk).Focus();
+            if (btnOk != null) btnOk.Focus();
         }
 
         /// <summary>
@@ -154,20 +154,20 @@ namespace EVDELIX.Gui
                     Caption = "Information";
                     if (lblType != null)
                     {
-                        ((Label)lblType).FontFamily = new FontFamily("WingDings");
-                        ((Label)lblType).FontStyle = FontStyles.Italic;
-                        ((Label)lblType).Foreground = textBrush;
-                        ((Label)lblType).Content = "*";
+                        lblType.FontFamily = new FontFamily("WingDings");
+                        lblType.FontStyle = FontStyles.Italic;
+                        lblType.Foreground = textBrush;
+                        lblType.Content = "*";
                     }
                     break;
                 case DialogType.Warning:
                     Caption = "Warning";
                     if (lblType != null)
                     {
-                        ((Label)lblType).FontFamily = new FontFamily("Wingdings");
-                        ((Label)lblType).FontStyle = FontStyles.Normal;
-                        ((Label)lblType).Foreground = textBrush;
-                        ((Label)lblType).Content = "!";
+                        lblType.FontFamily = new FontFamily("Wingdings");
+                        lblType.FontStyle = FontStyles.Normal;
+                        lblType.Foreground = textBrush;
+                        lblType.Content = "!";
                     }
 
                     break;
@@ -175,10 +175,10 @@ namespace EVDELIX.Gui
                     Caption = "Error";
                     if (lblType != null)
                     {
-                        ((Label)lblType).FontFamily = new System.Windows.Media.FontFamily("Wingdings");
-                        ((Label)lblType).FontStyle = FontStyles.Normal;
-                        ((Label)lblType).Foreground = Brushes.Red;
-                        ((Label)lblType).Content = "!";
+                        lblType.FontFamily = new System.Windows.Media.FontFamily("Wingdings");
+                        lblType.FontStyle = FontStyles.Normal;
+                        lblType.Foreground = Brushes.Red;
+                        lblType.Content = "!";
                     }
                     break;
             }
@@ -196,11 +196,11 @@ namespace EVDELIX.Gui
             // The measurement uses the message block's own font family, style, weight, stretch and
             // size, so it matches what the block will render. The brush does not affect the size.
             FormattedText formattedText = new FormattedText(text, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight,
-                                              new Typeface((FontFamily)((TextBlock)tbText).FontFamily,
-                                                           ((TextBlock)tbText).FontStyle,
-                                                           ((TextBlock)tbText).FontWeight,
-                                                           ((TextBlock)tbText).FontStretch),
-                                              ((TextBlock)tbText).FontSize, Brushes.Black);
+                                              new Typeface((FontFamily)tbText.FontFamily,
+                                                           tbText.FontStyle,
+                                                           tbText.FontWeight,
+                                                           tbText.FontStretch),
+                                              tbText.FontSize, Brushes.Black);
 
             return new Size(formattedText.Width, formattedText.Height);
         }
@@ -231,18 +231,18 @@ namespace EVDELIX.Gui
             // keeps the layout's own width.
             if (newWidth > 0)
             {
-                ((TextBlock)tbText).Width = (30 + newWidth);
+                tbText.Width = (30 + newWidth);
             }
 
             // A headline with no text moves the message up to a top margin of 4; any headline
             // keeps a top margin of 30 so the text sits below it.
-            if (((string)((Label)lblTitle).Content).Length <= 0)
+            if (((string)lblTitle.Content).Length <= 0)
             {
-                ((TextBlock)tbText).Margin = new Thickness(45, 4, 4, 50);
+                tbText.Margin = new Thickness(45, 4, 4, 50);
                 return;
             }
                 
-            ((TextBlock)tbText).Margin = new Thickness(45, 30, 4, 50);
+            tbText.Margin = new Thickness(45, 30, 4, 50);
         }
 
         /// <summary>

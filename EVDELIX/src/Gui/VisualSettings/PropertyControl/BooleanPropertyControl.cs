@@ -14,15 +14,15 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
     /// <summary>
     /// Created lazily on first access with no locking, so it assumes calls come from the UI thread.
     /// </summary>
-    private static object instance;
+    private static BooleanPropertyControl instance;
 
     public static BooleanPropertyControl Instance
     {
       get
       {
         if (BooleanPropertyControl.instance == null)
-          BooleanPropertyControl.instance = (object) new BooleanPropertyControl();
-        return (BooleanPropertyControl) BooleanPropertyControl.instance;
+          BooleanPropertyControl.instance = new BooleanPropertyControl();
+        return BooleanPropertyControl.instance;
       }
     }
 

@@ -10,7 +10,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 		/// <summary>
 		/// Created on first access and shared by every settings window; the getter has no locking.
 		/// </summary>
-		private static object instance;
+		private static ColorSchemePropertyControl instance;
 
 		public static ColorSchemePropertyControl Instance
 		{
@@ -21,7 +21,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 					instance = new ColorSchemePropertyControl();
 				}
 				// Each row is 23 units tall, so the caller's next row starts below this one.
-				return (ColorSchemePropertyControl)instance;
+				return instance;
 			}
 		}
 

@@ -12,10 +12,10 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
     class DoublePropertyControl : PropertyControlBase
     {
         /// <summary>
-        /// Stored as object and cast on read. The lazy creation has no lock, so it assumes access
+        /// The lazy creation has no lock, so it assumes access
         /// from the UI thread only.
         /// </summary>
-        private static object instance;
+        private static DoublePropertyControl instance;
 
         public static DoublePropertyControl Instance
         {
@@ -25,7 +25,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
                 {
                     instance = new DoublePropertyControl();
                 }
-                return (DoublePropertyControl) instance;
+                return instance;
             }
         }
 

@@ -9,7 +9,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 {
     internal class EnumPropertyControl : PropertyControlBase
     {
-        private static object instance;
+        private static EnumPropertyControl instance;
 
         /// <summary>
         /// Lazily created single shared instance; the creation check is not locked.
@@ -23,7 +23,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
                     instance = new EnumPropertyControl();
                 }
 
-                return (EnumPropertyControl) instance;
+                return instance;
             }
         }
 

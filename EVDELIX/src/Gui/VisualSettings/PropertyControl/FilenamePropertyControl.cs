@@ -12,7 +12,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 	{
 		#region Singleton
 
-		private static object instance = null;
+		private static FilenamePropertyControl instance = null;
 
 		/// <summary>
 		/// Returns the single instance
@@ -28,7 +28,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 						instance = new FilenamePropertyControl();
 				}
 
-				return (FilenamePropertyControl)instance;
+				return instance;
 			}
 		}
 

@@ -14,10 +14,10 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 	internal class FontPropertyControl : PropertyControlBase
 	{
 		/// <summary>
-		/// Held as object and cast on return; the lazy creation is not locked, so the first access
+		/// The lazy creation is not locked, so the first access
 		/// is expected on the UI thread.
 		/// </summary>
-		private static object instance;
+		private static FontPropertyControl instance;
 
 		/// <summary>
 		/// A single instance of this PropertyControl
@@ -30,7 +30,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 				if (instance == null)
 					instance = new FontPropertyControl();
 
-				return (FontPropertyControl)instance;
+				return instance;
 			}
 		}
 

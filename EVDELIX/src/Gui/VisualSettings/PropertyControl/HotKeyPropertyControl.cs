@@ -13,7 +13,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
         /// The single instance is created on first use and is not guarded against concurrent first
         /// calls.
         /// </summary>
-        private static object instance;
+        private static HotKeyPropertyControl instance;
 
         public static HotKeyPropertyControl Instance
         {
@@ -25,7 +25,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
                     instance = new HotKeyPropertyControl();
                 }
 
-                return (HotKeyPropertyControl)instance;
+                return instance;
             }
         }
 

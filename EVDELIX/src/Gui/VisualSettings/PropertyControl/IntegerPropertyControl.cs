@@ -11,7 +11,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 {
 	internal class IntegerPropertyControl : PropertyControlBase
 	{
-		private static object instance;
+		private static IntegerPropertyControl instance;
 
 		/// <summary>
 		/// One shared instance serves every row, so the handlers keep no per-row state and read
@@ -26,7 +26,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 				{
 					instance = new IntegerPropertyControl();
 				}
-				return (IntegerPropertyControl)instance;
+				return instance;
 			}
 		}
 

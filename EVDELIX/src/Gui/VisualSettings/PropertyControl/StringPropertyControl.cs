@@ -12,14 +12,14 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
         {
 
         }
-        private static object instance;
+        private static StringPropertyControl instance;
         public static StringPropertyControl Instance {
             get { 
                 if(instance == null)
                 {
                     instance = new StringPropertyControl();
                 }
-                return instance as StringPropertyControl;
+                return instance;
             }
         }
         

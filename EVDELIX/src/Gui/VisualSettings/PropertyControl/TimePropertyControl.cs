@@ -9,7 +9,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
 {
     internal class TimePropertyControl : PropertyControlBase
     {
-        private static object instance;
+        private static TimePropertyControl instance;
         /// <summary>
         /// Created on first access; not guarded for access from several threads at once.
         /// </summary>
@@ -21,7 +21,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
                 {
                     instance = new TimePropertyControl();
                 }
-                return (TimePropertyControl)instance;
+                return instance;
             }
         }
         private TimePropertyControl() { }

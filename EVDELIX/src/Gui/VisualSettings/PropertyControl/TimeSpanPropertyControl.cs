@@ -17,7 +17,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
         /// therefore lives in the LinkedControls object that each text box carries in its Tag,
         /// never in this instance.
         /// </summary>
-        private static object instance;
+        private static TimeSpanPropertyControl instance;
 
         private TimeSpanPropertyControl()
         {
@@ -37,7 +37,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
                     instance = new TimeSpanPropertyControl();
                 }
                 
-                return (TimeSpanPropertyControl) instance;
+                return instance;
             }
         }
 
