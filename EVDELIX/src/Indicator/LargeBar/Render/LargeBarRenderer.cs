@@ -79,26 +79,22 @@ namespace EVDELIX.Indicator.LargeBar.Render
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void onMenuClicked(NTMenuItem sender)
         {
-            bool flag = sender == null;
-            if (!flag)
+            if (sender != null)
             {
                 string text = sender.Tag as string;
-                bool flag2 = text == BuildInfoFile.Common.Sharpness_Mix___Mental_Swick_Speechless_Swimming;
-                if (flag2)
+                if (text == BuildInfoFile.Common.Sharpness_Mix___Mental_Swick_Speechless_Swimming)
                 {
                     base.Parameters.ShowRange = ((MenuItem)sender).IsChecked;
                 }
                 else
                 {
-                    bool flag3 = text == BuildInfoFile.Common.SHAD_JODIE_M___Mental__BoQuancy_Sylvan_Maser___Manianite;
-                    if (flag3)
+                    if (text == BuildInfoFile.Common.SHAD_JODIE_M___Mental__BoQuancy_Sylvan_Maser___Manianite)
                     {
                         base.Parameters.ShowFibo = ((MenuItem)sender).IsChecked;
                     }
                     else
                     {
-                        bool flag4 = text == BuildInfoFile.Common.Panellist__Propaganize__Toínha_Swick___Wildflower;
-                        if (flag4)
+                        if (text == BuildInfoFile.Common.Panellist__Propaganize__Toínha_Swick___Wildflower)
                         {
                             base.Parameters.ShowPipsCount = ((MenuItem)sender).IsChecked;
                         }
@@ -122,11 +118,9 @@ namespace EVDELIX.Indicator.LargeBar.Render
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DrawRange()
         {
-            bool flag = !this.Parameters.ShowRange;
-            if (!flag)
+            if (this.Parameters.ShowRange)
             {
-                bool flag2 = base.Engine.LargeBar == null;
-                if (!flag2)
+                if (base.Engine.LargeBar != null)
                 {
                     // The range lines span from the bar's x position to TotalAreaRight, so they
                     // can reach further right than the Fibonacci lines, which stop at Area.Right.
@@ -134,8 +128,8 @@ namespace EVDELIX.Indicator.LargeBar.Render
                     int totalAreaRight = base.Helper.TotalAreaRight;
                     int yPos = base.Helper.GetYPos(base.Engine.LargeBar.Low);
                     int yPos2 = base.Helper.GetYPos(base.Engine.LargeBar.High);
-                    base.Helper.DrawLine((float)xpos, (float)yPos, (float)totalAreaRight, (float)yPos, this.Parameters.LineRange, null);
-                    base.Helper.DrawLine((float)xpos, (float)yPos2, (float)totalAreaRight, (float)yPos2, this.Parameters.LineRange, null);
+                    base.Helper.DrawLine(xpos, yPos, totalAreaRight, yPos, this.Parameters.LineRange, null);
+                    base.Helper.DrawLine(xpos, yPos2, totalAreaRight, yPos2, this.Parameters.LineRange, null);
                 }
             }
         }
@@ -143,14 +137,11 @@ namespace EVDELIX.Indicator.LargeBar.Render
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DrawFibo()
         {
-            bool flag = !this.Parameters.ShowFibo;
-            if (!flag)
+            if (this.Parameters.ShowFibo)
             {
-                bool flag2 = base.Engine.LargeBar == null || base.Engine.Fibo == null;
-                if (!flag2)
+                if (base.Engine.LargeBar != null && base.Engine.Fibo != null)
                 {
-                    bool flag3 = !base.Engine.Fibo.Calculated;
-                    if (!flag3)
+                    if (base.Engine.Fibo.Calculated)
                     {
                         // The Fibonacci levels are read under a lock on the same object, so the
                         // keys and their values are not read while a recalculation is half done.
@@ -161,38 +152,35 @@ namespace EVDELIX.Indicator.LargeBar.Render
                             // No levels are drawn when the bar lies beyond the last visible bar or
                             // has a negative index. Because of this check, the negative-index
                             // branch further down never runs.
-                            bool flag4 = barIndex < 0 || barIndex > base.Helper.LastVisibleBar;
-                            if (!flag4)
+                            if (!(barIndex < 0 || barIndex > base.Helper.LastVisibleBar))
                             {
                                 int[] fiboLevelsKeys = fiboIbCore.FiboLevelsKeys;
                                 for (int i = 0; i < fiboLevelsKeys.Length; i++)
                                 {
-                                    int num2 = fiboLevelsKeys[i];
-                                    double num3 = fiboIbCore[num2];
+                                    int levelKey = fiboLevelsKeys[i];
+                                    double levelPrice = fiboIbCore[levelKey];
                                     // Levels outside the visible price range are skipped. This
                                     // skip also leaves them out of rightOffset.
-                                    bool flag5 = num3 < base.Helper.Min || num3 > base.Helper.Max;
-                                    if (!flag5)
+                                    if (!(levelPrice < base.Helper.Min || levelPrice > base.Helper.Max))
                                     {
-                                        int num = (barIndex < 0) ? base.Helper.Area.Left : base.Helper.GetXPos(barIndex);
+                                        int left = (barIndex < 0) ? base.Helper.Area.Left : base.Helper.GetXPos(barIndex);
                                         int right = base.Helper.Area.Right;
-                                        int yPos = base.Helper.GetYPos(num3);
-                                        base.Helper.DrawLine((float)num, (float)yPos, (float)right, (float)yPos, this.Parameters.LineFibo, null);
-                                        string text = FiboIbUtil.GetName(num2);
+                                        int yPos = base.Helper.GetYPos(levelPrice);
+                                        base.Helper.DrawLine(left, yPos, right, yPos, this.Parameters.LineFibo, null);
+                                        string text = FiboIbUtil.GetName(levelKey);
                                         SharpDX.Size2F textSize = base.Helper.GetTextSize(text, this.font);
-                                        int num4 = (int)((float)Math.Min(right, base.Helper.Area.Right) - textSize.Width - 5f);
+                                        int textX = (int)(Math.Min(right, base.Helper.Area.Right) - textSize.Width - 5f);
                                         // Levels with keys below 50 get their label under the line
                                         // and the rest above it, which keeps labels of
                                         // neighbouring levels from overlapping.
-                                        int num5 = (num2 < 50) ? (yPos + 2) : ((int)((float)yPos - textSize.Height - 2f));
-                                        base.Helper.DrawText(new Vector2((float)num4, (float)num5), text, this.font, this.Parameters.LineFibo.DxBrush, null);
-                                        bool flag6 = textSize.Width > (float)this.rightOffset;
-                                        if (flag6)
+                                        int textY = (levelKey < 50) ? (yPos + 2) : ((int)(yPos - textSize.Height - 2f));
+                                        base.Helper.DrawText(new Vector2(textX, textY), text, this.font, this.Parameters.LineFibo.DxBrush, null);
+                                        if (textSize.Width > this.rightOffset)
                                         {
                                             // Keeps the widest label width seen this frame plus a
                                             // 5 px gap. For example, a 37.4 px label gives 43,
                                             // which DrawPipsCount then keeps clear of.
-                                            this.rightOffset = (int)Math.Ceiling((double)textSize.Width) + 5;
+                                            this.rightOffset = (int)Math.Ceiling(textSize.Width) + 5;
                                         }
                                     }
                                 }
@@ -206,41 +194,37 @@ namespace EVDELIX.Indicator.LargeBar.Render
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DrawPipsCount()
         {
-            bool flag = !this.Parameters.ShowPipsCount;
-            if (!flag)
+            if (this.Parameters.ShowPipsCount)
             {
-                bool flag2 = base.Engine.LargeBar == null;
-                if (!flag2)
+                if (base.Engine.LargeBar != null)
                 {
-                    bool flag3 = base.Engine.LargeBar.BarIndex > base.Helper.LastVisibleBar;
-                    if (!flag3)
+                    if (base.Engine.LargeBar.BarIndex <= base.Helper.LastVisibleBar)
                     {
                         // The arrow sits 10 px left of the Fibonacci label column. With no
                         // Fibonacci labels drawn, rightOffset stays 0 and the arrow is 10 px from
                         // the right edge.
-                        int num = base.Helper.Area.Right - this.rightOffset - 10;
+                        int arrowX = base.Helper.Area.Right - this.rightOffset - 10;
                         int yPos = base.Helper.GetYPos(base.Engine.LargeBar.Low);
                         int yPos2 = base.Helper.GetYPos(base.Engine.LargeBar.High);
                         int arrowLength = 10;
-                        int x2 = 4;
-                        Vector2 a = new Vector2((float)num, (float)yPos);
-                        Vector2 a2 = new Vector2((float)num, (float)yPos2);
+                        int headSize = 4;
+                        Vector2 lowPoint = new Vector2(arrowX, yPos);
+                        Vector2 highPoint = new Vector2(arrowX, yPos2);
                         // The shaft runs arrowLength beyond both the high and the low. Each
                         // arrowhead is two 4 px diagonals drawn from the price point outward, so
                         // the heads point away from the bar.
-                        base.Helper.DrawLine(a2 + new Vector2(0f, (float)(-arrowLength)), a + new Vector2(0f, (float)arrowLength), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
-                        base.Helper.DrawLine(a2, a2 + new Vector2((float)(-x2), (float)(-x2)), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
-                        base.Helper.DrawLine(a2, a2 + new Vector2((float)x2, (float)(-x2)), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
-                        base.Helper.DrawLine(a, a + new Vector2((float)(-x2), (float)x2), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
-                        base.Helper.DrawLine(a, a + new Vector2((float)x2, (float)x2), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
+                        base.Helper.DrawLine(highPoint + new Vector2(0f, -arrowLength), lowPoint + new Vector2(0f, arrowLength), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
+                        base.Helper.DrawLine(highPoint, highPoint + new Vector2(-headSize, -headSize), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
+                        base.Helper.DrawLine(highPoint, highPoint + new Vector2(headSize, -headSize), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
+                        base.Helper.DrawLine(lowPoint, lowPoint + new Vector2(-headSize, headSize), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
+                        base.Helper.DrawLine(lowPoint, lowPoint + new Vector2(headSize, headSize), this.Parameters.LineRange.DxBrush, 1f, LineDashStyle.Solid);
                         // With the range lines off, short stubs are drawn from 10 px left of the
                         // arrow to the right edge, so the arrow still points at visible high and
                         // low levels.
-                        bool flag4 = !this.Parameters.ShowRange;
-                        if (flag4)
+                        if (!this.Parameters.ShowRange)
                         {
-                            base.Helper.DrawLine((float)(num - 10), (float)yPos, (float)base.Helper.Area.Right, (float)yPos, this.Parameters.LineRange, null);
-                            base.Helper.DrawLine((float)(num - 10), (float)yPos2, (float)base.Helper.Area.Right, (float)yPos2, this.Parameters.LineRange, null);
+                            base.Helper.DrawLine(arrowX - 10, yPos, base.Helper.Area.Right, yPos, this.Parameters.LineRange, null);
+                            base.Helper.DrawLine(arrowX - 10, yPos2, base.Helper.Area.Right, yPos2, this.Parameters.LineRange, null);
                         }
                         // The label shows the bar's range converted by the instrument into a whole
                         // pips count.
@@ -251,21 +235,20 @@ namespace EVDELIX.Indicator.LargeBar.Render
                         // When the label column is wide enough, the pips text is centred under the
                         // arrow. Otherwise its right edge is aligned with the arrow, so it cannot
                         // run past the chart's right edge.
-                        bool flag5 = (float)this.rightOffset > textSize.Width / 2f + 5f;
-                        if (flag5)
+                        if (this.rightOffset > textSize.Width / 2f + 5f)
                         {
-                            x = (float)num - textSize.Width / 2f;
+                            x = arrowX - textSize.Width / 2f;
                         }
                         else
                         {
-                            x = (float)num - textSize.Width;
+                            x = arrowX - textSize.Width;
                         }
-                        int num3 = (int)x;
+                        int textX = (int)x;
                         // The pips box goes below the low-side arrowhead, clearing the arrow
                         // shaft, which reaches arrowLength past the low.
-                        int num4 = yPos + arrowLength + 5;
-                        base.Helper.FillRectangle(new SharpDX.RectangleF((float)(num3 - 3), (float)(num4 - 2), textSize.Width + 6f, textSize.Height + 4f), this.Parameters.DxBrushPipsBack, null);
-                        base.Helper.DrawText(new Vector2((float)num3, (float)num4), text, this.font, this.Parameters.DxBrushPipsText, null);
+                        int textY = yPos + arrowLength + 5;
+                        base.Helper.FillRectangle(new SharpDX.RectangleF(textX - 3, textY - 2, textSize.Width + 6f, textSize.Height + 4f), this.Parameters.DxBrushPipsBack, null);
+                        base.Helper.DrawText(new Vector2(textX, textY), text, this.font, this.Parameters.DxBrushPipsText, null);
                     }
                 }
             }
