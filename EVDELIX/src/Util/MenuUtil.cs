@@ -508,7 +508,7 @@ namespace EVDELIX.Util
                 {
                     continue;
                 }
-                foundMenuItem = FindMenuItemWithTag((currentMenuItem as NTMenuItem), (object)name);
+                foundMenuItem = FindMenuItemWithTag((currentMenuItem as NTMenuItem), name);
                 if (foundMenuItem != null)
                 {
                     break;

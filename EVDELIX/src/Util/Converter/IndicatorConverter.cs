@@ -29,10 +29,10 @@ namespace EVDELIX.Util.Converter
             PropertyDescriptorCollection propertyDescriptorCollection2 = new PropertyDescriptorCollection(null);
             foreach (PropertyDescriptor propertyDescriptor in propertyDescriptorCollection)
             {
-                bool flag = indicatorProperties.IsPropertyVisible(propertyDescriptor);
-                bool flag2 = indicatorProperties.IsPropertyEnabled(propertyDescriptor);
+                bool isVisible = indicatorProperties.IsPropertyVisible(propertyDescriptor);
+                bool isEnabled = indicatorProperties.IsPropertyEnabled(propertyDescriptor);
                 // Properties both visible and enabled keep their original descriptor unchanged.
-                if (flag && flag2)
+                if (isVisible && isEnabled)
                 {
                     propertyDescriptorCollection2.Add(propertyDescriptor);
                     continue;
@@ -40,11 +40,11 @@ namespace EVDELIX.Util.Converter
                 // A property that is hidden and locked gets both attributes; the descriptor is
                 // wrapped, not dropped, so it still exists for the grid.
                 List<Attribute> list = new List<Attribute>();
-                if(!flag)
+                if(!isVisible)
                 {
                     list.Add(new BrowsableAttribute(false));
                 }
-                if(!flag2)
+                if(!isEnabled)
                 {
                     list.Add(new ReadOnlyAttribute(true));
                 }

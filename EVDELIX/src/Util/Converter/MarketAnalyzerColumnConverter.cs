@@ -87,18 +87,18 @@ namespace EVDELIX.Util.Converter
 				}
 				else if (item.Attributes.OfType<DynamicPropertyAttribute>().Count() > 0)
 				{
-					bool flag = dynamicProperties.IsPropertyVisible(item);
+					bool isVisible = dynamicProperties.IsPropertyVisible(item);
 					// A hidden property keeps its current read-only flag instead of asking the
 					// object.
-					bool flag2 = flag ? dynamicProperties.IsPropertyEnabled(item) : !item.IsReadOnly;
+					bool isEnabled = isVisible ? dynamicProperties.IsPropertyEnabled(item) : !item.IsReadOnly;
 					// Unchanged descriptors are reused to avoid wrapping every property.
-					if (flag == item.IsBrowsable && flag2 == !item.IsReadOnly)
+					if (isVisible == item.IsBrowsable && isEnabled == !item.IsReadOnly)
 					{
 						properties.Add(item);
 						continue;
 					}
-					list.Add(new BrowsableAttribute(flag));
-					list.Add(new ReadOnlyAttribute(!flag2));
+					list.Add(new BrowsableAttribute(isVisible));
+					list.Add(new ReadOnlyAttribute(!isEnabled));
 					properties.Add(new PropertyDescriptorExtended(item, ValueGetter, null, list.ToArray()));
 				}
 				else

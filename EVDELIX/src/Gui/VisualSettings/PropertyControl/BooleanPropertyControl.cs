@@ -46,7 +46,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
       // Fixed left margin of 350 places the checkbox in the value column; the extra 3 aligns it
       // with the row's label.
       checkBox.Margin = new Thickness(350.0, (double) (top + 3), 0.0, 0.0);
-      checkBox.Tag = (object) visualProperty;
+      checkBox.Tag = visualProperty;
       checkBox.IsChecked = new bool?((bool) visualProperty.GetValue());
       CheckBox element = checkBox;
       element.Click += new RoutedEventHandler(this.OnCheckBoxClickHandler);
