@@ -202,7 +202,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			if (Parameters.ShowBars)
 				return;
 
-			DrawSession(Engine.CumulativeSession, (SessionPositions)cumulativePositions);
+			DrawSession(Engine.CumulativeSession, cumulativePositions);
 		}
 	}
 }

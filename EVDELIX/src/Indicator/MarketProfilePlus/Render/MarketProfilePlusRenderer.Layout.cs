@@ -95,7 +95,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 			Disposer.FreeCollection(sessionPositions, null);
 
 			// Free backup
-			Disposer.FreeObject((SessionPositions)cumulativePositions, null);
+			Disposer.FreeObject(cumulativePositions, null);
 			cumulativePositions = null;
 
 			// Resetting to -1 means "none visible" when the chart or engine is not ready.
@@ -113,7 +113,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 				cumulativePositions = CalculateSessionPositions(Engine.CumulativeSession, 0);
 				if (cumulativePositions != null)
 				{
-					SessionPositions cp = (SessionPositions)cumulativePositions;
+					SessionPositions cp = cumulativePositions;
 					// This gets the index one past the last real session, so it does not clash
 					// with any session index.
 					cp.SessionIndex = Engine.Sessions.Count;

@@ -38,13 +38,13 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
 
             //Se estiver na área do perfil acumulado
             if (Parameters.ShowCumulativeSession && cumulativePositions != null &&
-                x >= ((SessionPositions) cumulativePositions).StartX &&
-                x < ((SessionPositions) cumulativePositions).EndX)
+                x >= cumulativePositions.StartX &&
+                x < cumulativePositions.EndX)
             {
                 // The cumulative profile uses one past the last real session index, so
                 // GetSessionOfIndex must accept Sessions.Count for this area.
                 result[0] = Engine.Sessions.Count;
-                positions = (SessionPositions) cumulativePositions;
+                positions = cumulativePositions;
             }
             else
             {
