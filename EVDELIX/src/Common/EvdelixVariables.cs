@@ -10,7 +10,7 @@ namespace EVDELIX.Common
 {
     internal class EvdelixVariables
     {
-        static object instance;
+        static EvdelixVariables instance;
         private ConcurrentDictionary<string, object> variables;
         public ConcurrentDictionary<string, object> Variables
         {
@@ -34,7 +34,7 @@ namespace EVDELIX.Common
                 {
                     instance = new EvdelixVariables();
                 }
-                return (EvdelixVariables)instance;
+                return instance;
             }
         }
 

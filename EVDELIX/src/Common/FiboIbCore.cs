@@ -16,8 +16,8 @@ namespace EVDELIX.Common
         private object locker = new object();
         private double? lowValue;
         private double? highValue;
-        private Object fiboLevelsKeys;
-        private Object fiboLevels;
+        private Int32[] fiboLevelsKeys;
+        private Double[] fiboLevels;
         private Dictionary<int, double> fibo = new Dictionary<int, double>();
 
         private FiboIbCoreChangeEventHandler _onChanged;
@@ -60,7 +60,7 @@ namespace EVDELIX.Common
         {
             get
             {
-                return (Int32[])fiboLevelsKeys;
+                return fiboLevelsKeys;
             }
         }
 
@@ -68,7 +68,7 @@ namespace EVDELIX.Common
         {
             get
             {
-                return (Double[])fiboLevels;
+                return fiboLevels;
             }
         }
 
@@ -138,11 +138,11 @@ namespace EVDELIX.Common
 			fibo.Clear();
 
             fiboLevelsKeys = levels.ToArray();
-            fiboLevels = ((Int32[])fiboLevelsKeys).Select(x => FiboIbUtil.GetLevel(x)).ToArray();
+            fiboLevels = fiboLevelsKeys.Select(x => FiboIbUtil.GetLevel(x)).ToArray();
 
             // Duplicate keys in levels are added only once, though FiboLevelsKeys keeps the
             // duplicates.
-            foreach (Int32 k in (Int32[])fiboLevelsKeys)
+            foreach (Int32 k in fiboLevelsKeys)
 			{
 				if (!fibo.ContainsKey(k))
 				{

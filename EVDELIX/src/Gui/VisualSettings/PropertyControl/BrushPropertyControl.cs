@@ -17,7 +17,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl {
         #region Singleton
 
         // Instance of the class
-        private static Object instance;
+        private static BrushPropertyControl instance;
 
         // Get's the instance of the class (singleton)
         public static BrushPropertyControl Instance {
@@ -26,7 +26,7 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl {
                 // access.
                 if (instance == null)
                     instance = new BrushPropertyControl();
-                return (BrushPropertyControl) instance;
+                return instance;
             }
         }
 

@@ -86,11 +86,11 @@ namespace EVDELIX.Indicator.LargeBar.Core
         {
             // The field is typed Object, so the cast is needed; a non-string value would throw
             // here.
-            get => (String)fiboLevels;
+            get => fiboLevels;
             set
             {
                 // Reassigning an equal string does nothing: no reparse and no events.
-                if (value != (String)fiboLevels)
+                if (value != fiboLevels)
                 {
                     fiboLevels = value;
                     // Parsing runs before the notifications, so listeners reading FiboLevelsKeys
@@ -169,7 +169,7 @@ namespace EVDELIX.Indicator.LargeBar.Core
         private LargeBarCalculationMode calculationMode;
         private Int32 barsBackCount;
         private Double percentSize;
-        private Object fiboLevels;
+        private String fiboLevels;
         private List<Int32> fiboLevelsKeys = new List<Int32>();
         private FiboIbLevelsChangeEventHandler fiboLevelsChanged;
 

@@ -120,12 +120,12 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 		/// Stored as Object but always read back through a String cast, so only strings may be
 		/// assigned to it.
 		/// </summary>
-		private Object coloringSchemeName;
+		private String coloringSchemeName;
 
 		public String ColoringSchemeName
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			get => (String) this.coloringSchemeName;
+			get => this.coloringSchemeName;
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
@@ -135,7 +135,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 				if (value == null)
 					return;
 
-				if (value != (String) this.coloringSchemeName)
+				if (value != this.coloringSchemeName)
 				{
 					this.coloringSchemeName = value;
 
@@ -625,7 +625,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
 		{
 			// Owned child objects are released before their fields are nulled, because once a
 			// field is null it can no longer be reached to release it.
-			Disposer.FreeObject((OrderFlowTableValues) this.orderFlowTableValues);
+			Disposer.FreeObject(this.orderFlowTableValues);
 
 			Disposer.FreeObject(this.coloringScheme);
 			Disposer.FreeObject(this.patternAbsorbtionParameters);

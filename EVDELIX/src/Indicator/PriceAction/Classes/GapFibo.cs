@@ -11,7 +11,7 @@ class GapFibo : BasicObjectBase
 {
 	private double  close;
 	private bool    closed;
-	private Object  fiboDict;
+	private FiboIbCore fiboDict;
 	private bool    afterCloseUpdateRange;
 
 	public bool AfterCloseUpdateRange
@@ -30,8 +30,8 @@ class GapFibo : BasicObjectBase
 		}
 	}
 
-	public double   Low      { get { return ((FiboIbCore)fiboDict).Low.Value; } }
-	public double   High     { get { return ((FiboIbCore)fiboDict).High.Value; } }
+	public double   Low      { get { return fiboDict.Low.Value; } }
+	public double   High     { get { return fiboDict.High.Value; } }
 
 	public double Close
 	{
@@ -46,7 +46,7 @@ class GapFibo : BasicObjectBase
 	public bool     Closed   { get { return closed; } }
 	public Direction Type { get { return Gap.Type; } }
 	public Gap Gap { get; private set; }
-	public FiboIbCore   Fibo   { get { return (FiboIbCore)fiboDict; } }
+	public FiboIbCore   Fibo   { get { return fiboDict; } }
 
 	////////////////////////////////////////////////////////////////////////////////////////////////
 	public GapFibo(ICollection<int> ibLevels, Gap gap, double low, double high, IEngine engine = null)
@@ -63,8 +63,7 @@ class GapFibo : BasicObjectBase
 	////////////////////////////////////////////////////////////////////////////////////////////////
 	internal override void Free()
 	{
-		// The cast is needed because fiboDict is held as Object.
-		Disposer.FreeObject((FiboIbCore)fiboDict, null);
+		Disposer.FreeObject(fiboDict, null);
 		// special handling of object
 		fiboDict = null;
 		Gap = null;
@@ -92,7 +91,7 @@ class GapFibo : BasicObjectBase
 		else
 			high = High;
 
-		((FiboIbCore)fiboDict).Update(low, high);
+		fiboDict.Update(low, high);
 	}
 ////////////////////////////////////////////////////////////////////////////////////////////////
 }

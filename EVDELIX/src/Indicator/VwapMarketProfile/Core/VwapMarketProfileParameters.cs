@@ -20,8 +20,8 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
     private Boolean calculateCumulativeProfile;
     private Int32 cumulativeProfileSessionsCount;
 
-    private Object pocVaSettings;
-    private Object cumulativePocVaSettings;
+    private PocVaStatisticsSettings pocVaSettings;
+    private PocVaStatisticsSettings cumulativePocVaSettings;
 
     #region Properties
 
@@ -100,13 +100,13 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
     {
       // The cast throws if the field holds anything other than PocVaStatisticsSettings, and it
       // returns null before the defaults have been set.
-      get => (PocVaStatisticsSettings)this.pocVaSettings;
+      get => this.pocVaSettings;
       set => this.pocVaSettings = value;
     }
 
     public PocVaStatisticsSettings CumulativePocVaSettings
     {
-      get => (PocVaStatisticsSettings)this.cumulativePocVaSettings;
+      get => this.cumulativePocVaSettings;
       set => this.cumulativePocVaSettings = value;
     }
 

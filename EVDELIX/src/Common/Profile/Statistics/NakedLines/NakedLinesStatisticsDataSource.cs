@@ -4,7 +4,7 @@ using EVDELIX.Common.Profile.Statistics.PocVa;
 
 namespace EVDELIX.Common.Profile.Statistics.NakedLines {
     internal partial class NakedLinesStatisticsDataSource : VolumeProfileStatisticsDataSourceBase {
-        private Object pocVaResult;
+        private PocVaStatisticsResult pocVaResult;
 
         /// <summary>
         /// Valid means only that a PocVa result exists; it says nothing about which levels were
@@ -37,7 +37,7 @@ namespace EVDELIX.Common.Profile.Statistics.NakedLines {
                 // A deep copy returns its own stored result and does not read the parent's live
                 // PocMeanVa statistics.
                 if (IsDeepCopy)
-                    return (PocVaStatisticsResult)pocVaResult;
+                    return pocVaResult;
 
                 pocVaStatistics = (PocVaStatistics)Parent.GetStatistics(VolumeProfileStatisticsType.PocMeanVa);
 
@@ -61,7 +61,7 @@ namespace EVDELIX.Common.Profile.Statistics.NakedLines {
         protected override void onClear() {
             // The stored result is cleared before the reference is dropped.
             if (pocVaResult != null)
-                ((PocVaStatisticsResult)pocVaResult).Clear();
+                pocVaResult.Clear();
 
             pocVaResult = null;
         }

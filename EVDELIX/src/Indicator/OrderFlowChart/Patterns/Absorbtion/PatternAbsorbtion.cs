@@ -23,24 +23,24 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.Absorbtion
 	class PatternAbsorbtion : ObjectBase, IOrderFlowPattern
 	{
 		readonly object sync;
-		object engine;
-		object parameters;
+		OrderFlowChartEngine engine;
+		PatternAbsorbtionParameters parameters;
 		SortedPricesList<ImbalanceRow> imbalanceRows;
 		SortedPricesList<TradesAbsorbtion> absorbtions;
 
 		public static string PatternName { get; } = "ABSORBTION";
 
-		public bool IsActive => ((OrderFlowPatternParametersBase)parameters).IsActive;
+		public bool IsActive => parameters.IsActive;
 
-		public bool IsVisible => ((OrderFlowPatternParametersBase)parameters).IsVisible;
+		public bool IsVisible => parameters.IsVisible;
 
-		public PatternAbsorbtionParameters Parameters => (PatternAbsorbtionParameters)parameters;
+		public PatternAbsorbtionParameters Parameters => parameters;
 
 		public PatternAbsorbtion(object engine)
 		{
 			sync = new object();
-			this.engine = engine;
-			var chartEngine = (OrderFlowChartEngine)engine;
+			this.engine = (OrderFlowChartEngine)engine;
+			var chartEngine = this.engine;
 			parameters = ((EVDELIX_OrderFlowChart)chartEngine.Source.SourceObject).PatternAbsorbtionParameters;
 			imbalanceRows = new SortedPricesList<ImbalanceRow>(chartEngine);
 			absorbtions = new SortedPricesList<TradesAbsorbtion>(chartEngine);
@@ -168,9 +168,9 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.Absorbtion
 				if (imbalanceValue)
 				{
 					if (imbalanceType == BidAsk.Ask)
-						absorbtions.TryAdd(row.Price, new TradesAbsorbtion((OrderFlowChartEngine)engine, row.Price, BidAsk.Ask, Parameters.Spread));
+						absorbtions.TryAdd(row.Price, new TradesAbsorbtion(engine, row.Price, BidAsk.Ask, Parameters.Spread));
 					else if (imbalanceType == BidAsk.Bid)
-						absorbtions.TryAdd(row.Price, new TradesAbsorbtion((OrderFlowChartEngine)engine, row.Price, BidAsk.Bid, Parameters.Spread));
+						absorbtions.TryAdd(row.Price, new TradesAbsorbtion(engine, row.Price, BidAsk.Bid, Parameters.Spread));
 				}
 				else
 				{

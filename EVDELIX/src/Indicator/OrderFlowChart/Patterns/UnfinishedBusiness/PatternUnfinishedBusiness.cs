@@ -10,15 +10,15 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.UnfinishedBusiness
 {
     class PatternUnfinishedBusiness : ObjectBase, IOrderFlowPattern
     {
-        object engine;
-        object parameters;
+        EVDELIX.Indicator.OrderFlowChart.Core.OrderFlowChartEngine engine;
+        PatternUnfinishedBusinessParameters parameters;
         public static string PatternName { get { return "UnfinishedBusiness"; } }
-        public bool IsActive => ((OrderFlowPatternParametersBase)parameters).IsActive;
-        public bool IsVisible => ((OrderFlowPatternParametersBase)parameters).IsVisible;
+        public bool IsActive => parameters.IsActive;
+        public bool IsVisible => parameters.IsVisible;
 
         public PatternUnfinishedBusiness(object engine)
         {
-            this.engine = engine;
+            this.engine = (EVDELIX.Indicator.OrderFlowChart.Core.OrderFlowChartEngine)engine;
             parameters = ((EVDELIX_OrderFlowChart)((EVDELIX.Indicator.OrderFlowChart.Core.OrderFlowChartEngine)engine).Source.SourceObject).PatternUnfinishedBusinessParameters;
         }
         internal override void Free()
@@ -107,7 +107,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.UnfinishedBusiness
 
             // Show flags are read from the parameters stored on this instance, while visibility
             // and brushes come from the renderer's parameters.
-            if (((PatternUnfinishedBusinessParameters)this.parameters).ShowBusinessLow == true)
+            if (this.parameters.ShowBusinessLow == true)
             {
                 if (hasLowAsk)
                 {
@@ -123,7 +123,7 @@ namespace EVDELIX.Indicator.OrderFlowChart.Patterns.UnfinishedBusiness
                 }
             }
 
-            if (((PatternUnfinishedBusinessParameters)this.parameters).ShowBusinessHigh == true)
+            if (this.parameters.ShowBusinessHigh == true)
             {
                 if (hasHighAsk)
                 {
