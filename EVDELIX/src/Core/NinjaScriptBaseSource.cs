@@ -440,11 +440,11 @@ namespace EVDELIX.Core
                     // bar at index 0 is not sent at its own open.
                     if (!this.IsTickReplay(0))
                     {
-                        this.Engine.ProcessNewTick(((EngineBars)this.Engine.Bars).GetBar(this.SourceObject.CurrentBar, null, false));
+                        this.Engine.ProcessNewTick(this.Engine.Bars.GetBar(this.SourceObject.CurrentBar, null, false));
                     }
                     else if (this.SourceObject.IsFirstTickOfBar && this.SourceObject.CurrentBar > 0)
                     {
-                        this.Engine.ProcessNewTick(((EngineBars)this.Engine.Bars).GetBar(-1, null, false));
+                        this.Engine.ProcessNewTick(this.Engine.Bars.GetBar(-1, null, false));
                     }
                     return;
                 }
@@ -467,7 +467,7 @@ namespace EVDELIX.Core
                 bool barClosed = this.currentMainBar == null;
                 if (!barClosed)
                 {
-                    if (((EngineBars)this.Engine.Bars).Period.IsIntraday)
+                    if (this.Engine.Bars.Period.IsIntraday)
                     {
                         barClosed = tick.Time > this.currentMainBar.Time;
                     }
@@ -482,9 +482,9 @@ namespace EVDELIX.Core
                     // The index only ever moves forward by one per closing, so it assumes unit
                     // bars arrive in time order. Past LastBarIndex, unit bars are dropped.
                     this.currentMainBarIndex++;
-                    if (this.currentMainBarIndex > ((EngineBars)this.Engine.Bars).LastBarIndex) return;
+                    if (this.currentMainBarIndex > this.Engine.Bars.LastBarIndex) return;
 
-                    this.currentMainBar = ((EngineBars)this.Engine.Bars).GetBar(this.currentMainBarIndex, null, false);
+                    this.currentMainBar = this.Engine.Bars.GetBar(this.currentMainBarIndex, null, false);
                     // Re-tags the tick with the main bar it now belongs to, because it was built
                     // with the previous index.
                     tick.UpdateBarIndex(this.currentMainBarIndex);
@@ -522,7 +522,7 @@ namespace EVDELIX.Core
             if (this.IsProcessingHistoricalData && this.IsTickReplay(0) && this.Parameters.HistoricalDataSource != HistoricalDataSource.TickReplay) return;
             // Indicators ignore updates later than the engine bars' end time. Market analyzer
             // columns have no such limit.
-            if (!this.IsMarketAnalyzerColumn && marketDataUpdate.Time > ((EngineBars)this.Engine.Bars).GetEndTime(null)) return;
+            if (!this.IsMarketAnalyzerColumn && marketDataUpdate.Time > this.Engine.Bars.GetEndTime(null)) return;
 
             try
             {
@@ -544,7 +544,7 @@ namespace EVDELIX.Core
                     // the current primary bar of the engine's source, which may be a different
                     // wrapper from this one. A bar index ahead of the engine's current bar marks
                     // the tick as the opening tick of a new bar.
-                    var barIndex = this.IsProcessingRealtimeData ? ((EngineBars)this.Engine.Bars).LastBarIndex : ((NinjaScriptBaseSource)((ISourceProvider)this.Engine).Source).CurrentBars[0];
+                    var barIndex = this.IsProcessingRealtimeData ? this.Engine.Bars.LastBarIndex : ((NinjaScriptBaseSource)((ISourceProvider)this.Engine).Source).CurrentBars[0];
                     tick = new EVDELIX.Common.Data.Tick(EVDELIX.Common.Data.TickType.Tick, barIndex) 
                     {
                         IsHistorical = !this.IsProcessingRealtimeData,

@@ -139,7 +139,7 @@ namespace EVDELIX.Common.CustomLevel {
             // already in Services get their saved Active flag.
             this.LoadXMLSettings();
             this.DownloadingStart();
-            ((Logger)Logger.Instance).Log("CustomLevelsServices->Start", "Custom levels service started, download interval " + this.DownloadIntervalInMinutes + " min");
+            Logger.Instance.Log("CustomLevelsServices->Start", "Custom levels service started, download interval " + this.DownloadIntervalInMinutes + " min");
             // One download runs at once instead of waiting a full interval for the first tick.
             this.DownloadCustomLevelsFiles();
         }
@@ -152,7 +152,7 @@ namespace EVDELIX.Common.CustomLevel {
             // check.
             this.DownloadingStop();
             this.downloadTimer.Elapsed -= new ElapsedEventHandler(this.DownloadCustomLevelsFilesHandler);
-            ((Logger)Logger.Instance).Log("CustomLevelsServices->Stop");
+            Logger.Instance.Log("CustomLevelsServices->Stop");
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace EVDELIX.Common.CustomLevel {
             }
 
             if (_api.CurrentRequest.Response.HasError) {
-                ((Logger)Logger.Instance).Error("CustomLevelsServices->GetCustomLevelsServices", "Error while getting assigned custom levels file, " + _api.CurrentRequest.Response.Error.FullDescription);
+                Logger.Instance.Error("CustomLevelsServices->GetCustomLevelsServices", "Error while getting assigned custom levels file, " + _api.CurrentRequest.Response.Error.FullDescription);
                 return;
             }
 
@@ -363,7 +363,7 @@ namespace EVDELIX.Common.CustomLevel {
                 xmlDoc = null;
             }
             catch (Exception ex) {
-                ((Logger)Logger.Instance).Error("CustomLevelsService->LoadXmlSettings failed", ex.Message + ", " + ex.Source);
+                Logger.Instance.Error("CustomLevelsService->LoadXmlSettings failed", ex.Message + ", " + ex.Source);
             }
         }
 
@@ -405,7 +405,7 @@ namespace EVDELIX.Common.CustomLevel {
                 xmlDoc = null;
             }
             catch (Exception ex) {
-                ((Logger)Logger.Instance).Error("CustomLevelsService->SaveXmlSettings failed", ex.Message + ", " + ex.Source);
+                Logger.Instance.Error("CustomLevelsService->SaveXmlSettings failed", ex.Message + ", " + ex.Source);
             }
         }
 
@@ -456,7 +456,7 @@ namespace EVDELIX.Common.CustomLevel {
                 // A failed ping skips every download in this pass; the timer retries on its next
                 // tick.
                 if (!this.CheckCustomLevelsServer()) {
-                    ((Logger)Logger.Instance).Error("CustomLevelsService->DownloadCustomLevelsFilesHandler: Couldn't connect to specified custom levels server.", (Exception)null);
+                    Logger.Instance.Error("CustomLevelsService->DownloadCustomLevelsFilesHandler: Couldn't connect to specified custom levels server.", (Exception)null);
                     return;
                 }
 
@@ -470,7 +470,7 @@ namespace EVDELIX.Common.CustomLevel {
                         // the custom levels folder is logged and skipped, never downloaded or
                         // written.
                         if (!IsPathInsideFolder(Constants.Path_CustomLevels, Constants.Path_CustomLevels + file.FileName)) {
-                            ((Logger)Logger.Instance).Error("CustomLevelsService->DownloadCustomLevelsFilesHandler: Invalid custom levels file name: " + file.FileName, (Exception)null);
+                            Logger.Instance.Error("CustomLevelsService->DownloadCustomLevelsFilesHandler: Invalid custom levels file name: " + file.FileName, (Exception)null);
                             continue;
                         }
 
@@ -488,7 +488,7 @@ namespace EVDELIX.Common.CustomLevel {
             // while holding UpdatingLock; it runs only if at least one file was written in this
             // pass.
             if (needActualizeCustomLevels) {
-                ((CustomLevelManager)CustomLevelManager.Instance).LoadAllLevelsFromXml("");
+                CustomLevelManager.Instance.LoadAllLevelsFromXml("");
             }
         }
 
@@ -531,7 +531,7 @@ namespace EVDELIX.Common.CustomLevel {
                     }
                 }
             } catch (Exception ex) {
-                ((Logger)Logger.Instance).Error("CustomLevelsService->DownloadXMLFile error while downloading file: " + xmlFileURL, ex);
+                Logger.Instance.Error("CustomLevelsService->DownloadXMLFile error while downloading file: " + xmlFileURL, ex);
                 return false;
             }
 

@@ -42,7 +42,7 @@ namespace EVDELIX.Gui.CustomLevel
             // Closing when no calendar is open does nothing, so callers may call this more than
             // once.
             if (currentDisplayedCalendar == null) { return; }
-            (currentDisplayedCalendar as Calendar).Visibility = System.Windows.Visibility.Hidden;
+            currentDisplayedCalendar.Visibility = System.Windows.Visibility.Hidden;
             currentDisplayedCalendar = null;
         }
 
@@ -51,7 +51,7 @@ namespace EVDELIX.Gui.CustomLevel
             if (currentDisplayedCalendar == null)
             { return; }
 
-            var calendarTemp = currentDisplayedCalendar as Calendar;
+            var calendarTemp = currentDisplayedCalendar;
             // Tag holds the text box that receives the chosen date; a calendar without a tag only
             // closes. SelectedDate must have a value at this point.
             if (calendarTemp.Tag != null)

@@ -120,7 +120,7 @@ namespace EVDELIX.Gui.CustomLevel
 			{
 				if (this.currentLevel is ChartLevel)
 				{
-					LoadCustomLevelFiles((ComboBox) cbFileName);
+					LoadCustomLevelFiles(cbFileName);
 					cbFileName.SelectedItem = currentLevel.FileName;
 				}
 				// SyroVex levels show their file name as text, locked, without loading the file

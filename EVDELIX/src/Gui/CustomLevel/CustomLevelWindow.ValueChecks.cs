@@ -174,14 +174,14 @@ namespace EVDELIX.Gui.CustomLevel {
 					if (control.Tag.ToString() == "high") {
 						// The high side adds ticks times tick size to the level price, for example
 						// 100 + 4 × 0.25 = 101.
-						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price + ticks * ((EVDELIX.Core.IEngine)engine).InstrumentPrice.TickSize;
+						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price + ticks * engine.InstrumentPrice.TickSize;
 					}
 					if (control.Tag.ToString() == "low") {
 						// The low side subtracts the same offset, for example 100 − 4 × 0.25 = 99.
-						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price - ticks * ((EVDELIX.Core.IEngine)engine).InstrumentPrice.TickSize;
+						price = ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).Price - ticks * engine.InstrumentPrice.TickSize;
 					}
 					
-					EVDELIX.Common.InstrumentPrice tm = ((EVDELIX.Core.IEngine)engine).InstrumentPrice;
+					EVDELIX.Common.InstrumentPrice tm = engine.InstrumentPrice;
 					control.ToolTip = string.Format(@"{0}: {1}", control.Tag, tm.FormatPrice(price, true));
 				}
 			} catch ( System.Exception ) {
@@ -194,7 +194,7 @@ namespace EVDELIX.Gui.CustomLevel {
 				return;
 			}
 			
-			(tbCaption).ToolTip = (((tbCaption).Text.Length) > 0 ? (@"The value will replaced (if it has macro) on: " + ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).ParsePlaceholders(((EVDELIX.Core.IEngine)engine), ((tbCaption).Text), ((EVDELIX.Core.IEngine)engine).InstrumentPrice.GetPrice((tbPrice).Text))) : @"");
+			(tbCaption).ToolTip = (((tbCaption).Text.Length) > 0 ? (@"The value will replaced (if it has macro) on: " + ((EVDELIX.Common.CustomLevel.BasicCustomLevel)currentLevel).ParsePlaceholders(engine, ((tbCaption).Text), engine.InstrumentPrice.GetPrice((tbPrice).Text))) : @"");
 		}
 		
 		private void CaptionPositionClick(object sender, System.Windows.Input.MouseButtonEventArgs e) {

@@ -47,7 +47,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		/// <summary>
 		/// The current active TPO slot into which the engine inserts the incomming ticks into.
 		/// </summary>
-		public TpoSlot ActiveTpoSlot { get { return activeTpoSlot as TpoSlot; } }
+		public TpoSlot ActiveTpoSlot { get { return activeTpoSlot; } }
 
 		/// <summary>
 		/// All Sessions of this engine.
@@ -83,7 +83,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		/// <summary>
 		/// The cumulative session of this engine.
 		/// </summary>
-		public Session CumulativeSession { get { return cumulativeSession as Session; } }
+		public Session CumulativeSession { get { return cumulativeSession; } }
 
 		/// <summary>
 		/// Returns the maximum volume of all sessions.
@@ -104,7 +104,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		/// </summary>
 		internal override void Free()
 		{
-			Disposer.FreeObject(cumulativeSession as Session);
+			Disposer.FreeObject(cumulativeSession);
 			Disposer.FreeCollection(allSessions);
 			Disposer.FreeCollection(allTpoSlots);
 
@@ -246,7 +246,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		protected override void onStop()
 		{
 			customSessionSplitList.Clear();
-			Disposer.FreeObject(cumulativeSession as Session);
+			Disposer.FreeObject(cumulativeSession);
 			cumulativeSession = null;
 
 			base.onStop();
@@ -331,7 +331,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 		private void Clear()
 		{
 			customSessionSplitList.Clear();
-			Disposer.FreeObject(cumulativeSession as Session);
+			Disposer.FreeObject(cumulativeSession);
 			Disposer.FreeCollection(allSessions);
 			Disposer.FreeCollection(allTpoSlots);
 
@@ -918,7 +918,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 			if (tick == null || activeSession == null)
 				return;
 
-			activeSession.AddTick(tick, activeTpoSlot as TpoSlot);
+			activeSession.AddTick(tick, activeTpoSlot);
 		}
 
 		private void UpdateCumulativeSessionTimes()
@@ -948,7 +948,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 
 			UpdateCumulativeSessionTimes();
 
-			cumulativeSession.AddTick(tick, activeTpoSlot as TpoSlot);
+			cumulativeSession.AddTick(tick, activeTpoSlot);
 		}
 
 		private void RecalculateAllSessions(bool rebuild = false)
@@ -962,7 +962,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Core
 
 		private void RecalculateActiveSession(bool rebuild = false)
 		{
-			RecalculateSession(activeSession as Session, rebuild);
+			RecalculateSession(activeSession, rebuild);
 		}
 
 		private void RecalculateCumulativeSession(bool rebuild = false)

@@ -294,7 +294,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
         public InitialBalance ActiveIb
         {
             get {
-                return (InitialBalance)currentIb;
+                return currentIb;
             }
         }
         

@@ -192,7 +192,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 }
             }
 
-            InitialBalance ib = currentIb as InitialBalance;
+            InitialBalance ib = currentIb;
             if (ib == null)
                 return;
 

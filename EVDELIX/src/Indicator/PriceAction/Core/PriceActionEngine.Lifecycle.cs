@@ -27,7 +27,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
 
         public Dictionary<Direction, GapFibo> ActiveGap2Fibo => currentGap2Fibo;
         public Dictionary<Direction, PivotFibo> ActivePivotFibo => currentPivotFibo;
-        public VolumeProfile Volumes => (VolumeProfile)volumeProfile;
+        public VolumeProfile Volumes => volumeProfile;
         private bool UpdateProfileOnTick => Parameters.PocVaSettings.RecalculationSource == VolumeProfileStatisticsRecalculationSource.EachTick;
 
         #endregion
@@ -50,7 +50,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             Disposer.FreeCollection<KeyValuePair<Direction, GapFibo>>(currentGap2Fibo, null);
             Disposer.FreeCollection<KeyValuePair<Direction, PivotFibo>>(currentPivotFibo, null);
 
-            Disposer.FreeObject<VolumeProfile>((VolumeProfile)volumeProfile, detachVolumeProfile);
+            Disposer.FreeObject<VolumeProfile>(volumeProfile, detachVolumeProfile);
 
             allGaps = null;
             allIbs = null;
@@ -96,8 +96,8 @@ namespace EVDELIX.Indicator.PriceAction.Core
                 profile.CanCalculateStatistics = UpdateProfileOnTick;
                 this.volumeProfile = profile;
 
-                ((VolumeProfile)this.volumeProfile).AddStatistics(new PocVaStatistics((VolumeProfile)this.volumeProfile, Parameters.PocVaSettings, VolumeProfileDataType.Total), false);
-                ((VolumeProfile)this.volumeProfile).Recalculated += this.OnVolumeProfileRecalculatedHandler;
+                this.volumeProfile.AddStatistics(new PocVaStatistics(this.volumeProfile, Parameters.PocVaSettings, VolumeProfileDataType.Total), false);
+                this.volumeProfile.Recalculated += this.OnVolumeProfileRecalculatedHandler;
             }
 
             // Clear runs after the profile exists so its Reset also applies on the first start.
@@ -121,7 +121,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // After the state transition the profile always recalculates on every tick, overriding
             // UpdateProfileOnTick chosen at start.
             if (volumeProfile != null)
-                ((VolumeProfile)volumeProfile).CanCalculateStatistics = true;
+                volumeProfile.CanCalculateStatistics = true;
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             Disposer.FreeCollection<Pivot>(closedPivots, null);
 
             if (volumeProfile != null)
-                ((VolumeProfile)volumeProfile).Clear();
+                volumeProfile.Clear();
         }
 
         protected override void onProcessTick(Tick tick)
@@ -181,7 +181,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // The previous session's initial balance is marked completed before its reference is
             // dropped below.
             if (currentIb != null)
-                ((InitialBalance)currentIb).Done = true;
+                currentIb.Done = true;
 
             // Only entries with no session end yet (SessionEndBar below zero) get one, at their
             // end bar, so entries already ended with a session keep their own.
@@ -221,7 +221,7 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // The profile is restarted at the session's start time before the initial balance
             // times are computed for the new session.
             if (volumeProfile != null)
-                ((VolumeProfile)volumeProfile).StartTime = sessionData.Start;
+                volumeProfile.StartTime = sessionData.Start;
 
             CalculateIbTimes(sessionData);
 
@@ -238,8 +238,8 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // recalculate once at session close, then keeps the configured per-tick setting.
             if (!UpdateProfileOnTick && volumeProfile != null)
             {
-                ((VolumeProfile)volumeProfile).CanCalculateStatistics = true;
-                ((VolumeProfile)volumeProfile).CanCalculateStatistics = UpdateProfileOnTick;
+                volumeProfile.CanCalculateStatistics = true;
+                volumeProfile.CanCalculateStatistics = UpdateProfileOnTick;
             }
 
             _WriteDebugAndPrint((String)Glib.Constants.LoadStrings.GetString(Glib.Constants.LoadStrings.Type.Engine_Totalities), FeatureDetail.EnterExit, PrintTo.OutputTab1);
@@ -254,9 +254,9 @@ namespace EVDELIX.Indicator.PriceAction.Core
             // Current pivots are completed on the new bar, so a pivot only grows within the bar
             // that created it.
             if (currentPivotL != null)
-                ((Pivot)currentPivotL).Created = true;
+                currentPivotL.Created = true;
             if (currentPivotH != null)
-                ((Pivot)currentPivotH).Created = true;
+                currentPivotH.Created = true;
 
             // Pivots closed during the finished bar are reported together, then the list is
             // emptied so each is reported only once.

@@ -241,7 +241,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
                     return;
                 }
             }
-            else if (SessionManager.IsInCurrentSession(((EngineBars)Bars).GetBar(barIndex, null, false)))
+            else if (SessionManager.IsInCurrentSession(Bars.GetBar(barIndex, null, false)))
             {
                 session.Volumes.CanCalculateStatistics = true;
                 SaveBarValues(barIndex, session);
@@ -349,7 +349,7 @@ namespace EVDELIX.Indicator.VwapMarketProfile.Core
 
             var session = currentSession;
             if (Parameters.OpenRangeFromFirstBar)
-                openRangeTime = ((Tick)((EngineBars)Bars)[session.StartBar]).Time.AddMinutes(Parameters.OpenRangeLength);
+                openRangeTime = Bars[session.StartBar].Time.AddMinutes(Parameters.OpenRangeLength);
             else
                 openRangeTime = session.StartTime.AddMinutes(Parameters.OpenRangeLength);
         }
