@@ -139,15 +139,19 @@ public class AddOnTests
             Assert.True(File.Exists(file));
             Assert.Equal(0, loaded);
             (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message) = (15, "Level", 4, "crossed");
+            (settings.Alert.EmailAddress, settings.CustomLevels.Alert.EmailAddress, settings.CustomLevels.Alert.EmailSubject) = ("me@example.com", "levels@example.com", "Level crossed");
             settings.SaveToXml();
             (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message) = (0, "", 0, "");
+            (settings.Alert.EmailAddress, settings.CustomLevels.Alert.EmailAddress, settings.CustomLevels.Alert.EmailSubject) = ("", "", "");
             settings.LoadFromXml();
             Assert.Equal((15, "Level", 4, "crossed", 1), (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message, loaded));
+            Assert.Equal(("me@example.com", "levels@example.com", "Level crossed"), (settings.Alert.EmailAddress, settings.CustomLevels.Alert.EmailAddress, settings.CustomLevels.Alert.EmailSubject));
         }
         finally
         {
             settings.Loaded -= count;
             (settings.CustomLevelsAutoReloadInterval, settings.CustomLevels.Caption, settings.CustomLevels.ZoneRangeUpper, settings.CustomLevels.Alert.Message) = (0, null, 0, null);
+            (settings.Alert.EmailAddress, settings.CustomLevels.Alert.EmailAddress, settings.CustomLevels.Alert.EmailSubject) = (null, null, null);
             File.Delete(file);
         }
     }

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using EVDELIX.Common;
+using EVDELIX.Common.ComponentModel;
 using EVDELIX.Common.Condition;
 using EVDELIX.Core.MarketAnalyzer;
 using EVDELIX.Core.Session;
@@ -10,6 +11,7 @@ using EVDELIX.Indicator.LargeBar.Classes;
 using EVDELIX.Indicator.LargeBar.Core;
 using EVDELIX.MarketAnalyzer;
 using EVDELIX.Util;
+using EVDELIX.Util.Extensions;
 using NinjaTrader.Cbi;
 using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.Indicators.Altezo;
@@ -88,6 +90,37 @@ public class CoreTests
     {
         var p = Price(multiplicator);
         Assert.Equal(expected, Convert.ToDouble(typeof(InstrumentPrice).GetMethod(method, new[] { typeof(double) }).Invoke(p, new object[] { price })));
+    }
+
+    // An on-grid price whose division by the level size comes out a hair off the whole number stays on its level.
+    [Theory]
+    [InlineData(0.1, 1, "Floor", 0.3, 0.3)]
+    [InlineData(0.02, 1, "Ceiling", 0.14, 0.14)]
+    [InlineData(0.01, 2, "ToTicks", 0.14, 7)]
+    public void InstrumentPrice_KeepsPricesOnTheGridOnTheirLevel(double tickSize, int multiplicator, string method, double price, double expected)
+    {
+        var p = new InstrumentPrice(new Instrument("TEST", new MasterInstrument(tickSize)), multiplicator);
+        Assert.Equal(expected, Convert.ToDouble(typeof(InstrumentPrice).GetMethod(method, new[] { typeof(double) }).Invoke(p, new object[] { price })));
+    }
+
+    [Fact]
+    public void StandardDeviation_OfARange_DividesByTheRangesCount()
+    {
+        Assert.Equal(1, new[] { 9d, 2, 4 }.StandardDeviation(1, 3));
+    }
+
+    sealed class WithAllowedDays
+    {
+        [AllowedEnumValues(typeof(DayOfWeek))]
+        public DayOfWeek Day { get; set; }
+    }
+
+    [Fact]
+    public void Binding_ChangesTheAllowedEnumValuesOfAProperty()
+    {
+        var values = new Enum[] { DayOfWeek.Monday };
+        new WithAllowedDays().ChangePropertyAllowedEnumValues("Day", typeof(DayOfWeek), values);
+        Assert.Same(values, ((AllowedEnumValuesAttribute)TypeDescriptor.GetProperties(typeof(WithAllowedDays))["Day"].Attributes[typeof(AllowedEnumValuesAttribute)]).Values);
     }
 
     [Fact]

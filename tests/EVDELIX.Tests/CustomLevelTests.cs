@@ -129,6 +129,13 @@ public class CustomLevelTests
         Assert.Equal(matches, level.Filter(instrument, id, workspace));
     }
 
+    [Fact]
+    public void Level_WithoutAWorkspace_PassesNoWorkspaceFilter()
+    {
+        var level = Level(5000);
+        Assert.Equal((false, true), (level.Filter("ES 12-26", "", "Trading"), level.Filter("ES 12-26", "", "")));
+    }
+
     // The level files cannot be read here (the serializer cannot reflect the levels' WPF line): the load logs that
     // and ends, and the manager reports its reload and the changes after it.
     [Fact]

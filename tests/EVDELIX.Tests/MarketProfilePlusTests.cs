@@ -109,7 +109,7 @@ public class MarketProfilePlusTests
         list.AddSplit(T(2, 9), T(2, 12));
         list.AddSplit(T(2, 11, 30), T(2, 13));
 
-        Assert.Equal(new[] { (T(2, 9), T(2, 10)), (T(2, 11, 30), T(2, 13)), (T(2, 13), T(2, 15)) }, list.Select(s => (s.Start, s.End)));
+        Assert.Equal(new[] { (T(2, 9), T(2, 10)), (T(2, 10), T(2, 11)), (T(2, 11, 30), T(2, 13)), (T(2, 13), T(2, 15)) }, list.Select(s => (s.Start, s.End)));
 
         string file = Path.Combine(TestHost.UserDataDir, "mpp-splits.xml");
         list.SaveToFile(file);

@@ -367,10 +367,10 @@ namespace EVDELIX.Common
 			}
 
 			// When the property has no ReadOnlyAttribute, the AttributeCollection indexer returns
-			// the attribute's shared default instance instead of null, so the write below lands on
-			// that shared object.
+			// the attribute's shared default instance instead of null. That instance is left as it
+			// is, since a write to it would reach every property without the attribute.
 			ReadOnlyAttribute attribute = (ReadOnlyAttribute)descriptor.Attributes[typeof(ReadOnlyAttribute)];
-			if (attribute == null)
+			if (attribute == null || attribute == ReadOnlyAttribute.Default)
 			{
 				return;
 			}
@@ -396,9 +396,9 @@ namespace EVDELIX.Common
 			}
 
 			// A property without BrowsableAttribute gets the shared default instance here, not
-			// null.
+			// null; it is left unchanged for the same reason.
 			BrowsableAttribute attribute = (BrowsableAttribute)descriptor.Attributes[typeof(BrowsableAttribute)];
-			if (attribute == null)
+			if (attribute == null || attribute == BrowsableAttribute.Default)
 			{
 				return;
 			}
@@ -434,7 +434,7 @@ namespace EVDELIX.Common
 
 			// The value is stored as given, so values must already have the field's own type or
 			// SetValue throws.
-			FieldInfo info = attribute.GetType().GetField("allowedValues", BindingFlags.Instance | BindingFlags.NonPublic);
+			FieldInfo info = attribute.GetType().GetField("values", BindingFlags.Instance | BindingFlags.NonPublic);
 			if (info != null)
 			{
 				info.SetValue(attribute, values);

@@ -123,11 +123,13 @@ namespace EVDELIX.Common
         {
             // With one tick per level, the nearest tick is taken. With grouped levels, Ceiling
             // maps every price inside a level to that level's upper tick index. For example, with
-            // tick size 0.25 and Multiplicator 4 (TickSize 1.0), 101.3 becomes index 102.
+            // tick size 0.25 and Multiplicator 4 (TickSize 1.0), 101.3 becomes index 102. A
+            // millionth of a level is taken off first, so a price on a level edge whose division
+            // comes out a little above the whole number (0.14 / 0.02) stays on its level.
             if (Multiplicator == 1)
                 return (int)System.Math.Round(price / TickSize);
 
-            return (int)System.Math.Ceiling(price / TickSize);
+            return (int)System.Math.Ceiling((price - TickSize * 1e-6) / TickSize);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -208,17 +210,17 @@ namespace EVDELIX.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double Ceiling(double price)
         {
-            // Subtracting double.Epsilon keeps a value that already sits on the grid from moving
-            // up a level.
-            return Round(System.Math.Ceiling((price - double.Epsilon) / TickSize) * TickSize);
+            // Subtracting a millionth of a level keeps a value that already sits on the grid from
+            // moving up a level when its division comes out a little above the whole number.
+            return Round(System.Math.Ceiling((price - TickSize * 1e-6) / TickSize) * TickSize);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double Floor(double price)
         {
-            // Adding double.Epsilon keeps a value that already sits on the grid from moving down a
-            // level.
-            return Round(System.Math.Floor((price + double.Epsilon) / TickSize) * TickSize);
+            // Adding a millionth of a level keeps a value that already sits on the grid from moving
+            // down a level when its division comes out a little below the whole number (0.3 / 0.1).
+            return Round(System.Math.Floor((price + TickSize * 1e-6) / TickSize) * TickSize);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -87,8 +87,9 @@ namespace EVDELIX.Common
             public Settings_Alert(Settings_Alert other)
                 : base(other)
             {
-                // The address is always taken from the shared service at construction, whatever
-                // the copied instance holds; onCopyFrom overwrites it when a source is copied in.
+                // A copy keeps the address the base copy took from the source; only a new instance
+                // takes the one of the shared service.
+                if (other != null) return;
                 emailAddress = NTUtil.GetSharedServiceEmailAddress();
             }
 
@@ -374,9 +375,10 @@ namespace EVDELIX.Common
                 public Settings_CustomLevels_Alert(Settings_CustomLevels_Alert other)
                     : base(other)
                 {
-                    // Default e-mail texts are built once here from format templates with the key
-                    // and the label texts; the message uses lower-case labels and the subject
-                    // keeps their case. Copying from another alert replaces them.
+                    // A new alert builds its default e-mail texts from format templates with the
+                    // key and the label texts; the message uses lower-case labels and the subject
+                    // keeps their case. A copy keeps the texts the base copy took from the source.
+                    if (other != null) return;
                     var mpKey = NTUtil.GetMPKey();
 
                     emailAddress = NTUtil.GetSharedServiceEmailAddress();

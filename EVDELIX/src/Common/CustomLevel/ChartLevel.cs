@@ -229,8 +229,8 @@ namespace EVDELIX.Common.CustomLevel
         protected override bool onFilter(string instrument = "", string levelId = "", string workspace = "")
         {
             // An empty workspace argument means no workspace filter. A level shown in all
-            // workspaces passes any workspace.
-            if (!string.IsNullOrEmpty(workspace) && !ShowInAllWorkspaces && !Workspace.Equals(workspace))
+            // workspaces passes any workspace; one without a workspace passes none.
+            if (!string.IsNullOrEmpty(workspace) && !ShowInAllWorkspaces && !workspace.Equals(Workspace))
             {
                 return false;
             }

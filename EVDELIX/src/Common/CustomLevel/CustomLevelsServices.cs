@@ -424,9 +424,14 @@ namespace EVDELIX.Common.CustomLevel {
             Ping customLevelsServer = new Ping();
             tmpURI = this.URL.Replace("http://", "").Replace("https://", "").Split('/');
 
-            // Send throws on resolution or network failure; a caller inside the download handler
-            // has no catch, so the lock is released by its finally and the exception propagates.
-            PingReply reply = customLevelsServer.Send(tmpURI[0]);
+            // Send throws on resolution or network failure, which counts as an unavailable server.
+            PingReply reply;
+            try {
+                reply = customLevelsServer.Send(tmpURI[0]);
+            }
+            catch (PingException) {
+                return false;
+            }
             if (reply.Status != System.Net.NetworkInformation.IPStatus.Success) {
                 return false;
             }

@@ -323,9 +323,9 @@ namespace EVDELIX.Core.Render
             if (settings.ProfileArea == null || leftEdge >= rightEdge)
                 return;
 
-            // A histogram without values would only repeat what is drawn elsewhere, so nothing is
-            // done in this case. Bars and hologram modes still draw.
-            if ((settings.DisplayMode == VolumeProfileDisplayMode.Histogram) && !settings.ShowValues)
+            // Without a display mode and without values there is nothing to draw. Every other mode
+            // draws its rows.
+            if ((settings.DisplayMode == VolumeProfileDisplayMode.None) && !settings.ShowValues)
                 return;
 
             Rectangle profileArea = settings.ProfileArea;

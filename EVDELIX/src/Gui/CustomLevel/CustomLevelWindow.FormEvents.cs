@@ -256,11 +256,12 @@ namespace EVDELIX.Gui.CustomLevel
 
         private void AlertCheckBoxClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (dgAlerts.SelectedItems.Count > 0)
+            // The alert object is read from the CustomLevelAlert column of the row that owns the
+            // clicked box. Without a row, nothing is written.
+            var row = (sender as System.Windows.Controls.CheckBox).DataContext as System.Data.DataRowView;
+            if (row != null)
             {
-                // The alert object is read from the CustomLevelAlert column of the first selected
-                // row.
-                CustomLevelAlert alert = (CustomLevelAlert)(((System.Data.DataRowView)dgAlerts.SelectedItems[0]).Row)["CustomLevelAlert"];
+                CustomLevelAlert alert = (CustomLevelAlert)(row.Row)["CustomLevelAlert"];
                 alert.AlertPrint = (sender as System.Windows.Controls.CheckBox).IsChecked.Value;
             }
         }

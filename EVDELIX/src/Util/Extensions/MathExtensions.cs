@@ -54,20 +54,16 @@ namespace EVDELIX.Util.Extensions
                 ret += Math.Pow(values.ElementAt(i) - mean, 2);
             }
 
-            // The divisor is the count only when start is 0, and count - 1 otherwise. Example:
-            // values 2 and 4 with mean 3 give a sum of 2; range 0..2 gives 1, while the same two
-            // values at range 1..3 give 2.
+            // The divisor is the count of the range, wherever it starts. Example: values 2 and 4
+            // with mean 3 give a sum of 2 and a variance of 1, at range 0..2 as at range 1..3.
             int n = end - start;
-            if (start > 0)
-                n -= 1;
 
             return ret / n;
         }
 
         public static double StandardDeviation(this IEnumerable<double> values)
         {
-            // The range overload uses the Variance rules, so it shares the n - 1 divisor whenever
-            // start > 0.
+            // The range overload uses the Variance rules, so it divides by the range's count.
             if (values.Count() == 0)
                 return 0;
             return StandardDeviation(values, 0, values.Count());

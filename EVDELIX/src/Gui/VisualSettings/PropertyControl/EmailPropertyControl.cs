@@ -13,6 +13,12 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
     {
         static object instance;
 
+        /// <summary>
+        /// Set while the invalid address message is open. The message takes the focus, which
+        /// would otherwise run the check again and open the message once more.
+        /// </summary>
+        bool isShowingError;
+
         #region Properties
 
         public static EmailPropertyControl Instance
@@ -92,7 +98,9 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
                         return true;
                     }
 
+                    isShowingError = true;
                     NinjaTrader.Gui.NTMessageBox.Show(window, EVDELIX.Common.Constants.EMAIL_VALIDATE, EVDELIX.Common.Constants.MSG_EMAIL_FAIL, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    isShowingError = false;
                     return false;
                 }
             }
@@ -119,7 +127,9 @@ namespace EVDELIX.Gui.VisualSettings.PropertyControl
         void EmailPropertyLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             // Runs before focus actually leaves, so a failed save can still keep the caret in this
-            // box.
+            // box. Focus that moves to the open error message is let go.
+            if (isShowingError)
+                return;
             if (!DoPropertyChange(sender))
             {
                 TextBox box = sender as TextBox;

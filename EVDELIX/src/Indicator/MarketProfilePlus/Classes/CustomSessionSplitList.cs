@@ -119,10 +119,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
                }
             );
 
-            // Index only advances when no overlap; after removing the next range, the same current
-            // range is checked against the new neighbour. Example: 9:00-12:00, 10:00-11:00,
-            // 11:30-13:00 becomes 9:00-10:00, then the 11:30 range is compared against the trimmed
-            // 9:00-10:00 and kept.
+            // An overlapping range is trimmed to end where the next one starts, and both stay.
+            // Example: 9:00-12:00, 10:00-11:00, 11:30-13:00 becomes 9:00-10:00, 10:00-11:00,
+            // 11:30-13:00.
             for (int i = 0; i < this.Count - 1; )
             {
                var current = this[i];
@@ -132,7 +131,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
                if (current.End > next.Start)
                {
                   current.End = next.Start;
-                  this.RemoveAt(i + 1);
+                  i++;
                }
                else
                {

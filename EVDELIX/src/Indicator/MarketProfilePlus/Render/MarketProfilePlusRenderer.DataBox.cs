@@ -78,9 +78,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
                 null != slot ? string.Format("{0} {1}", slot.StartTime.AddHours(Parameters.DateTimeDisplayOffset).ToShortDateString(), slot.StartTime.AddHours(Parameters.DateTimeDisplayOffset).ToShortTimeString()) : "Unavailable"
             };
 
-            // The last label sets the row height and the width of the label column, so every row
-            // has the same height.
-            Size2F labelSize = Helper.GetTextSize(lines[lines.Length - 1], Parameters.DxFontDataBox);
+            // The longest label by character count sets the row height and the width of the label
+            // column, so every row has the same height and every label fits.
+            Size2F labelSize = Helper.GetTextSize(lines.OrderByDescending(line => line.Length).First(), Parameters.DxFontDataBox);
             float lineHeight = labelSize.Height + 2f;
 
             string headline = string.Empty;

@@ -44,9 +44,9 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
             PocVaStatistics previousSessionPocVaStatistics;
             float firstDataPosition;
             float lastDataPosition;
-            // With ExtendLines an untouched line stops at the left edge of the last session;
-            // otherwise it runs to the panel width.
-            if (Parameters.ExtendLines)
+            // With ExtendLines an untouched line runs to the panel width; otherwise it stops at
+            // the left edge of the last session.
+            if (!Parameters.ExtendLines)
                 lastDataPosition = sessionPositions[sessionPositions.Count - 1].StartX;
             else
                 lastDataPosition = Helper.ChartPanel.W;

@@ -218,7 +218,8 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Render
         public bool ShowVirginVaMean { get => showVirginVaMean; set { if (value == showVirginVaMean) { return; } showVirginVaMean = value; OnPropertyChanged(nameof(ShowVirginVaMean)); } }
         public bool ShowVirginMean { get => showVirginMean; set { if (value == showVirginMean) { return; } showVirginMean = value; OnPropertyChanged(nameof(ShowVirginMean)); } }
         /// <summary>
-        /// With this set, a virgin line nothing reached stops at the left edge of the last session.
+        /// With this set, a virgin line nothing reached runs to the panel's right edge; otherwise it
+        /// stops at the left edge of the last session.
         /// </summary>
         public bool ExtendLines { get => extendLines; set { if (value == extendLines) { return; } extendLines = value; OnPropertyChanged(nameof(ExtendLines)); } }
         public bool ShowVirginSingles { get => showVirginSingles; set { if (value == showVirginSingles) { return; } showVirginSingles = value; OnPropertyChanged(nameof(ShowVirginSingles)); } }

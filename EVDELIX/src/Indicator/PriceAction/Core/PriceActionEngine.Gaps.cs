@@ -110,8 +110,8 @@ namespace EVDELIX.Indicator.PriceAction.Core
 									}
 								}  else if(tick.Low > activeGap.LowEdge && tick.High < activeGap.HighEdge && tick.Low < activeGap.HighEdge && tick.High > activeGap.LowEdge) {
 									var ngap = new Gap(activeGap.Type, activeGap.EndBar);
-									ngap.LowEdge = activeGap.Type == Direction.Up ? activeGap.LowEdge : tick.Low;
-									ngap.HighEdge = activeGap.Type == Direction.Up ? tick.High : activeGap.HighEdge;
+									ngap.LowEdge = activeGap.Type == Direction.Up ? activeGap.LowEdge : tick.High;
+									ngap.HighEdge = activeGap.Type == Direction.Up ? tick.Low : activeGap.HighEdge;
 									ngap.Partial = true;
 									ngap.Parent = activeGap.Parent ?? activeGap;
 									ngap.Previous = activeGap;
