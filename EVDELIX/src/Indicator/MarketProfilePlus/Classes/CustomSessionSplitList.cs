@@ -122,7 +122,7 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
             // An overlapping range is trimmed to end where the next one starts, and both stay.
             // Example: 9:00-12:00, 10:00-11:00, 11:30-13:00 becomes 9:00-10:00, 10:00-11:00,
             // 11:30-13:00.
-            for (int i = 0; i < this.Count - 1; )
+            for (int i = 0; i < this.Count - 1; i++)
             {
                var current = this[i];
                var next = this[i + 1];
@@ -131,11 +131,6 @@ namespace EVDELIX.Indicator.MarketProfilePlus.Classes
                if (current.End > next.Start)
                {
                   current.End = next.Start;
-                  i++;
-               }
-               else
-               {
-                  i++;
                }
             }
          }
