@@ -105,6 +105,16 @@ public class OrderFlowTests
         Assert.Equal(expected, new ConditionRow { Type = type, Operator = op, Value = value }.Evaluate(v1, v2));
     }
 
+    // The order-flow table settings: a copy holds its own rows, so a row turned off on the copy leaves the original's.
+    [Fact]
+    public void OrderFlowTableValues_Copy_HoldsItsOwnRows()
+    {
+        var original = new OrderFlowTableValues();
+        var copy = (OrderFlowTableValues)original.Clone();
+        copy.ShowAsks = false;
+        Assert.Equal((true, 11, 10), (original.ShowAsks, original.RowsCount, copy.RowsCount));
+    }
+
     // The renderer parameters' setter copies the brushes too and the parameters' constructor makes some: neither
     // can run here, so the settings are put in place as the renderer parameters would hold them.
     static EVDELIX_OrderFlowChart ChartWithUnfinishedBusiness() => Refused<EVDELIX_OrderFlowChart>(c =>

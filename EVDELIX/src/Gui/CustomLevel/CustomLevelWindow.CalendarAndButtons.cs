@@ -53,8 +53,8 @@ namespace EVDELIX.Gui.CustomLevel
 
             var calendarTemp = currentDisplayedCalendar;
             // Tag holds the text box that receives the chosen date; a calendar without a tag only
-            // closes. SelectedDate must have a value at this point.
-            if (calendarTemp.Tag != null)
+            // closes, and so does one on which no date is selected.
+            if (calendarTemp.Tag != null && calendarTemp.SelectedDate.HasValue)
             {
                 (calendarTemp.Tag as TextBox).Text = calendarTemp.SelectedDate.Value.ToShortDateString();
                 (calendarTemp.Tag as TextBox).Focus();
@@ -93,9 +93,10 @@ namespace EVDELIX.Gui.CustomLevel
             calFromDate.Visibility = System.Windows.Visibility.Visible;
             if (!string.IsNullOrEmpty(tbFromDate.Text.Trim()))
             {
-                // Convert.ToDateTime uses the current culture, matching the ToShortDateString text
-                // written back into the box. Text it cannot parse throws here.
-                calFromDate.SelectedDate = Convert.ToDateTime(tbFromDate.Text).AddDays(0);
+                // DateTime.TryParse uses the current culture, matching the ToShortDateString text
+                // written back into the box. Text it cannot parse leaves the selection as it is.
+                if (DateTime.TryParse(tbFromDate.Text, out DateTime fromDate))
+                    calFromDate.SelectedDate = fromDate.AddDays(0);
             }
 
             calFromDate.Focus();
@@ -115,7 +116,8 @@ namespace EVDELIX.Gui.CustomLevel
             if (!string.IsNullOrEmpty(tbToDate.Text.Trim()))
             {
                 // Parsed with the current culture, the same way as the from-date box.
-                calToDate.SelectedDate = Convert.ToDateTime(tbToDate.Text).AddDays(0);
+                if (DateTime.TryParse(tbToDate.Text, out DateTime toDate))
+                    calToDate.SelectedDate = toDate.AddDays(0);
             }
 
             calToDate.Focus();

@@ -177,10 +177,10 @@ namespace EVDELIX.Indicator.OrderFlowChart.Render
             showCaptions = osource.showCaptions;
             tablePosition = osource.tablePosition;
             verticalMargin = osource.verticalMargin;
-            // This assigns the source's array reference, so both objects share the same row
-            // entries afterwards. Changing a row's Show on one is seen by the other, and no
-            // DisplayedValues change is raised.
-            displayedValues = (OrderFlowTableValue[])osource.DisplayedValues;
+            // Each row is copied, so the two objects do not share row entries: changing a row's
+            // Show on one, or freeing one, leaves the other as it is. No DisplayedValues change
+            // is raised.
+            displayedValues = osource.DisplayedValues.Select(value => new OrderFlowTableValue(value.Type, value.Show)).ToArray();
             return true;
         }
 
